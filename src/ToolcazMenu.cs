@@ -252,17 +252,17 @@ namespace Caldaria.Toolcaz
 
                     //DELAUNAY DRAW
                     command = "TCAZ_DELAUNAY_DRAW" + char.ConvertFromUtf32(32);
-                    menuItemTool = MenuTIN.AddMenuItem(MenuMDT.Count + 1, "Dibujar Triangulación delaunay", command);
+                    menuItemTool = MenuTIN.AddMenuItem(MenuTIN.Count + 1, "Dibujar Triangulación delaunay", command);
                     menuItemTool.HelpString = "Dibujar TIN desde un archivo de Excel de topografía";
 
                     //DELAUNAY EXPORT JSON
                     command = "TCAZ_DELAUNAY_JSON" + char.ConvertFromUtf32(32);
-                    menuItemTool = MenuTIN.AddMenuItem(MenuMDT.Count + 1, "Convertir TOPO a TIN_JSON", command);
+                    menuItemTool = MenuTIN.AddMenuItem(MenuTIN.Count + 1, "Convertir TOPO a TIN_JSON", command);
                     menuItemTool.HelpString = "Convertir topografía a TIN y luego exportarla a JSON";
 
                     //DELAUNAY EXPORT MYSQL
                     command = "TCAZ_DELAUNAY_MYSQL" + char.ConvertFromUtf32(32);
-                    menuItemTool = MenuTIN.AddMenuItem(MenuMDT.Count + 1, "Convertir TOPO a TIN_MYSQL", command);
+                    menuItemTool = MenuTIN.AddMenuItem(MenuTIN.Count + 1, "Convertir TOPO a TIN_MYSQL", command);
                     menuItemTool.HelpString = "Convertir topografía a TIN y luego exportarla a MYSQL";
 
                     /*END CREATE MENU*/

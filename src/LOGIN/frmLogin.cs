@@ -35,7 +35,7 @@ namespace Caldaria.Toolcaz.LOGIN
         {
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;// HTTPS
             string hashPass = ClassUtility.SHA.GenerateSHA512String(txtb_Pass.Text).ToLower();
-            Uri _url = new Uri("https://www.app-portal.example/app/toolcaz_admin/toolcaz_autocad.php?email=" + Uri.EscapeDataString(txtb_Email.Text ?? string.Empty) + "&pass=" + hashPass + "&guid=" + ClassUniqueID.GetUniqueID() + "&accion=TOOLCAZ_Login");
+            Uri _url = new Uri(ClassLicenseToolcaz.GetPortalUrl() + "toolcaz_autocad.php?email=" + Uri.EscapeDataString(txtb_Email.Text ?? string.Empty) + "&pass=" + hashPass + "&guid=" + ClassUniqueID.GetUniqueID() + "&accion=TOOLCAZ_Login");
             var _request = (HttpWebRequest)WebRequest.Create(_url.ToString());
             var _response = (HttpWebResponse)_request.GetResponse();
             System.IO.StreamReader _responseStream = new System.IO.StreamReader(_response.GetResponseStream(), Encoding.UTF8);
@@ -93,13 +93,13 @@ namespace Caldaria.Toolcaz.LOGIN
         private void Link_RestorePass_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             link_RestorePass.LinkVisited = true;
-            System.Diagnostics.Process.Start("https://www.app-portal.example/app/toolcaz_admin/toolcaz_form_restore.php");
+            System.Diagnostics.Process.Start(ClassLicenseToolcaz.GetPortalUrl() + "toolcaz_form_restore.php");
         }
 
         private void LinkCreateAccount_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            link_RestorePass.LinkVisited = true;
-            System.Diagnostics.Process.Start("https://www.app-portal.example/app/toolcaz_admin/");
+            linkCreateAccount.LinkVisited = true;
+            System.Diagnostics.Process.Start(ClassLicenseToolcaz.GetPortalUrl());
         }
         #region Windows Form Designer generated code
 

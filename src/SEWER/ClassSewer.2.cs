@@ -14,7 +14,7 @@ using Autodesk.AutoCAD.ApplicationServices;
 
 using Caldaria.Toolcaz.CAD;
 using Caldaria.Toolcaz.UTILS;
-using Caldaria.Toolcaz.UTILS.ClassUtility;
+using static Caldaria.Toolcaz.UTILS.ClassUtility;
 
 using Path = System.IO.Path;
 
@@ -24,7 +24,7 @@ namespace Caldaria.Toolcaz.SEWER
     /// Reads the sewer workbook and draws its network into model space in one transaction; each
     /// sheet is optional, and a missing sheet or column only skips that part.
     /// </summary>
-    public class ClassSewer
+    public partial class ClassSewer
     {
         /// <summary>
         /// Flow: copy the file, validate every sheet, stop with code "2" if any check failed, then

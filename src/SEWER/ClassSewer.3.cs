@@ -13,9 +13,7 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.Windows;
 using Caldaria.Toolcaz.UTILS;
-using Caldaria.Toolcaz.UTILS.ClassUtility;
-using Caldaria.Toolcaz.COMANDOS;
-using Toolcaz_Autocad2019;
+using static Caldaria.Toolcaz.UTILS.ClassUtility;
 using Caldaria.Toolcaz.CAD;
 using System.Dynamic;
 using DelaunatorSharp;
@@ -29,7 +27,7 @@ namespace Caldaria.Toolcaz.SEWER
     /// for an insertion point and draws every plane in one transaction. Any failure goes through
     /// the message codes handled in the catch block.
     /// </summary>
-    public class ClassSewer
+    public partial class ClassSewer
     {
         /// <summary>
         /// Flow: read PROFILE_SETTINGS, BLOCKS, PROFILE, TOPOGRAPHY and CROSSINGS, stop with code

@@ -4,7 +4,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
 using Caldaria.Toolcaz.UTILS;
-using Caldaria.Toolcaz.UTILS.ClassUtility;
+using static Caldaria.Toolcaz.UTILS.ClassUtility;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -12,7 +12,7 @@ using System.Threading;
 using Caldaria.Toolcaz.UTILS;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Exception = System.Exception;
-using Caldaria.Toolcaz.UTILS.ClassUtility;
+using static Caldaria.Toolcaz.UTILS.ClassUtility;
 
 
 namespace Caldaria.Toolcaz.SEWER

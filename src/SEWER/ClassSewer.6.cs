@@ -18,7 +18,7 @@ using Autodesk.AutoCAD.Windows;
 using ADB = Autodesk.AutoCAD.DatabaseServices;
 using AcWn = Autodesk.AutoCAD.Windows;
 using Caldaria.Toolcaz.UTILS;
-using Caldaria.Toolcaz.UTILS.ClassUtility;
+using static Caldaria.Toolcaz.UTILS.ClassUtility;
 
 namespace Caldaria.Toolcaz.SEWER
 {

@@ -2,7 +2,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
 using Caldaria.Toolcaz.UTILS;
-using Caldaria.Toolcaz.UTILS.ClassUtility;
+using static Caldaria.Toolcaz.UTILS.ClassUtility;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -14,7 +14,7 @@ using ApplicationAutocad = Autodesk.AutoCAD.ApplicationServices.Application;
 
 namespace Caldaria.Toolcaz.SEWER
 {
-    public class ClassSewer
+    public partial class ClassSewer
     {
 
         #region FUNCIONES

@@ -14,7 +14,7 @@ using Caldaria.Toolcaz.UTILS;
 namespace Caldaria.Toolcaz.SEWER
 {
     #region SEWER_DLL
-    public class ClassSewer
+    public partial class ClassSewer
     {
         /// <summary>
         /// Exports the workbook sheets BLOCKS, VERTICES, PROFILE and SWMM_DEFAULTS as one SWMM

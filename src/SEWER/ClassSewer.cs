@@ -34,7 +34,7 @@ using acadApp = Autodesk.AutoCAD.ApplicationServices.Application;
 
 namespace Caldaria.Toolcaz.SEWER
 {
-    public class ClassSewer
+    public partial class ClassSewer
     {
         
         [CommandMethod("TCAZ_STEMPLATE")]

@@ -3,7 +3,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
-using ClassUtility;
+using static Caldaria.Toolcaz.UTILS.ClassUtility;
 using System;
 
 namespace Caldaria.Toolcaz.TABLE

@@ -25,6 +25,10 @@ namespace Caldaria.Toolcaz.UTILS {
             fileCreate,
         }
 
+        public enum SheetMAPPING {
+            TOPOGRAPHY,
+        }
+
         public OleDbConnection Connection { get; set; }
         public DataSet MyDataSet { get; set; }
         public ArrayList ListSheets { get; set; }

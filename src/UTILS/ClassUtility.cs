@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
+using Microsoft.Win32;
 
 
 namespace Caldaria.Toolcaz.UTILS
@@ -489,10 +490,9 @@ namespace Caldaria.Toolcaz.UTILS
 
             public static string GetPathFile(string title)
             {
-                // The title argument is not used; the dialog title is fixed.
                 OpenFileDialog gtePath = new OpenFileDialog
                 {
-                    Title = "Archivo Excel para dibujar ACUEDUCTO en planta",
+                    Title = title,
                     Filter = "Excel 97 a Excel 2003 (*.xls)|*.xls|" +
                                      "Excel 2010 y Excel 2007 (*.xlsx)|*.xlsx|" +
                                      "Libro de Excel habilitado para macros (*.xlsm)|*.xlsm",

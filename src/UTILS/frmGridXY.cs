@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Caldaria.Toolcaz;
-using ClassUtility;
+using static Caldaria.Toolcaz.UTILS.ClassUtility;
 
 namespace Caldaria.Toolcaz.UTILS
 {

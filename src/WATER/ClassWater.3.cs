@@ -13,12 +13,10 @@ using Autodesk.AutoCAD.Colors;
 using System.IO;
 using System.Windows.Forms;
 using Caldaria.Toolcaz.UTILS;
-using Caldaria.Toolcaz.UTILS.ClassOpenFileExplorer;
 using static Caldaria.Toolcaz.UTILS.ClassUtility;
  
 using AcColor = Autodesk.AutoCAD.Colors.Color;
 using DColor = System.Drawing.Color;
-using Caldaria.Toolcaz.AutoCAD.Lisp;
 
 namespace Caldaria.Toolcaz.WATER
 {

@@ -2,7 +2,7 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.EditorInput;
 using Caldaria.Toolcaz.UTILS;
-using Caldaria.Toolcaz.UTILS.ClassUtility;
+using static Caldaria.Toolcaz.UTILS.ClassUtility;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
@@ -17,7 +17,7 @@ using Application = System.Windows.Forms.Application;
 
 namespace Caldaria.Toolcaz.WATER
 {
-    public class ClassWater
+    public partial class ClassWater
     {
         [CommandMethod("TCAZ_EPANET")]
         public void WaterExportEPANET()

@@ -9,6 +9,7 @@ using Caldaria.Toolcaz.UTILS;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.Geometry;
+using Exception = System.Exception;
 
 namespace Caldaria.Toolcaz.WATER
 {
@@ -16,7 +17,7 @@ namespace Caldaria.Toolcaz.WATER
     /// Drafting commands for water supply networks: a spreadsheet template for input data and a
     /// form that draws plans and profiles from it.
     /// </summary>
-    public class ClassWater
+    public partial class ClassWater
     {
         /// <summary>
         /// Builds a new Excel workbook with a HELP sheet that documents every input column, plus

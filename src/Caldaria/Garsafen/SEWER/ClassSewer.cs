@@ -1,8 +1,8 @@
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.Runtime;
-using Caldaria.Garsafen.UTILS;
+using Caldaria.Toolcaz.UTILS;
 
-namespace Caldaria.Garsafen.SEWER
+namespace Caldaria.Toolcaz.SEWER
 {
     public partial class ClassSewer
     {
@@ -12,10 +12,10 @@ namespace Caldaria.Garsafen.SEWER
         [CommandMethod("TCAZ_SPROFILE")]
         public void SewerProfileForm()
         {
-            ClassLicenseGarsafen.GarsafenIsLogin();
+            ClassLicenseToolcaz.ToolcazIsLogin();
             // Return value of the sign-in check above is discarded; only a premium account gates
             // the command, so non-premium users exit before the drawing is touched.
-            if (ClassLicenseGarsafen.GarsafenAccountIsPremium() == false) { return; }
+            if (ClassLicenseToolcaz.ToolcazAccountIsPremium() == false) { return; }
  
             Document doc = Application.DocumentManager.MdiActiveDocument;
             // Lock held while the modal dialog is open, letting form code modify the active

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.ComponentModel;
-using Caldaria.Garsafen.UTILS;
-using Caldaria.Garsafen.CAD;
+using Caldaria.Toolcaz.UTILS;
+using Caldaria.Toolcaz.CAD;
 
 
-namespace Caldaria.Garsafen.TABLE
+namespace Caldaria.Toolcaz.TABLE
 {
     public class frmTable : Form
     {
@@ -49,14 +49,14 @@ namespace Caldaria.Garsafen.TABLE
 
         private void FrmTable_Load(object sender, EventArgs e)
         {
-            tbxTableLayer.Text = Convert.ToString(ClassLicenseGarsafen.GetKeyRegistryWin("TableLayer"));
-            tbxTableNumCol.Text = Convert.ToString(ClassLicenseGarsafen.GetKeyRegistryWin("TableNumCol"));
-            tbxTable_DrawPlane.Text = Convert.ToString(ClassLicenseGarsafen.GetKeyRegistryWin("TableDrawPlane"));
-            tbxTableHRow.Text = Convert.ToString(ClassLicenseGarsafen.GetKeyRegistryWin("TableHRow"));
-            tbxTableHText.Text = Convert.ToString(ClassLicenseGarsafen.GetKeyRegistryWin("TableHText"));
-            tbxTableWFactor.Text = Convert.ToString(ClassLicenseGarsafen.GetKeyRegistryWin("TableWidthFactor"));
-            tbxTableTitle.Text = Convert.ToString(ClassLicenseGarsafen.GetKeyRegistryWin("TableTitle"));
-            chkGralSetPropLayer.Checked = Convert.ToBoolean(ClassLicenseGarsafen.GetKeyRegistryWin("GralSetPropLayer"));
+            tbxTableLayer.Text = Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("TableLayer"));
+            tbxTableNumCol.Text = Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("TableNumCol"));
+            tbxTable_DrawPlane.Text = Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("TableDrawPlane"));
+            tbxTableHRow.Text = Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("TableHRow"));
+            tbxTableHText.Text = Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("TableHText"));
+            tbxTableWFactor.Text = Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("TableWidthFactor"));
+            tbxTableTitle.Text = Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("TableTitle"));
+            chkGralSetPropLayer.Checked = Convert.ToBoolean(ClassLicenseToolcaz.GetKeyRegistryWin("GralSetPropLayer"));
         }
 
 
@@ -122,14 +122,14 @@ namespace Caldaria.Garsafen.TABLE
         {
             //Guardar la configuracion
 
-            ClassLicenseGarsafen.SetKeyRegistryWin("TableLayer", tbxTableLayer.Text.ToString());
-            ClassLicenseGarsafen.SetKeyRegistryWin("TableNumCol", tbxTableNumCol.Text.ToString());
-            ClassLicenseGarsafen.SetKeyRegistryWin("TableDrawPlane", tbxTable_DrawPlane.Text.ToString());
-            ClassLicenseGarsafen.SetKeyRegistryWin("TableHRow", tbxTableHRow.Text.ToString());
-            ClassLicenseGarsafen.SetKeyRegistryWin("TableHText", tbxTableHText.Text.ToString());
-            ClassLicenseGarsafen.SetKeyRegistryWin("TableWidthFactor", tbxTableWFactor.Text.ToString());
-            ClassLicenseGarsafen.SetKeyRegistryWin("TableTitle", tbxTableTitle.Text.ToString());
-            ClassLicenseGarsafen.SetKeyRegistryWin("GralSetPropLayer", chkGralSetPropLayer.Checked.ToString());
+            ClassLicenseToolcaz.SetKeyRegistryWin("TableLayer", tbxTableLayer.Text.ToString());
+            ClassLicenseToolcaz.SetKeyRegistryWin("TableNumCol", tbxTableNumCol.Text.ToString());
+            ClassLicenseToolcaz.SetKeyRegistryWin("TableDrawPlane", tbxTable_DrawPlane.Text.ToString());
+            ClassLicenseToolcaz.SetKeyRegistryWin("TableHRow", tbxTableHRow.Text.ToString());
+            ClassLicenseToolcaz.SetKeyRegistryWin("TableHText", tbxTableHText.Text.ToString());
+            ClassLicenseToolcaz.SetKeyRegistryWin("TableWidthFactor", tbxTableWFactor.Text.ToString());
+            ClassLicenseToolcaz.SetKeyRegistryWin("TableTitle", tbxTableTitle.Text.ToString());
+            ClassLicenseToolcaz.SetKeyRegistryWin("GralSetPropLayer", chkGralSetPropLayer.Checked.ToString());
 
             MessageBox.Show("Configuración guardada", "Settings", MessageBoxButtons.OK);
 

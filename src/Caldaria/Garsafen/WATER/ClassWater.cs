@@ -5,9 +5,9 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 
 
-using Caldaria.Garsafen.CAD;
-using Caldaria.Garsafen.UTILS;
-using Caldaria.Garsafen.UTILS.ClassUtility;
+using Caldaria.Toolcaz.CAD;
+using Caldaria.Toolcaz.UTILS;
+using static Caldaria.Toolcaz.UTILS.ClassUtility;
 
 using System;
 using System.Collections.Generic;
@@ -15,7 +15,7 @@ using System.Data;
 using System.Threading;
 using System.Windows.Forms;
 
-namespace Caldaria.Garsafen.WATER
+namespace Caldaria.Toolcaz.WATER
 {
     public partial class ClassWater
     {
@@ -700,7 +700,7 @@ namespace Caldaria.Garsafen.WATER
             finally
             {
                 //Actualiza las metricas con cada uso
-                ClassLicenseGarsafen.GarsafenUpdateMetrics_WIN(MetricsUpdateValues);
+                ClassLicenseToolcaz.ToolcazUpdateMetrics_WIN(MetricsUpdateValues);
                 // Progreso may already be stopped at this point. It is stopped again here so that
                 // an early exit does not leave the meter running.
                 Progreso.Stop();
@@ -718,8 +718,8 @@ namespace Caldaria.Garsafen.WATER
         [Autodesk.AutoCAD.Runtime.CommandMethod("TCAZ_WPROFILE")]
         public void WaterProfileForm()
         {
-            ClassLicenseGarsafen.GarsafenIsLogin();
-            if (!ClassLicenseGarsafen.GarsafenAccountIsPremium()) return;
+            ClassLicenseToolcaz.ToolcazIsLogin();
+            if (!ClassLicenseToolcaz.ToolcazAccountIsPremium()) return;
             Autodesk.AutoCAD.ApplicationServices.Document MyDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             // The lock is held while the modal form is open, so the form can change the drawing.
             using (MyDoc.LockDocument())
