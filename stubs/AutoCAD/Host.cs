@@ -60,6 +60,7 @@ namespace Autodesk.AutoCAD.Host
                 Console.WriteLine();
             }
             foreach (var app in apps) Guard(app.Terminate);
+            Dialogs.Detach();
             PrintMenus();
             return 0;
         }
@@ -120,6 +121,8 @@ namespace Autodesk.AutoCAD.Host
             timer.Tick += Tick;
             timer.Start();
         }
+
+        public static void Detach() => timer.Stop();
 
         static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
 

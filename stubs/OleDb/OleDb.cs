@@ -60,7 +60,7 @@ namespace System.Data.OleDb
             if (ext == ".xls") throw new NotSupportedException("El formato Excel 97-2003 (.xls) no se puede abrir en este sistema; guarde el libro como .xlsx: " + _path);
             if (ext != ".xlsx" && ext != ".xlsm") throw new NotSupportedException("No se reconoce el formato del archivo: " + _path);
             if (File.Exists(_path)) {
-                using (var fs = new FileStream(_path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) _book = new XLWorkbook(fs);
+                _book = new XLWorkbook(new MemoryStream(File.ReadAllBytes(_path))); // ClosedXML keeps the stream for SaveAs
             } else if (Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(_path)))) {
                 _book = new XLWorkbook(); // the provider creates the file with the first CREATE TABLE
             } else throw new DirectoryNotFoundException("No se encuentra la ruta: " + _path);
@@ -149,7 +149,7 @@ namespace System.Data.OleDb
         void CreateTable(string name, Sheet sh)
         {
             string cols = string.Join(", ", sh.Cols.Select((c, i) => Quote(c) + (sh.Numeric[i]
-                ? " REAL CHECK (typeof(" + Quote(c) + ") IN ('real','integer','null'))"
+                ? " DOUBLE CHECK (typeof(" + Quote(c) + ") IN ('real','integer','null'))"
                 : " TEXT COLLATE NOCASE")));
             Run("CREATE TABLE " + Quote(name) + " (" + cols + ")", null).ExecuteNonQuery();
             _sheets[name] = sh;
@@ -228,7 +228,7 @@ namespace System.Data.OleDb
             for (int i = 0; i < names.Count; i++) {
                 var vals = rows.Select(r => r[i]).Where(v => !(v is DBNull)).ToList();
                 Type t = vals.Any(v => v is string) ? typeof(string)
-                       : vals.Any(v => v is double) || decl[i].ToUpperInvariant().Contains("REAL") ? typeof(double)
+                       : vals.Any(v => v is double) || decl[i].ToUpperInvariant().Contains("DOUB") ? typeof(double)
                        : vals.Count > 0 && vals.All(v => v is long l && l >= int.MinValue && l <= int.MaxValue) ? typeof(int)
                        : vals.Count > 0 ? typeof(double) : typeof(string);
                 string name = names[i];

@@ -1,0 +1,36 @@
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Toolcaz.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void HostLoadsPluginBuildsMenusRunsCountSavesAndTerminates()
+        {
+            string dwg = TestHost.Drawing("two.json", "{ \"entities\": [ {\"type\":\"LINE\",\"StartPoint\":[0,0,0],\"EndPoint\":[10,0,0]}, {\"type\":\"CIRCLE\",\"Center\":[5,5,0],\"Radius\":2} ] }");
+            string saved = TestHost.Path_("two-saved.json");
+            string output = TestHost.Run("COUNT\nALL\nSAVE " + saved + "\nQUIT\n", dwg);
+
+            string[] menu = output.Substring(0, output.IndexOf("Command:")).Split('\n').Select(l => l.TrimEnd()).ToArray();
+            string[] macros = menu.Select(l => Regex.Match(l, "=> (\\S+)").Groups[1].Value).Where(m => m != "").ToArray();
+            Assert.Equal(new[] {
+                "TCAZ_START_SESSION", "TCAZ_GUID", "TCAZ_WFLOOR", "TCAZ_WPROFILE", "TCAZ_WSEQPROFILE", "TCAZ_EPANET",
+                "TCAZ_SFLOOR", "TCAZ_SPROFILE", "TCAZ_SSEQPROFILE", "TCAZ_SWMM",
+                "TCAZ_WTEMPLATE", "TCAZ_STEMPLATE", "TCAZ_TTEMPLATE", "TCAZ_SSQPROF_TEMP", "TCAZ_WSQPROF_TEMP",
+                "TCAZ_TABLE", "TCAZ_DRAWNET_SET", "TCAZ_DRAWNET_NODE", "TCAZ_DRAWNET_LINK", "TCAZ_DRAWNET_XLS", "TCAZ_TEXT_TO_BLOCK",
+                "TCAZ_TEXT_WFACTOR", "TCAZ_CROSS_XY_CONFIG", "TCAZ_CROSS_XY", "TCAZ_GRID_XY_CONFIG", "TCAZ_GRID_XY",
+                "TCAZ_ADD_Z_POLYLINE", "TCAZ_DELAUNAY_INTERPOLATE", "TCAZ_DELAUNAY_DRAW", "TCAZ_DELAUNAY_JSON", "TCAZ_DELAUNAY_MYSQL",
+                "COUNT" }, macros);
+            Assert.Contains("  [TOOLCAZ]", menu);
+            Assert.Contains("      [TIN]", menu);
+            Assert.Contains("  [Count Menu]", menu);
+
+            Assert.Contains("Selected 2 entities.", output);
+            Assert.Equal(2, TestHost.Read(saved)["entities"].Count());
+            Assert.EndsWith("Barra de menús: (vacía)", output.TrimEnd());
+        }
+    }
+}
