@@ -32,5 +32,23 @@ namespace Toolcaz.Tests
             Assert.Equal(2, TestHost.Read(saved)["entities"].Count());
             Assert.EndsWith("Barra de menús: (vacía)", output.TrimEnd());
         }
+
+        [Fact]
+        public void HostRegistersEveryCommandOfTheJoinedPieces()
+        {
+            string output = TestHost.Run("COMMANDS\nQUIT\n");
+            var registered = output.Split('\n').First(l => l.Contains("programando1")).Trim().Split(' ');
+            foreach (string name in ("TCAZ_START_SESSION TCAZ_GUID TCAZ_WFLOOR TCAZ_WPROFILE TCAZ_WSEQPROFILE TCAZ_EPANET TCAZ_SFLOOR TCAZ_SPROFILE " +
+                "TCAZ_SSEQPROFILE TCAZ_SWMM TCAZ_WTEMPLATE TCAZ_STEMPLATE TCAZ_TTEMPLATE TCAZ_SSQPROF_TEMP TCAZ_WSQPROF_TEMP TCAZ_TABLE " +
+                "TCAZ_DRAWNET_SET TCAZ_DRAWNET_NODE TCAZ_DRAWNET_LINK TCAZ_DRAWNET_XLS TCAZ_TEXT_TO_BLOCK TCAZ_TEXT_WFACTOR " +
+                "TCAZ_CROSS_XY_CONFIG TCAZ_CROSS_XY TCAZ_GRID_XY_CONFIG TCAZ_GRID_XY TCAZ_ADD_Z_POLYLINE TCAZ_DELAUNAY_INTERPOLATE " +
+                "TCAZ_DELAUNAY_DRAW TCAZ_DELAUNAY_JSON TCAZ_DELAUNAY_MYSQL TCAZ_TABLE_UPDATE_XY TCAZ_SWMM_CONVERT_XLS TCAZ_CAD_TO_EPANET " +
+                "TCAZ_EPANET_ADD_INFO_MODEL TCAZ_REMOVE_XDATA COUNT programando1 programando2 programando3 tcaz_pass xx1 delaunator").Split(' '))
+                Assert.Contains(name, registered);
+            foreach (string name in new[] { "TCAZ_WPROFILE", "TCAZ_SPROFILE" })
+                Assert.StartsWith("Caldaria.Toolcaz.", typeof(Caldaria.Toolcaz.ToolcazMenu).Assembly.GetExportedTypes()
+                    .First(t => t.GetMethods().Any(m => m.GetCustomAttributes(typeof(Autodesk.AutoCAD.Runtime.CommandMethodAttribute), false)
+                        .Cast<Autodesk.AutoCAD.Runtime.CommandMethodAttribute>().Any(a => a.GlobalName == name))).Namespace);
+        }
     }
 }
