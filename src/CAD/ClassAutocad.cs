@@ -173,7 +173,9 @@ namespace Caldaria.Toolcaz.CAD
         {
             diameter,
             roughness,
-            material
+            material,
+            node_from,
+            node_to
         };
 
         /// <summary>
@@ -201,6 +203,15 @@ namespace Caldaria.Toolcaz.CAD
                     break;
                 case EPAModel_Property.material:
                     sep_model_property = new string[] { ";m=" };
+                    string_result = "";
+                    break;
+                // The two node IDs of a link drawn by TCAZ_DRAWNET_LINK.
+                case EPAModel_Property.node_from:
+                    sep_model_property = new string[] { ";from=" };
+                    string_result = "";
+                    break;
+                case EPAModel_Property.node_to:
+                    sep_model_property = new string[] { ";to=" };
                     string_result = "";
                     break;
             }

@@ -635,10 +635,10 @@ namespace Caldaria.Toolcaz.CAD
                     // Snapping here is to tens rather than hundreds. For example, 1234.6 becomes
                     // 1235, then 123.5 rounds to 124 (halves go to even), giving 1240.
                     double eX = Math.Round(Math.Round(ptPoint.X) / 10) * 10;
-                    string eXConvert = eX.ToString(acGridXYTextFormat);
+                    string eXConvert = ClassUtility.Utilities.ConvertToPersonalFormat(eX.ToString(), acGridXYTextFormat).Item2;
 
                     double nY = Math.Round(Math.Round(ptPoint.Y) / 10) * 10;
-                    string nYConvert = nY.ToString(acGridXYTextFormat);
+                    string nYConvert = ClassUtility.Utilities.ConvertToPersonalFormat(nY.ToString(), acGridXYTextFormat).Item2;
 
                     // The insert point is replaced by the snapped values, with Z forced to 0. The
                     // labels therefore match the block's actual position.
@@ -723,5 +723,418 @@ namespace Caldaria.Toolcaz.CAD
                 }
             }
         }
+
+        #region DrawNet
+
+        // Network drawing with topology: nodes are references of the configured block tagged with
+        // their ID under "Caldaria"; links are polylines tagged "ID;from=<node>;to=<node>".
+
+        //Configuracion_dibujo_de_redes
+        [CommandMethod("TCAZ_DRAWNET_SET")]
+        public void DrawNet_Config()
+        {
+            ClassLicenseToolcaz.ToolcazIsLogin();
+            if (!ClassLicenseToolcaz.ToolcazAccountIsFree())
+                return;
+            Document doc = Application.DocumentManager.MdiActiveDocument;
+            using (doc.LockDocument())
+            {
+                frmDrawNet frmDrawNet = new frmDrawNet();
+                frmDrawNet.ShowDialog();
+            }
+        }
+
+        //Dibujar_nodo
+        [CommandMethod("TCAZ_DRAWNET_NODE")]
+        public void DrawNet_Node()
+        {
+            ClassLicenseToolcaz.ToolcazIsLogin();
+            if (!ClassLicenseToolcaz.ToolcazAccountIsFree())
+                return;
+            Document doc = Application.DocumentManager.MdiActiveDocument;
+
+            Database db = doc.Database;
+
+            Editor ed = doc.Editor;
+
+            try
+            {
+                if (!DrawNet_Exist(Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("DrawNet_BckName")), Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("DrawNet_BckLayer"))))
+                    return;
+
+                PromptPointResult acPoint = ed.GetPoint(new PromptPointOptions("\nEspecificar la ubicación del nodo: "));
+                if (acPoint.Status != PromptStatus.OK) return;
+
+                PromptResult acId = ed.GetString(new PromptStringOptions("\nID del nodo: ") { AllowSpaces = true });
+                if (acId.Status != PromptStatus.OK || acId.StringResult.Trim() == "") return;
+
+                using (doc.LockDocument())
+                {
+                    using (Transaction tr = db.TransactionManager.StartTransaction())
+                    {
+                        DrawNet_InsertNode(tr, db, acPoint.Value, acId.StringResult.Trim());
+                        tr.Commit();
+                    }
+                }
+            }
+            catch (System.Exception exc)
+            {
+                MessageBox.Show(exc.Message, "Error", MessageBoxButtons.OK);
+            }
+        }
+
+        //Dibujar_tramo
+        [CommandMethod("TCAZ_DRAWNET_LINK")]
+        public void DrawNet_Link()
+        {
+            ClassLicenseToolcaz.ToolcazIsLogin();
+            if (!ClassLicenseToolcaz.ToolcazAccountIsFree())
+                return;
+            Document doc = Application.DocumentManager.MdiActiveDocument;
+
+            Database db = doc.Database;
+
+            Editor ed = doc.Editor;
+
+            try
+            {
+                string layername = Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("DrawNet_LinkLayer"));
+                if (!DrawNet_Exist(null, layername)) return;
+                bool sworldxymobilstylelayer = Convert.ToBoolean(ClassLicenseToolcaz.GetKeyRegistryWin("GralSetPropLayer"));
+
+                using (doc.LockDocument())
+                {
+                    using (Transaction tr = db.TransactionManager.StartTransaction())
+                    {
+                        // Both ends must be nodes drawn by TCAZ_DRAWNET_NODE; any other pick is refused.
+                        string[] ids = new string[2];
+                        Point3d[] ends = new Point3d[2];
+                        for (int i = 0; i < 2; i++)
+                        {
+                            PromptEntityResult acPick = ed.GetEntity(i == 0 ? "\nSeleccionar el nodo inicial del tramo: " : "\nSeleccionar el nodo final del tramo: ");
+                            if (acPick.Status != PromptStatus.OK) return;
+
+                            Entity acEnt = tr.GetObject(acPick.ObjectId, OpenMode.ForRead) as Entity;
+                            ids[i] = DrawNet_NodeId(acEnt);
+                            if (ids[i] == null)
+                            {
+                                MessageBox.Show("El objeto seleccionado no es un nodo dibujado con TOOLCAZ (TCAZ_DRAWNET_NODE)", "Error", MessageBoxButtons.OK);
+                                return;
+                            }
+                            ends[i] = ((BlockReference)acEnt).Position;
+                        }
+                        if (ids[0] == ids[1])
+                        {
+                            MessageBox.Show("El tramo debe unir dos nodos distintos", "Error", MessageBoxButtons.OK);
+                            return;
+                        }
+
+                        BlockTable acBlkTbl = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
+                        BlockTableRecord acBlkTblRec = tr.GetObject(acBlkTbl[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
+                        RegAppTable acRegAppTbl = (RegAppTable)tr.GetObject(db.RegAppTableId, OpenMode.ForRead, false);
+
+                        Polyline acPoly = new Polyline();
+                        acPoly.SetDatabaseDefaults();
+                        acPoly.AddVertexAt(0, new Point2d(ends[0].X, ends[0].Y), 0, 0, 0);
+                        acPoly.AddVertexAt(1, new Point2d(ends[1].X, ends[1].Y), 0, 0, 0);
+                        acBlkTblRec.AppendEntity(acPoly);
+                        tr.AddNewlyCreatedDBObject(acPoly, true);
+
+                        // The link is named by its nodes, as TCAZ_CAD_TO_EPANET names links; the
+                        // node IDs follow as key=value, read back with GetPropertyXData.
+                        ClassAutocad.SetXData(tr, acPoly, ids[0] + "-" + ids[1], acRegAppTbl);
+                        ClassAutocad.ConcatenateXData(tr, acPoly, "from=" + ids[0], acRegAppTbl);
+                        ClassAutocad.ConcatenateXData(tr, acPoly, "to=" + ids[1], acRegAppTbl);
+                        ClassAutocad.SetLayerProperties(acPoly, layername, sworldxymobilstylelayer);
+
+                        tr.Commit();
+                    }
+                }
+            }
+            catch (System.Exception exc)
+            {
+                MessageBox.Show(exc.Message, "Error", MessageBoxButtons.OK);
+            }
+        }
+
+        //Exportar_topologia_a_Excel
+        [CommandMethod("TCAZ_DRAWNET_XLS")]
+        public void DrawNet_Xls()
+        {
+            ClassLicenseToolcaz.ToolcazIsLogin();
+            if (!ClassLicenseToolcaz.ToolcazAccountIsFree())
+                return;
+            Document doc = Application.DocumentManager.MdiActiveDocument;
+
+            Database db = doc.Database;
+
+            Editor ed = doc.Editor;
+
+            var connexcel = new ClassOLEDB();
+            try
+            {
+                // Block references and 2D polylines tagged by TOOLCAZ; the nodes and links among
+                // them are told apart below.
+                TypedValue[] filterList = new TypedValue[] {
+                new TypedValue((int)DxfCode.ExtendedDataRegAppName, ClassAutocad.xData),
+                new TypedValue((int)DxfCode.Operator, "<or"), //Options
+                    new TypedValue((int)DxfCode.Start, "INSERT"),
+                    new TypedValue((int)DxfCode.Start, "LWPOLYLINE"),
+                new TypedValue((int)DxfCode.Operator, "or>"), //End
+            };
+                PromptSelectionResult lres = ed.GetSelection(new SelectionFilter(filterList));
+                if (lres.Status != PromptStatus.OK) return;
+
+                var dlgfile = new SaveFileDialog()
+                {
+                    FileName = "DRAWNET_Toolcaz.xlsx",
+                    Filter = "Excel File | *.xlsx",
+                };
+                if (dlgfile.ShowDialog() != DialogResult.OK) return;
+                if (System.IO.File.Exists(dlgfile.FileName)) System.IO.File.Delete(dlgfile.FileName);
+
+                connexcel = new ClassOLEDB(dlgfile.FileName, ClassOLEDB.ModeFile.fileCreate);
+                if (connexcel.IsError) return;
+
+                // The sheets and columns TCAZ_WFLOOR reads.
+                connexcel.ExecuteCommand("create table BLOCKS (ID varchar, X_COORD number, Y_COORD number, ELEVATION number, BCK_NAME varchar, BCK_LAYER varchar, BCK_ATTS varchar)");
+                connexcel.ExecuteCommand("create table POLYLINES (ID varchar, ID_FROM varchar, ID_TO varchar, LAYER_PLAN varchar, MID_BCK_NAME varchar, MID_BCK_LAYER varchar, MID_BCK_ATTS varchar)");
+                connexcel.ExecuteCommand("create table VERTICES (ID varchar, INDEX_V integer, X_COORD number, Y_COORD number, ELEVATION number)");
+
+                int numNodes = 0, numLinks = 0;
+                using (Transaction tran = db.TransactionManager.StartTransaction())
+                {
+                    RegAppTable acRegAppTbl = (RegAppTable)tran.GetObject(db.RegAppTableId, OpenMode.ForRead, false);
+                    foreach (SelectedObject acSSObj in lres.Value)
+                    {
+                        var acEnt = tran.GetObject(acSSObj.ObjectId, OpenMode.ForRead) as Entity;
+                        switch (RXObject.GetClass(acEnt.GetType()).DxfName)
+                        {
+                            case "INSERT":
+                                string nodeId = DrawNet_NodeId(acEnt);
+                                if (nodeId == null) break;
+                                BlockReference acBlkRef = acEnt as BlockReference;
+                                string atts = string.Join(";", acBlkRef.AttributeCollection.Cast<ObjectId>().Select(objAttId => ((AttributeReference)tran.GetObject(objAttId, OpenMode.ForRead)).TextString));
+                                connexcel.ExecuteCommand("insert into BLOCKS values(?, ?, ?, ?, ?, ?, ?)",
+                                    nodeId, acBlkRef.Position.X, acBlkRef.Position.Y, acBlkRef.Position.Z, acBlkRef.Name, acBlkRef.Layer, atts);
+                                numNodes++;
+                                break;
+
+                            case "LWPOLYLINE":
+                                string idFrom = ClassAutocad.GetPropertyXData(tran, acEnt, acRegAppTbl, ClassAutocad.EPAModel_Property.node_from);
+                                string idTo = ClassAutocad.GetPropertyXData(tran, acEnt, acRegAppTbl, ClassAutocad.EPAModel_Property.node_to);
+                                if (idFrom == "" || idTo == "") break;
+                                Polyline acPoly = acEnt as Polyline;
+                                string linkId = DrawNet_XData(acEnt).Split(';')[0];
+                                connexcel.ExecuteCommand("insert into POLYLINES (ID, ID_FROM, ID_TO, LAYER_PLAN) values(?, ?, ?, ?)", linkId, idFrom, idTo, acPoly.Layer);
+                                // The end vertices are the nodes; only the inner ones are listed.
+                                for (int i = 1; i < acPoly.NumberOfVertices - 1; i++)
+                                    connexcel.ExecuteCommand("insert into VERTICES values(?, ?, ?, ?, ?)",
+                                        linkId, i, acPoly.GetPoint2dAt(i).X, acPoly.GetPoint2dAt(i).Y, acPoly.Elevation);
+                                numLinks++;
+                                break;
+                        }
+                    }
+                    tran.Commit();
+                }
+
+                if (!connexcel.IsError)
+                    MessageBox.Show("Topología exportada: " + numNodes + " nodos y " + numLinks + " tramos", "Exportar topología", MessageBoxButtons.OK);
+            }
+            catch (System.Exception exc)
+            {
+                MessageBox.Show(exc.Message, "Error", MessageBoxButtons.OK);
+            }
+            finally
+            {
+                connexcel.CloseConnection();
+            }
+        }
+
+        //Convertir_texto_a_nodo
+        [CommandMethod("TCAZ_TEXT_TO_BLOCK")]
+        public void TextToBlock()
+        {
+            ClassLicenseToolcaz.ToolcazIsLogin();
+            if (!ClassLicenseToolcaz.ToolcazAccountIsFree())
+                return;
+            Document doc = Application.DocumentManager.MdiActiveDocument;
+
+            Database db = doc.Database;
+
+            Editor ed = doc.Editor;
+
+            try
+            {
+                if (!DrawNet_Exist(Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("DrawNet_BckName")), Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("DrawNet_BckLayer"))))
+                    return;
+
+                TypedValue[] filterList = new TypedValue[] {
+                new TypedValue((int)DxfCode.Operator, "<or"), //Options
+                    new TypedValue((int)DxfCode.Start, "INSERT"), // Bloques
+                    new TypedValue((int)DxfCode.Start, "TEXT"), // Textos
+                    new TypedValue((int)DxfCode.Start, "MTEXT"), // Textos múltiples
+                    new TypedValue((int)DxfCode.Start, "ATTDEF"), // Texto de la definicion de bloques
+                new TypedValue((int)DxfCode.Operator, "or>"), //End
+            };
+                PromptSelectionResult lres = ed.GetSelection(new SelectionFilter(filterList));
+                if (lres.Status != PromptStatus.OK) return;
+
+                int numNodes = 0;
+                using (DocumentLock acLckDoc = doc.LockDocument())
+                {
+                    using (Transaction tran = db.TransactionManager.StartTransaction())
+                    {
+                        foreach (SelectedObject acSSObj in lres.Value)
+                        {
+                            var acEnt = tran.GetObject(acSSObj.ObjectId, OpenMode.ForRead) as Entity;
+                            Point3d ptPoint = Point3d.Origin;
+                            string id = string.Empty;
+
+                            switch (RXObject.GetClass(acEnt.GetType()).DxfName)
+                            {
+                                case "TEXT":
+                                    DBText acDBText = acEnt as DBText;
+                                    ptPoint = acDBText.Position;
+                                    id = acDBText.TextString;
+                                    break;
+
+                                case "MTEXT":
+                                    MText acMText = acEnt as MText;
+                                    ptPoint = acMText.Location;
+                                    id = acMText.Text;
+                                    break;
+
+                                // Outside a block an attribute definition shows its tag.
+                                case "ATTDEF":
+                                    AttributeDefinition acAttDef = acEnt as AttributeDefinition;
+                                    ptPoint = acAttDef.Position;
+                                    id = acAttDef.Tag;
+                                    break;
+
+                                // A block reference gives the text of its first attribute.
+                                case "INSERT":
+                                    BlockReference acBlkRef = acEnt as BlockReference;
+                                    ptPoint = acBlkRef.Position;
+                                    foreach (ObjectId objAttId in acBlkRef.AttributeCollection)
+                                    {
+                                        id = ((AttributeReference)tran.GetObject(objAttId, OpenMode.ForRead)).TextString;
+                                        break;
+                                    }
+                                    break;
+                            }
+
+                            // Objects without text give no node.
+                            if (id.Trim() == "") continue;
+                            DrawNet_InsertNode(tran, db, ptPoint, id.Trim());
+                            numNodes++;
+                        }
+                        tran.Commit();
+                    }
+                }
+                ed.WriteMessage("\n{0} nodos dibujados.", numNodes);
+            }
+            catch (System.Exception exc)
+            {
+                MessageBox.Show(exc.Message, "Error", MessageBoxButtons.OK);
+            }
+        }
+
+        /// <summary>
+        /// Tells, as TCAZ_CROSS_XY does, whether the block (null: not checked) and the layers and
+        /// linetypes of the layer strings ("layer;color;linetype;weight") exist in the drawing.
+        /// </summary>
+        static bool DrawNet_Exist(string acBckName, params string[] layerStrings)
+        {
+            string msg = string.Empty;
+            if (acBckName != null && !ClassAutocad.HasBlock(acBckName))
+                msg = msg + "\n* El bloque " + acBckName + ".";
+            foreach (string layerString in layerStrings)
+            {
+                string[] wrld = layerString.Split(';');
+                if (!ClassAutocad.HasLayer(wrld[0]))
+                    msg = msg + "\n* El layer " + wrld[0] + ".";
+                if (wrld.Length > 2 && wrld[2] != "" && !ClassAutocad.HasLineType(wrld[2]))
+                    msg = msg + "\n* El tipo de línea " + wrld[2] + ".";
+            }
+            if (msg == string.Empty) return true;
+
+            MessageBox.Show("Los siguientes elementos no existen en el dibujo actual (ver TCAZ_DRAWNET_SET): \n" + msg, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            return false;
+        }
+
+        /// <summary>
+        /// Inserts the configured node block at the point with the ID in its first attribute, tags
+        /// it with the ID and puts it on the node layer, as TCAZ_CROSS_XY does.
+        /// </summary>
+        static void DrawNet_InsertNode(Transaction tr, Database db, Point3d ptPoint, string id)
+        {
+            string acBckName = Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("DrawNet_BckName"));
+            string layername = Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("DrawNet_BckLayer"));
+            double acScale = Convert.ToDouble(ClassLicenseToolcaz.GetKeyRegistryWin("DrawNet_BckScale"));
+            double acTextWidthFactor = Convert.ToDouble(ClassLicenseToolcaz.GetKeyRegistryWin("DrawNet_TextWidthFactor"));
+            bool sworldxymobilstylelayer = Convert.ToBoolean(ClassLicenseToolcaz.GetKeyRegistryWin("GralSetPropLayer"));
+
+            BlockTable acBlkTbl = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
+            BlockTableRecord acBlkTblRec = tr.GetObject(acBlkTbl[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
+            BlockTableRecord blockTableRecord = (BlockTableRecord)tr.GetObject(acBlkTbl[acBckName], OpenMode.ForRead);
+            RegAppTable acRegAppTbl = (RegAppTable)tr.GetObject(db.RegAppTableId, OpenMode.ForRead, false);
+
+            using (BlockReference acBlkRef = new BlockReference(ptPoint, blockTableRecord.ObjectId))
+            {
+                acBlkRef.ScaleFactors = new Scale3d(acScale);
+                acBlkTblRec.AppendEntity(acBlkRef);
+                tr.AddNewlyCreatedDBObject(acBlkRef, true);
+
+                int wrap = 0;
+                foreach (ObjectId objId in blockTableRecord)
+                {
+                    AttributeDefinition attDef = tr.GetObject(objId, OpenMode.ForRead) as AttributeDefinition;
+                    if (attDef != null && !attDef.Constant)
+                    {
+                        using (AttributeReference attRef = new AttributeReference())
+                        {
+                            attRef.SetAttributeFromBlock(attDef, acBlkRef.BlockTransform);
+                            attRef.WidthFactor = acTextWidthFactor;
+                            // The first attribute shows the ID; the others keep their defaults.
+                            if (wrap == 0) attRef.TextString = id;
+                            acBlkRef.AttributeCollection.AppendAttribute(attRef);
+                            tr.AddNewlyCreatedDBObject(attRef, true);
+                            wrap++;
+                        }
+                    }
+                }
+
+                ClassAutocad.SetXData(tr, acBlkRef, id, acRegAppTbl);
+                ClassAutocad.SetLayerProperties(acBlkRef, layername, sworldxymobilstylelayer);
+            }
+        }
+
+        /// <summary>
+        /// The ID of a node: a reference of the configured node block tagged by TOOLCAZ; null for
+        /// any other entity.
+        /// </summary>
+        static string DrawNet_NodeId(Entity ent)
+        {
+            BlockReference acBlkRef = ent as BlockReference;
+            if (acBlkRef == null || acBlkRef.Name != Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("DrawNet_BckName")))
+                return null;
+            string xdata = DrawNet_XData(ent);
+            return string.IsNullOrEmpty(xdata) ? null : xdata.Split(';')[0];
+        }
+
+        /// <summary>
+        /// The text the entity carries under "Caldaria" (ID;key=value...), or null.
+        /// </summary>
+        static string DrawNet_XData(Entity ent)
+        {
+            ResultBuffer rb = ent.GetXDataForApplication(ClassAutocad.xData);
+            if (rb == null) return null;
+            foreach (TypedValue v in rb)
+                if (v.TypeCode == (short)DxfCode.ExtendedDataAsciiString) return v.Value.ToString();
+            return null;
+        }
+
+        #endregion DrawNet
     }
 }

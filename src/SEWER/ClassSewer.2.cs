@@ -558,10 +558,6 @@ namespace Caldaria.Toolcaz.SEWER
                                     //DIBUJA LINK 3D 
                                     Polyline3d poly = new Polyline3d();
                                     poly.SetDatabaseDefaults();
-                                    // A Polyline3d has to be in the database before AppendVertex
-                                    // can add vertices, so it is appended while still empty.
-                                    modelSpace.AppendEntity(poly);
-                                    trans.AddNewlyCreatedDBObject(poly, true);
 
                                     Point3dCollection points3dCol = new Point3dCollection();
                                     points3dCol.Add(new Point3d(Convert.ToDouble(drCur["X_COORD_FROM"]), Convert.ToDouble(drCur["Y_COORD_FROM"]), Convert.ToDouble(drCur["ELEVATION_FROM"])));
@@ -587,6 +583,10 @@ namespace Caldaria.Toolcaz.SEWER
 
                                     if (settings.SPolylines)
                                     {
+                                        // A Polyline3d has to be in the database before AppendVertex
+                                        // can add vertices, so it is appended while still empty.
+                                        modelSpace.AppendEntity(poly);
+                                        trans.AddNewlyCreatedDBObject(poly, true);
                                         foreach (Point3d pt in points3dCol)
                                         {
                                             PolylineVertex3d pvertex = new PolylineVertex3d(pt);

@@ -45,8 +45,8 @@ namespace Caldaria.Toolcaz.SEWER
                     _myOleDb.ExecuteCommand("create table SEQ_BLOCKS(ID varchar)");
                     _myOleDb.ExecuteCommand("insert into SEQ_BLOCKS values('MH182')");
                     _myOleDb.ExecuteCommand("insert into SEQ_BLOCKS values('MH183')");
-                    _myOleDb.ExecuteCommand("create table SEQ_POLYLINES (ID varchar, ID_FROM varchar, ID_TO varchar, INVERT_FROM number, INVERT_TO number, LENGTH number)");
-                    _myOleDb.ExecuteCommand("insert into SEQ_POLYLINES values('P-190','MH182','MH183','37.68', '37.64', '14.68')");
+                    _myOleDb.ExecuteCommand("create table SEQ_POLYLINES (ID varchar, ID_FROM varchar, ID_TO varchar, INVERT_FROM number, INVERT_TO number, LENGTH number, DIAMETER_MM number)");
+                    _myOleDb.ExecuteCommand("insert into SEQ_POLYLINES values('P-190','MH182','MH183','37.68', '37.64', '14.68', '300')");
                 }
                 else
                 {
@@ -455,7 +455,7 @@ namespace Caldaria.Toolcaz.SEWER
                 {
                     // Profile numbers start at 1 and are written as the PROFILE column.
                     _index4++;
-                    _listFull.Add(_index4, _list);
+                    _listFull.Add(_index4, new List<string>(_list)); // a copy: the trimming below changes the lists in _tracks
                 }
                 _meter.MeterProgress();
                 System.Windows.Forms.Application.DoEvents();

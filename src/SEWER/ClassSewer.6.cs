@@ -37,7 +37,7 @@ namespace Caldaria.Toolcaz.SEWER
                // Non-premium accounts return here, before any file is opened. Nothing has been
                // created yet, so nothing needs cleaning up.
                if (!ClassLicenseToolcaz.ToolcazAccountIsPremium()) return;
-                var pathFile = Utilities.GetPathFile("Archivo Excel para exportar ACUEDUCTO a EPANET");
+                var pathFile = Utilities.GetPathFile("Archivo Excel para exportar ALCANTARILLADO a SWMM");
                 if (pathFile == null)
                     return;
                 // Every query below runs against a copy of the chosen workbook, not the original.
@@ -438,11 +438,10 @@ namespace Caldaria.Toolcaz.SEWER
                             }
                         }
                         // This block turns every SWMM_STARTLINK row into a typed object. The
-                        // conduit loop then looks these objects up by conduit ID. Because the loop
-                        // runs even when the sheet failed its checks, it depends on
-                        // row_swmm_startlink having been loaded.
+                        // conduit loop then looks these objects up by conduit ID. The rows are
+                        // walked only while no check has failed; the report comes at the end.
                         var _classStartLink = new Class_SWMM_List_Flow_StartLink();
-                        foreach (System.Data.DataRow Row in row_swmm_startlink)
+                        if (!ExcelObj.IsError) foreach (System.Data.DataRow Row in row_swmm_startlink)
                         {   Class_SWMM_Flow_StartLink _flow_startlink = new Class_SWMM_Flow_StartLink();
                             _flow_startlink.ID = Row["ID_LINK"].ToString();
                             _flow_startlink.INFLOW_BASELINE = Convert.ToDouble(Row["INFLOW_BASELINE"].ToString());
@@ -500,7 +499,7 @@ namespace Caldaria.Toolcaz.SEWER
                         //----------------------------- [STARTLINK] -------------
                         //-------------------------------------------------------
                         var listMHs = new Class_List_MH();
-                        foreach (System.Data.DataRow Row in row_swmm_junctions)
+                        if (!ExcelObj.IsError) foreach (System.Data.DataRow Row in row_swmm_junctions)
                         {
                             Class_SMH _mh = new Class_SMH();
                             _mh.ID = Row["ID"].ToString();
@@ -514,7 +513,7 @@ namespace Caldaria.Toolcaz.SEWER
                             // made inside Add_MH.
                             listMHs.Add_MH(_mh, false);
                         }
-                        foreach (System.Data.DataRow Row in row_swmm_conduits)
+                        if (!ExcelObj.IsError) foreach (System.Data.DataRow Row in row_swmm_conduits)
                         {
                             // START_LINK is an integer column. A value of exactly 1 marks the
                             // conduit as a start link, and any other value treats it as an
@@ -667,7 +666,7 @@ namespace Caldaria.Toolcaz.SEWER
                         if (ExcelObj.IsError) throw new System.Exception("3");
                         #endregion
                         // FIN VALIDACIÓN DE EXCEL
-                        stream = ClassOLEDB.CreateTextFile("ModelWater.inp", "TXT File | *.inp");
+                        stream = ClassOLEDB.CreateTextFile("ModelSewer.inp", "TXT File | *.inp");
                         
                         #region INICIO CREACIÓN DE EXPORTACIÓN A ARCHIVO SWMM (inp)
                         

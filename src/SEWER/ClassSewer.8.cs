@@ -621,10 +621,9 @@ namespace Caldaria.Toolcaz.SEWER
                 string filePath = ClassUtility.Utilities.GetPathFileINP("Archivo de datos (INP)");
                 if (filePath == null) return;
                 string s_data = File.ReadAllText(filePath);
-                // Runs of spaces and of tabs are collapsed to a single separator. The loops below
-                // split only on a single space, so the fields must be separated by spaces.
-                s_data = System.Text.RegularExpressions.Regex.Replace(s_data, @" {1,}", " ");
-                s_data = System.Text.RegularExpressions.Regex.Replace(s_data, @"\t{1,}", "\t");
+                // Runs of spaces and tabs are collapsed to a single space, the separator the loops
+                // below split on.
+                s_data = System.Text.RegularExpressions.Regex.Replace(s_data, @"[ \t]{1,}", " ");
                 // Leading spaces are stripped from each line so that a ";" comment is still
                 // detected at position 0.
                 s_data = System.Text.RegularExpressions.Regex.Replace(s_data, @"\n {1,}", "\n");

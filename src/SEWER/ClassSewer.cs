@@ -157,7 +157,7 @@ namespace Caldaria.Toolcaz.SEWER
                     conn.ExecuteCommand("insert into HELP values('CROSSINGS','BCK_CROSS_INFO_ATTS','Lista (Separador lista {;})','Atributo del bloque ó lista de atributos del bloque que cruza al perfil')");
 
                     //-> CREATE LISTS(TABLES)
-                    conn.ExecuteCommand("create table BLOCKS(ID varchar, X_COORD number, Y_COORD number, ELEVATION number, INV_ELEVAT number, BCK_NAME varchar, BCK_LAYER varchar, BCK_ATTS varchar)");
+                    conn.ExecuteCommand("create table BLOCKS(ID varchar, X_COORD number, Y_COORD number, ELEVATION number, INV_ELEVAT number, BCK_NAME varchar, BCK_LAYER varchar, BCK_ATTS varchar, PROFILE_BKNAME varchar, PROFILE_BKLAYER varchar, PROFILE_BKDIAM_M number)");
                     conn.ExecuteCommand("create table POLYLINES (ID varchar, ID_FROM varchar, ID_TO varchar, LAYER_PLAN varchar, MID_BCK_NAME varchar, MID_BCK_LAYER varchar, MID_BCK_ATTS varchar, START_BCK_NAME varchar, START_BCK_LAYER varchar, END_BCK_NAME varchar, END_BCK_LAYER varchar)");
                     conn.ExecuteCommand("create table VERTICES (ID varchar, INDEX_V integer, X_COORD number, Y_COORD number, ELEVATION number)");
                     conn.ExecuteCommand("create table ELEV_INVERT (ID varchar, ID_FROM varchar, ID_TO varchar,START_LINK integer, FROM_BCK_ATTS varchar, TO_BCK_ATTS varchar)");
@@ -185,7 +185,7 @@ namespace Caldaria.Toolcaz.SEWER
                     conn.ExecuteCommand("insert into PROFILE_SETTINGS values('ROW_HEIGHT','7','7','1','1','1','1','1')");
                     conn.ExecuteCommand("insert into PROFILE_SETTINGS values('WIDTH_FACTOR','1','1','1','1','1','1','0.8')");
                     conn.ExecuteCommand("create table TOPOGRAPHY (ID varchar, X_COORD number, Y_COORD number, ELEVATION number)");
-                    conn.ExecuteCommand("create table CROSSINGS (ID_CROSS varchar, ID_PROFILE varchar, CROSS_DISTANCE number, CROSS_BCK_NAME varchar, CROSS_BCK_LAYER varchar, CROSS_DIAMETER_MM number, CROSS_X number, CROSS_Y number, CROSS_DEPTH number, BCK_CROSS_INFO_ATTS varchar)");
+                    conn.ExecuteCommand("create table CROSSINGS (ID_CROSS varchar, ID_PROFILE varchar, CROSS_DISTANCE number, CROSS_BCK_NAME varchar, CROSS_BCK_LAYER varchar, CROSS_DIAMETER_MM number, CROSS_X number, CROSS_Y number, CROSS_ELEVATION number, CROSS_DEPTH number, INVERT_CROSS_PROFILE number, BCK_CROSS_INFO_ATTS varchar)");
                 }
 
                 else { throw new System.Exception("6"); }
@@ -211,7 +211,7 @@ namespace Caldaria.Toolcaz.SEWER
                 // must cope with a connection that was never opened.
                 conn.CloseConnection();
 
-                if (!error) System.Windows.Forms.MessageBox.Show("Plantilla de excel creada sin problemas", "Plantilla acueducto", System.Windows.Forms.MessageBoxButtons.OK);
+                if (!error) System.Windows.Forms.MessageBox.Show("Plantilla de excel creada sin problemas", "Plantilla alcantarillado", System.Windows.Forms.MessageBoxButtons.OK);
             }
         }
         

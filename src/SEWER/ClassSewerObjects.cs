@@ -382,7 +382,8 @@ namespace Caldaria.Toolcaz.SEWER
 
         /// <summary>
         /// Builds a start-link identifier as the manhole ID, an underscore and its start count,
-        /// then resets that count. An unknown idFrom comes back unchanged.
+        /// then counts down, so the start links take the split nodes ID_n .. ID_1. An unknown
+        /// idFrom comes back unchanged.
         /// </summary>
         public string Get_ID_StartLink(string idFrom)
         {
@@ -390,10 +391,7 @@ namespace Caldaria.Toolcaz.SEWER
             if (mhtemp != null)
             {
                 idFrom = mhtemp.ID + "_" + mhtemp.NumStarts;
-                // Setting NumStarts to itself minus itself zeroes it, so a second call for the
-                // same manhole returns "<ID>_0". A manhole with two start links gives "<ID>_2"
-                // first, then "<ID>_0".
-                mhtemp.NumStarts = mhtemp.NumStarts - mhtemp.NumStarts; //reset total start
+                mhtemp.NumStarts = mhtemp.NumStarts - 1; //next start
             }
             return idFrom;
         }

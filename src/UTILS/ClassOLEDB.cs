@@ -116,6 +116,25 @@ namespace Caldaria.Toolcaz.UTILS {
         }
 
         /// <summary>
+        /// Same as ExecuteCommand, with the values of the query's '?' markers passed in order as
+        /// parameters.
+        /// </summary>
+        public void ExecuteCommand(string query, params object[] values) {
+            try {
+                using (var cmd = new OleDbCommand()) {
+                    cmd.Connection = Connection;
+                    cmd.CommandText = query;
+                    foreach (object value in values) cmd.Parameters.AddWithValue("?", value);
+                    cmd.ExecuteNonQuery();
+                }
+            } catch (System.Exception ex) {
+                IsError = true;
+
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK);
+            }
+        }
+
+        /// <summary>
         /// Replaces MyDataSet on every call. After a failure MyDataSet is an empty DataSet, so
         /// Tables[0] is not available to the next step.
         /// </summary>

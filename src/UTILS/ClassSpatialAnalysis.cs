@@ -68,16 +68,17 @@ namespace Caldaria.Toolcaz.UTILS
                 double p2Angle = Math.Asin(arcsenoA / distance);
                 p2Angle = Geometry.ArcSin(arcsenoA / distance);
 
-                // Turns the reference angle into a full direction angle by quadrant. When the
-                // points share an x or a y, no branch matches and myAngle stays 0.
+                // Turns the reference angle into a full direction angle by quadrant. A point
+                // straight right or straight up keeps myAngle 0; straight left or down is taken as
+                // the third quadrant (π or 3π/2).
                 if(to.x > from.x && to.y > from.y)        { myAngle = p2Angle; }
                 else if(to.x < from.x && to.y > from.y)   { myAngle = Math.PI - p2Angle; }
-                else if(to.x < from.x && to.y < from.y)   { myAngle = Math.PI + p2Angle; }
+                else if(to.x <= from.x && to.y <= from.y) { myAngle = Math.PI + p2Angle; }
                 else if(to.x > from.x && to.y < from.y)   { myAngle = (Math.PI * 2) - p2Angle; }
 
                 // Each branch applies the signs for its quadrant to delta·cos and delta·sin of the
-                // reference angle. Angles exactly equal to π/2, π or 3π/2 match no branch and
-                // leave the result at (0,0).
+                // reference angle. Coincident points (NaN) match no branch and leave the result at
+                // (0,0).
                 if (myAngle < (Math.PI / 2.0))  {
                     sqrtA = delta * Math.Sin(p2Angle);
                     cosA  = delta * Math.Cos(p2Angle);
@@ -88,7 +89,7 @@ namespace Caldaria.Toolcaz.UTILS
                     cosA  = delta * Math.Cos(p2Angle);
                     xCoordInter = from.x - cosA;
                     yCoordInter = from.y + sqrtA;
-                } else if (myAngle > (Math.PI / 2.0) && myAngle < (3 * (Math.PI / 2.0))) {
+                } else if (myAngle > (Math.PI / 2.0) && myAngle <= (3 * (Math.PI / 2.0))) {
                     cosA  = delta * Math.Cos(p2Angle);
                     senA  = delta * Math.Sin(p2Angle);
                     xCoordInter = from.x - cosA;

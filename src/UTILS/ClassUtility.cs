@@ -477,12 +477,10 @@ namespace Caldaria.Toolcaz.UTILS
                 //Create string variables to hold D M S each as its own string
                 string D, M, S;
                 string strAngle;
-                //Calculate D by converting angle from a double to a string
-                D = angle.ToString("00");
-                //Calculate M by taking angle, substracting the integer D from it, and multiplying the result by 60
-                M = ((angle - Math.Floor(angle)) * 60).ToString("00");
-                //Calculate S by converting M minus its integer remainder to mutiplied by 60
-                S = ((Convert.ToDouble(M) - Math.Floor(Convert.ToDouble(M))) * 60).ToString("00");
+                double sec = Math.Round(angle * 3600);
+                D = Math.Floor(sec / 3600).ToString("00");
+                M = Math.Floor(sec % 3600 / 60).ToString("00");
+                S = (sec % 60).ToString("00");
                 //Return the combination of D, M and S as a single string
                 strAngle = D + "°" + M + "'" + S + "\"";
                 return strAngle;

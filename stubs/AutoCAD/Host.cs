@@ -113,7 +113,7 @@ namespace Autodesk.AutoCAD.Host
     public static class Dialogs
     {
         static readonly Timer timer = new Timer { Interval = 30 };
-        static readonly HashSet<Form> described = new HashSet<Form>(), busy = new HashSet<Form>();
+        static readonly HashSet<Form> described = new HashSet<Form>(), busy = new HashSet<Form>(), clicking = new HashSet<Form>();
 
         public static void Attach()
         {
@@ -133,7 +133,7 @@ namespace Autodesk.AutoCAD.Host
         static void Tick(object sender, EventArgs e)
         {
             var form = System.Windows.Forms.Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
-            if (form == null || busy.Contains(form)) return;
+            if (form == null || busy.Contains(form) || clicking.Contains(form)) return;
             busy.Add(form);
             try { Step(form); }
             catch (System.Exception x) { Console.WriteLine("; error: " + x.Message); }
@@ -142,6 +142,7 @@ namespace Autodesk.AutoCAD.Host
 
         static void Step(Form form)
         {
+            GC.SuppressFinalize(form); // Mono's Form finalizer lays out its owner, whose fonts may be gone, and ends the process
             var type = form.GetType();
             if (type.FullName == "System.Windows.Forms.MessageBox+MessageBoxForm")
             {
@@ -174,7 +175,8 @@ namespace Autodesk.AutoCAD.Host
             string key = (eq < 0 ? line : line.Substring(0, eq)).Trim();
             var ctl = All(form).FirstOrDefault(c => c.Name == key) ?? All(form).FirstOrDefault(c => c is ButtonBase && c.Text.Replace("&", "") == key);
             if (ctl == null) { Console.WriteLine("; no existe el control \"" + key + "\""); return; }
-            if (eq < 0) { if (ctl is Button b) b.PerformClick(); else if (ctl is CheckBox c) c.Checked = !c.Checked; return; }
+            // a click runs after this tick, so later ticks answer the dialogs it opens
+            if (eq < 0) { if (ctl is Button b) { clicking.Add(form); form.BeginInvoke((Action)(() => { try { b.PerformClick(); } finally { clicking.Remove(form); } })); } else if (ctl is CheckBox c) c.Checked = !c.Checked; return; }
             string value = line.Substring(eq + 1);
             if (ctl is CheckBox chk) chk.Checked = bool.Parse(value.Trim());
             else if (ctl is RadioButton rb) rb.Checked = bool.Parse(value.Trim());

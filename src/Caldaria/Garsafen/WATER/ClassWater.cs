@@ -333,12 +333,6 @@ namespace Caldaria.Toolcaz.WATER
                                     //Crea una nueva polilinea 3D
                                     Polyline3d Polyline3DCurrent = new Polyline3d();
                                     Polyline3DCurrent.SetDatabaseDefaults();
-                                    // The 3D polyline has to belong to the database before
-                                    // AppendVertex can add vertices, so it is appended here, ahead
-                                    // of the vertices.
-                                    BlkTblRcd.AppendEntity(Polyline3DCurrent);
-                                    Tr.AddNewlyCreatedDBObject(Polyline3DCurrent, true);
-
                                     //Creo coleccion y agrego los puntos de la polilinea 3d
                                     Point3dCollection PtColl3d = new Point3dCollection();
                                     PtColl3d.Add(new Point3d(Convert.ToDouble(DRwRow["X_COORD_FROM"]), Convert.ToDouble(DRwRow["Y_COORD_FROM"]), Convert.ToDouble(DRwRow["ELEVATION_FROM"])));
@@ -373,12 +367,14 @@ namespace Caldaria.Toolcaz.WATER
                                     PtColl3d.Add(new Point3d(Convert.ToDouble(DRwRow["X_COORD_TO"]), Convert.ToDouble(DRwRow["Y_COORD_TO"]), Convert.ToDouble(DRwRow["ELEVATION_TO"])));
                                     PtColl.Add(new Point2d(Convert.ToDouble(DRwRow["X_COORD_TO"]), Convert.ToDouble(DRwRow["Y_COORD_TO"])));
 
-                                    // When WPolylines is off, the 3D polyline has already been
-                                    // appended to model space and is left there with no vertices.
-                                    // Its points are still gathered so the mid block can be
-                                    // placed.
+                                    // The points are gathered even when WPolylines is off, so the
+                                    // mid block can be placed.
                                     if (settings.WPolylines)
                                     {
+                                        // The 3D polyline has to belong to the database before
+                                        // AppendVertex can add vertices, so it is appended ahead of them.
+                                        BlkTblRcd.AppendEntity(Polyline3DCurrent);
+                                        Tr.AddNewlyCreatedDBObject(Polyline3DCurrent, true);
                                         foreach (Point3d Pt3d in PtColl3d)
                                         {
                                             PolylineVertex3d PtVertex = new PolylineVertex3d(Pt3d);
