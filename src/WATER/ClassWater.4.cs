@@ -878,7 +878,7 @@ namespace Caldaria.Toolcaz.WATER
                     sbTxt.Append(row[6].ToString());//MINOR_LOSS
                     sbTxt.Append("\t");
                     sbTxt.Append(";");
-                    sbTxt.Append(row[8].ToString());//DESCRIPTION
+                    sbTxt.Append(row[9].ToString());//DESCRIPTION
                     sbTxt.Append("\n");
                 }
                 sbTxt.Append("\n");
@@ -1010,7 +1010,8 @@ namespace Caldaria.Toolcaz.WATER
 
                 foreach (DataRow row in wValves_rows)
                 {
-                    if (row[7].ToString().ToUpper() != "OPEN" || row[7].ToString().ToUpper() != "CLOSED")
+                    // A valve is ACTIVE at its setting unless [STATUS] fixes it OPEN or CLOSED.
+                    if (row[7].ToString().ToUpper() == "OPEN" || row[7].ToString().ToUpper() == "CLOSED")
                     {
                         sbTxt.Append(" ");
                         sbTxt.Append(row[0].ToString());//ID
@@ -1114,8 +1115,6 @@ namespace Caldaria.Toolcaz.WATER
                 sbTxt.Append("\n");
 
 
-                //----- [REACTIONS]
-                sbTxt.Append("[REACTIONS]\n");
                 foreach (DataRow row in wSettings_rows)
                 {
                     if (row[0].ToString().ToUpper() == "REACTIONS")

@@ -91,24 +91,25 @@ namespace Caldaria.Toolcaz.WATER
                                     {
                                         case "LWPOLYLINE":
                                         case "POLYLINE":
-                                            Polyline pLINE = new Polyline();
-                                            pLINE = ent as Polyline;
+                                            // Read as a curve, so a 3D polyline (POLYLINE) serves
+                                            // as well as a lightweight one: a vertex at each whole parameter.
+                                            Curve pLINE = ent as Curve;
 
-                                            Point2d pLineFirst = pLINE.GetPoint2dAt(0);
+                                            Point3d pLineFirst = pLINE.StartPoint;
                                             // End points within 0.1 drawing units of an existing
                                             // node reuse that node's ID. This is what joins pipes
                                             // that share an end into one network.
                                             item_id_from = ListNodes.CheckNode(pLineFirst.X, pLineFirst.Y, 0.1);
-                                            Point2d pLineLast = pLINE.GetPoint2dAt(pLINE.NumberOfVertices - 1);
+                                            Point3d pLineLast = pLINE.EndPoint;
                                             item_id_to = ListNodes.CheckNode(pLineLast.X, pLineLast.Y, 0.1);
 
                                             // Only inner points are written as vertices. The first
                                             // and last points are already the From and To
                                             // junctions. A two-point polyline adds no vertices.
-                                            for (int i = 1; i < pLINE.NumberOfVertices - 1; i++)
+                                            for (int i = 1; i < pLINE.EndParam; i++)
                                             {
 
-                                                Point2d item_vertice = pLINE.GetPoint2dAt(i);
+                                                Point3d item_vertice = pLINE.GetPointAtParameter(i);
                                                 Class_WVERTICES vertice = new Class_WVERTICES
                                                 {
                                                     ID = item_id_from + "-" + item_id_to,
@@ -121,7 +122,7 @@ namespace Caldaria.Toolcaz.WATER
 
                                             // Length is measured along the drawn geometry,
                                             // including bends, in drawing units.
-                                            item_length = pLINE.Length;
+                                            item_length = pLINE.GetDistanceAtParameter(pLINE.EndParam);
                                             item_diameter = Convert.ToDouble(ClassAutocad.GetPropertyXData(tr, pLINE, regTable, ClassAutocad.EPAModel_Property.diameter));
                                             item_Roughness = Convert.ToDouble(ClassAutocad.GetPropertyXData(tr, pLINE, regTable, ClassAutocad.EPAModel_Property.roughness));
                                             item_material = ClassAutocad.GetPropertyXData(tr, pLINE, regTable, ClassAutocad.EPAModel_Property.material);
@@ -273,7 +274,6 @@ namespace Caldaria.Toolcaz.WATER
                             strbuilder.Append(";Type\tPipe/Tank\tCoefficient\n");
                             strbuilder.Append("\n");
                             strbuilder.Append("\n");
-                            strbuilder.Append("[REACTIONS]\n");
                             strbuilder.Append(" Order Bulk\t1\n");
                             strbuilder.Append(" Order Tank\t1\n");
                             strbuilder.Append(" Order Wall\t1\n");
@@ -415,7 +415,7 @@ namespace Caldaria.Toolcaz.WATER
                 else
                 {
                     System.Windows.Forms.MessageBox.Show("No se puedo generar archivo EPANET", "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
-                    ed.WriteMessage("\n{0}", new object[] { "SWMM no se pudo generar" });
+                    ed.WriteMessage("\n{0}", new object[] { "EPANET no se pudo generar" });
                 }
             }
 

@@ -34,6 +34,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public double Length { get { var p = Walk; double l = 0; for (int i = 1; i < p.Count; i++) l += p[i - 1].GetDistanceTo(p[i]); return l; } }
         public double GetDistanceAtParameter(double param) => Length;
         public double EndParam => Walk.Count - 1;
+        public Point3d GetPointAtParameter(double param) { var p = Walk; int i = Math.Max(0, Math.Min((int)Math.Floor(param), p.Count - 2)); double t = param - i; if (i + 1 >= p.Count) return p[i]; var v = p[i].GetVectorTo(p[i + 1]); return p[i] + new Vector3d(v.X * t, v.Y * t, v.Z * t); }
         public Point3d GetPointAtDist(double dist)
         {
             var p = Walk;
