@@ -53,7 +53,10 @@ namespace Toolcaz.Tests
         [Fact]
         public void DrawNetNodeInsertsTheBlockTaggedWithItsId()
         {
-            JArray saved = Run(Set + "TCAZ_DRAWNET_NODE\n10,20\nN 1\n", Drawing("node.json"), "node-saved.json", out _);
+            // A block missing from the drawing is told before any prompt.
+            ClassLicenseToolcaz.SetKeyRegistryWin("DrawNet_BckName", "NOEXISTE");
+            JArray saved = Run("TCAZ_DRAWNET_NODE\n" + Set + "TCAZ_DRAWNET_NODE\n10,20\nN 1\n", Drawing("node.json"), "node-saved.json", out string output);
+            Assert.Contains("* El bloque NOEXISTE.", output);
             JToken node = Assert.Single(OfType(saved, "INSERT"));
             Assert.Equal("NODO", (string)node["block"]);
             Assert.Equal(new[] { 10.0, 20, 0 }, node["Position"].ToObject<double[]>());

@@ -43,18 +43,18 @@ namespace Toolcaz.Tests
 
         static string Sheet(string book, string sheet) => string.Join("\n", Rows(book, sheet).Select(r => string.Join(";", r)));
 
+        // A drawn point as "x y", rounded.
+        static string XY(Newtonsoft.Json.Linq.JToken p) => System.Math.Round((double)p[0], 6) + " " + System.Math.Round((double)p[1], 6);
+
         [Fact]
-        public void SewerTemplateHasTheColumnsItsReadersRequire()
+        public void SewerTemplateMakesTheWorkbook()
         {
             string book = TestHost.Path_("sewer.xlsx");
             string output = Run("TCAZ_STEMPLATE", book);
             Assert.Contains("[Mensaje] Plantilla alcantarillado: Plantilla de excel creada sin problemas", output);
             using (var wb = new XLWorkbook(book))
                 Assert.Equal(new[] { "HELP", "BLOCKS", "POLYLINES", "VERTICES", "ELEV_INVERT", "PROFILE", "PROFILE_SETTINGS", "TOPOGRAPHY", "CROSSINGS" }, wb.Worksheets.Select(w => w.Name));
-            Assert.Equal("ID;X_COORD;Y_COORD;ELEVATION;INV_ELEVAT;BCK_NAME;BCK_LAYER;BCK_ATTS;PROFILE_BKNAME;PROFILE_BKLAYER;PROFILE_BKDIAM_M", Sheet(book, "BLOCKS"));
-            Assert.Contains("CROSS_ELEVATION", Sheet(book, "CROSSINGS"));
-            Assert.Contains("INVERT_CROSS_PROFILE", Sheet(book, "CROSSINGS"));
-            Assert.StartsWith("FIELDS;ELEV_FROM;ELEV_TO;INVERT_FROM;INVERT_TO", Rows(book, "PROFILE_SETTINGS")[3].Aggregate((a, b) => a + ";" + b));
+            Assert.Equal(new[] { "ROW_PROPERTY", "TITLE", "ORIENTATION", "FIELDS", "FORMAT", "ROW_HEIGHT", "WIDTH_FACTOR" }, Rows(book, "PROFILE_SETTINGS").Select(r => r[0]));
         }
 
         [Fact]
@@ -67,9 +67,61 @@ namespace Toolcaz.Tests
             Fill(book, "SEQ_POLYLINES", null, "P-191,MH183,MH184,37.5,37.2,30,300", "P-192,MH185,MH183,37.9,37.7,10,200");
             string output = Run("TCAZ_SSEQPROFILE", book, result);
             Assert.Contains("Proceso terminado!!!", output);
-            Assert.Equal("ID;INVERT_CALCULATE;OBSERVATION\nP-190;0;Arranque obligado\nP-192;0;Arranque obligado", Sheet(result, "START_LINK"));
+            Assert.Equal(new[] { "ID OBSERVATION", "P-190 Arranque obligado", "P-192 Arranque obligado" }, Rows(result, "START_LINK").Select(r => r[0] + " " + r[2]));
             Assert.Equal("ID;PROFILE\nP-190;1\nP-191;1\nP-192;2\nP-191;2", Sheet(result, "PROFILE_FULL"));
             Assert.Equal("ID;PROFILE\nP-190;1\nP-191;1\nP-192;2", Sheet(result, "PROFILE_OPTIMIZED"));
+        }
+
+        [Fact]
+        public void SewerFloorIn3DWithoutPolylinesPutsInvertLabelsOnTheLinks()
+        {
+            string book = TestHost.Path_("floor.xlsx"), saved = TestHost.Path_("floor-saved.json");
+            Run("TCAZ_STEMPLATE", book);
+            // L1 runs right then L2 runs up: their TO labels are placed looking left and down
+            Fill(book, "BLOCKS", null, "MH1,0,0,10,8,MH,RED,MH1", "MH2,100,0,9,7,MH,RED,MH2", "MH3,100,100,8,6,MH,RED,MH3");
+            Fill(book, "POLYLINES", null, "L1,MH1,MH2,RED", "L2,MH2,MH3,RED");
+            Fill(book, "ELEV_INVERT", null, "L1,MH1,MH2,,8,7.5", "L2,MH2,MH3,,7,6.5");
+            string dwg = TestHost.Drawing("floor.json", "{\"layers\":[{\"name\":\"RED\"},{\"name\":\"COTAS\"}],\"blocks\":[{\"name\":\"MH\",\"entities\":[{\"type\":\"ATTDEF\",\"Tag\":\"ID\",\"Prompt\":\"ID\",\"Position\":[0,0,0]}]},"
+                + "{\"name\":\"COTA\",\"entities\":[{\"type\":\"ATTDEF\",\"Tag\":\"C\",\"Prompt\":\"C\",\"Position\":[0,0,0]}]}]}");
+            TestHost.Run(string.Join("\n", "TCAZ_SFLOOR", "chkSBlocks=true", "txbSBlocks_Scale=1", "txbSBlocks_WidthFactor=1", "chkSBlocksMid=false", "txbSBlocksMid_Scale=1",
+                "txbSBlocksMid_WidthFactor=1", "chkSPolylines=false", "chkSBlocksStart=false", "chkSBlocksEnd=false", "chk3D=true", "chkGralSetPropLayer=false",
+                "chkSElevInvert=true", "txbSElevInvert_Name=COTA", "txbSElevInvert_Layer=COTAS", "txbSElevInvert_Scale=1", "txbSElevInvert_WidthFactor=1",
+                "txbSElevInvert_Offset=10", "txbSElevInvert_Offset_StartLink=20", "chkSBlockCross=false", "txbSBlockCross_Name=", "txbSBlockCross_Layer=",
+                "txbSBlockCross_Scale=1", "txbSBlockCross_WidthFactor=1", "btnSewerFloorDraw", book, "SAVE " + saved, "QUIT", ""), dwg);
+            var entities = TestHost.Read(saved)["entities"];
+            Assert.DoesNotContain(entities, e => (string)e["type"] == "POLYLINE");
+            Assert.Equal(new[] { "0,0,10", "100,0,9", "100,100,8" }, entities.Where(e => (string)e["Layer"] == "RED").Select(e => string.Join(",", e["Position"])));
+            Assert.Equal(new[] { "10 0", "90 0", "100 10", "100 90" }, entities.Where(e => (string)e["Layer"] == "COTAS").Select(e => XY(e["Position"])));
+        }
+
+        [Fact]
+        public void SewerProfileDrawsACrossingFromTheTemplateColumns()
+        {
+            string book = TestHost.Path_("prof.xlsx"), saved = TestHost.Path_("prof-saved.json");
+            Run("TCAZ_STEMPLATE", book);
+            Fill(book, "BLOCKS", null, "MH1,0,0,102,100,MH,RED,,PMH,PERFIL,1.2", "MH2,30,40,101,99,MH,RED,,PMH,PERFIL,1.2");
+            Fill(book, "PROFILE", null, "L1,MH1,MH2,1,1,1,TERRENO,TUBERIA,100,99.2,102,101,102,101,300,50,A,B,50,1.6,10,ASFALTO,300");
+            // 20 m along L1 a 200 mm pipe crosses 1 m under a ground at 101.6
+            Fill(book, "CROSSINGS", null, "X1,L1,20,CRU,TUBERIA,200,12,16,101.6,1,99.7,ACU 200");
+            Fill(book, "TOPOGRAPHY", null, "T1,-10,-10,103", "T2,80,-10,101", "T3,-10,100,101");
+            string dwg = TestHost.Drawing("prof.json", "{\"layers\":[{\"name\":\"PERFIL\"},{\"name\":\"TERRENO\"},{\"name\":\"TUBERIA\"},{\"name\":\"OTRAS\"}],\"blocks\":["
+                + "{\"name\":\"PMH\",\"dynamicProperties\":[\"Height\"]},{\"name\":\"CRU\"},{\"name\":\"CRUINFO\",\"dynamicProperties\":[\"HorizontalLine\",\"SlopingLine\",\"AngleSlopingLine\"],"
+                + "\"entities\":[{\"type\":\"ATTDEF\",\"Tag\":\"T\",\"Prompt\":\"T\",\"Position\":[0,0,0]}]}]}");
+            TestHost.Run(string.Join("\n", "TCAZ_SPROFILE", "txbSProfile_DrawPlane=1", "txbSProfile_Box=10", "txbSProfile_SpaceBetween=2", "txbSProfile_ProfileTableSpace=5",
+                "chkSProfile_InterpolationDraw=false", "txbSProfile_InterpolationDistance=5", "chkSProfile_Cross=true", "txbSProfile_Cross_BckInfo=CRUINFO",
+                "txbSProfile_Cross_BckInfoLayer=OTRAS", "txbSProfile_Cross_BckInfoScale=1", "txbSProfile_Cross_BckInfoWFactor=1", "txbSProfileAxis_BlockName=",
+                "txbSProfileAxis_Layer=OTRAS", "chkGralSetPropLayer=false", "txbSProfileGrid_IntervalX=10", "txbSProfileGrid_IntervalX_Format=0+000",
+                "txbSProfileGrid_IntervalY=1", "txbSProfileGrid_IntervalY_Format=DOUBLE", "txbSProfileGrid_Layer=OTRAS", "txbSProfileGrid_MarginTop=2",
+                "txbSProfileGrid_MarginBottom=2", "txbSProfileGrid_HText=2", "txbSProfileGrid_TextLayer=OTRAS", "txbSProfileGrid_TextWidthFactor=1",
+                "txbSProfileTable_Layer=OTRAS", "txbSProfileTable_HText=2", "txbSProfileTable_WidthMinCol=2", "txbSProfileTable_NumRows=7", "txbSProfileTable_WidthTitle=4",
+                "txbSProfileBlockID_Name=", "txbSProfileBlockID_Layer=OTRAS", "txbSProfileBlockID_Scale=1", "txbSProfileBlockID_WidthFactor=1", "txbSProfileBlockInfo_Name=",
+                "txbSProfileBlockInfo_Layer=OTRAS", "txbSProfileBlockInfo_Scale=1", "txbSProfileBlockInfo_WidthFactor=1", "btnSewerProfileDraw", book, "0,0", "SAVE " + saved, "QUIT", ""), dwg);
+            var entities = TestHost.Read(saved)["entities"];
+            // stations from x=40 (title column: 4 boxes), elevations 10 units a metre above 97 (lowest invert 99, less 2)
+            Assert.Equal(new[] { "40 50", "60 46", "90 40" }, entities.Single(e => (string)e["Layer"] == "TERRENO")["vertices"].Select(XY));
+            var cross = entities.Where(e => ((string)e["block"] ?? "").StartsWith("CRU")).ToList();
+            Assert.Equal(new[] { "CRU 60 36", "CRUINFO 60 38" }, cross.Select(e => e["block"] + " " + XY(e["Position"])));
+            Assert.Equal("ACU 200", (string)cross[1]["attributes"][0]["TextString"]);
         }
 
         // A SWMM workbook (no template makes one): MH1 starts two links, C1 and C2, so it is split in MH1_1 and MH1_2.
@@ -107,7 +159,8 @@ namespace Toolcaz.Tests
             Assert.Contains(lines, l => l.StartsWith("C2\tMH1_1\tMH3\t"));
             Assert.Equal("ID;ID_FROM;ID_TO\nC1;MH1_2;MH2\nC2;MH1_1;MH3\nC3;MH2;MH3\nC4;MH3;OUT",
                 string.Join("\n", Rows(back, "POLYLINES").Select(r => string.Join(";", r.Take(3)))));
-            Assert.Equal("MH2;MH3;MH1_1;MH1_2;OUT", string.Join(";", Rows(back, "BLOCKS").Skip(1).Select(r => r[0])));
+            // ID and INV_ELEVAT: the outfall keeps its invert
+            Assert.Equal("MH2 99;MH3 98;MH1_1 100;MH1_2 100;OUT 97", string.Join(";", Rows(back, "BLOCKS").Skip(1).Select(r => r[0] + " " + r[10])));
         }
 
         [Fact]

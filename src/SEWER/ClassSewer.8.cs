@@ -665,9 +665,9 @@ namespace Caldaria.Toolcaz.SEWER
                         Class_SMH _MH = new Class_SMH();
                         _MH.ID = values[0];
                         _MH.Type_Element = "OUTFALL";
-                        // For outfalls the single elevation field is stored as the rim, leaving
-                        // INVERT_Elevation and MaxDepth at their defaults.
-                        _MH.RIM_Elevation = Convert.ToDouble(values[1]);
+                        // For outfalls the single elevation field is the invert; the rim is the
+                        // same, and MaxDepth stays 0.
+                        _MH.INVERT_Elevation = _MH.RIM_Elevation = Convert.ToDouble(values[1]);
                         _LIST_MH.Add_MH(_MH);
                     }
                     Counter++;

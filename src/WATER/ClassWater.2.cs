@@ -993,7 +993,7 @@ namespace Caldaria.Toolcaz.WATER
                             //Punto de inserción de las columnas de la tabla
                             double xAxis = xInserPlanePoint;
                             double yInserGradientPoint = 0;
-                            if (!settings.WProfile_GradienteIndependent)
+                            if (!settings.WProfile_Gradiente || !settings.WProfile_GradienteIndependent)
                             {
                                 int iy;
                                 double yGrid = ptEdges.Y;
@@ -1269,7 +1269,7 @@ namespace Caldaria.Toolcaz.WATER
 
                             //Número del plano:
                             Point3d planeNumberText;
-                            if (!settings.WProfile_GradienteIndependent)
+                            if (!settings.WProfile_Gradiente || !settings.WProfile_GradienteIndependent)
                             {
                                 // The plane number sits one box above the highest grid, main or
                                 // gradient.
