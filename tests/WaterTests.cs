@@ -26,12 +26,15 @@ namespace Toolcaz.Tests
     {""name"":""CRUCE"",""entities"":[ {""type"":""CIRCLE"",""Center"":[0,0,0],""Radius"":0.5} ]},
     {""name"":""CRUCE_INFO"",""dynamicProperties"":[""HorizontalLine"",""SlopingLine"",""AngleSlopingLine""],""entities"":[ {""type"":""ATTDEF"",""Tag"":""T"",""Position"":[0,1,0]} ]} ] }";
 
+        // Files in the tests' shared folder, named apart from the other classes' files.
+        static string P(string name) => TestHost.Path_("w-" + name);
+
         static string Run(string script, string drawing = null) => TestHost.Run(script + "\nQUIT\n", drawing);
 
         static JToken[] Saved(string script, string name, out string output)
         {
-            string saved = TestHost.Path_(name + "-saved.json");
-            output = Run(script + "\nSAVE " + saved, TestHost.Drawing(name + ".json", Dwg));
+            string saved = P(name + "-saved.json");
+            output = Run(script + "\nSAVE " + saved, TestHost.Drawing("w-" + name + ".json", Dwg));
             return TestHost.Read(saved)["entities"].ToArray();
         }
 
@@ -40,7 +43,7 @@ namespace Toolcaz.Tests
         /// <summary>Runs the template command, then adds rows "SHEET|v|v…" under the headers (a new sheet takes its first row as headers; "'" keeps a number as text).</summary>
         static string Book(string template, string name, params string[] rows)
         {
-            string path = TestHost.Path_(name);
+            string path = P(name);
             Assert.Contains("creada sin problemas", Run(template + "\n" + path));
             using (var wb = new XLWorkbook(path))
             {
@@ -70,7 +73,10 @@ namespace Toolcaz.Tests
         [Fact]
         public void TemplateHasEverySheetAndTheSixSettingsRows()
         {
-            string path = Book("TCAZ_WTEMPLATE", "template.xlsx");
+            // A file already at the chosen path is replaced.
+            string path = P("template.xlsx");
+            File.WriteAllText(path, "no es un libro");
+            Assert.Contains("creada sin problemas", Run("TCAZ_WTEMPLATE\n" + path));
             using (var wb = new XLWorkbook(path))
             {
                 Assert.Equal(new[] { "HELP", "BLOCKS", "POLYLINES", "VERTICES", "WPROFILE", "WPROFILE_SETTINGS", "TOPOGRAPHY", "CROSSINGS" }, wb.Worksheets.Select(w => w.Name));
@@ -109,7 +115,7 @@ namespace Toolcaz.Tests
         {
             string book = Book("TCAZ_WTEMPLATE", "floor-bad.xlsx", Plan.Concat(new[] { "BLOCKS|D|5|5|99|VALVULA|NODOS|D" }).ToArray());
             using (var wb = new XLWorkbook(book)) { wb.Worksheet("VERTICES").Column(5).Delete(); wb.Save(); }
-            string report = TestHost.Path_("floor-report.txt");
+            string report = P("floor-report.txt");
             var d = Saved(Floor(true, false, book) + "\n" + report, "floor-bad", out string output);
             Assert.Contains("[Mensaje] Advertencia: Error al dibujar el archivo de Excel", output);
             Assert.Empty(d);
@@ -149,7 +155,7 @@ namespace Toolcaz.Tests
         [Fact]
         public void SequenceProfileFindsTheTwoRoutesOfTheTemplateSample()
         {
-            string book = TestHost.Path_("seq.xlsx"), result = TestHost.Path_("WaterSequenceProfiles.xlsx");
+            string book = P("seq.xlsx"), result = P("WaterSequenceProfiles.xlsx");
             Assert.Contains("creada sin problemas", Run("TCAZ_WSQPROF_TEMP\n" + book));
             Run("TCAZ_WSEQPROFILE\n" + book + "\n" + result);
             using (var wb = new XLWorkbook(result))
@@ -171,7 +177,7 @@ namespace Toolcaz.Tests
                 "EPA_PATTERN|ID|PERIOD|MULTIPLIER", "EPA_PATTERN|P1|1|0.8", "EPA_PATTERN|P1|2|1.2",
                 "EPA_DEFAULTS|EPA_SECTION|EPA_PARAMETER|EPA_VALUE", "EPA_DEFAULTS|REACTIONS|Order Bulk|'1", "EPA_DEFAULTS|OPTIONS|Units|LPS",
                 "VERTICES|P2|1|100|25");
-            string inp = TestHost.Path_("ModelWater.inp");
+            string inp = P("ModelWater.inp");
             Assert.Contains("[Mensaje] Estado: Proceso terminado", Run("TCAZ_EPANET\n" + book + "\n" + inp));
             string[] lines = File.ReadAllLines(inp);
             Assert.Equal(new[] { "[TITLE]", "[JUNCTIONS]", "[RESERVOIRS]", "[TANKS]", "[PIPES]", "[PUMPS]", "[VALVES]", "[TAGS]", "[DEMANDS]", "[STATUS]", "[PATTERNS]",
@@ -188,11 +194,11 @@ namespace Toolcaz.Tests
         [Fact]
         public void TaggedLinesAnd3DPolylinesExportToEpanet()
         {
-            string dwg = TestHost.Drawing("cad.json", @"{ ""entities"": [
+            string dwg = TestHost.Drawing("w-cad.json", @"{ ""entities"": [
   {""handle"":""A1"",""type"":""POLYLINE"",""vertices"":[[0,0,100],[10,0,99],[10,10,98]],""xdata"":[[""Caldaria"",[1000,""T1""]]]},
   {""handle"":""A2"",""type"":""LINE"",""StartPoint"":[10,10,0],""EndPoint"":[0,10,0]},
   {""handle"":""A3"",""type"":""LWPOLYLINE"",""vertices"":[[0,10],[-5,5],[0.05,0.05]]} ] }");
-            string inp = TestHost.Path_("cad.inp"), saved = TestHost.Path_("cad-saved.json");
+            string inp = P("cad.inp"), saved = P("cad-saved.json");
             string output = Run("TCAZ_EPANET_ADD_INFO_MODEL\nDiámetro\n150\nALL\nTCAZ_EPANET_ADD_INFO_MODEL\nRugosidad\n0.0015\nALL\n" +
                 "TCAZ_EPANET_ADD_INFO_MODEL\nMaterial\nPVC RDE 21\nA1 A2\nSAVE " + saved + "\nTCAZ_CAD_TO_EPANET\nALL\n\nTCAZ_CAD_TO_EPANET\nALL\n" + inp, dwg);
             Assert.Equal("T1;d=150;r=0.0015;m=PVC RDE 21", (string)TestHost.Read(saved)["entities"][0]["xdata"][0][1][1]);

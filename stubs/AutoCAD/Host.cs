@@ -158,7 +158,8 @@ namespace Autodesk.AutoCAD.Host
                 if (path != null) Console.WriteLine(path);
                 if (string.IsNullOrWhiteSpace(path)) { form.DialogResult = DialogResult.Cancel; return; }
                 ((ComboBox)Field(fd, "fileNameComboBox")).Text = Path.GetFullPath(path.Trim());
-                ((Button)Field(fd, "openSaveButton")).PerformClick();
+                var open = (Button)Field(fd, "openSaveButton"); // clicked after this tick, so its overwrite question is answered too
+                clicking.Add(form); form.BeginInvoke((Action)(() => { try { open.PerformClick(); } finally { clicking.Remove(form); } }));
                 return;
             }
             if (described.Add(form))
