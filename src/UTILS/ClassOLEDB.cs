@@ -99,25 +99,8 @@ namespace Caldaria.Toolcaz.UTILS {
         }
 
         /// <summary>
-        /// Runs a statement that returns no rows. Errors are shown and flagged, not thrown.
-        /// </summary>
-        public void ExecuteCommand(string query) {
-            try {
-                using (var cmd = new OleDbCommand()) {
-                    cmd.Connection = Connection;
-                    cmd.CommandText = query;
-                    cmd.ExecuteNonQuery();                    
-                } 
-            } catch (System.Exception ex) {
-                IsError = true;
-
-                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK);
-            }
-        }
-
-        /// <summary>
-        /// Same as ExecuteCommand, with the values of the query's '?' markers passed in order as
-        /// parameters.
+        /// Runs a statement that returns no rows. Errors are shown and flagged, not thrown. The
+        /// values, if any, fill the query's '?' markers in order as parameters.
         /// </summary>
         public void ExecuteCommand(string query, params object[] values) {
             try {
@@ -125,8 +108,8 @@ namespace Caldaria.Toolcaz.UTILS {
                     cmd.Connection = Connection;
                     cmd.CommandText = query;
                     foreach (object value in values) cmd.Parameters.AddWithValue("?", value);
-                    cmd.ExecuteNonQuery();
-                }
+                    cmd.ExecuteNonQuery();                    
+                } 
             } catch (System.Exception ex) {
                 IsError = true;
 

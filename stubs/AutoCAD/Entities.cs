@@ -32,7 +32,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool Closed { get; set; }
         List<Point3d> Walk => Closed && Path.Count > 1 ? Path.Concat(new[] { Path[0] }).ToList() : Path;
         public double Length { get { var p = Walk; double l = 0; for (int i = 1; i < p.Count; i++) l += p[i - 1].GetDistanceTo(p[i]); return l; } }
-        public double GetDistanceAtParameter(double param) => Length;
+        public double GetDistanceAtParameter(double param)
+        {
+            var p = Walk; double l = 0; int i = 1;
+            for (; i < p.Count && i <= param; i++) l += p[i - 1].GetDistanceTo(p[i]);
+            return i < p.Count ? l + p[i - 1].GetDistanceTo(GetPointAtParameter(param)) : l;
+        }
         public double EndParam => Walk.Count - 1;
         public Point3d GetPointAtParameter(double param) { var p = Walk; int i = Math.Max(0, Math.Min((int)Math.Floor(param), p.Count - 2)); double t = param - i; if (i + 1 >= p.Count) return p[i]; var v = p[i].GetVectorTo(p[i + 1]); return p[i] + new Vector3d(v.X * t, v.Y * t, v.Z * t); }
         public Point3d GetPointAtDist(double dist)
