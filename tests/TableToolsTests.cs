@@ -19,7 +19,8 @@ namespace Toolcaz.Tests
              ""xdata"":[[""Caldaria"",[1000,""CruceCoord""]],[""OTRA"",[1040,2.5]]]},
             {""handle"":""A4"",""type"":""LINE"",""StartPoint"":[0,0,0],""EndPoint"":[1,1,0],""xdata"":[[""Caldaria"",[1000,""x""]]]},
             {""handle"":""A5"",""type"":""CIRCLE"",""Center"":[0,0,0],""Radius"":1,""xdata"":[[""Caldaria"",[1000,""x""]]]},
-            {""handle"":""A6"",""type"":""ACAD_TABLE"",""cells"":[[""T"","""",""""],[""ID"",""X"",""Y""],[""C1"",""{\\W0.8;919 021.42}"",""{\\W0.8;1 363 646.10}""]]} ] }";
+            {""handle"":""A6"",""type"":""ACAD_TABLE"",""cells"":[[""T"","""",""""],[""ID"",""X"",""Y""],[""C1"",""{\\W0.8;919 021.42}"",""{\\W0.8;1 363 646.10}""]]},
+            {""handle"":""A7"",""type"":""ACAD_TABLE"",""cells"":[[""T"","""",""""],[""ID"",""X"",""Y""],[""C2"",""919 021.42"",""1 363 646.10""]]} ] }";
 
         string output;
 
@@ -81,6 +82,15 @@ namespace Toolcaz.Tests
             Assert.Equal("X", (string)t[1][1]);
             Assert.Equal("{\\W0.8;919031.42}", ((string)t[2][1]).Replace(" ", ""));
             Assert.Equal("{\\W0.8;1 363 640.60}", (string)t[2][2]);
+        }
+
+        [Fact]
+        public void TableUpdateRefusingOneSelectedTableLeavesEveryTableAsItWas()
+        {
+            var e = Run("TCAZ_TABLE_UPDATE_XY\n10\n-5.5\nA6 A7");
+            Assert.Contains("Tabla seleccionada no válida", output);
+            Assert.Equal("{\\W0.8;919 021.42}", (string)Handle(e, "A6")["cells"][2][1]);
+            Assert.Equal("{\\W0.8;1 363 646.10}", (string)Handle(e, "A6")["cells"][2][2]);
         }
 
         [Fact]

@@ -111,6 +111,16 @@ namespace Toolcaz.Tests
         }
 
         [Fact]
+        public void FloorSavedWithPlanPolylinesOpensAgainAndExportsToEpanet()
+        {
+            string saved = P("floor2d-saved.json"), inp = P("floor2d.inp");
+            Run(Floor(true, false, Book("TCAZ_WTEMPLATE", "floor2d.xlsx", Plan)).Replace("chk3D=true", "chk3D=false") + "\nSAVE " + saved, TestHost.Drawing("w-floor2d.json", Dwg));
+            Assert.Equal(2, TestHost.Read(saved)["entities"].Count(e => (string)e["type"] == "LWPOLYLINE"));
+            Run("TCAZ_CAD_TO_EPANET\nALL\n" + inp, saved);
+            Assert.Equal(new[] { " N1-N2\t12\t2", " N1-N2\t12\t8" }, File.ReadAllLines(inp).SkipWhile(l => l != "[VERTICES]").Skip(2).TakeWhile(l => l != ""));
+        }
+
+        [Fact]
         public void FloorReportsMissingColumnAndUnknownBlock()
         {
             string book = Book("TCAZ_WTEMPLATE", "floor-bad.xlsx", Plan.Concat(new[] { "BLOCKS|D|5|5|99|VALVULA|NODOS|D" }).ToArray());

@@ -4,6 +4,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using Autodesk.AutoCAD.Runtime;
 
 namespace Autodesk.AutoCAD.DatabaseServices
@@ -28,8 +30,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Handle Handle => Obj == null ? default(Handle) : Obj.Handle;
         public Database Database => Obj?.Database;
         public RXClass ObjectClass => RXObject.GetClass(Obj.GetType());
-        public DBObject GetObject(OpenMode mode) => Obj;
-        public DBObject GetObject(OpenMode mode, bool openErased) => Obj;
+        public DBObject GetObject(OpenMode mode) => GetObject(mode, true);
+        public DBObject GetObject(OpenMode mode, bool openErased) => Obj?.Db?.TransactionManager.TopTransaction?.GetObject(this, mode, true) ?? Obj;
         public bool Equals(ObjectId o) => ReferenceEquals(Obj, o.Obj);
         public override bool Equals(object o) => o is ObjectId id && Equals(id);
         public override int GetHashCode() => Obj == null ? 0 : Obj.GetHashCode();
@@ -150,16 +152,19 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Transaction StartOpenCloseTransaction() => StartTransaction();
         public Transaction TopTransaction => Open.Count == 0 ? null : Open.Peek();
         public int NumberOfActiveTransactions => Open.Count;
-        public DBObject GetObject(ObjectId id, OpenMode mode) => id.Obj;
+        public DBObject GetObject(ObjectId id, OpenMode mode) => id.GetObject(mode);
         public void QueueForGraphicsFlush() { }
     }
 
-    /// <summary>Commits, or on Dispose without Commit removes the objects it added.</summary>
+    /// <summary>Commits, or on Abort or Dispose without Commit leaves the drawing as it found it: the objects it opened
+    /// get back the state they had when it first opened them, and those it added are removed. A committed transaction
+    /// inside another hands both on to it.</summary>
     public class Transaction : IDisposable
     {
         readonly Database db;
         bool done;
         internal readonly List<DBObject> Added = new List<DBObject>();
+        internal readonly Dictionary<DBObject, object> Opened = new Dictionary<DBObject, object>();
         internal Transaction(Database db) { this.db = db; }
         public TransactionManager TransactionManager => db.TransactionManager;
 
@@ -168,6 +173,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             if (id.IsNull) throw new Runtime.Exception(ErrorStatus.InvalidInput, "eNullObjectId");
             if (id.Obj.IsErased && !openErased) throw new Runtime.Exception(ErrorStatus.InvalidInput, "eWasErased");
+            if (!Opened.ContainsKey(id.Obj)) Opened[id.Obj] = ObjectState.Copy(id.Obj, new Dictionary<object, object>());
             return id.Obj;
         }
         public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased, bool forceOpenOnLockedLayer) => GetObject(id, mode, openErased);
@@ -178,17 +184,54 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (add) Added.Add(obj);
         }
 
-        public void Commit() { done = true; Close(); }
+        public void Commit()
+        {
+            done = true;
+            Close();
+            var outer = db.TransactionManager.TopTransaction;
+            if (outer == null) return;
+            outer.Added.AddRange(Added);
+            foreach (var o in Opened) if (!outer.Opened.ContainsKey(o.Key)) outer.Opened[o.Key] = o.Value;
+        }
         public void Abort() { Rollback(); }
         void Rollback()
         {
             if (done) return;
             done = true;
+            foreach (var o in Opened) ObjectState.Restore(o.Key, o.Value);
             foreach (var o in Added) db.Remove(o);
             Close();
         }
         void Close() { if (db.TransactionManager.Open.Count > 0 && db.TransactionManager.Open.Peek() == this) db.TransactionManager.Open.Pop(); }
         public void Dispose() { Rollback(); }
+    }
+
+    /// <summary>Deep copies of an object's state for a transaction to put back; other database objects, the database
+    /// and comparers are shared, not copied.</summary>
+    static class ObjectState
+    {
+        static IEnumerable<FieldInfo> Fields(Type t)
+        {
+            for (; t != null; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) yield return f;
+        }
+
+        internal static object Copy(object o, Dictionary<object, object> seen)
+        {
+            var t = o.GetType();
+            if (!t.IsValueType && seen.TryGetValue(o, out var done)) return done;
+            object c = t.IsArray ? ((Array)o).Clone() : FormatterServices.GetUninitializedObject(t);
+            if (!t.IsValueType) seen[o] = c;
+            if (c is Array a) for (int i = 0; i < a.Length; i++) a.SetValue(Share(a.GetValue(i), seen), i);
+            else foreach (var f in Fields(t)) f.SetValue(c, Share(f.GetValue(o), seen));
+            return c;
+        }
+
+        static object Share(object v, Dictionary<object, object> seen) =>
+            v == null || v is string || v.GetType().IsPrimitive || v.GetType().IsEnum || v is DBObject || v is Database ||
+            v is IEqualityComparer || v is IComparer || v is Delegate || v is MemberInfo ? v : Copy(v, seen);
+
+        internal static void Restore(DBObject o, object saved) { foreach (var f in Fields(o.GetType())) f.SetValue(o, f.GetValue(saved)); }
     }
 
     public abstract class SymbolTableRecord : DBObject

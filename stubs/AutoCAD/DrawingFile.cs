@@ -65,7 +65,7 @@ namespace Autodesk.AutoCAD.Host
             foreach (var p in Props(type))
             {
                 var v = j[p.Name];
-                if (v == null) continue;
+                if (v == null || e is Polyline && (p.Name == "StartPoint" || p.Name == "EndPoint")) continue;
                 if (p.PropertyType == typeof(Point3d)) p.SetValue(e, new Point3d(v.ToObject<double[]>()));
                 else if (p.PropertyType == typeof(Point2d)) { var a = v.ToObject<double[]>(); p.SetValue(e, new Point2d(a[0], a[1])); }
                 else if (p.PropertyType == typeof(Scale3d)) { var a = v.ToObject<double[]>(); p.SetValue(e, new Scale3d(a[0], a[1], a[2])); }
