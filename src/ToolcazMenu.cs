@@ -343,6 +343,7 @@ namespace Caldaria.Toolcaz
 
                     using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
                     {
+                        if (stream == null) return null;
                         byte[] assemblyData = new byte[stream.Length];
                         stream.Read(assemblyData, 0, assemblyData.Length);
                         return Assembly.Load(assemblyData);

@@ -99,6 +99,7 @@ namespace Toolcaz.Tests
             Assert.Equal(2.0, (double)nodes[2]["ScaleFactors"][0]);
             var mid = Of(d, "INSERT").Where(e => (string)e["block"] == "DIAM").ToArray();
             Assert.Equal(new[] { 12.0, 5, 0 }, mid[1]["Position"].ToObject<double[]>());
+            Assert.All(mid, m => Assert.Equal("NODOS", (string)m["Layer"]));
             Assert.Equal("90", (string)mid[1]["attributes"][0]["TextString"]);
         }
 
@@ -134,23 +135,29 @@ namespace Toolcaz.Tests
             Assert.Matches(@"\[BLOCKS\]:\s*\*VALVULA", text);
         }
 
-        [Fact]
-        public void ProfileWithoutGradientDrawsNoGradientGridAndTakesGroundFromTheTin()
-        {
-            string book = Book("TCAZ_WTEMPLATE", "profile.xlsx", Plan.Take(3).Concat(new[] {
+        // T1 from A (ground 100, invert 98.8) to B (99, 97.8), 10 m, through a vertex at 5 m; crossings "X|distance|ground".
+        static string ProfileBook(string name, string vertexGround, params string[] crossings) => Book("TCAZ_WTEMPLATE", name, Plan.Take(3).Concat(new[] {
                 "WPROFILE|T1|A|B|1|1|TERRENO|TUBERIA|100|99|1.2|1.2|98.8|97.8|99.5|98.5|110|A;100|B;99|10|10|2.5|ASF|4|PVC",
-                "VERTICES|T1|1|5|0|99.5|1.2|99|||||",
-                "TOPOGRAPHY|1|-5|-5|100.5", "TOPOGRAPHY|2|15|-5|99.2", "TOPOGRAPHY|3|15|15|97.5", "TOPOGRAPHY|4|-5|15|98.9", "TOPOGRAPHY|5|5|5|99.4",
-                "CROSSINGS|X1|T1|4|CRUCE|CRUCES|200|99.6|1.5|ACU" }).ToArray());
-            string form = "TCAZ_WPROFILE\ntxbWProfile_DrawPlane=1\ntxbWProfile_Box=1\ntxbWProfile_SpaceBetween=2\ntxbWProfile_ProfileTableSpace=2\n" +
-                "chkWProfile_InterpolationDraw=true\ntxbWProfile_InterpolationDistance=1\nchkWProfile_Gradiente=false\nchkWProfile_GradienteIndependent=true\n" +
+                "VERTICES|T1|1|5|0|" + vertexGround + "|1.2|99|||||",
+                "TOPOGRAPHY|1|-5|-5|100.5", "TOPOGRAPHY|2|15|-5|99.2", "TOPOGRAPHY|3|15|15|97.5", "TOPOGRAPHY|4|-5|15|98.9", "TOPOGRAPHY|5|5|5|99.4" })
+            .Concat(crossings.Select(c => c.Split('|')).Select(c => "CROSSINGS|" + c[0] + "|T1|" + c[1] + "|CRUCE|CRUCES|200|" + c[2] + "|1.5|{CBProfile}")).ToArray());
+
+        static string ProfileForm(bool interpolate, string book) =>
+            "TCAZ_WPROFILE\ntxbWProfile_DrawPlane=1\ntxbWProfile_Box=1\ntxbWProfile_SpaceBetween=2\ntxbWProfile_ProfileTableSpace=2\n" +
+                "chkWProfile_InterpolationDraw=" + interpolate + "\ntxbWProfile_InterpolationDistance=1\nchkWProfile_Gradiente=false\nchkWProfile_GradienteIndependent=true\n" +
                 "chkWProfile_Cross=true\ntxbWProfile_Cross_BckInfo=CRUCE_INFO\ntxbWProfile_Cross_BckInfoLayer=CRUCES\ntxbWProfile_Cross_BckInfoScale=1\ntxbWProfile_Cross_BckInfoWFactor=1\n" +
                 "txbWProfileAxis_BlockName=EJE\ntxbWProfileAxis_Layer=EJE\ntxbWProfileGrid_IntervalX=5\ntxbWProfileGrid_IntervalX_Format=0\ntxbWProfileGrid_IntervalY=1\n" +
                 "txbWProfileGrid_IntervalY_Format=0.00\ntxbWProfileGrid_Layer=GRID\ntxbWProfileGrid_MarginTop=1\ntxbWProfileGrid_MarginBottom=1\ntxbWProfileGrid_HText=0.2\n" +
                 "txbWProfileGrid_TextLayer=TEXTO\ntxbWProfileGrid_TextWidthFactor=0.8\ntxbWProfileTable_Layer=TABLA\ntxbWProfileTable_HText=0.2\ntxbWProfileTable_WidthMinCol=1\n" +
                 "txbWProfileTable_NumRows=6\ntxbWProfileBlockID_Name=ID_NODO\ntxbWProfileBlockID_Layer=NODOS\ntxbWProfileBlockID_Scale=1\ntxbWProfileBlockID_WidthFactor=1\n" +
                 "txbWProfileBlockInfo_Name=INFO\ntxbWProfileBlockInfo_Layer=NODOS\ntxbWProfileBlockInfo_Scale=1\ntxbWProfileBlockInfo_WidthFactor=1\nbtnWaterProfileDraw\n" + book + "\n0,0";
-            var d = Saved(form, "profile", out _);
+
+        static string CrossingText(JToken[] d) => (string)Of(d, "INSERT", "CRUCES").First(e => (string)e["block"] == "CRUCE_INFO")["attributes"][0]["TextString"];
+
+        [Fact]
+        public void ProfileWithoutGradientDrawsNoGradientGridAndTakesGroundFromTheTin()
+        {
+            var d = Saved(ProfileForm(true, ProfileBook("profile.xlsx", "99.5", "X1|4|99.6")), "profile", out _);
             // Elevations 97.8..100 with one metre margins: grid rows 96..101, nothing above them.
             Assert.Equal(5.0, Of(d, "LINE", "GRID").Max(e => (double)e["EndPoint"][1]));
             Assert.Single(Of(d, "ACAD_TABLE", "TABLA"));
@@ -160,6 +167,18 @@ namespace Toolcaz.Tests
             var ground = Assert.Single(Of(d, "LWPOLYLINE", "TERRENO"))["vertices"].ToObject<double[][]>();
             Assert.True(ground.Length > 10);
             Assert.Contains(ground, v => v[0] == 5 && System.Math.Abs(v[1] - 3.885) < 1e-9);
+            // The pipe at the crossing is its invert, 6 m before B: 97.8 + 6 × 1 / 10.
+            Assert.Equal("98.4", CrossingText(d));
+        }
+
+        [Fact]
+        public void ProfileGroundWithoutTinRunsForwardThroughEveryCrossing()
+        {
+            // The vertex's hump makes the drawn line longer than 5.5 m before the vertex at 5 m; 8 m lies past the last vertex.
+            var d = Saved(ProfileForm(false, ProfileBook("profile-nt.xlsx", "103", "X1|5.5|101", "X2|8|100")), "profile-nt", out _);
+            var ground = Assert.Single(Of(d, "LWPOLYLINE", "TERRENO"))["vertices"].ToObject<double[][]>();
+            Assert.Equal(new[] { 0, 5, 5.5, 8, 10 }, ground.Select(v => v[0] - ground[0][0]));
+            Assert.Equal("98.25", CrossingText(d));
         }
 
         [Fact]

@@ -1742,12 +1742,12 @@ namespace Caldaria.Toolcaz.WATER
                                             {
                                                 foreach (Class_WCROSS cross in link.Cross)
                                                 {
-                                                    // When the line drawn so far becomes longer than a
-                                                    // crossing's distance, the last vertex is swapped
+                                                    // When the vertex lies past a crossing's distance
+                                                    // along the link, the last vertex is swapped
                                                     // for the crossing's ground point and then added
                                                     // back. IsDrawCross stops a crossing from being
                                                     // inserted twice.
-                                                    if (polylineGradiente.Length > cross.Distance && !cross.IsDrawCross)
+                                                    if (vertex.LENGTH_VERTICE > cross.Distance && !cross.IsDrawCross)
                                                     {
                                                         polylineGradiente.RemoveVertexAt(iPolylineVertex2);
                                                         polylineGradiente.AddVertexAt(iPolylineVertex2, new Point2d(XPointCurve + cross.Distance, (cross.Elevation - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
@@ -1864,6 +1864,16 @@ namespace Caldaria.Toolcaz.WATER
 
                                             }
                                         }
+                                        // Crossings past the last vertex go in before the end point.
+                                        foreach (Class_WCROSS cross in link.Cross)
+                                        {
+                                            if (settings.WProfile_Cross && !cross.IsDrawCross)
+                                            {
+                                                iPolylineVertex2++;
+                                                polylineGradiente.AddVertexAt(iPolylineVertex2, new Point2d(XPointCurve + cross.Distance, (cross.Elevation - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
+                                                cross.IsDrawCross = true;
+                                            }
+                                        }
                                         iPolylineVertex2++;
                                         point2TGFrom = new Point2d(XPointCurve + link.Length, (link.ElevationTo - yMin) * settings.WProfile_Box + yInserPlanePoint);
                                         polylineGradiente.AddVertexAt(iPolylineVertex2, point2TGFrom, 0.0, 0.0, 0.0);
@@ -1933,10 +1943,7 @@ namespace Caldaria.Toolcaz.WATER
                                                         v++;
                                                         polylineInterpol.AddVertexAt(v, new Point2d(XPointCurve + cross.Distance, (cross.Elevation - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
                                                         double crossEleva = cross.Elevation - cross.Depth;
-                                                        // Here the value shown for the pipe is ground
-                                                        // interpolated between the nodes minus the crossing
-                                                        // depth, not the pipe invert.
-                                                        double profileElevation = ((link.Length - cross.Distance) * (link.ElevationFrom - link.ElevationTo) / link.Length) + link.ElevationTo - cross.Depth;
+                                                        double profileElevation = ((link.Length - cross.Distance) * (link.InvertFrom - link.InvertTo) / link.Length) + link.InvertTo;
                                                         Point3d crossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossEleva - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
                                                         if (blockTable.Has(cross.BlockName))
                                                         {

@@ -541,7 +541,7 @@ namespace Caldaria.Toolcaz.WATER
                                             }
                                             MyEnt = Tr.GetObject(BrcMidBlock.ObjectId, OpenMode.ForWrite) as Entity;
                                             ClassAutocad.SetXData(Tr, MyEnt, DRwRow["ID"].ToString(), RegAppTb);
-                                            ClassAutocad.SetLayerProperties(MyEnt, CurrentLayerPlan, settings.GralSetPropLayer);
+                                            ClassAutocad.SetLayerProperties(MyEnt, BlockMidLayer, settings.GralSetPropLayer);
 
 
                                             //Actualiza las metricas
