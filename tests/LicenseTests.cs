@@ -11,15 +11,17 @@ namespace Toolcaz.Tests
     /// <summary>The licence gate and the metrics counters, in the tests' throwaway registry.</summary>
     public class LicenseTests
     {
-        // Runs ToolcazIsLogin, closing any form it opens; tells whether one was opened.
-        static bool IsLogin(out bool formShown)
+        // Runs a gate, closing any form or message box it opens; tells whether one was opened.
+        static bool Gate(Func<bool> gate, out bool formShown)
         {
             bool shown = false;
             EventHandler close = (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) { shown = true; f.Close(); } };
             Application.Idle += close;
-            try { return ClassLicenseToolcaz.ToolcazIsLogin(); }
+            try { return gate(); }
             finally { Application.Idle -= close; formShown = shown; }
         }
+
+        static bool IsLogin(out bool formShown) => Gate(ClassLicenseToolcaz.ToolcazIsLogin, out formShown);
 
         [Fact]
         public void GateOpensLoginAndRefusesWithoutSession()
@@ -28,7 +30,17 @@ namespace Toolcaz.Tests
             Assert.False(IsLogin(out bool shown));
             Assert.True(shown);
             Assert.False(ClassLicenseToolcaz.ToolcazAccountIsFree());
-            Assert.False(ClassLicenseToolcaz.ToolcazAccountIsPremium());
+            Assert.False(Gate(ClassLicenseToolcaz.ToolcazAccountIsPremium, out shown));
+            Assert.False(shown);
+        }
+
+        [Fact]
+        public void PaidCommandTellsAFreeAccountWhyItDoesNothing()
+        {
+            TestHost.Session(premium: false);
+            string output = TestHost.Run("TCAZ_SSQPROF_TEMP\nQUIT\n");
+            Assert.Contains("[Mensaje] Licencia TOOLCAZ: Esta opción requiere una cuenta PREMIUM vigente", output);
+            Assert.DoesNotContain("[Archivo]", output);
         }
 
         [Fact]
@@ -38,14 +50,14 @@ namespace Toolcaz.Tests
             Assert.True(IsLogin(out bool shown));
             Assert.False(shown);
             Assert.True(ClassLicenseToolcaz.ToolcazAccountIsFree());
-            Assert.True(ClassLicenseToolcaz.ToolcazAccountIsPremium());
+            Assert.True(Gate(ClassLicenseToolcaz.ToolcazAccountIsPremium, out shown));
+            Assert.False(shown);
 
+            // An expired paid account is refused, and told so.
             ClassLicenseToolcaz.SetKeyRegistryWin("iuDatelicense", DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"));
             Assert.True(ClassLicenseToolcaz.ToolcazAccountIsFree());
-            Assert.False(ClassLicenseToolcaz.ToolcazAccountIsPremium());
-
-            TestHost.Session(premium: false);
-            Assert.False(ClassLicenseToolcaz.ToolcazAccountIsPremium());
+            Assert.False(Gate(ClassLicenseToolcaz.ToolcazAccountIsPremium, out shown));
+            Assert.True(shown);
 
             ClassLicenseToolcaz.SetKeyRegistryWin("iuGuid", new string('0', 40));   // a session stored on another PC
             Assert.False(ClassLicenseToolcaz.ToolcazAccountIsFree());

@@ -73,7 +73,18 @@ namespace Toolcaz.Tests
         }
 
         [Fact]
-        public void SewerFloorIn3DWithoutPolylinesPutsInvertLabelsOnTheLinks()
+        public void SequenceProfilesNameTheFileOfMissingManholes()
+        {
+            string book = TestHost.Path_("seq-missing.xlsx"), missing = TestHost.Path_("MHsFaltantes.txt");
+            Run("TCAZ_SSQPROF_TEMP", book);
+            Fill(book, "SEQ_POLYLINES", null, "P-199,MH183,MH999,37.5,37.2,30,300");
+            string output = Run("TCAZ_SSEQPROFILE", book, missing);
+            Assert.Contains("[Mensaje] Error: Faltan bloques en la hoja SEQ_BLOCKS, verifique el archivo MHsFaltantes.txt", output);
+            Assert.Equal("MH999", File.ReadAllText(missing).Trim());
+        }
+
+        [Fact]
+        public void SewerFloorIn3DWithoutPolylinesPutsInvertLabelsOnTheLinksAndSizesCrossingBlocks()
         {
             string book = TestHost.Path_("floor.xlsx"), saved = TestHost.Path_("floor-saved.json");
             Run("TCAZ_STEMPLATE", book);
@@ -81,17 +92,23 @@ namespace Toolcaz.Tests
             Fill(book, "BLOCKS", null, "MH1,0,0,10,8,MH,RED,MH1", "MH2,100,0,9,7,MH,RED,MH2", "MH3,100,100,8,6,MH,RED,MH3");
             Fill(book, "POLYLINES", null, "L1,MH1,MH2,RED", "L2,MH2,MH3,RED");
             Fill(book, "ELEV_INVERT", null, "L1,MH1,MH2,,8,7.5", "L2,MH2,MH3,,7,6.5");
+            Fill(book, "CROSSINGS", null, "X1,L1,20,,,200,20,0,10,1,8,ACU 200");
             string dwg = TestHost.Drawing("floor.json", "{\"layers\":[{\"name\":\"RED\"},{\"name\":\"COTAS\"}],\"blocks\":[{\"name\":\"MH\",\"entities\":[{\"type\":\"ATTDEF\",\"Tag\":\"ID\",\"Prompt\":\"ID\",\"Position\":[0,0,0]}]},"
-                + "{\"name\":\"COTA\",\"entities\":[{\"type\":\"ATTDEF\",\"Tag\":\"C\",\"Prompt\":\"C\",\"Position\":[0,0,0]}]}]}");
-            TestHost.Run(string.Join("\n", "TCAZ_SFLOOR", "chkSBlocks=true", "txbSBlocks_Scale=1", "txbSBlocks_WidthFactor=1", "chkSBlocksMid=false", "txbSBlocksMid_Scale=1",
+                + "{\"name\":\"COTA\",\"entities\":[{\"type\":\"ATTDEF\",\"Tag\":\"C\",\"Prompt\":\"C\",\"Position\":[0,0,0]}]},"
+                + "{\"name\":\"CRUCE\",\"dynamicProperties\":[\"HorizontalLine\"],\"entities\":[{\"type\":\"ATTDEF\",\"Tag\":\"T\",\"Prompt\":\"T\",\"Position\":[0,0,0]}]}]}");
+            TestHost.Run(string.Join("\n", "TCAZ_SFLOOR", "chkSBlocks=true", "txbSBlocks_Scale=2", "txbSBlocks_WidthFactor=0.8", "chkSBlocksMid=false", "txbSBlocksMid_Scale=1",
                 "txbSBlocksMid_WidthFactor=1", "chkSPolylines=false", "chkSBlocksStart=false", "chkSBlocksEnd=false", "chk3D=true", "chkGralSetPropLayer=false",
                 "chkSElevInvert=true", "txbSElevInvert_Name=COTA", "txbSElevInvert_Layer=COTAS", "txbSElevInvert_Scale=1", "txbSElevInvert_WidthFactor=1",
-                "txbSElevInvert_Offset=10", "txbSElevInvert_Offset_StartLink=20", "chkSBlockCross=false", "txbSBlockCross_Name=", "txbSBlockCross_Layer=",
-                "txbSBlockCross_Scale=1", "txbSBlockCross_WidthFactor=1", "btnSewerFloorDraw", book, "SAVE " + saved, "QUIT", ""), dwg);
+                "txbSElevInvert_Offset=10", "txbSElevInvert_Offset_StartLink=20", "chkSBlockCross=true", "txbSBlockCross_Name=CRUCE", "txbSBlockCross_Layer=COTAS",
+                "txbSBlockCross_Scale=1", "txbSBlockCross_WidthFactor=0.6", "btnSewerFloorDraw", book, "SAVE " + saved, "QUIT", ""), dwg);
             var entities = TestHost.Read(saved)["entities"];
             Assert.DoesNotContain(entities, e => (string)e["type"] == "POLYLINE");
             Assert.Equal(new[] { "0,0,10", "100,0,9", "100,100,8" }, entities.Where(e => (string)e["Layer"] == "RED").Select(e => string.Join(",", e["Position"])));
-            Assert.Equal(new[] { "10 0", "90 0", "100 10", "100 90" }, entities.Where(e => (string)e["Layer"] == "COTAS").Select(e => XY(e["Position"])));
+            Assert.Equal(new[] { "10 0", "90 0", "100 10", "100 90" }, entities.Where(e => (string)e["Layer"] == "COTAS" && (string)e["block"] == "COTA").Select(e => XY(e["Position"])));
+            // The crossing block takes the crossing scale and width factor, not the manholes'.
+            var cross = entities.Single(e => (string)e["block"] == "CRUCE");
+            Assert.Equal(new[] { 1.0, 1, 1 }, cross["ScaleFactors"].ToObject<double[]>());
+            Assert.Equal(0.6, (double)cross["attributes"][0]["WidthFactor"]);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -31,6 +32,23 @@ namespace Toolcaz.Tests
             Assert.Contains("Selected 2 entities.", output);
             Assert.Equal(2, TestHost.Read(saved)["entities"].Count());
             Assert.EndsWith("Barra de menús: (vacía)", output.TrimEnd());
+        }
+
+        [Fact]
+        public void HostStartsUnderTheUsersLocaleAndRunsACommand()
+        {
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(TestHost.Dir, "acad.exe") + "\" \"" + Path.Combine(TestHost.Dir, "Toolcaz.dll") + "\"")
+                { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.EnvironmentVariables["LANG"] = "es_CO.UTF-8";
+            using (var host = Process.Start(start))
+            {
+                host.StandardInput.Write("COUNT\nALL\nQUIT\n");
+                host.StandardInput.Close();
+                string output = host.StandardOutput.ReadToEnd();
+                host.WaitForExit();
+                Assert.Equal(0, host.ExitCode);
+                Assert.Contains("Command: QUIT", output);
+            }
         }
 
         [Fact]

@@ -57,7 +57,10 @@ namespace Toolcaz.Tests
         {
             TestHost.Session();
             string xlsx = TestHost.Path_("table.xlsx");
-            var e = Run("TCAZ_TTEMPLATE\n" + xlsx + "\nTCAZ_TABLE\ntbxTableLayer=NOEXISTE\nDibujar tabla\ntbxTableLayer=TCAZ\ntbxTableNumCol=5\n" +
+            Run("TCAZ_TTEMPLATE\n" + xlsx);
+            // A count above 32767 in the INTEGER column.
+            using (var wb = new XLWorkbook(xlsx)) { wb.Worksheet("TABLE_VALUES").RowsUsed().First(r => r.Cell(2).GetString() == "C58").Cell(6).SetValue("40000"); wb.Save(); }
+            var e = Run("TCAZ_TABLE\ntbxTableLayer=NOEXISTE\nDibujar tabla\ntbxTableLayer=TCAZ\ntbxTableNumCol=5\n" +
                         "tbxTable_DrawPlane=1-2\ntbxTableHText=2.5\ntbxTableWFactor=0.9\ntbxTableTitle=CUADRO\nGuardar settings\nDibujar tabla\n" + xlsx + "\n100,200");
             Assert.Contains("* El layer NOEXISTE.", output);
             Assert.Equal("CUADRO", ClassLicenseToolcaz.GetKeyRegistryWin("TableTitle"));
@@ -71,7 +74,7 @@ namespace Toolcaz.Tests
             Assert.Equal("{\\W0.9;CUADRO}", (string)t[0]["cells"][0][0]);
             Assert.Equal("{\\W0.9;COORDENADA X}", (string)t[0]["cells"][1][1]);
             var row = t[1]["cells"][2].Select(c => (string)c).ToArray();
-            Assert.Equal(new[] { "{\\W1;C58}", "{\\W0.8;1 363 610.15}", "{\\W1;20.88}", "{\\W1;7}" }, row.Where((c, i) => i != 1));
+            Assert.Equal(new[] { "{\\W1;C58}", "{\\W0.8;1 363 610.15}", "{\\W1;20.88}", "{\\W1;40000}" }, row.Where((c, i) => i != 1));
             Assert.Equal("Tabla TOOLCAZ", (string)t[1]["xdata"][0][1][1]);
         }
 

@@ -1085,7 +1085,7 @@ namespace Caldaria.Toolcaz.SEWER
 
                                     using (BlockReference blockReference = new BlockReference(pt3d, blockTableRecord.ObjectId))
                                     {
-                                        blockReference.ScaleFactors = new Scale3d(settings.SBlocks_Scale);
+                                        blockReference.ScaleFactors = new Scale3d(settings.SBlockCross_Scale);
 
                                         modelSpace.AppendEntity(blockReference);
                                         trans.AddNewlyCreatedDBObject(blockReference, true);
@@ -1103,7 +1103,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                     if (iAtt < arrayAtts.Length)
                                                     {
                                                         attRef.SetAttributeFromBlock(attDef, blockReference.BlockTransform);
-                                                        attRef.WidthFactor = settings.SBlocks_WidthFactor;
+                                                        attRef.WidthFactor = settings.SBlockCross_WidthFactor;
                                                         attRef.TextString = arrayAtts[iAtt].ToString();
                                                         if (iTextString < attRef.TextString.Length) iTextString = attRef.TextString.Length;
                                                         blockReference.AttributeCollection.AppendAttribute(attRef);

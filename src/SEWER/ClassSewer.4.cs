@@ -379,7 +379,6 @@ namespace Caldaria.Toolcaz.SEWER
                         _missingStr += _missing.Key + "\n";
                     }
                     ClassOLEDB.CreateTextFile("MHsFaltantes.txt", "Text File | *.txt", _missingStr);
-                    // Code 5 has no case of its own, so the default branch shows it.
                     throw new System.Exception("5");
                 }
                 _meter.MeterProgress();
@@ -572,6 +571,9 @@ namespace Caldaria.Toolcaz.SEWER
                     case "4":
                         MessageBox.Show("*****Cancelado por el usuario*****", "Advertencia", MessageBoxButtons.OK, MessageBoxIcon.Information);
                         _editor.WriteMessage("\n*****Cancelado por el usuario*****");
+                        break;
+                    case "5":
+                        MessageBox.Show("Faltan bloques en la hoja SEQ_BLOCKS, verifique el archivo MHsFaltantes.txt", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         break;
                     case "6":
                         MessageBox.Show("Archivo de Excel no generado", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);

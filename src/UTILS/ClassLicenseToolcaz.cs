@@ -8,6 +8,7 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Windows.Forms;
 
 #endregion Namespaces
 
@@ -92,13 +93,19 @@ namespace Caldaria.Toolcaz.UTILS
             return SessionExists();
         }
 
-        /// <summary>A session whose pay level is the paid one and whose licence date has not passed.</summary>
+        /// <summary>
+        /// A session whose pay level is the paid one and whose licence date has not passed. When a
+        /// session exists but is not such an account, the user is told why.
+        /// </summary>
         public static bool ToolcazAccountIsPremium()
         {
             if (!SessionExists()) return false;
-            if (!string.Equals(Convert.ToString(GetKeyRegistryWin("iuPaylevel")).Trim(), PAY_LEVEL_PREMIUM, StringComparison.OrdinalIgnoreCase)) return false;
-            return DateTime.TryParse(Convert.ToString(GetKeyRegistryWin("iuDatelicense")), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dateLicense)
+            bool premium = string.Equals(Convert.ToString(GetKeyRegistryWin("iuPaylevel")).Trim(), PAY_LEVEL_PREMIUM, StringComparison.OrdinalIgnoreCase)
+                && DateTime.TryParse(Convert.ToString(GetKeyRegistryWin("iuDatelicense")), CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dateLicense)
                 && dateLicense.Date >= DateTime.Today;
+            if (!premium)
+                MessageBox.Show("Esta opción requiere una cuenta PREMIUM vigente: su cuenta es gratuita o su licencia está vencida", "Licencia TOOLCAZ", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            return premium;
         }
 
         #endregion Sesión

@@ -443,7 +443,7 @@ namespace Caldaria.Toolcaz.UTILS
                     case "INTEGER":
                         try
                         {
-                            int number = Convert.ToInt16(myVal);
+                            int number = Convert.ToInt32(myVal);
                             strVal = number.ToString("#0");
                         }
                         catch (System.Exception ex)
