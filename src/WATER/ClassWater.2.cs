@@ -1763,6 +1763,13 @@ namespace Caldaria.Toolcaz.WATER
                                         {
                                             foreach (Class_WCROSS cross in link.Cross)
                                             {
+                                                // Crossings past the last vertex go in before the end point.
+                                                if (!cross.IsDrawCross)
+                                                {
+                                                    iPolylineVertex2++;
+                                                    polylineGradiente.AddVertexAt(iPolylineVertex2, new Point2d(XPointCurve + cross.Distance, (cross.Elevation - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
+                                                    cross.IsDrawCross = true;
+                                                }
                                                 // The pipe invert at the crossing, linear between
                                                 // the two ends. With length 100, distance 25, invert
                                                 // from 10 and to 8: 75 × 2 / 100 + 8 = 9.5.
@@ -1862,16 +1869,6 @@ namespace Caldaria.Toolcaz.WATER
                                                     }
                                                 }
 
-                                            }
-                                        }
-                                        // Crossings past the last vertex go in before the end point.
-                                        foreach (Class_WCROSS cross in link.Cross)
-                                        {
-                                            if (settings.WProfile_Cross && !cross.IsDrawCross)
-                                            {
-                                                iPolylineVertex2++;
-                                                polylineGradiente.AddVertexAt(iPolylineVertex2, new Point2d(XPointCurve + cross.Distance, (cross.Elevation - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
-                                                cross.IsDrawCross = true;
                                             }
                                         }
                                         iPolylineVertex2++;
