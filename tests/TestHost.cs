@@ -27,12 +27,15 @@ namespace Toolcaz.Tests
 
         public static string Path_(string name) => Path.Combine(Work, name);
 
-        /// <summary>Starts the host with the plug-in (and the drawing, if given), types the script, returns what the console showed.</summary>
-        public static string Run(string script, string drawing = null)
+        /// <summary>Starts the host with the plug-in (and the drawing, if given), types the script, returns what the console showed.
+        /// A culture name (for instance "es-CO", decimal comma) runs it as a user with that locale.</summary>
+        public static string Run(string script, string drawing = null, string culture = null)
         {
             lock (gate)
             {
                 TextReader oldIn = Console.In; TextWriter oldOut = Console.Out;
+                var oldCulture = System.Globalization.CultureInfo.CurrentCulture;
+                if (culture != null) System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo(culture);
                 var output = new StringWriter();
                 Console.SetIn(new StringReader(script)); Console.SetOut(output);
                 try
@@ -40,7 +43,7 @@ namespace Toolcaz.Tests
                     string plugin = Path.Combine(Dir, "Toolcaz.dll");
                     Autodesk.AutoCAD.Host.Program.Main(drawing == null ? new[] { plugin } : new[] { plugin, drawing });
                 }
-                finally { Console.SetIn(oldIn); Console.SetOut(oldOut); }
+                finally { Console.SetIn(oldIn); Console.SetOut(oldOut); System.Globalization.CultureInfo.CurrentCulture = oldCulture; }
                 return output.ToString();
             }
         }
