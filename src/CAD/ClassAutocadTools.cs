@@ -208,18 +208,18 @@ namespace Caldaria.Toolcaz.CAD
                                     switch (RXObject.GetClass(acEnt.GetType()).DxfName)
                                     {
                                         case "TEXT":
-                                            DBText acDBText = new DBText();
+                                            DBText acDBText;
                                             acDBText = acEnt as DBText;
                                             acDBText.WidthFactor = widthFactor;
                                             break;
 
                                         case "MTEXT":
-                                            MText acMText = new MText();
+                                            MText acMText;
                                             acMText = acEnt as MText;
                                             break;
 
                                         case "ATTDEF":
-                                            AttributeDefinition acAttDef = new AttributeDefinition();
+                                            AttributeDefinition acAttDef;
                                             acAttDef = acEnt as AttributeDefinition;
                                             acAttDef.WidthFactor = widthFactor;
                                             break;
@@ -441,7 +441,7 @@ namespace Caldaria.Toolcaz.CAD
                             ClassAutocad.SetLayerProperties(dbText, layername, sworldxymobilstylelayer);
 
                             //DBText para la coordenada
-                            DBText dbText2 = new DBText();
+                            DBText dbText2;
                             dbText2 = new DBText();
                             dbText2.SetDatabaseDefaults();
                             dbText2.TextStyleId = fontStyleId;
@@ -630,7 +630,8 @@ namespace Caldaria.Toolcaz.CAD
                     ptOptions.Message = string.Format("\nEspecificar las coordenadas de la cruceta XY: ");
                     acPoint = doc.Editor.GetPoint(ptOptions);
                     Point3d ptPoint = acPoint.Value;
-                    if (acPoint.Status == PromptStatus.Cancel) throw new System.Exception("7");
+                    // Escape ends the command here; the transaction is disposed without commit.
+                    if (acPoint.Status == PromptStatus.Cancel) return;
 
                     // Snapping here is to tens rather than hundreds. For example, 1234.6 becomes
                     // 1235, then 123.5 rounds to 124 (halves go to even), giving 1240.
