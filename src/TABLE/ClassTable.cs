@@ -454,8 +454,10 @@ namespace Caldaria.Toolcaz.TABLE
                 #region Pregunto si el archivo de Excel posee errores
                 if (dbcnn.IsError) throw new Exception("1");
 
-                // This replaces the meter started above. Only the last meter assigned to p is
-                // stopped and disposed in finally.
+                // This replaces the meter started above, which is stopped and disposed first. Only
+                // the last meter assigned to p is stopped and disposed in finally.
+                p.Stop();
+                p.Dispose();
                 p = new ProgressMeter();
                 p.SetLimit(2);
                 p.Start("Validando Excel:");
@@ -496,8 +498,9 @@ namespace Caldaria.Toolcaz.TABLE
                     expeCol.TryGetValue("ALL_COLUMNS", out bool allColumns); //Consultamos si no ocurrieron errores de columna
 
                     // If TABLE_SETTINGS is missing or a column check fails, no exception is raised
-                    // here. The settings entries keep their defaults, and later cells with a null
-                    // Format or zero width factor are skipped when drawing.
+                    // here: IsError stops the run with code "2" below. A property row that is
+                    // missing keeps its defaults: a null Title leaves the header empty, and cells
+                    // with a null Format or zero width factor are skipped when drawing.
                     if (allColumns)
                     {
                         string var = @"SELECT 
@@ -669,6 +672,7 @@ namespace Caldaria.Toolcaz.TABLE
                         // other non-OK status carries on with whatever point the result holds.
                         if (ppresult.Status == PromptStatus.Cancel) throw new Exception("7");
 
+                        p.Dispose();
                         p = new ProgressMeter();
                         // The meter limit is the number of planes, including duplicates, because
                         // the loop steps once per list entry.
@@ -715,7 +719,7 @@ namespace Caldaria.Toolcaz.TABLE
                                 oCell.Contents.Add();
                                 oCell.Contents[0].TextString = "{\\W" + fWidth + ";" + tableParam[c].Title + "}";
 
-                                var lengthText = tableParam[c].Title.Length;
+                                var lengthText = tableParam[c].Title?.Length ?? 0;
                                 // The column width is the text height times the number of
                                 // characters. For example, 2.5 × 15 = 37.5. A width of 0 or less
                                 // leaves the style's default width.
