@@ -79,6 +79,19 @@ namespace Toolcaz.Tests
         }
 
         [Fact]
+        public void TableWithoutTitleRowKeepsEmptyHeadersAndDraws()
+        {
+            TestHost.Session();
+            string xlsx = TestHost.Path_("notitle.xlsx");
+            Run("TCAZ_TTEMPLATE\n" + xlsx);
+            using (var wb = new XLWorkbook(xlsx)) { wb.Worksheet("TABLE_SETTINGS").Row(2).Delete(); wb.Save(); }
+            var t = Drawn(Run("TCAZ_TABLE\ntbxTableLayer=TCAZ\ntbxTableNumCol=5\ntbxTable_DrawPlane=1\ntbxTableHText=2.5\ntbxTableWFactor=0.9\n" +
+                              "tbxTableTitle=CUADRO\nDibujar tabla\n" + xlsx + "\n100,200"), "ACAD_TABLE").Single();
+            Assert.Equal("{\\W0.9;}", (string)t["cells"][1][0]);
+            Assert.Equal("{\\W1;C45}", (string)t["cells"][2][0]);
+        }
+
+        [Fact]
         public void TableUpdateShiftsEastAndNorthColumns()
         {
             var t = Handle(Run("TCAZ_TABLE_UPDATE_XY\n10\n-5.5\nA6"), "A6")["cells"];
@@ -116,7 +129,8 @@ namespace Toolcaz.Tests
         {
             TestHost.Session(false);
             var e = Run("TCAZ_CROSS_XY_CONFIG\ntxbCrossXY_Name=CRUZ\ntxbCrossXY_Layer=TCAZ\ntxbCrossXY_Scale=2\ntxbCrossXY_WidthFactor=0.7\n" +
-                        "txbCrossXY_Format=INTEGER\nGuardar settings\nTCAZ_CROSS_XY\n1234.6,5678.2");
+                        "txbCrossXY_Format=INTEGER\nGuardar settings\nTCAZ_CROSS_XY\n1234.6,5678.2\nTCAZ_CROSS_XY\n");
+            Assert.DoesNotContain("; error", output);   // Escape at the second point cancels cleanly
             var c = Drawn(e, "INSERT").Single();
             Assert.Equal(new[] { 1240.0, 5680, 0 }, c["Position"].ToObject<double[]>());
             Assert.Equal(new[] { 2.0, 2, 2 }, c["ScaleFactors"].ToObject<double[]>());
