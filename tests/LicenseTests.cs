@@ -65,6 +65,15 @@ namespace Toolcaz.Tests
         }
 
         [Fact]
+        public void LoginWithThePortalUnreachableShowsTheErrorAndStoresNoSession()
+        {
+            TestHost.NoSession();   // the tests' PortalUrl is a closed port
+            string output = TestHost.Run("TCAZ_START_SESSION\ntxtb_Email=a@b.c\ntxtb_Pass=x\nIniciar\n\nQUIT\n");
+            Assert.Contains("[Mensaje] Error: Error al loguearse, contacte al administrador", output);
+            Assert.Equal("", Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("iuSerial")));
+        }
+
+        [Fact]
         public void MetricsCountersAddUp()
         {
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Caldaria\Toolcaz\Metrics")) key.DeleteValue("SFBlockNum", false);

@@ -33,55 +33,67 @@ namespace Caldaria.Toolcaz.LOGIN
 
         private void Btn_login_Click(object sender, EventArgs e)
         {
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;// HTTPS
-            string hashPass = ClassUtility.SHA.GenerateSHA512String(txtb_Pass.Text).ToLower();
-            Uri _url = new Uri(ClassLicenseToolcaz.GetPortalUrl() + "toolcaz_autocad.php?email=" + Uri.EscapeDataString(txtb_Email.Text ?? string.Empty) + "&pass=" + hashPass + "&guid=" + ClassUniqueID.GetUniqueID() + "&accion=TOOLCAZ_Login");
-            var _request = (HttpWebRequest)WebRequest.Create(_url.ToString());
-            var _response = (HttpWebResponse)_request.GetResponse();
-            System.IO.StreamReader _responseStream = new System.IO.StreamReader(_response.GetResponseStream(), Encoding.UTF8);
-            String _responseString = _responseStream.ReadToEnd().ToString();
+            // A portal that cannot be reached, that answers with an error status or with what is
+            // not a JSON object gets the same message as a refused login.
+            try
+            {
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;// HTTPS
+                string hashPass = ClassUtility.SHA.GenerateSHA512String(txtb_Pass.Text).ToLower();
+                Uri _url = new Uri(ClassLicenseToolcaz.GetPortalUrl() + "toolcaz_autocad.php?email=" + Uri.EscapeDataString(txtb_Email.Text ?? string.Empty) + "&pass=" + hashPass + "&guid=" + ClassUniqueID.GetUniqueID() + "&accion=TOOLCAZ_Login");
+                var _request = (HttpWebRequest)WebRequest.Create(_url.ToString());
+                String _responseString;
+                using (var _response = (HttpWebResponse)_request.GetResponse())
+                using (System.IO.StreamReader _responseStream = new System.IO.StreamReader(_response.GetResponseStream(), Encoding.UTF8))
+                {
+                    _responseString = _responseStream.ReadToEnd().ToString();
+                }
 
-            if (_responseString == "[]")
+                if (_responseString == "[]")
+                {
+                    MessageBox.Show("Error al loguearse, contacte al administrador", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+                else
+                {
+                    dynamic response = Newtonsoft.Json.Linq.JObject.Parse(_responseString);
+                    switch (response["SERVER"][1]["SERVER_NUM"].ToString())
+                    {
+                        case "7010":
+                        case "7021":
+                            ClassLicenseToolcaz.SetKeyRegistryWin("iuId", response["RESPONSE"]["TCAZ_ID"].ToString());
+                            ClassLicenseToolcaz.SetKeyRegistryWin("iuName", response["RESPONSE"]["TCAZ_NAME"].ToString());
+                            ClassLicenseToolcaz.SetKeyRegistryWin("iuLastname", response["RESPONSE"]["TCAZ_LAST_NAME"].ToString());
+                            ClassLicenseToolcaz.SetKeyRegistryWin("iuEmail", response["RESPONSE"]["TCAZ_EMAIL"].ToString());
+                            ClassLicenseToolcaz.SetKeyRegistryWin("iuCompany", response["RESPONSE"]["TCAZ_COMPANY"].ToString());
+                            ClassLicenseToolcaz.SetKeyRegistryWin("iuCompanyposition", response["RESPONSE"]["TCAZ_COMPANY_POSITION"].ToString());
+                            ClassLicenseToolcaz.SetKeyRegistryWin("iuProfession", response["RESPONSE"]["TCAZ_PROFESSION"].ToString());
+                            ClassLicenseToolcaz.SetKeyRegistryWin("iuPhone", response["RESPONSE"]["TCAZ_PHONE"].ToString());
+                            ClassLicenseToolcaz.SetKeyRegistryWin("iuCountry", response["RESPONSE"]["TCAZ_COUNTRY"].ToString());
+                            ClassLicenseToolcaz.SetKeyRegistryWin("iuPaylevel", response["RESPONSE"]["TCAZ_PAY_LEVEL"].ToString());
+                            ClassLicenseToolcaz.SetKeyRegistryWin("iuStatus", response["RESPONSE"]["TCAZ_STATUS"].ToString());
+                            ClassLicenseToolcaz.SetKeyRegistryWin("iuDatereg", response["RESPONSE"]["TCAZ_DATE_REGISTRY"].ToString());
+                            ClassLicenseToolcaz.SetKeyRegistryWin("iuDatelicense", response["RESPONSE"]["TCAZ_DATE_LICENSE"].ToString());
+                            ClassLicenseToolcaz.SetKeyRegistryWin("iuGuid", ClassUniqueID.GetUniqueID());
+                            int _lenghtSerial = 20;
+                            Guid _serial = Guid.NewGuid();
+                            string _serialString = _serial.ToString().Replace("-", string.Empty).Substring(0, _lenghtSerial);
+                            ClassLicenseToolcaz.SetKeyRegistryWin("iuSerial", _serialString);
+                            MessageBox.Show("Sesión iniciada correctamente, ahora puede usar TOOLCAZ sin problemas", "Inicio sesión", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            this.Dispose();
+                            break;
+                        case "7011":
+                        case "7022":
+                        case "7023":
+                        case "7024":
+                        case "7025":
+                        case "7026":
+                            MessageBox.Show(response["SERVER"][1]["SERVER_MSG"].ToString(), response["SERVER"][1]["SERVER_TITLE"].ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            break;
+                    }
+                }
+            }
+            catch (Exception)
             {
                 MessageBox.Show("Error al loguearse, contacte al administrador", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-            }
-            else
-            {
-                dynamic response = Newtonsoft.Json.Linq.JObject.Parse(_responseString);
-                switch (response["SERVER"][1]["SERVER_NUM"].ToString())
-                {
-                    case "7010":
-                    case "7021":
-                        ClassLicenseToolcaz.SetKeyRegistryWin("iuId", response["RESPONSE"]["TCAZ_ID"].ToString());
-                        ClassLicenseToolcaz.SetKeyRegistryWin("iuName", response["RESPONSE"]["TCAZ_NAME"].ToString());
-                        ClassLicenseToolcaz.SetKeyRegistryWin("iuLastname", response["RESPONSE"]["TCAZ_LAST_NAME"].ToString());
-                        ClassLicenseToolcaz.SetKeyRegistryWin("iuEmail", response["RESPONSE"]["TCAZ_EMAIL"].ToString());
-                        ClassLicenseToolcaz.SetKeyRegistryWin("iuCompany", response["RESPONSE"]["TCAZ_COMPANY"].ToString());
-                        ClassLicenseToolcaz.SetKeyRegistryWin("iuCompanyposition", response["RESPONSE"]["TCAZ_COMPANY_POSITION"].ToString());
-                        ClassLicenseToolcaz.SetKeyRegistryWin("iuProfession", response["RESPONSE"]["TCAZ_PROFESSION"].ToString());
-                        ClassLicenseToolcaz.SetKeyRegistryWin("iuPhone", response["RESPONSE"]["TCAZ_PHONE"].ToString());
-                        ClassLicenseToolcaz.SetKeyRegistryWin("iuCountry", response["RESPONSE"]["TCAZ_COUNTRY"].ToString());
-                        ClassLicenseToolcaz.SetKeyRegistryWin("iuPaylevel", response["RESPONSE"]["TCAZ_PAY_LEVEL"].ToString());
-                        ClassLicenseToolcaz.SetKeyRegistryWin("iuStatus", response["RESPONSE"]["TCAZ_STATUS"].ToString());
-                        ClassLicenseToolcaz.SetKeyRegistryWin("iuDatereg", response["RESPONSE"]["TCAZ_DATE_REGISTRY"].ToString());
-                        ClassLicenseToolcaz.SetKeyRegistryWin("iuDatelicense", response["RESPONSE"]["TCAZ_DATE_LICENSE"].ToString());
-                        ClassLicenseToolcaz.SetKeyRegistryWin("iuGuid", ClassUniqueID.GetUniqueID());
-                        int _lenghtSerial = 20;
-                        Guid _serial = Guid.NewGuid();
-                        string _serialString = _serial.ToString().Replace("-", string.Empty).Substring(0, _lenghtSerial);
-                        ClassLicenseToolcaz.SetKeyRegistryWin("iuSerial", _serialString);
-                        MessageBox.Show("Sesión iniciada correctamente, ahora puede usar TOOLCAZ sin problemas", "Inicio sesión", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                        this.Dispose();
-                        break;
-                    case "7011":
-                    case "7022":
-                    case "7023":
-                    case "7024":
-                    case "7025":
-                    case "7026":
-                        MessageBox.Show(response["SERVER"][1]["SERVER_MSG"].ToString(), response["SERVER"][1]["SERVER_TITLE"].ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        break;
-                }
             }
         }
 
