@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -289,11 +290,17 @@ namespace Caldaria.Toolcaz
         
         public void Terminate()
         {
-            // Runs whatever the release, including when Initialize built no menu.
+            // Runs whatever the release; the menu is removed only if it is on the menu bar, since
+            // Initialize builds it only for 2019.
             Interop.AcadApplication acadApplication = (Interop.AcadApplication)Autodesk.AutoCAD.ApplicationServices.Application.AcadApplication;
             Interop.AcadMenuGroup acadMenuGroup = acadApplication.MenuGroups.Item(0);
-            acadMenuGroup.Menus.RemoveMenuFromMenuBar("TOOLCAZ");
+            for (int i = 0; i < acadApplication.MenuBar.Count; i++)
+                if (acadApplication.MenuBar.Item(i).Name == "TOOLCAZ") acadMenuGroup.Menus.RemoveMenuFromMenuBar("TOOLCAZ");
         }
+
+        // Assemblies already loaded from the embedded resources, by resource name, so that both
+        // resolvers return the same copy each time.
+        private static readonly Dictionary<string, Assembly> LoadedDLL = new Dictionary<string, Assembly>();
 
         /// <summary>
         /// Resolves an assembly the runtime cannot find by mapping its simple name to an embedded
@@ -310,6 +317,7 @@ namespace Caldaria.Toolcaz
             {
                 AppDomain.CurrentDomain.AssemblyResolve += (sender, args) => {
                     string resourceName = "Caldaria.Toolcaz."+new AssemblyName(args.Name).Name + ".dll";
+                    if (LoadedDLL.TryGetValue(resourceName, out Assembly loaded)) return loaded;
 
                     using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
                     {
@@ -320,7 +328,7 @@ namespace Caldaria.Toolcaz
                         stream.Read(assemblyData, 0, assemblyData.Length);
                         // An assembly loaded from bytes has no file location on disk, so code in
                         // it cannot locate files next to itself.
-                        return Assembly.Load(assemblyData);
+                        return LoadedDLL[resourceName] = Assembly.Load(assemblyData);
                     }
                 };
             }
@@ -331,8 +339,8 @@ namespace Caldaria.Toolcaz
         }
 
         /// <summary>
-        /// Unlike LoadExternal_DLL, this handler does not look at args.Name and always reads the
-        /// embedded swmm5.dll resource.
+        /// Serves only requests for swmm5 (the name in any case), from the embedded swmm5.dll
+        /// resource.
         /// </summary>
         private static void Load_DLL_SWMM() //Cargar DLL SWMM
         {
@@ -340,13 +348,15 @@ namespace Caldaria.Toolcaz
             {
                 AppDomain.CurrentDomain.AssemblyResolve += (sender, args) => {
                     string resourceName = "Caldaria.Toolcaz.swmm5.dll";
+                    if (!string.Equals(new AssemblyName(args.Name).Name, "swmm5", StringComparison.OrdinalIgnoreCase)) return null;
+                    if (LoadedDLL.TryGetValue(resourceName, out Assembly loaded)) return loaded;
 
                     using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
                     {
                         if (stream == null) return null;
                         byte[] assemblyData = new byte[stream.Length];
                         stream.Read(assemblyData, 0, assemblyData.Length);
-                        return Assembly.Load(assemblyData);
+                        return LoadedDLL[resourceName] = Assembly.Load(assemblyData);
                     }
                 };
             }
