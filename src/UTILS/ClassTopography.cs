@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
@@ -567,31 +568,31 @@ namespace Caldaria.Toolcaz.UTILS
                     // be closed. The 0 passed after the text is the SRID.
                     buildText.Append("(GeomFromText('POLYGON((");
                     //punto a
-                    buildText.Append(lpTOPO[Ia].X);
+                    buildText.Append(lpTOPO[Ia].X.ToString(CultureInfo.InvariantCulture));
                     buildText.Append(" ");
-                    buildText.Append(lpTOPO[Ia].Y);
+                    buildText.Append(lpTOPO[Ia].Y.ToString(CultureInfo.InvariantCulture));
                     //coma para iniciar punto b
                     buildText.Append(",");
-                    buildText.Append(lpTOPO[Ib].X);
+                    buildText.Append(lpTOPO[Ib].X.ToString(CultureInfo.InvariantCulture));
                     buildText.Append(" ");
-                    buildText.Append(lpTOPO[Ib].Y);
+                    buildText.Append(lpTOPO[Ib].Y.ToString(CultureInfo.InvariantCulture));
                     //coma para iniciar punto c
                     buildText.Append(",");
-                    buildText.Append(lpTOPO[Ic].X);
+                    buildText.Append(lpTOPO[Ic].X.ToString(CultureInfo.InvariantCulture));
                     buildText.Append(" ");
-                    buildText.Append(lpTOPO[Ic].Y);
+                    buildText.Append(lpTOPO[Ic].Y.ToString(CultureInfo.InvariantCulture));
                     //coma para cerrar en el punto a
                     buildText.Append(",");
-                    buildText.Append(lpTOPO[Ia].X);
+                    buildText.Append(lpTOPO[Ia].X.ToString(CultureInfo.InvariantCulture));
                     buildText.Append(" ");
-                    buildText.Append(lpTOPO[Ia].Y);
+                    buildText.Append(lpTOPO[Ia].Y.ToString(CultureInfo.InvariantCulture));
                     //cerrar cordenadas
                     buildText.Append("))', 0),");
-                    buildText.Append(lElevationTOPO[Ia]);
+                    buildText.Append(lElevationTOPO[Ia].ToString(CultureInfo.InvariantCulture));
                     buildText.Append(",");
-                    buildText.Append(lElevationTOPO[Ib]);
+                    buildText.Append(lElevationTOPO[Ib].ToString(CultureInfo.InvariantCulture));
                     buildText.Append(",");
-                    buildText.Append(lElevationTOPO[Ic]);
+                    buildText.Append(lElevationTOPO[Ic].ToString(CultureInfo.InvariantCulture));
                     buildText.Append(");\n");
                 }
 
@@ -814,15 +815,15 @@ namespace Caldaria.Toolcaz.UTILS
                     //lineas de codigo JSON
                     buildText.Append("{");
                     buildText.Append("\"a\":"); //punto a
-                    buildText.Append("{\"x\":" + lpTOPO[Ia].X.ToString() + ",\"y\":" + lpTOPO[Ia].Y.ToString() + ",\"z\":" + lElevationTOPO[Ia].ToString() + "}");
+                    buildText.Append("{\"x\":" + lpTOPO[Ia].X.ToString(CultureInfo.InvariantCulture) + ",\"y\":" + lpTOPO[Ia].Y.ToString(CultureInfo.InvariantCulture) + ",\"z\":" + lElevationTOPO[Ia].ToString(CultureInfo.InvariantCulture) + "}");
                     //coma de inicio
                     buildText.Append(",");
                     buildText.Append("\"b\":"); //punto b
-                    buildText.Append("{\"x\":" + lpTOPO[Ib].X.ToString() + ",\"y\":" + lpTOPO[Ib].Y.ToString() + ",\"z\":" + lElevationTOPO[Ib].ToString() + "}");
+                    buildText.Append("{\"x\":" + lpTOPO[Ib].X.ToString(CultureInfo.InvariantCulture) + ",\"y\":" + lpTOPO[Ib].Y.ToString(CultureInfo.InvariantCulture) + ",\"z\":" + lElevationTOPO[Ib].ToString(CultureInfo.InvariantCulture) + "}");
                     //coma de inicio
                     buildText.Append(",");
                     buildText.Append("\"c\":"); //punto c
-                    buildText.Append("{\"x\":" + lpTOPO[Ic].X.ToString() + ",\"y\":" + lpTOPO[Ic].Y.ToString() + ",\"z\":" + lElevationTOPO[Ic].ToString() + "}");
+                    buildText.Append("{\"x\":" + lpTOPO[Ic].X.ToString(CultureInfo.InvariantCulture) + ",\"y\":" + lpTOPO[Ic].Y.ToString(CultureInfo.InvariantCulture) + ",\"z\":" + lElevationTOPO[Ic].ToString(CultureInfo.InvariantCulture) + "}");
                     //cerrar json
                     buildText.Append("}");
 
