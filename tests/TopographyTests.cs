@@ -18,14 +18,14 @@ namespace Toolcaz.Tests
     {
         static void Row(IXLWorksheet ws, int r, params object[] v) { for (int c = 0; c < v.Length; c++) ws.Cell(r, c + 1).Value = v[c]; }
 
-        static string Workbook(bool elevation = true)
+        static string Workbook(bool elevation = true, double step = 10)
         {
             string path = TestHost.Path_(elevation ? "topo.xlsx" : "topo-noz.xlsx");
             using (var wb = new XLWorkbook())
             {
                 var topo = wb.AddWorksheet("TOPOGRAPHY");
                 Row(topo, 1, "ID", "X_COORD", "Y_COORD", "ELEVATION");
-                for (int i = 0; i < 9; i++) Row(topo, i + 2, "T" + i, 10 * (i / 3), 10 * (i % 3), 10 * (i / 3) + 20 * (i % 3));
+                for (int i = 0; i < 9; i++) Row(topo, i + 2, "T" + i, step * (i / 3), step * (i % 3), step * (i / 3) + 2 * step * (i % 3));
                 if (!elevation) topo.Column(4).Delete();
                 // inside, inside, on an edge, on a survey point, outside
                 var pts = wb.AddWorksheet("INTERPOLATE");
@@ -115,15 +115,54 @@ namespace Toolcaz.Tests
         {
             string path = TestHost.Path_("TIN_SQL.sql");
             var drawn = Draw("TCAZ_DELAUNAY_MYSQL\n" + Workbook() + "\n" + path + "\n").Select(Key).OrderBy(k => k);
+            Assert.Equal(drawn, SqlRings(path).Select(Key).OrderBy(k => k));
+        }
 
+        // The rings of the SQL file's inserts, each checked to hold the plane elevations of its vertices.
+        static List<double[]> SqlRings(string path)
+        {
             var rows = File.ReadAllLines(path).Where(l => l != "").Select(l => Regex.Match(l,
                 @"^INSERT INTO `topo_tin` \(`TRIANGLE`,`ZA`,`ZB`,`ZC`\) VALUES\(GeomFromText\('POLYGON\(\((.*)\)\)', 0\),(.*),(.*),(.*)\);$")).ToList();
             Assert.All(rows, m => Assert.True(m.Success));
             var rings = rows.Select(m => m.Groups[1].Value.Split(',', ' ').Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray()).ToList();
-            Assert.Equal(drawn, rings.Select(Key).OrderBy(k => k));
             for (int i = 0; i < rows.Count; i++)
                 for (int v = 0; v < 3; v++)
                     Assert.Equal(rings[i][2 * v] + 2 * rings[i][2 * v + 1], double.Parse(rows[i].Groups[2 + v].Value, CultureInfo.InvariantCulture));
+            return rings;
+        }
+
+        [Fact]
+        public void JsonAndMysqlWriteDecimalPointsForAUserWithADecimalComma()
+        {
+            TestHost.Session();
+            string book = Workbook(step: 2.5), json = TestHost.Path_("TIN_JSON-es.json"), sql = TestHost.Path_("TIN_SQL-es.sql");
+            TestHost.Run("TCAZ_DELAUNAY_JSON\n" + book + "\n" + json + "\nTCAZ_DELAUNAY_MYSQL\n" + book + "\n" + sql + "\nQUIT\n", null, "es-CO");
+
+            var tin = JArray.Parse(File.ReadAllText(json));
+            Assert.Equal(8, tin.Count);
+            Assert.All(tin.SelectMany(t => new[] { t["a"], t["b"], t["c"] }), p => Assert.Equal((double)p["x"] + 2 * (double)p["y"], (double)p["z"]));
+            Assert.Contains(2.5, tin.Select(t => (double)t["a"]["x"]).Concat(tin.Select(t => (double)t["b"]["x"])));
+            var rings = SqlRings(sql);
+            Assert.Equal(8, rings.Count);
+            Assert.Contains(2.5, rings.SelectMany(r => r));
+        }
+
+        [Fact]
+        public void ElevationsTypedAsTextWithATypoGetTheReportNamingTheRow()
+        {
+            TestHost.Session();
+            string book = Workbook();
+            using (var wb = new XLWorkbook(book))
+            {
+                var topo = wb.Worksheet("TOPOGRAPHY");
+                for (int r = 2; r <= 10; r++) topo.Cell(r, 4).SetValue(topo.Cell(r, 4).GetString());
+                topo.Cell(4, 4).SetValue("4O");
+                wb.Save();
+            }
+            string report = TestHost.Path_("Reporte_Toolcaz-texto.txt");
+            string o = TestHost.Run("TCAZ_DELAUNAY_JSON\n" + book + "\n" + report + "\nQUIT\n");
+            Assert.Contains("Error en la estructura del archivo de Excel", o);
+            Assert.Contains("Fila 4 -> ELEVATION no es del tipo double", File.ReadAllText(report));
         }
 
         [Fact]

@@ -135,6 +135,14 @@ namespace Toolcaz.Tests
             Assert.Matches(@"\[BLOCKS\]:\s*\*VALVULA", text);
         }
 
+        [Fact]
+        public void FloorTakesABlockNameTypedWithATrailingSpaceBesideTheSameNameWithout()
+        {
+            var d = Saved(Floor(true, false, Book("TCAZ_WTEMPLATE", "floor-space.xlsx", Plan.Concat(new[] { "BLOCKS|D|5|5|99|NODO |NODOS|D;99" }).ToArray())), "floor-space", out _);
+            Assert.Equal(new[] { "A", "B", "C" }, Of(d, "INSERT", "NODOS").Take(3).Select(e => (string)e["attributes"][0]["TextString"]));
+            Assert.Equal(2, Of(d, "POLYLINE", "TUBERIA").Length);
+        }
+
         // T1 from A (ground 100, invert 98.8) to B (99, 97.8), 10 m, through a vertex at 5 m; crossings "X|distance|ground".
         static string ProfileBook(string name, string vertexGround, params string[] crossings) => Book("TCAZ_WTEMPLATE", name, Plan.Take(3).Concat(new[] {
                 "WPROFILE|T1|A|B|1|1|TERRENO|TUBERIA|100|99|1.2|1.2|98.8|97.8|99.5|98.5|110|A;100|B;99|10|10|2.5|ASF|4|PVC",

@@ -197,7 +197,8 @@ namespace Caldaria.Toolcaz.UTILS {
             CreateDataSet($"SELECT TOP 1 * FROM [{mySheet}$];");
             
             string fail_columnsXLS = string.Empty;
-            foreach (DataColumn col in MyDataSet.Tables[0].Columns) {
+            // A failed query leaves no table, and every column is then reported as missing.
+            foreach (DataColumn col in (MyDataSet.Tables.Count > 0 ? MyDataSet.Tables[0] : new DataTable()).Columns) {
                 if (headSheetBlock.ContainsKey(col.ColumnName)) {
                     headSheetBlock[col.ColumnName] = true;
                 }
@@ -249,7 +250,7 @@ namespace Caldaria.Toolcaz.UTILS {
                             case "integer": System.Convert.ToInt32(row[myColumn]); break;
                             case "integer-null": if (row[myColumn].ToString() != "") System.Convert.ToInt32(row[myColumn].ToString()); break;
                         }
-                    } catch (System.InvalidCastException ex) {
+                    } catch (System.Exception ex) when (ex is System.InvalidCastException || ex is System.FormatException) {
                         fail_dataset += string.Format("\nFila {0} -> {1} no es del tipo {2} -> {3}", numRow, myColumn, myFormat, ex.Message);
                         IsError = true;
                     }
@@ -280,6 +281,8 @@ namespace Caldaria.Toolcaz.UTILS {
             // Jet identifiers for the query to run.
             string myQuery = "SELECT DISTINCT " + nameField + " FROM [" + mySheet + "$] WHERE " + nameField + " IS NOT NULL OR " + nameField + " <> '';";
             CreateDataSet(myQuery);
+            // A failed query has already been shown and flagged, and leaves no table to read.
+            if (MyDataSet.Tables.Count == 0) return;
 
             string fail_blocks = string.Empty;
             Dictionary<string, bool> checkBlocks = new Dictionary<string, bool>();
@@ -291,9 +294,9 @@ namespace Caldaria.Toolcaz.UTILS {
                 BlockTable BlockTable = (BlockTable)tr.GetObject(acCurDb.BlockTableId, OpenMode.ForRead);
                 foreach (DataRow row in MyDataSet.Tables[0].Rows) {
                     string block = row[nameField].ToString().Trim();
-                    if (block != "") {
-                        // Dictionary.Add throws on a repeated key. Uniqueness here relies on the
-                        // DISTINCT query returning each name once.
+                    // DISTINCT can return one name twice when only surrounding spaces differ, so
+                    // a name already checked after trimming is skipped.
+                    if (block != "" && !checkBlocks.ContainsKey(block)) {
                         if (BlockTable.Has(block)) checkBlocks.Add(block, true);
                         else checkBlocks.Add(block, false);
                     }
@@ -322,6 +325,7 @@ namespace Caldaria.Toolcaz.UTILS {
         public void ValidateLayers(string mySheet, string nameField) {            
             string myQuery = "SELECT DISTINCT " + nameField + " FROM [" + mySheet + "$] WHERE " + nameField + " IS NOT NULL OR " + nameField + " <> '';";
             CreateDataSet(myQuery);
+            if (MyDataSet.Tables.Count == 0) return;
 
             Dictionary<string, bool> checkLayersXLS = new Dictionary<string, bool>();
             Dictionary<string, bool> checkLinetypesXLS = new Dictionary<string, bool>();
