@@ -67,7 +67,7 @@ namespace Caldaria.Toolcaz.UTILS
             {
 
                 /*Es negativo*/
-                if (mtext.Rotation - 100 > 0)
+                if (mtext.Rotation > Math.PI)
                 {
                     /*Lo negativizamos y lo convertimos a Grados*/
                     double rotation = -(2 * Math.PI - mtext.Rotation);
