@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using System.Data;
+using System.Globalization;
 using System.Windows.Forms;
 using System.Collections.Generic;
 
@@ -117,10 +118,11 @@ namespace Caldaria.Toolcaz.UTILS
                     }
                 }
             }
-            // On every branch r is recomputed as the squared distance from p2 to the centre.
+            // Unless the points are nearly collinear, r is the squared distance from p2 to the
+            // centre. Collinear points keep the 1e12 radius, so any later point removes them.
             double dx = x2 - xc;
             double dy = y2 - yc;
-            r = dx * dx + dy * dy;
+            if (result) r = dx * dx + dy * dy;
             return result;
         }
 
@@ -271,7 +273,7 @@ namespace Caldaria.Toolcaz.UTILS
                 }
                 if (MsgWarning != null)
                 {
-                    message = "Warnings: \n" + MsgWarning;
+                    message += (message != string.Empty ? "\n" : "") + "Warnings: \n" + MsgWarning;
                 }
 
                 if (message != string.Empty)
@@ -381,8 +383,8 @@ namespace Caldaria.Toolcaz.UTILS
                                                         // end on its start. Example ring: "x0 y0 ,x1 y1 ,x2
                                                         // y2 ,x0 y0".
                                                         mStructurePoly.Clear();
-                                                        mStructurePoly.Append(mMesh.Vertices[mListTopology[j]].X.ToString() + " " +
-                                                                                 mMesh.Vertices[mListTopology[j]].Y.ToString());
+                                                        mStructurePoly.Append(mMesh.Vertices[mListTopology[j]].X.ToString(CultureInfo.InvariantCulture) + " " +
+                                                                                 mMesh.Vertices[mListTopology[j]].Y.ToString(CultureInfo.InvariantCulture));
                                                         break;
                                                     case 'B':
                                                         mZB = mMesh.Vertices[mListTopology[j]].Z;
@@ -392,8 +394,8 @@ namespace Caldaria.Toolcaz.UTILS
                                                         break;
                                                 }
 
-                                                mStructure.Append(mMesh.Vertices[mListTopology[j]].X.ToString() + " " + 
-                                                                     mMesh.Vertices[mListTopology[j]].Y.ToString() + " ,");
+                                                mStructure.Append(mMesh.Vertices[mListTopology[j]].X.ToString(CultureInfo.InvariantCulture) + " " + 
+                                                                     mMesh.Vertices[mListTopology[j]].Y.ToString(CultureInfo.InvariantCulture) + " ,");
                                                 _ascii++;
                                             }
                                             // The second argument of GeomFromText is the SRID,
@@ -401,11 +403,11 @@ namespace Caldaria.Toolcaz.UTILS
                                             mStructure.Append(mStructurePoly + "))', 0),");
                                             // Only three elevations are written. A face with more
                                             // vertices still lists all of them in the ring.
-                                            mStructure.Append(mZA);
+                                            mStructure.Append(mZA.ToString(CultureInfo.InvariantCulture));
                                             mStructure.Append(",");
-                                            mStructure.Append(mZB);
+                                            mStructure.Append(mZB.ToString(CultureInfo.InvariantCulture));
                                             mStructure.Append(",");
-                                            mStructure.Append(mZC);
+                                            mStructure.Append(mZC.ToString(CultureInfo.InvariantCulture));
                                             mStructure.Append(");");
 
                                             mProgress.MeterProgress();
@@ -519,13 +521,13 @@ namespace Caldaria.Toolcaz.UTILS
                                                 }
                                                 mStructure.Append("{");
                                                 mStructure.Append("\"x\":");
-                                                mStructure.Append(mMesh.Vertices[mListTopology[j]].X);
+                                                mStructure.Append(mMesh.Vertices[mListTopology[j]].X.ToString(CultureInfo.InvariantCulture));
                                                 mStructure.Append(",");
                                                 mStructure.Append("\"y\":");
-                                                mStructure.Append(mMesh.Vertices[mListTopology[j]].Y);
+                                                mStructure.Append(mMesh.Vertices[mListTopology[j]].Y.ToString(CultureInfo.InvariantCulture));
                                                 mStructure.Append(",");
                                                 mStructure.Append("\"z\":");
-                                                mStructure.Append(mMesh.Vertices[mListTopology[j]].Z);
+                                                mStructure.Append(mMesh.Vertices[mListTopology[j]].Z.ToString(CultureInfo.InvariantCulture));
                                                 mStructure.Append("}");
                                                 // A comma separates the vertex objects; none follows
                                                 // the third.
@@ -833,6 +835,11 @@ namespace Caldaria.Toolcaz.UTILS
 
                 //// importa solo la triangulación y no todo mesh
                 SubDMesh mAuxMesh = new SubDMesh();
+                // Only the first nv vertices go into the mesh, so the supertriangle corners are
+                // left out. The face indices refer to these same positions. Triangles is filled
+                // from these lists below, once the mesh is closed with the transaction.
+                Point3dCollection mVertexs = new Point3dCollection();
+                Int32Collection mFaces = new Int32Collection();
                 Document mDocument = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
                 Database mDatabase = mDocument.Database;
                 using (DocumentLock mDocumentLock = mDocument.LockDocument())
@@ -842,11 +849,6 @@ namespace Caldaria.Toolcaz.UTILS
                         BlockTable mBlockTable = (BlockTable)mTx.GetObject(mDatabase.BlockTableId, OpenMode.ForRead);
                         BlockTableRecord mModelo = mTx.GetObject(mBlockTable[BlockTableRecord.ModelSpace], OpenMode.ForWrite)
                          as BlockTableRecord;
-
-                        // Only the first nv vertices go into the mesh, so the supertriangle
-                        // corners are left out. The face indices refer to these same positions.
-                        Point3dCollection mVertexs = new Point3dCollection();
-                        Int32Collection mFaces = new Int32Collection();
 
                         for (int i = 0; i < nv; i++)
                         {
@@ -868,8 +870,7 @@ namespace Caldaria.Toolcaz.UTILS
                         //---------------------
                         if (drawTriangles)
                         {
-                            // When drawTriangles is false the mesh is never added to the drawing,
-                            // but it is still read below to fill Triangles.
+                            // When drawTriangles is false the mesh is never added to the drawing.
                             mModelo.AppendEntity(mAuxMesh);
                             mTx.AddNewlyCreatedDBObject(mAuxMesh, true);
                         }
@@ -884,7 +885,7 @@ namespace Caldaria.Toolcaz.UTILS
                 Autodesk.AutoCAD.ApplicationServices.Core.Application.UpdateScreen();
 
                 // Almacenar triángulos
-                int[] mListFaces = mAuxMesh.FaceArray.ToArray();
+                int[] mListFaces = mFaces.ToArray();
                 int mNumFaces = 0;
                 for (int i = 0; i < mListFaces.Length; i += mNumFaces + 1)
                 {
@@ -892,9 +893,9 @@ namespace Caldaria.Toolcaz.UTILS
                     List<Point3d> _triangle = new List<Point3d>();
                     for (j = i + 1; j <= i + mNumFaces; j++)
                     {
-                        Point3d _point = new Point3d(mAuxMesh.Vertices[mListFaces[j]].X,
-                                                     mAuxMesh.Vertices[mListFaces[j]].Y,
-                                                     mAuxMesh.Vertices[mListFaces[j]].Z);
+                        Point3d _point = new Point3d(mVertexs[mListFaces[j]].X,
+                                                     mVertexs[mListFaces[j]].Y,
+                                                     mVertexs[mListFaces[j]].Z);
                         _triangle.Add(_point);
                     }
                     Triangles.Add(_triangle);
