@@ -83,6 +83,7 @@ namespace Caldaria.Toolcaz.UTILS
                     if (key.Equals(APP_NAME))
                     {
                         appsKey.Close();
+                        productKey.Close();
                         return;
                     }
                 }
@@ -94,7 +95,9 @@ namespace Caldaria.Toolcaz.UTILS
                 entryKey.SetValue("LOADCTRLS", 14, Microsoft.Win32.RegistryValueKind.DWord);
                 entryKey.SetValue("LOADER", assLocation, Microsoft.Win32.RegistryValueKind.String);
                 entryKey.SetValue("MANAGED", 1, Microsoft.Win32.RegistryValueKind.DWord);
+                entryKey.Close();
                 appsKey.Close();
+                productKey.Close();
             }
             public static void UnRegisterToolcaz()
             {
@@ -102,9 +105,10 @@ namespace Caldaria.Toolcaz.UTILS
                 RegistryKey productKey = Registry.CurrentUser.OpenSubKey(userProductRootKey);
                 RegistryKey appsKey = productKey.OpenSubKey("Applications", true);
 
-                // DeleteSubKeyTree throws if the TOOLCAZ key does not exist.
-                appsKey.DeleteSubKeyTree(APP_NAME);
+                // A missing TOOLCAZ key (never registered) is not an error.
+                appsKey.DeleteSubKeyTree(APP_NAME, false);
                 appsKey.Close();
+                productKey.Close();
             }
         }
 
