@@ -156,6 +156,8 @@ namespace Caldaria.Toolcaz.UTILS
 
                 //********** CARGA DE DATOS ********************
                 //*******progress********
+                meter.Stop(); //the loading meter gives way to the validation meter
+                meter.Dispose();
                 meter = new ProgressMeter();
                 // The meter limit matches the number of MeterProgress calls. The limit is 3 here,
                 // while the other commands load one sheet and use 2.
@@ -348,6 +350,16 @@ namespace Caldaria.Toolcaz.UTILS
             }
             catch (System.Exception ex)
             {
+                // A failure after the output file was made leaves it empty: it is removed, and
+                // finally then reports the failure instead of success.
+                if (w != null)
+                {
+                    string pathTxt = ((System.IO.FileStream)w.BaseStream).Name;
+                    w.Close();
+                    System.IO.File.Delete(pathTxt);
+                    w = null;
+                }
+
                 // Errors are routed by the exception message. "1" means the connection failed and
                 // "3" means the data failed validation, and only "3" saves a report. Any other
                 // exception, such as a conversion or triangulation error, shows its own text.
@@ -456,6 +468,8 @@ namespace Caldaria.Toolcaz.UTILS
 
                 //********** CARGA DE DATOS ********************
                 //*****progress********
+                meter.Stop(); //the loading meter gives way to the validation meter
+                meter.Dispose();
                 meter = new ProgressMeter();
                 meter.SetLimit(2);
                 meter.Start("Validando Excel:");
@@ -706,6 +720,8 @@ namespace Caldaria.Toolcaz.UTILS
                 int millis = 5; //delay for progress bar
 
                 //********** CARGA DE DATOS ********************
+                meter.Stop(); //the loading meter gives way to the validation meter
+                meter.Dispose();
                 meter = new ProgressMeter();
                 meter.SetLimit(2);
                 meter.Start("Validando Excel:");
@@ -932,6 +948,7 @@ namespace Caldaria.Toolcaz.UTILS
             System.Windows.Forms.Application.AddMessageFilter(filter);
 
             DataRowCollection RowsAllTOPO = null;
+            bool isDrawn = false;
 
             try
             {
@@ -945,6 +962,8 @@ namespace Caldaria.Toolcaz.UTILS
                 int millis = 5; //delay for progress bar
 
                 //********** CARGA DE DATOS ********************
+                meter.Stop(); //the loading meter gives way to the validation meter
+                meter.Dispose();
                 meter = new ProgressMeter();
                 meter.SetLimit(2);
                 meter.Start("Validando Excel:");
@@ -1082,6 +1101,7 @@ namespace Caldaria.Toolcaz.UTILS
                         }
 
                         acTrans.Commit();
+                        isDrawn = true;
                     }
                 }
 
@@ -1127,9 +1147,12 @@ namespace Caldaria.Toolcaz.UTILS
 
                 System.Windows.Forms.Application.RemoveMessageFilter(filter);
 
-                //show messages
-                MessageBox.Show("Proceso terminado", "Estado", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                ed.WriteMessage("\n" + "{0}", "Proceso terminado...");
+                //show messages, only when the triangles were drawn: a failure has shown its own
+                if (isDrawn)
+                {
+                    MessageBox.Show("Proceso terminado", "Estado", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    ed.WriteMessage("\n" + "{0}", "Proceso terminado...");
+                }
             }
         }
 
