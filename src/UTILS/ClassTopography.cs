@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
@@ -155,6 +156,8 @@ namespace Caldaria.Toolcaz.UTILS
 
                 //********** CARGA DE DATOS ********************
                 //*******progress********
+                meter.Stop(); //the loading meter gives way to the validation meter
+                meter.Dispose();
                 meter = new ProgressMeter();
                 // The meter limit matches the number of MeterProgress calls. The limit is 3 here,
                 // while the other commands load one sheet and use 2.
@@ -347,6 +350,16 @@ namespace Caldaria.Toolcaz.UTILS
             }
             catch (System.Exception ex)
             {
+                // A failure after the output file was made leaves it empty: it is removed, and
+                // finally then reports the failure instead of success.
+                if (w != null)
+                {
+                    string pathTxt = ((System.IO.FileStream)w.BaseStream).Name;
+                    w.Close();
+                    System.IO.File.Delete(pathTxt);
+                    w = null;
+                }
+
                 // Errors are routed by the exception message. "1" means the connection failed and
                 // "3" means the data failed validation, and only "3" saves a report. Any other
                 // exception, such as a conversion or triangulation error, shows its own text.
@@ -455,6 +468,8 @@ namespace Caldaria.Toolcaz.UTILS
 
                 //********** CARGA DE DATOS ********************
                 //*****progress********
+                meter.Stop(); //the loading meter gives way to the validation meter
+                meter.Dispose();
                 meter = new ProgressMeter();
                 meter.SetLimit(2);
                 meter.Start("Validando Excel:");
@@ -567,31 +582,31 @@ namespace Caldaria.Toolcaz.UTILS
                     // be closed. The 0 passed after the text is the SRID.
                     buildText.Append("(GeomFromText('POLYGON((");
                     //punto a
-                    buildText.Append(lpTOPO[Ia].X);
+                    buildText.Append(lpTOPO[Ia].X.ToString(CultureInfo.InvariantCulture));
                     buildText.Append(" ");
-                    buildText.Append(lpTOPO[Ia].Y);
+                    buildText.Append(lpTOPO[Ia].Y.ToString(CultureInfo.InvariantCulture));
                     //coma para iniciar punto b
                     buildText.Append(",");
-                    buildText.Append(lpTOPO[Ib].X);
+                    buildText.Append(lpTOPO[Ib].X.ToString(CultureInfo.InvariantCulture));
                     buildText.Append(" ");
-                    buildText.Append(lpTOPO[Ib].Y);
+                    buildText.Append(lpTOPO[Ib].Y.ToString(CultureInfo.InvariantCulture));
                     //coma para iniciar punto c
                     buildText.Append(",");
-                    buildText.Append(lpTOPO[Ic].X);
+                    buildText.Append(lpTOPO[Ic].X.ToString(CultureInfo.InvariantCulture));
                     buildText.Append(" ");
-                    buildText.Append(lpTOPO[Ic].Y);
+                    buildText.Append(lpTOPO[Ic].Y.ToString(CultureInfo.InvariantCulture));
                     //coma para cerrar en el punto a
                     buildText.Append(",");
-                    buildText.Append(lpTOPO[Ia].X);
+                    buildText.Append(lpTOPO[Ia].X.ToString(CultureInfo.InvariantCulture));
                     buildText.Append(" ");
-                    buildText.Append(lpTOPO[Ia].Y);
+                    buildText.Append(lpTOPO[Ia].Y.ToString(CultureInfo.InvariantCulture));
                     //cerrar cordenadas
                     buildText.Append("))', 0),");
-                    buildText.Append(lElevationTOPO[Ia]);
+                    buildText.Append(lElevationTOPO[Ia].ToString(CultureInfo.InvariantCulture));
                     buildText.Append(",");
-                    buildText.Append(lElevationTOPO[Ib]);
+                    buildText.Append(lElevationTOPO[Ib].ToString(CultureInfo.InvariantCulture));
                     buildText.Append(",");
-                    buildText.Append(lElevationTOPO[Ic]);
+                    buildText.Append(lElevationTOPO[Ic].ToString(CultureInfo.InvariantCulture));
                     buildText.Append(");\n");
                 }
 
@@ -705,6 +720,8 @@ namespace Caldaria.Toolcaz.UTILS
                 int millis = 5; //delay for progress bar
 
                 //********** CARGA DE DATOS ********************
+                meter.Stop(); //the loading meter gives way to the validation meter
+                meter.Dispose();
                 meter = new ProgressMeter();
                 meter.SetLimit(2);
                 meter.Start("Validando Excel:");
@@ -814,15 +831,15 @@ namespace Caldaria.Toolcaz.UTILS
                     //lineas de codigo JSON
                     buildText.Append("{");
                     buildText.Append("\"a\":"); //punto a
-                    buildText.Append("{\"x\":" + lpTOPO[Ia].X.ToString() + ",\"y\":" + lpTOPO[Ia].Y.ToString() + ",\"z\":" + lElevationTOPO[Ia].ToString() + "}");
+                    buildText.Append("{\"x\":" + lpTOPO[Ia].X.ToString(CultureInfo.InvariantCulture) + ",\"y\":" + lpTOPO[Ia].Y.ToString(CultureInfo.InvariantCulture) + ",\"z\":" + lElevationTOPO[Ia].ToString(CultureInfo.InvariantCulture) + "}");
                     //coma de inicio
                     buildText.Append(",");
                     buildText.Append("\"b\":"); //punto b
-                    buildText.Append("{\"x\":" + lpTOPO[Ib].X.ToString() + ",\"y\":" + lpTOPO[Ib].Y.ToString() + ",\"z\":" + lElevationTOPO[Ib].ToString() + "}");
+                    buildText.Append("{\"x\":" + lpTOPO[Ib].X.ToString(CultureInfo.InvariantCulture) + ",\"y\":" + lpTOPO[Ib].Y.ToString(CultureInfo.InvariantCulture) + ",\"z\":" + lElevationTOPO[Ib].ToString(CultureInfo.InvariantCulture) + "}");
                     //coma de inicio
                     buildText.Append(",");
                     buildText.Append("\"c\":"); //punto c
-                    buildText.Append("{\"x\":" + lpTOPO[Ic].X.ToString() + ",\"y\":" + lpTOPO[Ic].Y.ToString() + ",\"z\":" + lElevationTOPO[Ic].ToString() + "}");
+                    buildText.Append("{\"x\":" + lpTOPO[Ic].X.ToString(CultureInfo.InvariantCulture) + ",\"y\":" + lpTOPO[Ic].Y.ToString(CultureInfo.InvariantCulture) + ",\"z\":" + lElevationTOPO[Ic].ToString(CultureInfo.InvariantCulture) + "}");
                     //cerrar json
                     buildText.Append("}");
 
@@ -931,6 +948,7 @@ namespace Caldaria.Toolcaz.UTILS
             System.Windows.Forms.Application.AddMessageFilter(filter);
 
             DataRowCollection RowsAllTOPO = null;
+            bool isDrawn = false;
 
             try
             {
@@ -944,6 +962,8 @@ namespace Caldaria.Toolcaz.UTILS
                 int millis = 5; //delay for progress bar
 
                 //********** CARGA DE DATOS ********************
+                meter.Stop(); //the loading meter gives way to the validation meter
+                meter.Dispose();
                 meter = new ProgressMeter();
                 meter.SetLimit(2);
                 meter.Start("Validando Excel:");
@@ -1081,6 +1101,7 @@ namespace Caldaria.Toolcaz.UTILS
                         }
 
                         acTrans.Commit();
+                        isDrawn = true;
                     }
                 }
 
@@ -1126,9 +1147,12 @@ namespace Caldaria.Toolcaz.UTILS
 
                 System.Windows.Forms.Application.RemoveMessageFilter(filter);
 
-                //show messages
-                MessageBox.Show("Proceso terminado", "Estado", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                ed.WriteMessage("\n" + "{0}", "Proceso terminado...");
+                //show messages, only when the triangles were drawn: a failure has shown its own
+                if (isDrawn)
+                {
+                    MessageBox.Show("Proceso terminado", "Estado", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    ed.WriteMessage("\n" + "{0}", "Proceso terminado...");
+                }
             }
         }
 
