@@ -242,5 +242,21 @@ namespace Toolcaz.Tests
             Assert.Single(lines, "[REACTIONS]");
             Assert.Equal(new[] { " N0-N1\t10\t0", " N2-N0\t-5\t5" }, lines.SkipWhile(l => l != "[VERTICES]").Skip(2).TakeWhile(l => l != ""));
         }
+
+        [Fact]
+        public void CadToEpanetExportsTwoPipesOnALockedLayerBetweenTheSameJunctionsWithPointDecimals()
+        {
+            // A user with a decimal-comma locale selects a line and a bent polyline, both from (0.5, 0) to (10.5, 0), on a locked layer.
+            string dwg = TestHost.Drawing("w-cad-lock.json", @"{ ""layers"": [ {""name"":""0""}, {""name"":""RED"",""locked"":true} ], ""entities"": [
+  {""handle"":""B1"",""type"":""LINE"",""Layer"":""RED"",""StartPoint"":[0.5,0,0],""EndPoint"":[10.5,0,0],""xdata"":[[""Caldaria"",[1000,""T1;d=150""]]]},
+  {""handle"":""B2"",""type"":""LWPOLYLINE"",""Layer"":""RED"",""vertices"":[[0.5,0],[5.25,4],[10.5,0]]} ] }");
+            string inp = P("cad-lock.inp");
+            Assert.Contains("Proceso terminado", TestHost.Run("TCAZ_CAD_TO_EPANET\nALL\n" + inp + "\nQUIT\n", dwg, "es-CO"));
+            string[] lines = File.ReadAllLines(inp);
+            string[] Section(string name) => lines.SkipWhile(l => l != name).Skip(2).TakeWhile(l => l != "").ToArray();
+            Assert.Equal(new[] { " N0-N1\tN0\tN1\t10\t150\t0\t0\tOpen\t;", " N0-N1-2\tN0\tN1\t" + (System.Math.Sqrt(4.75 * 4.75 + 16) + System.Math.Sqrt(5.25 * 5.25 + 16)).ToString(CultureInfo.InvariantCulture) + "\t0\t0\t0\tOpen\t;" }, Section("[PIPES]"));
+            Assert.Equal(new[] { " N0\t0.5\t0", " N1\t10.5\t0" }, Section("[COORDINATES]"));
+            Assert.Equal(new[] { " N0-N1-2\t5.25\t4" }, Section("[VERTICES]"));
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using System.Text;
 
 using Autodesk.AutoCAD.Runtime;
@@ -71,6 +72,9 @@ namespace Caldaria.Toolcaz.WATER
 
                             Class_List_WNODE ListNodes = new Class_List_WNODE();
                             List<Class_WLINK> ListLinks = new List<Class_WLINK>();
+                            // A pipe between two junctions already joined by others takes its
+                            // number among them as a suffix ("N0-N1-2"), so every pipe ID is unique.
+                            Func<string, string, string> LinkID = (from, to) => { int same = ListLinks.Count(l => l.ID_FROM == from && l.ID_TO == to); return from + "-" + to + (same > 0 ? "-" + (same + 1) : ""); };
                             List<Class_WVERTICES> ListVertices = new List<Class_WVERTICES>();
 
 
@@ -85,7 +89,7 @@ namespace Caldaria.Toolcaz.WATER
 
                                 if (so != null)
                                 {
-                                    Entity ent = tr.GetObject(so.ObjectId, OpenMode.ForWrite) as Entity;
+                                    Entity ent = tr.GetObject(so.ObjectId, OpenMode.ForRead) as Entity;
 
                                     switch (RXObject.GetClass(ent.GetType()).DxfName)
                                     {
@@ -112,7 +116,7 @@ namespace Caldaria.Toolcaz.WATER
                                                 Point3d item_vertice = pLINE.GetPointAtParameter(i);
                                                 Class_WVERTICES vertice = new Class_WVERTICES
                                                 {
-                                                    ID = item_id_from + "-" + item_id_to,
+                                                    ID = LinkID(item_id_from, item_id_to),
                                                     INDEX_V = i - 1,
                                                     X_COORD = item_vertice.X,
                                                     Y_COORD = item_vertice.Y
@@ -149,7 +153,7 @@ namespace Caldaria.Toolcaz.WATER
                                     // and zero values, but still add a pipe.
                                     Class_WLINK item = new Class_WLINK();
 
-                                    item.ID = item_id_from + "-" + item_id_to;
+                                    item.ID = LinkID(item_id_from, item_id_to);
                                     item.ID_FROM = item_id_from;
                                     item.ID_TO = item_id_to;
                                     item.Length = item_length;
@@ -208,11 +212,11 @@ namespace Caldaria.Toolcaz.WATER
                                 strbuilder.Append("\t");
                                 strbuilder.Append(item.ID_TO.ToString());  //ID_ELEMENT_END
                                 strbuilder.Append("\t");
-                                strbuilder.Append(item.Length.ToString());  //LENGTH
+                                strbuilder.Append(item.Length.ToString(CultureInfo.InvariantCulture));  //LENGTH
                                 strbuilder.Append("\t");
-                                strbuilder.Append(item.Diameter.ToString());  //DIAMETER
+                                strbuilder.Append(item.Diameter.ToString(CultureInfo.InvariantCulture));  //DIAMETER
                                 strbuilder.Append("\t");
-                                strbuilder.Append(item.Roughness.ToString());  //ROUGHNESS
+                                strbuilder.Append(item.Roughness.ToString(CultureInfo.InvariantCulture));  //ROUGHNESS
                                 strbuilder.Append("\t");
                                 strbuilder.Append("0");  //MINORLOSS
                                 strbuilder.Append("\t");
@@ -331,11 +335,11 @@ namespace Caldaria.Toolcaz.WATER
                                 strbuilder.Append(" ");
                                 strbuilder.Append(item.ID.ToString());
                                 strbuilder.Append("\t");
-                                // Coordinates are written with the current culture's number
-                                // format, the same as the lengths and diameters above.
-                                strbuilder.Append(item.X_COORD.ToString());
+                                // Coordinates are written with a decimal point whatever the
+                                // user's culture, the same as the lengths and diameters above.
+                                strbuilder.Append(item.X_COORD.ToString(CultureInfo.InvariantCulture));
                                 strbuilder.Append("\t");
-                                strbuilder.Append(item.Y_COORD.ToString());
+                                strbuilder.Append(item.Y_COORD.ToString(CultureInfo.InvariantCulture));
                                 strbuilder.Append("\n");
 
                             }
@@ -351,9 +355,9 @@ namespace Caldaria.Toolcaz.WATER
                                 strbuilder.Append(" ");
                                 strbuilder.Append(item.ID.ToString());
                                 strbuilder.Append("\t");
-                                strbuilder.Append(item.X_COORD.ToString());
+                                strbuilder.Append(item.X_COORD.ToString(CultureInfo.InvariantCulture));
                                 strbuilder.Append("\t");
-                                strbuilder.Append(item.Y_COORD.ToString());
+                                strbuilder.Append(item.Y_COORD.ToString(CultureInfo.InvariantCulture));
                                 strbuilder.Append("\n");
                             }
 

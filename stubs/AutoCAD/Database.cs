@@ -169,14 +169,17 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public TransactionManager TransactionManager => db.TransactionManager;
 
         public DBObject GetObject(ObjectId id, OpenMode mode) => GetObject(id, mode, false);
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased)
+        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) => GetObject(id, mode, openErased, false);
+        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased, bool forceOpenOnLockedLayer)
         {
             if (id.IsNull) throw new Runtime.Exception(ErrorStatus.InvalidInput, "eNullObjectId");
             if (id.Obj.IsErased && !openErased) throw new Runtime.Exception(ErrorStatus.InvalidInput, "eWasErased");
+            // An entity on a locked layer opens for read only.
+            if (mode == OpenMode.ForWrite && !forceOpenOnLockedLayer && id.Obj is Entity e && (db.LayerTable.Find(e.Layer) as LayerTableRecord)?.IsLocked == true)
+                throw new Runtime.Exception(ErrorStatus.OnLockedLayer, "eOnLockedLayer");
             if (!Opened.ContainsKey(id.Obj)) Opened[id.Obj] = ObjectState.Copy(id.Obj, new Dictionary<object, object>());
             return id.Obj;
         }
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased, bool forceOpenOnLockedLayer) => GetObject(id, mode, openErased);
 
         public void AddNewlyCreatedDBObject(DBObject obj, bool add)
         {

@@ -31,6 +31,7 @@ namespace Autodesk.AutoCAD.Host
                 rec.Color = Colors.Color.FromColorIndex(Colors.ColorMethod.ByAci, (short)((int?)l["color"] ?? 7));
                 rec.LinetypeName = (string)l["linetype"] ?? "Continuous";
                 rec.LineWeight = (LineWeight)((int?)l["lineweight"] ?? -3);
+                rec.IsLocked = (bool?)l["locked"] ?? false;
             }
             foreach (var n in j["linetypes"] ?? new JArray()) if (!db.LinetypeTable.Has((string)n)) db.LinetypeTable.Add(new LinetypeTableRecord { Name = (string)n });
             foreach (var t in j["textStyles"] ?? new JArray())
@@ -160,7 +161,7 @@ namespace Autodesk.AutoCAD.Host
         {
             var j = new JObject
             {
-                ["layers"] = new JArray(db.LayerTable.Records.Cast<LayerTableRecord>().Select(l => new JObject { ["name"] = l.Name, ["color"] = l.Color.ColorIndex, ["linetype"] = l.LinetypeName, ["lineweight"] = (int)l.LineWeight })),
+                ["layers"] = new JArray(db.LayerTable.Records.Cast<LayerTableRecord>().Select(l => new JObject { ["name"] = l.Name, ["color"] = l.Color.ColorIndex, ["linetype"] = l.LinetypeName, ["lineweight"] = (int)l.LineWeight, ["locked"] = l.IsLocked })),
                 ["linetypes"] = new JArray(db.LinetypeTable.Records.Select(r => r.Name)),
                 ["textStyles"] = new JArray(db.TextStyleTable.Records.Cast<TextStyleTableRecord>().Select(t => new JObject { ["name"] = t.Name, ["font"] = t.FileName })),
                 ["regApps"] = new JArray(db.RegAppTable.Records.Select(r => r.Name)),

@@ -17,7 +17,7 @@ namespace Autodesk.AutoCAD.Runtime
         public CommandMethodAttribute(string globalName, CommandFlags flags) { GlobalName = globalName; Flags = flags; }
     }
 
-    public enum ErrorStatus { OK = 0, UserBreak = 75, InvalidInput = 5, KeyNotFound = 52 }
+    public enum ErrorStatus { OK = 0, UserBreak = 75, InvalidInput = 5, KeyNotFound = 52, OnLockedLayer = 68 }
 
     public class Exception : System.Exception
     {
