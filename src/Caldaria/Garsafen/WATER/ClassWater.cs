@@ -107,7 +107,7 @@ namespace Caldaria.Toolcaz.WATER
                                     BCK.BCK_LAYER, 
                                     BCK.BCK_ATTS
                                  FROM [BLOCKS$] BCK
-                                    WHERE BCK.ID IS NOT NULL OR BCK.ID <> '';";
+                                    WHERE BCK.ID IS NOT NULL AND BCK.ID <> '';";
                             oOLEDB.CreateDataSet(SQLDataSource);
 
                             //Se obtienen los resultado en filas que contiene la tabla que se envio al metodo del SQL
@@ -164,7 +164,7 @@ namespace Caldaria.Toolcaz.WATER
                                     VERTEX.Y_COORD AS Y_COORD,
                                     VERTEX.ELEVATION AS ELEVATION                                     
                                 FROM [VERTICES$] VERTEX 
-                                    WHERE VERTEX.ID IS NOT NULL OR VERTEX.ID <> '';";
+                                    WHERE VERTEX.ID IS NOT NULL AND VERTEX.ID <> '';";
                             oOLEDB.CreateDataSet(SQLDataSource);
 
                             //Se obtienen los resultado en filas que contiene la tabla que se envio al metodo del SQL
@@ -232,7 +232,7 @@ namespace Caldaria.Toolcaz.WATER
                             SQLDataSource = SQLSelectColumns +
                                 @" FROM (([POLYLINES$] LINK 
                                                     INNER JOIN [BLOCKS$] NFROM ON LINK.ID_FROM = NFROM.ID) 
-                                                    INNER JOIN [BLOCKS$] NTO ON LINK.ID_TO = NTO.ID) WHERE LINK.ID IS NOT NULL OR LINK.ID <> '';";
+                                                    INNER JOIN [BLOCKS$] NTO ON LINK.ID_TO = NTO.ID) WHERE LINK.ID IS NOT NULL AND LINK.ID <> '';";
 
                             oOLEDB.CreateDataSet(SQLDataSource);
 
