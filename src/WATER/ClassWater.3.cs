@@ -146,9 +146,6 @@ namespace Caldaria.Toolcaz.WATER
                 // A copy is stored because path keeps changing as the search backtracks. Storing
                 // path itself would leave every entry pointing at one list.
                 pathFinal.Add(pathCopy);
-
-                //Terminando las busquedas.
-                if (numPath > numMaxPaths) return;
             }
             else // internal node
             {
@@ -160,6 +157,9 @@ namespace Caldaria.Toolcaz.WATER
                 // route.
                 foreach (int i in neighbors)
                 {
+                    //Terminando las busquedas: once the maximum of routes is stored, each open
+                    // call leaves its loop and still takes its node off path and visited.
+                    if (numPath >= numMaxPaths) break;
                     // Counts every neighbour examined across the whole search, not per call. This
                     // bounds the total work on densely linked networks.
                     numIterations++;
@@ -267,6 +267,7 @@ namespace Caldaria.Toolcaz.WATER
                 bool isAllColumns = false;
                 bool bCorrectFile = true;
 
+                prg.Stop();
                 prg = new ProgressMeter();
                 prg.SetLimit(3);
                 prg.Start("Validando Excel:");
@@ -302,7 +303,7 @@ namespace Caldaria.Toolcaz.WATER
                         string commandSQL = @"SELECT DISTINCT
                                     BCK.ID 
                                  FROM [SEQ_BLOCKS$] BCK
-                                    WHERE BCK.ID IS NOT NULL OR BCK.ID <> '';";
+                                    WHERE BCK.ID IS NOT NULL AND BCK.ID <> '';";
 
                         objOleDB.CreateDataSet(commandSQL);
                         // Row order decides vertex numbering: the first row becomes vertex 0, the
@@ -358,7 +359,7 @@ namespace Caldaria.Toolcaz.WATER
                                     LINK.ID_FROM AS ID_FROM,
                                     LINK.ID_TO AS ID_TO 
                                  FROM [SEQ_POLYLINES$] LINK 
-                                    WHERE LINK.ID IS NOT NULL OR LINK.ID <> '';";
+                                    WHERE LINK.ID IS NOT NULL AND LINK.ID <> '';";
 
                         objOleDB.CreateDataSet(commandSQL);
                         rLinks = objOleDB.MyDataSet.Tables[0].Rows;
