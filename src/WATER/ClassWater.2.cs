@@ -108,7 +108,7 @@ namespace Caldaria.Toolcaz.WATER
                             query = query + $", HCAZ_TABLE.ROW_{i}";
                         }
                         query += $@" FROM [WPROFILE_SETTINGS$] HCAZ_TABLE 
-                                             WHERE HCAZ_TABLE.ROW_PROPERTY IS NOT NULL OR HCAZ_TABLE.ROW_PROPERTY <> '';";
+                                             WHERE HCAZ_TABLE.ROW_PROPERTY IS NOT NULL AND HCAZ_TABLE.ROW_PROPERTY <> '';";
                         oleDB.CreateDataSet(query);
                         settingsProfileTable = oleDB.MyDataSet.Tables[0].Rows;
                         foreach (DataRow row in settingsProfileTable)
@@ -178,7 +178,7 @@ namespace Caldaria.Toolcaz.WATER
                                         BCK.Y_COORD,
                                         BCK.ELEVATION 
                                      FROM [{sheetName}$] BCK
-                                        WHERE BCK.ID IS NOT NULL OR BCK.ID <> '';";
+                                        WHERE BCK.ID IS NOT NULL AND BCK.ID <> '';";
 
                         oleDB.CreateDataSet(query);
                         settingsBlocksTable = oleDB.MyDataSet.Tables[0].Rows;
@@ -247,7 +247,7 @@ namespace Caldaria.Toolcaz.WATER
                         {
                             if (column.Key != "ID" && column.Key != "ALL_COLUMNS") query = query + $", WPROFILE.{column.Key} AS {column.Key}";
                         }
-                        query += $" FROM [{sheetName}$] WPROFILE WHERE WPROFILE.ID IS NOT NULL OR WPROFILE.ID <> '';";
+                        query += $" FROM [{sheetName}$] WPROFILE WHERE WPROFILE.ID IS NOT NULL AND WPROFILE.ID <> '';";
                         oleDB.CreateDataSet(query);
                         plansTable = oleDB.MyDataSet.Tables[0].Rows;
                         dcLayers = new Dictionary<string, string>();
@@ -358,7 +358,7 @@ namespace Caldaria.Toolcaz.WATER
                                         TOPO.Y_COORD,
                                         TOPO.ELEVATION 
                                      FROM [{sheetName}$] TOPO
-                                        WHERE TOPO.ID IS NOT NULL OR TOPO.ID <> '';";
+                                        WHERE TOPO.ID IS NOT NULL AND TOPO.ID <> '';";
                                 oleDB.CreateDataSet(query);
                                 rowsTable = oleDB.MyDataSet.Tables[0].Rows;
                                 dcLayers = new Dictionary<string, string>
@@ -417,7 +417,7 @@ namespace Caldaria.Toolcaz.WATER
                                         VERTICE.ACCESSORY_BCK_ATTS,
                                         VERTICE.ACCESSORY_POSITION
                                      FROM [{sheetName}$] VERTICE
-                                        WHERE VERTICE.ID IS NOT NULL OR VERTICE.ID <> '';";
+                                        WHERE VERTICE.ID IS NOT NULL AND VERTICE.ID <> '';";
 
                         oleDB.CreateDataSet(query);
                         settingsBlocksTable = oleDB.MyDataSet.Tables[0].Rows;
@@ -479,7 +479,7 @@ namespace Caldaria.Toolcaz.WATER
                                         CR.CROSS_DEPTH,
                                         CR.BCK_CROSS_INFO_ATTS 
                                      FROM [{sheetName}$] CR 
-                                        WHERE CR.ID_CROSS IS NOT NULL OR CR.ID_CROSS <> '';";
+                                        WHERE CR.ID_CROSS IS NOT NULL AND CR.ID_CROSS <> '';";
 
                             oleDB.CreateDataSet(query);
                             settingsBlocksTable = oleDB.MyDataSet.Tables[0].Rows;
@@ -688,7 +688,7 @@ namespace Caldaria.Toolcaz.WATER
                         // Such a link is neither drawn nor counted.
                         query = query + $@" FROM (([WPROFILE$] PROFILE 
                                                     INNER JOIN [BLOCKS$] NFROM ON PROFILE.ID_FROM = NFROM.ID) 
-                                                    INNER JOIN [BLOCKS$] NTO ON PROFILE.ID_TO = NTO.ID) WHERE (PROFILE.ID IS NOT NULL OR PROFILE.ID <> '') AND PROFILE.PLANE = {pilaneNumber} AND PROFILE.PROFILE = {rowPlane["Profile"].ToString().Trim()};";
+                                                    INNER JOIN [BLOCKS$] NTO ON PROFILE.ID_TO = NTO.ID) WHERE (PROFILE.ID IS NOT NULL AND PROFILE.ID <> '') AND PROFILE.PLANE = {pilaneNumber} AND PROFILE.PROFILE = {rowPlane["Profile"].ToString().Trim()};";
 
                         oleDB.CreateDataSet(query);
                         plansTable = oleDB.MyDataSet.Tables[0].Rows;
@@ -946,8 +946,9 @@ namespace Caldaria.Toolcaz.WATER
 
                         foreach (Class_WPPlane plane in plansList)
                         {
-                            // Cancellation is checked only here, once per plane. Code "4" rolls
-                            // back the whole transaction.
+                            // Cancellation is checked only here, once per plane, after DoEvents
+                            // lets the filter see Escape. Code "4" rolls back the whole transaction.
+                            System.Windows.Forms.Application.DoEvents();
                             if (mf.bCanceled) throw new System.Exception("4");
                             //Desordenar el dibujador:
                             DrawOrderTable drawOrderTable = tr.GetObject(btr.DrawOrderTableId, OpenMode.ForWrite) as DrawOrderTable;
@@ -2217,6 +2218,8 @@ namespace Caldaria.Toolcaz.WATER
                             // The next plane starts 5 boxes to the right of this sheet.
                             ptEdges = new Point3d(ptEdges.X + (5 * settings.WProfile_Box) + internalWidth, ptEdges.Y, 0);
                         }
+                        // Cells whose value did not fit their FORMAT were recorded above: code "2" saves the report.
+                        if (oleDB.IsError) throw new System.Exception("2");
                         tr.Commit();
                     }
                 }
