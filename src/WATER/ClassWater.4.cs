@@ -153,7 +153,7 @@ namespace Caldaria.Toolcaz.WATER
                                     NODES.TAG,
                                     NODES.DESCRIPTION 
                                  FROM [EPA_NODE$] NODES
-                                    WHERE NODES.ID IS NOT NULL OR NODES.ID <> '';";
+                                    WHERE NODES.ID IS NOT NULL AND NODES.ID <> '';";
 
                         xlsDB.CreateDataSet(sqlString);
 
@@ -224,7 +224,7 @@ namespace Caldaria.Toolcaz.WATER
                                     RESERV.TAG,
                                     RESERV.DESCRIPTION 
                                  FROM [EPA_RESERVOIR$] RESERV
-                                    WHERE RESERV.ID IS NOT NULL OR RESERV.ID <> '';";
+                                    WHERE RESERV.ID IS NOT NULL AND RESERV.ID <> '';";
 
                         xlsDB.CreateDataSet(sqlString);
 
@@ -299,7 +299,7 @@ namespace Caldaria.Toolcaz.WATER
                                     TANK.TAG,
                                     TANK.DESCRIPTION 
                                  FROM [EPA_TANK$] TANK
-                                    WHERE TANK.ID IS NOT NULL OR TANK.ID <> '';";
+                                    WHERE TANK.ID IS NOT NULL AND TANK.ID <> '';";
 
                         xlsDB.CreateDataSet(sqlString);
 
@@ -374,7 +374,7 @@ namespace Caldaria.Toolcaz.WATER
                                     PIPE.TAG,
                                     PIPE.DESCRIPTION 
                                  FROM [EPA_PIPE$] PIPE
-                                    WHERE PIPE.ID IS NOT NULL OR PIPE.ID <> '';";
+                                    WHERE PIPE.ID IS NOT NULL AND PIPE.ID <> '';";
 
                         xlsDB.CreateDataSet(sqlString);
 
@@ -447,7 +447,7 @@ namespace Caldaria.Toolcaz.WATER
                                     PUMP.TAG,
                                     PUMP.DESCRIPTION 
                                  FROM [EPA_PUMP$] PUMP
-                                    WHERE PUMP.ID IS NOT NULL OR PUMP.ID <> '';";
+                                    WHERE PUMP.ID IS NOT NULL AND PUMP.ID <> '';";
 
                         xlsDB.CreateDataSet(sqlString);
 
@@ -520,7 +520,7 @@ namespace Caldaria.Toolcaz.WATER
                                     VALVE.TAG,
                                     VALVE.DESCRIPTION 
                                  FROM [EPA_VALVE$] VALVE
-                                    WHERE VALVE.ID IS NOT NULL OR VALVE.ID <> '';";
+                                    WHERE VALVE.ID IS NOT NULL AND VALVE.ID <> '';";
 
                         xlsDB.CreateDataSet(sqlString);
 
@@ -633,7 +633,7 @@ namespace Caldaria.Toolcaz.WATER
                                     SETTINGS.EPA_PARAMETER, 
                                     SETTINGS.EPA_VALUE 
                                  FROM [EPA_DEFAULTS$] SETTINGS
-                                    WHERE SETTINGS.EPA_SECTION IS NOT NULL OR SETTINGS.EPA_SECTION <> '';";
+                                    WHERE SETTINGS.EPA_SECTION IS NOT NULL AND SETTINGS.EPA_SECTION <> '';";
 
                         xlsDB.CreateDataSet(sqlString);
 
@@ -688,7 +688,7 @@ namespace Caldaria.Toolcaz.WATER
                                     VERTEX.X_COORD,
                                     VERTEX.Y_COORD 
                                  FROM [VERTICES$] VERTEX
-                                    WHERE VERTEX.ID IS NOT NULL OR VERTEX.ID <> '' ORDER BY VERTEX.ID ASC, VERTEX.INDEX_V ASC;";
+                                    WHERE VERTEX.ID IS NOT NULL AND VERTEX.ID <> '' ORDER BY VERTEX.ID ASC, VERTEX.INDEX_V ASC;";
 
                         xlsDB.CreateDataSet(sqlString);
 
@@ -1297,6 +1297,9 @@ namespace Caldaria.Toolcaz.WATER
 
             catch (System.Exception ex)
             {
+                // An error after the file was created leaves no half-written file, and the finally
+                // block reports the failure.
+                if (writeFile != null) { string pathInp = ((FileStream)writeFile.BaseStream).Name; writeFile.Close(); File.Delete(pathInp); writeFile = null; }
                 // Validation failures are signalled by throwing exceptions whose message is a
                 // short code. "1", "3" and "4" get specific messages, and any other exception
                 // shows its own message text.
@@ -1339,7 +1342,7 @@ namespace Caldaria.Toolcaz.WATER
                 Utilities.DeleteCopyFile(copyFile);
                 Application.RemoveMessageFilter(messageFilter);
 
-                // writeFile is non-null only if CreateTextFile was reached. Closing it here
+                // writeFile is non-null only if the whole file was built. Closing it here
                 // releases the file and flushes its content.
                 if (writeFile != null)
                 {
