@@ -221,6 +221,25 @@ namespace Toolcaz.Tests
         }
 
         [Fact]
+        public void EpanetWritesDecimalPointsUnderACommaLocale()
+        {
+            string book = Book("TCAZ_WTEMPLATE", "epa-co.xlsx",
+                "EPA_NODE|ID|X_COORD|Y_COORD|ELEVATION|B_DEMAND|PATTERN|TAG|DESCRIPTION", "EPA_NODE|J1|0.25|0|100.5|1.5", "EPA_NODE|J2|100|0.75|99|2",
+                "EPA_RESERVOIR|ID|X_COORD|Y_COORD|ELEVATION|PATTERN|TAG|DESCRIPTION", "EPA_TANK|ID|X_COORD|Y_COORD|ELEVATION|INIT_LEVEL|MIN_LEVEL|MAX_LEVEL|DIAMETER|MIN_VOLUMEN|VOL_CURVE|TAG|DESCRIPTION",
+                "EPA_PIPE|ID|ID_FROM|ID_TO|LENGTH|DIAMETER|ROUGHNESS|MINOR_LOSS|STATUS|TAG|DESCRIPTION", "EPA_PIPE|P1|J1|J2|100.25|200|0.0015|0|Open",
+                "EPA_PUMP|ID|ID_FROM|ID_TO|CURVE_HEAD|POWER|SPEED|PATTERN|INIT_STATUS|TAG|DESCRIPTION", "EPA_VALVE|ID|ID_FROM|ID_TO|DIAMETER|TYPE_VALVE|SETTING_VALVE|MINOR_LOSS|STATUS|TAG|DESCRIPTION",
+                "EPA_PATTERN|ID|PERIOD|MULTIPLIER", "EPA_DEFAULTS|EPA_SECTION|EPA_PARAMETER|EPA_VALUE", "VERTICES|P1|1|50.5|0.5");
+            string inp = P("ModelWater-co.inp");
+            Assert.Contains("[Mensaje] Estado: Proceso terminado", TestHost.Run("TCAZ_EPANET\n" + book + "\n" + inp + "\nQUIT\n", null, "es-CO"));
+            string[] lines = File.ReadAllLines(inp);
+            Assert.Contains(" J1\t100.5\t1.5\t\t;", lines);
+            Assert.Contains(" P1\tJ1\tJ2\t100.25\t200\t0.0015\t0\tOpen\t;", lines);
+            Assert.Contains(" J2\t100\t0.75", lines);
+            Assert.Contains(" P1\t50.5\t0.5", lines);
+            Assert.Contains(lines, l => l.StartsWith("DIMENSIONS\t0.25\t0\t100\t0.75"));
+        }
+
+        [Fact]
         public void TaggedLinesAnd3DPolylinesExportToEpanet()
         {
             string dwg = TestHost.Drawing("w-cad.json", @"{ ""entities"": [

@@ -9,6 +9,7 @@ using Autodesk.AutoCAD.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -737,9 +738,9 @@ namespace Caldaria.Toolcaz.WATER
                     // reordering columns in the query shifts every index used here.
                     sbTxt.Append(row[0].ToString());//ID
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[3].ToString());//ELEVATION   
+                    sbTxt.Append(Convert.ToString(row[3], CultureInfo.InvariantCulture));//ELEVATION   
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[4].ToString());//B_DEMAND
+                    sbTxt.Append(Convert.ToString(row[4], CultureInfo.InvariantCulture));//B_DEMAND
                     sbTxt.Append("\t");
                     sbTxt.Append(row[5].ToString());//PATTERN
                     sbTxt.Append("\t");
@@ -760,7 +761,7 @@ namespace Caldaria.Toolcaz.WATER
                     sbTxt.Append(" ");
                     sbTxt.Append(row[0].ToString());//ID
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[3].ToString());//ELEVATION   
+                    sbTxt.Append(Convert.ToString(row[3], CultureInfo.InvariantCulture));//ELEVATION   
                     sbTxt.Append("\t");
                     sbTxt.Append(row[4].ToString());//PATTERN
                     sbTxt.Append("\t");
@@ -778,17 +779,17 @@ namespace Caldaria.Toolcaz.WATER
                     sbTxt.Append(" ");
                     sbTxt.Append(row[0].ToString());//ID
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[3].ToString());//ELEVATION   
+                    sbTxt.Append(Convert.ToString(row[3], CultureInfo.InvariantCulture));//ELEVATION   
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[4].ToString());//INIT_LEVEL
+                    sbTxt.Append(Convert.ToString(row[4], CultureInfo.InvariantCulture));//INIT_LEVEL
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[5].ToString());//MIN_LEVEL
+                    sbTxt.Append(Convert.ToString(row[5], CultureInfo.InvariantCulture));//MIN_LEVEL
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[6].ToString());//MAX_LEVEL
+                    sbTxt.Append(Convert.ToString(row[6], CultureInfo.InvariantCulture));//MAX_LEVEL
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[7].ToString());//DIAMETER
+                    sbTxt.Append(Convert.ToString(row[7], CultureInfo.InvariantCulture));//DIAMETER
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[8].ToString());//MIN_VOLUMEN
+                    sbTxt.Append(Convert.ToString(row[8], CultureInfo.InvariantCulture));//MIN_VOLUMEN
                     sbTxt.Append("\t");
                     sbTxt.Append(row[9].ToString());//VOL_CURVE
                     sbTxt.Append("\t");
@@ -810,13 +811,13 @@ namespace Caldaria.Toolcaz.WATER
                     sbTxt.Append("\t");
                     sbTxt.Append(row[2].ToString());//ID_TO
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[3].ToString());//LENGTH
+                    sbTxt.Append(Convert.ToString(row[3], CultureInfo.InvariantCulture));//LENGTH
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[4].ToString());//DIAMETER
+                    sbTxt.Append(Convert.ToString(row[4], CultureInfo.InvariantCulture));//DIAMETER
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[5].ToString());//ROUGHNESS
+                    sbTxt.Append(Convert.ToString(row[5], CultureInfo.InvariantCulture));//ROUGHNESS
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[6].ToString());//MINOR_LOSS
+                    sbTxt.Append(Convert.ToString(row[6], CultureInfo.InvariantCulture));//MINOR_LOSS
                     sbTxt.Append("\t");
                     sbTxt.Append(row[7].ToString());//STATUS
                     sbTxt.Append("\t");
@@ -838,8 +839,8 @@ namespace Caldaria.Toolcaz.WATER
                     // leading tab, and each later one is prefixed with a tab. For example, curve
                     // C1, empty power and speed 1.2 give "HEAD C1\tSPEED 1.2".
                     if (row[3].ToString() != "") parameters = parameters + "HEAD " + row[3].ToString();
-                    if (row[4].ToString() != "") parameters = parameters + "\tPOWER " + row[4].ToString();
-                    if (row[5].ToString() != "") parameters = parameters + "\tSPEED " + row[5].ToString();
+                    if (row[4].ToString() != "") parameters = parameters + "\tPOWER " + Convert.ToString(row[4], CultureInfo.InvariantCulture);
+                    if (row[5].ToString() != "") parameters = parameters + "\tSPEED " + Convert.ToString(row[5], CultureInfo.InvariantCulture);
                     if (row[6].ToString() != "") parameters = parameters + "\tPATTERN " + row[6].ToString();
 
                     sbTxt.Append(" ");
@@ -869,13 +870,13 @@ namespace Caldaria.Toolcaz.WATER
                     sbTxt.Append("\t");
                     sbTxt.Append(row[2].ToString());//ID_TO
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[3].ToString());//DIAMETER
+                    sbTxt.Append(Convert.ToString(row[3], CultureInfo.InvariantCulture));//DIAMETER
                     sbTxt.Append("\t");
                     sbTxt.Append(row[4].ToString());//TYPE_VALVE
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[5].ToString());//SETTING_VALVE
+                    sbTxt.Append(Convert.ToString(row[5], CultureInfo.InvariantCulture));//SETTING_VALVE
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[6].ToString());//MINOR_LOSS
+                    sbTxt.Append(Convert.ToString(row[6], CultureInfo.InvariantCulture));//MINOR_LOSS
                     sbTxt.Append("\t");
                     sbTxt.Append(";");
                     sbTxt.Append(row[9].ToString());//DESCRIPTION
@@ -994,7 +995,7 @@ namespace Caldaria.Toolcaz.WATER
                         sbTxt.Append(" ");
                         sbTxt.Append(row[0].ToString());//ID
                         sbTxt.Append("\t");
-                        sbTxt.Append(row[5].ToString());//SPEED
+                        sbTxt.Append(Convert.ToString(row[5], CultureInfo.InvariantCulture));//SPEED
                         sbTxt.Append("\n");
                     }
 
@@ -1044,7 +1045,7 @@ namespace Caldaria.Toolcaz.WATER
                     sbTxt.Append("\t");
                     // PERIOD is not written. The multipliers take their order from the PERIOD sort
                     // in the query, so that ORDER BY must stay.
-                    sbTxt.Append(row[2].ToString());//MULTIPLIER
+                    sbTxt.Append(Convert.ToString(row[2], CultureInfo.InvariantCulture));//MULTIPLIER
                     sbTxt.Append("\n");
 
                     tempPattern_ID = row[0].ToString();
@@ -1080,7 +1081,7 @@ namespace Caldaria.Toolcaz.WATER
                         sbTxt.Append(" ");
                         sbTxt.Append(row[1].ToString());//EPA_PARAMETER
                         sbTxt.Append("\t");
-                        sbTxt.Append(row[2].ToString());//EPA_VALUE
+                        sbTxt.Append(Convert.ToString(row[2], CultureInfo.InvariantCulture));//EPA_VALUE
                         sbTxt.Append("\n");
                     }
                 }
@@ -1122,7 +1123,7 @@ namespace Caldaria.Toolcaz.WATER
                         sbTxt.Append(" ");
                         sbTxt.Append(row[1].ToString());//EPA_PARAMETER
                         sbTxt.Append("\t");
-                        sbTxt.Append(row[2].ToString());//EPA_VALUE
+                        sbTxt.Append(Convert.ToString(row[2], CultureInfo.InvariantCulture));//EPA_VALUE
                         sbTxt.Append("\n");
                     }
                 }
@@ -1145,7 +1146,7 @@ namespace Caldaria.Toolcaz.WATER
                         sbTxt.Append(" ");
                         sbTxt.Append(row[1].ToString());//EPA_PARAMETER
                         sbTxt.Append("\t");
-                        sbTxt.Append(row[2].ToString());//EPA_VALUE
+                        sbTxt.Append(Convert.ToString(row[2], CultureInfo.InvariantCulture));//EPA_VALUE
                         sbTxt.Append("\n");
                     }
                 }
@@ -1161,7 +1162,7 @@ namespace Caldaria.Toolcaz.WATER
                         sbTxt.Append(" ");
                         sbTxt.Append(row[1].ToString());//EPA_PARAMETER
                         sbTxt.Append("\t");
-                        sbTxt.Append(row[2].ToString());//EPA_VALUE
+                        sbTxt.Append(Convert.ToString(row[2], CultureInfo.InvariantCulture));//EPA_VALUE
                         sbTxt.Append("\n");
                     }
                 }
@@ -1177,7 +1178,7 @@ namespace Caldaria.Toolcaz.WATER
                         sbTxt.Append(" ");
                         sbTxt.Append(row[1].ToString());//EPA_PARAMETER
                         sbTxt.Append("\t");
-                        sbTxt.Append(row[2].ToString());//EPA_VALUE
+                        sbTxt.Append(Convert.ToString(row[2], CultureInfo.InvariantCulture));//EPA_VALUE
                         sbTxt.Append("\n");
                     }
                 }
@@ -1194,9 +1195,9 @@ namespace Caldaria.Toolcaz.WATER
                     sbTxt.Append(" ");
                     sbTxt.Append(row[0].ToString());//ID
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[1].ToString());//X_COORD
+                    sbTxt.Append(Convert.ToString(row[1], CultureInfo.InvariantCulture));//X_COORD
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[2].ToString());//Y_COORD                    
+                    sbTxt.Append(Convert.ToString(row[2], CultureInfo.InvariantCulture));//Y_COORD                    
                     sbTxt.Append("\n");
                 }
 
@@ -1206,9 +1207,9 @@ namespace Caldaria.Toolcaz.WATER
                     sbTxt.Append(" ");
                     sbTxt.Append(row[0].ToString());//ID
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[1].ToString());//X_COORD
+                    sbTxt.Append(Convert.ToString(row[1], CultureInfo.InvariantCulture));//X_COORD
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[2].ToString());//Y_COORD   
+                    sbTxt.Append(Convert.ToString(row[2], CultureInfo.InvariantCulture));//Y_COORD   
                     sbTxt.Append("\n");
                 }
 
@@ -1218,9 +1219,9 @@ namespace Caldaria.Toolcaz.WATER
                     sbTxt.Append(" ");
                     sbTxt.Append(row[0].ToString());//ID
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[1].ToString());//X_COORD
+                    sbTxt.Append(Convert.ToString(row[1], CultureInfo.InvariantCulture));//X_COORD
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[2].ToString());//Y_COORD  
+                    sbTxt.Append(Convert.ToString(row[2], CultureInfo.InvariantCulture));//Y_COORD  
                     sbTxt.Append("\n");
                 }
                 sbTxt.Append("\n");
@@ -1238,9 +1239,9 @@ namespace Caldaria.Toolcaz.WATER
                     sbTxt.Append(" ");
                     sbTxt.Append(row[0].ToString());//ID
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[2].ToString());//X_COORD
+                    sbTxt.Append(Convert.ToString(row[2], CultureInfo.InvariantCulture));//X_COORD
                     sbTxt.Append("\t");
-                    sbTxt.Append(row[3].ToString());//Y_COORD    
+                    sbTxt.Append(Convert.ToString(row[3], CultureInfo.InvariantCulture));//Y_COORD    
                     sbTxt.Append("\n");
                 }
 
@@ -1279,7 +1280,7 @@ namespace Caldaria.Toolcaz.WATER
 
                 foreach (DataRow row in ExcelData)
                 {
-                    dimensions = row["X_MIN"].ToString() + "\t" + row["Y_MIN"].ToString() + "\t" + row["X_MAX"].ToString() + "\t" + row["Y_MAX"].ToString();
+                    dimensions = Convert.ToString(row["X_MIN"], CultureInfo.InvariantCulture) + "\t" + Convert.ToString(row["Y_MIN"], CultureInfo.InvariantCulture) + "\t" + Convert.ToString(row["X_MAX"], CultureInfo.InvariantCulture) + "\t" + Convert.ToString(row["Y_MAX"], CultureInfo.InvariantCulture);
                 }
 
                 sbTxt.Append("DIMENSIONS\t" + dimensions + "\n");
