@@ -121,18 +121,8 @@ namespace Toolcaz.Tests
             // 20 m along L1 a 200 mm pipe crosses 1 m under a ground at 101.6
             Fill(book, "CROSSINGS", null, "X1,L1,20,CRU,TUBERIA,200,12,16,101.6,1,99.7,ACU 200");
             Fill(book, "TOPOGRAPHY", null, "T1,-10,-10,103", "T2,80,-10,101", "T3,-10,100,101");
-            string dwg = TestHost.Drawing("prof.json", "{\"layers\":[{\"name\":\"PERFIL\"},{\"name\":\"TERRENO\"},{\"name\":\"TUBERIA\"},{\"name\":\"OTRAS\"}],\"blocks\":["
-                + "{\"name\":\"PMH\",\"dynamicProperties\":[\"Height\"]},{\"name\":\"CRU\"},{\"name\":\"CRUINFO\",\"dynamicProperties\":[\"HorizontalLine\",\"SlopingLine\",\"AngleSlopingLine\"],"
-                + "\"entities\":[{\"type\":\"ATTDEF\",\"Tag\":\"T\",\"Prompt\":\"T\",\"Position\":[0,0,0]}]}]}");
-            TestHost.Run(string.Join("\n", "TCAZ_SPROFILE", "txbSProfile_DrawPlane=1", "txbSProfile_Box=10", "txbSProfile_SpaceBetween=2", "txbSProfile_ProfileTableSpace=5",
-                "chkSProfile_InterpolationDraw=false", "txbSProfile_InterpolationDistance=5", "chkSProfile_Cross=true", "txbSProfile_Cross_BckInfo=CRUINFO",
-                "txbSProfile_Cross_BckInfoLayer=OTRAS", "txbSProfile_Cross_BckInfoScale=1", "txbSProfile_Cross_BckInfoWFactor=1", "txbSProfileAxis_BlockName=",
-                "txbSProfileAxis_Layer=OTRAS", "chkGralSetPropLayer=false", "txbSProfileGrid_IntervalX=10", "txbSProfileGrid_IntervalX_Format=0+000",
-                "txbSProfileGrid_IntervalY=1", "txbSProfileGrid_IntervalY_Format=DOUBLE", "txbSProfileGrid_Layer=OTRAS", "txbSProfileGrid_MarginTop=2",
-                "txbSProfileGrid_MarginBottom=2", "txbSProfileGrid_HText=2", "txbSProfileGrid_TextLayer=OTRAS", "txbSProfileGrid_TextWidthFactor=1",
-                "txbSProfileTable_Layer=OTRAS", "txbSProfileTable_HText=2", "txbSProfileTable_WidthMinCol=2", "txbSProfileTable_NumRows=7", "txbSProfileTable_WidthTitle=4",
-                "txbSProfileBlockID_Name=", "txbSProfileBlockID_Layer=OTRAS", "txbSProfileBlockID_Scale=1", "txbSProfileBlockID_WidthFactor=1", "txbSProfileBlockInfo_Name=",
-                "txbSProfileBlockInfo_Layer=OTRAS", "txbSProfileBlockInfo_Scale=1", "txbSProfileBlockInfo_WidthFactor=1", "btnSewerProfileDraw", book, "0,0", "SAVE " + saved, "QUIT", ""), dwg);
+            string dwg = ProfileDrawing("prof.json");
+            DrawProfile(book, dwg, saved, interpolation: false, step: "5", cross: true);
             var entities = TestHost.Read(saved)["entities"];
             // stations from x=40 (title column: 4 boxes), elevations 10 units a metre above 97 (lowest invert 99, less 2)
             Assert.Equal(new[] { "40 50", "60 46", "90 40" }, entities.Single(e => (string)e["Layer"] == "TERRENO")["vertices"].Select(XY));
@@ -140,6 +130,44 @@ namespace Toolcaz.Tests
             Assert.Equal(new[] { "CRU 60 36", "CRUINFO 60 38" }, cross.Select(e => e["block"] + " " + XY(e["Position"])));
             Assert.Equal("ACU 200", (string)cross[1]["attributes"][0]["TextString"]);
         }
+
+        #region Sewer profile: the ground line sampled on the TIN
+
+        // The profile drawing: layers, the manhole block with its Height, the crossing block and its info block.
+        static string ProfileDrawing(string name) =>
+            TestHost.Drawing(name, "{\"layers\":[{\"name\":\"PERFIL\"},{\"name\":\"TERRENO\"},{\"name\":\"TUBERIA\"},{\"name\":\"OTRAS\"}],\"blocks\":["
+                + "{\"name\":\"PMH\",\"dynamicProperties\":[\"Height\"]},{\"name\":\"CRU\"},{\"name\":\"CRUINFO\",\"dynamicProperties\":[\"HorizontalLine\",\"SlopingLine\",\"AngleSlopingLine\"],"
+                + "\"entities\":[{\"type\":\"ATTDEF\",\"Tag\":\"T\",\"Prompt\":\"T\",\"Position\":[0,0,0]}]}]}");
+
+        // Runs TCAZ_SPROFILE on a book and a drawing, fills the form (ground from the TIN every step metres, crossings or not), saves the drawing.
+        static void DrawProfile(string book, string dwg, string saved, bool interpolation, string step, bool cross) =>
+            TestHost.Run(string.Join("\n", "TCAZ_SPROFILE", "txbSProfile_DrawPlane=1", "txbSProfile_Box=10", "txbSProfile_SpaceBetween=2", "txbSProfile_ProfileTableSpace=5",
+                "chkSProfile_InterpolationDraw=" + (interpolation ? "true" : "false"), "txbSProfile_InterpolationDistance=" + step, "chkSProfile_Cross=" + (cross ? "true" : "false"), "txbSProfile_Cross_BckInfo=CRUINFO",
+                "txbSProfile_Cross_BckInfoLayer=OTRAS", "txbSProfile_Cross_BckInfoScale=1", "txbSProfile_Cross_BckInfoWFactor=1", "txbSProfileAxis_BlockName=",
+                "txbSProfileAxis_Layer=OTRAS", "chkGralSetPropLayer=false", "txbSProfileGrid_IntervalX=10", "txbSProfileGrid_IntervalX_Format=0+000",
+                "txbSProfileGrid_IntervalY=1", "txbSProfileGrid_IntervalY_Format=DOUBLE", "txbSProfileGrid_Layer=OTRAS", "txbSProfileGrid_MarginTop=2",
+                "txbSProfileGrid_MarginBottom=2", "txbSProfileGrid_HText=2", "txbSProfileGrid_TextLayer=OTRAS", "txbSProfileGrid_TextWidthFactor=1",
+                "txbSProfileTable_Layer=OTRAS", "txbSProfileTable_HText=2", "txbSProfileTable_WidthMinCol=2", "txbSProfileTable_NumRows=7", "txbSProfileTable_WidthTitle=4",
+                "txbSProfileBlockID_Name=", "txbSProfileBlockID_Layer=OTRAS", "txbSProfileBlockID_Scale=1", "txbSProfileBlockID_WidthFactor=1", "txbSProfileBlockInfo_Name=",
+                "txbSProfileBlockInfo_Layer=OTRAS", "txbSProfileBlockInfo_Scale=1", "txbSProfileBlockInfo_WidthFactor=1", "btnSewerProfileDraw", book, "0,0", "SAVE " + saved, "QUIT", ""), dwg);
+
+        [Fact]
+        public void SewerProfileGroundLineKeepsItsSamplesAndStartOnShortLinks()
+        {
+            string book = TestHost.Path_("prof-interp.xlsx"), saved = TestHost.Path_("prof-interp-saved.json");
+            Run("TCAZ_STEMPLATE", book);
+            // L1 is 50 m long, L2 10 m: with a 30 m step L1 gets one sample, L2 none
+            Fill(book, "BLOCKS", null, "MH1,0,0,102,100,MH,RED,,PMH,PERFIL,1.2", "MH2,30,40,101,99,MH,RED,,PMH,PERFIL,1.2", "MH3,36,48,100.5,98.8,MH,RED,,PMH,PERFIL,1.2");
+            Fill(book, "PROFILE", null, "L1,MH1,MH2,1,1,1,TERRENO,TUBERIA,100,99.2,102,101,102,101,300,50,A,B,50,1.6,10,ASFALTO,300",
+                "L2,MH2,MH3,0,1,1,TERRENO,TUBERIA,99.1,98.9,101,100.5,101,100.5,300,10,B,C,60,2,10,ASFALTO,300");
+            Fill(book, "TOPOGRAPHY", null, "T1,-10,-10,103", "T2,80,-10,101", "T3,-10,100,101");
+            DrawProfile(book, ProfileDrawing("prof-interp.json"), saved, interpolation: true, step: "30", cross: false);
+            var ground = TestHost.Read(saved)["entities"].Where(e => (string)e["Layer"] == "TERRENO").Select(e => string.Join(";", e["vertices"].Select(XY)));
+            // ground 10 units a metre above 96; the TIN gives 101.76 at 30 m along L1
+            Assert.Equal(new[] { "40 60;70 57.59596;90 50", "90 50;100 45" }, ground);
+        }
+
+        #endregion
 
         // A SWMM workbook (no template makes one): MH1 starts two links, C1 and C2, so it is split in MH1_1 and MH1_2.
         static string SwmmBook(string name, bool conduits = true)

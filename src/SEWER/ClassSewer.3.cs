@@ -1959,8 +1959,11 @@ namespace Caldaria.Toolcaz.SEWER
                                                 distancia = distancia + settings.SProfile_InterpolationDistance;
                                         }
 
-                                        //Se remueve el último punto, para que quede respetado el final del polyline de punto a punto.
-                                        myPolylineTopo2.RemoveVertexAt(myPolylineTopo2.NumberOfVertices - 1);
+                                        //Se remueve el último punto si es la muestra del final, para que quede respetado el final del polyline de punto a punto.
+                                        if (ptz_pl2 > 0 && myPolylineTopo2.GetPoint2dAt(ptz_pl2).X == ptX_bkFrom + myPolylineTopo.Length)
+                                            myPolylineTopo2.RemoveVertexAt(ptz_pl2);
+                                        else
+                                            ptz_pl2++;
 
                                         //Se actualiza a la posición final en el MH dwg
                                         myPolylineTopo2.AddVertexAt(ptz_pl2, new Point2d((ptX_bkFrom + myPolylineTopo.Length), (popLink.ElevationTo - factY) * settings.SProfile_Box + yT), 0, 0, 0);
