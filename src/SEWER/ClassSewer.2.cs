@@ -105,6 +105,8 @@ namespace Caldaria.Toolcaz.SEWER
                 // VALIDA HOJAS /////
                 bool bValDat = true;
 
+                pm.Stop();
+                pm.Dispose();
                 // Limit 5 matches the five MeterProgress calls below, one per sheet stage,
                 // including the CROSSINGS stage when it is skipped.
                 pm = new ProgressMeter();
@@ -154,7 +156,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     BCK.BCK_LAYER, 
                                     BCK.BCK_ATTS
                                  FROM [BLOCKS$] BCK
-                                    WHERE BCK.ID IS NOT NULL OR BCK.ID <> '';";
+                                    WHERE BCK.ID IS NOT NULL AND BCK.ID <> '';";
 
                         // CreateDataSet replaces MyDataSet, so the rows are taken from Tables[0]
                         // right away, before the next query.
@@ -215,7 +217,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     VERTEX.X_COORD AS X_COORD,
                                     VERTEX.Y_COORD AS Y_COORD,
                                     VERTEX.ELEVATION AS ELEVATION                                     
-                                FROM [VERTICES$] VERTEX WHERE VERTEX.ID IS NOT NULL OR VERTEX.ID <> '';";
+                                FROM [VERTICES$] VERTEX WHERE VERTEX.ID IS NOT NULL AND VERTEX.ID <> '';";
 
                         excReader.CreateDataSet(sqlString);
                         // This full set is only used as a flag that vertices exist; the drawing
@@ -339,7 +341,7 @@ namespace Caldaria.Toolcaz.SEWER
                         // ID_FROM or ID_TO has no matching manhole ID is left out of the result.
                         sqlString += @" FROM (([POLYLINES$] LINK 
                                                     INNER JOIN [BLOCKS$] NFROM ON LINK.ID_FROM = NFROM.ID) 
-                                                    INNER JOIN [BLOCKS$] NTO ON LINK.ID_TO = NTO.ID) WHERE LINK.ID IS NOT NULL OR LINK.ID <> '';";
+                                                    INNER JOIN [BLOCKS$] NTO ON LINK.ID_TO = NTO.ID) WHERE LINK.ID IS NOT NULL AND LINK.ID <> '';";
 
                         excReader.CreateDataSet(sqlString);
 
@@ -431,7 +433,7 @@ namespace Caldaria.Toolcaz.SEWER
                                  FROM (([ELEV_INVERT$] ELEV_INVT
                                     INNER JOIN [BLOCKS$] NFROM ON ELEV_INVT.ID_FROM = NFROM.ID) 
                                     INNER JOIN [BLOCKS$] NTO ON ELEV_INVT.ID_TO = NTO.ID)
-                                    WHERE ELEV_INVT.ID IS NOT NULL OR ELEV_INVT.ID <> '';";
+                                    WHERE ELEV_INVT.ID IS NOT NULL AND ELEV_INVT.ID <> '';";
 
                         excReader.CreateDataSet(sqlString);
                         drseEI = excReader.MyDataSet.Tables[0].Rows;
@@ -488,7 +490,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     CR.CROSS_Y, 
                                     CR.BCK_CROSS_INFO_ATTS 
                                  FROM [CROSSINGS$] CR 
-                                    WHERE CR.ID_CROSS IS NOT NULL OR CR.ID_CROSS <> '';";
+                                    WHERE CR.ID_CROSS IS NOT NULL AND CR.ID_CROSS <> '';";
 
                             excReader.CreateDataSet(sqlString);
                             drseCross = excReader.MyDataSet.Tables[0].Rows;
@@ -523,6 +525,7 @@ namespace Caldaria.Toolcaz.SEWER
                     // CARGA DATABASE
                     using (Transaction trans = db.TransactionManager.StartTransaction())
                     {
+                        pm.Dispose();
                         pm = new ProgressMeter();
                         pm.SetLimit(iCountElem);
                         pm.Start("Dibujando (Escape para cancelar):");
@@ -897,7 +900,7 @@ namespace Caldaria.Toolcaz.SEWER
                             Thread.Sleep(pu_Delay);
                         }
                         // ELEVATION INVERT DRAW
-                        if (settings.SElevInvert && drseEI != null)
+                        if (settings.SElevInvert && drseEI != null && blkTable.Has(settings.SElevInvert_Name))
                         {
                             foreach (DataRow drCur in drseEI)
                             {

@@ -115,6 +115,8 @@ namespace Caldaria.Toolcaz.SEWER
 
                 #region LEER HOJA PROFILE_SETTINGS
                 //Configurando barra de progreso
+                pm.Stop();
+                pm.Dispose();
                 pm = new ProgressMeter();
                 // Five steps, one for each sheet section below.
                 pm.SetLimit(5);
@@ -160,7 +162,7 @@ namespace Caldaria.Toolcaz.SEWER
                             mySQLString += ", HCAZ_TABLE.ROW_" + i.ToString();
                         }
                         mySQLString += @" FROM [PROFILE_SETTINGS$] HCAZ_TABLE 
-                                             WHERE HCAZ_TABLE.ROW_PROPERTY IS NOT NULL OR HCAZ_TABLE.ROW_PROPERTY <> '';";
+                                             WHERE HCAZ_TABLE.ROW_PROPERTY IS NOT NULL AND HCAZ_TABLE.ROW_PROPERTY <> '';";
 
                         myOLEDB.CreateDataSet(mySQLString);
                         myColUm = myOLEDB.MyDataSet.Tables[0].Rows;
@@ -202,6 +204,8 @@ namespace Caldaria.Toolcaz.SEWER
                         // The settings object keeps this same array. Later code reads the layout
                         // through either settings.SetProfileTable or mySProfileTable_ROW.
                         settings.SetProfileTable = mySProfileTable_ROW;
+                        // Without a FIELDS row no table row has its PROFILE columns.
+                        if (Array.Exists(mySProfileTable_ROW, r => r != null && r.Fields == null)) myOLEDB.AddError(" falta la fila FIELDS en la columna ROW_PROPERTY", "FAIL_GENERAL", mySheet);
                     }
                 }
                 pm.MeterProgress();
@@ -245,7 +249,7 @@ namespace Caldaria.Toolcaz.SEWER
                                         BCK.PROFILE_BKDIAM_M,
                                         BCK.INV_ELEVAT
                                      FROM [BLOCKS$] BCK
-                                        WHERE BCK.ID IS NOT NULL OR BCK.ID <> '';";
+                                        WHERE BCK.ID IS NOT NULL AND BCK.ID <> '';";
 
 
                         myOLEDB.CreateDataSet(mySQLString);
@@ -336,7 +340,7 @@ namespace Caldaria.Toolcaz.SEWER
                             // every selected column is known to exist.
                             if (popO.Key != "ID" && popO.Key != "ALL_COLUMNS") mySQLString += ", PROFILE." + popO.Key + " AS " + popO.Key;
                         }
-                        mySQLString += " FROM [PROFILE$] PROFILE WHERE PROFILE.ID IS NOT NULL OR PROFILE.ID <> '';";
+                        mySQLString += " FROM [PROFILE$] PROFILE WHERE PROFILE.ID IS NOT NULL AND PROFILE.ID <> '';";
                         myOLEDB.CreateDataSet(mySQLString);
                         myColUm = myOLEDB.MyDataSet.Tables[0].Rows;
 
@@ -460,7 +464,7 @@ namespace Caldaria.Toolcaz.SEWER
                                         TOPO.Y_COORD,
                                         TOPO.ELEVATION 
                                      FROM [TOPOGRAPHY$] TOPO
-                                        WHERE TOPO.ID IS NOT NULL OR TOPO.ID <> '';";
+                                        WHERE TOPO.ID IS NOT NULL AND TOPO.ID <> '';";
 
                                 myOLEDB.CreateDataSet(mySQLString);
                                 myColUm_TOPOGRAPHY = myOLEDB.MyDataSet.Tables[0].Rows;
@@ -525,7 +529,7 @@ namespace Caldaria.Toolcaz.SEWER
                                         CR.INVERT_CROSS_PROFILE,
                                         CR.BCK_CROSS_INFO_ATTS 
                                      FROM [CROSSINGS$] CR 
-                                        WHERE CR.ID_CROSS IS NOT NULL OR CR.ID_CROSS <> '';";
+                                        WHERE CR.ID_CROSS IS NOT NULL AND CR.ID_CROSS <> '';";
 
                             myOLEDB.CreateDataSet(mySQLString);
                             // myColUm_BLOCKS is reused here for the crossing rows. The BLOCKS rows
@@ -583,6 +587,7 @@ namespace Caldaria.Toolcaz.SEWER
                     (delaunator, points, values) = topography.CreateDelaunator(myColUm_TOPOGRAPHY);
                 }
 
+                pm.Dispose();
                 pm = new ProgressMeter();
                 // One progress step per requested plane number.
                 pm.SetLimit(settings.SProfile_DrawPlane.Count);
@@ -675,7 +680,7 @@ namespace Caldaria.Toolcaz.SEWER
                         mySQLString += @" FROM (([PROFILE$] PROFILE 
                                                     INNER JOIN [BLOCKS$] NFROM ON PROFILE.ID_FROM = NFROM.ID) 
                                                     INNER JOIN [BLOCKS$] NTO ON PROFILE.ID_TO = NTO.ID)"
-                                          + $@" WHERE (PROFILE.ID IS NOT NULL OR PROFILE.ID <> '') AND PROFILE.PLANE = {nPlane} AND PROFILE.PROFILE = {popR["Profile"].ToString().Trim()};";
+                                          + $@" WHERE (PROFILE.ID IS NOT NULL AND PROFILE.ID <> '') AND PROFILE.PLANE = {nPlane} AND PROFILE.PROFILE = {popR["Profile"].ToString().Trim()};";
 
                         myOLEDB.CreateDataSet(mySQLString);
                         myColUm_SProfile = myOLEDB.MyDataSet.Tables[0].Rows;
@@ -921,6 +926,7 @@ namespace Caldaria.Toolcaz.SEWER
                 // writes to model space.
                 using (DocumentLock myLock = mdiActDoc.LockDocument())
                 {
+                    pm.Dispose();
                     pm = new ProgressMeter();
                     pm.SetLimit(myListPlane.Count);
                     pm.Start("Dibujando perfiles (Escape para cancelar)");
@@ -2251,6 +2257,10 @@ namespace Caldaria.Toolcaz.SEWER
 
                             //El siguiente plano se dibuja a la derecha del actual
                             inPutPoint = new Point3d(inPutPoint.X + 5 * settings.SProfile_Box + xFinal, inPutPoint.Y, 0);
+
+                            pm.MeterProgress();
+                            System.Windows.Forms.Application.DoEvents();
+                            System.Threading.Thread.Sleep(delayTime);
                         }//FIN FOREACH PLANOS//****************************************************************************
 
                         // Nothing is saved to the drawing until this commit. Any exception thrown

@@ -119,6 +119,8 @@ namespace Caldaria.Toolcaz.SEWER
                 bool _isValidate = false;
                 bool _flagValidate = true;
 
+                _meter.Stop();
+                _meter.Dispose();
                 _meter = new ProgressMeter();
                 _meter.SetLimit(2);
                 _meter.Start("Validando Excel:");
@@ -141,7 +143,7 @@ namespace Caldaria.Toolcaz.SEWER
                         var _commandString = @"SELECT DISTINCT
                                     BCK.ID 
                                  FROM [SEQ_BLOCKS$] BCK
-                                    WHERE BCK.ID IS NOT NULL OR BCK.ID <> '';";
+                                    WHERE BCK.ID IS NOT NULL AND BCK.ID <> '';";
                         _myOleDb.CreateDataSet(_commandString);
                         _rowsBLOCKS = _myOleDb.MyDataSet.Tables[0].Rows;
                         _validateDic = new Dictionary<string, string>()
@@ -183,7 +185,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     LINK.LENGTH AS LENGTH,
                                     LINK.DIAMETER_MM AS DIAMETER_MM 
                                  FROM [SEQ_POLYLINES$] LINK 
-                                    WHERE LINK.ID IS NOT NULL OR LINK.ID <> '';";
+                                    WHERE LINK.ID IS NOT NULL AND LINK.ID <> '';";
                         _myOleDb.CreateDataSet(_commandString);
                         _rowsPOLYS = _myOleDb.MyDataSet.Tables[0].Rows;
                         _validateDic = new Dictionary<string, string>()
@@ -209,6 +211,7 @@ namespace Caldaria.Toolcaz.SEWER
                 _meter.Stop();
 
                 //***** Procesamiento de datos Excel *****
+                _meter.Dispose();
                 _meter = new ProgressMeter();
                 // Two ticks per pipe, one in the load loop and one in the start-detection loop,
                 // plus the fixed steps between stages.
@@ -466,8 +469,8 @@ namespace Caldaria.Toolcaz.SEWER
                 foreach (var _length in _tempLengths.OrderByDescending(key => key.Value))
                 {
                     // Each track is the same list object held in _tracks, so trimming it below
-                    // also changes the lists that the loop at 449 reads. The key is the track's
-                    // position in _tracks, so ElementAt picks the right one.
+                    // also changes the lists in _tracks (PROFILE_FULL keeps its own copies). The
+                    // key is the track's position in _tracks, so ElementAt picks the right one.
                     _tempTracks.Add(_tracks.ElementAt(_length.Key));
                 }
                 for (int _i = 0; _i < _tempTracks.Count; _i++)

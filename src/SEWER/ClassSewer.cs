@@ -124,8 +124,6 @@ namespace Caldaria.Toolcaz.SEWER
                     conn.ExecuteCommand("insert into HELP values('PROFILE','FLOW','Decimal','Caudal de diseño de la tubería en el tramo (Opcional y referenciado en PROFILE_SETTINGS para dibujar en la tabla perfil)')");
                     conn.ExecuteCommand("insert into HELP values('PROFILE','TIPO_PAV','Texto','Tipo de paviemento o rasante del tramo (Opcional y referenciado en PROFILE_SETTINGS para dibujar en la tabla perfil)')");
                     conn.ExecuteCommand("insert into HELP values('PROFILE','DIAMETER_TABLE','Decimal','Díametro de la tubería (Opcional y referenciado en PROFILE_SETTINGS para dibujar en la tabla perfil)')");
-                    // The three SWMM_ columns are documented here, but the PROFILE table created
-                    // below does not include them.
                     conn.ExecuteCommand("insert into HELP values('PROFILE','SWMM_ROUGHNESS','Decimal','Rugosidad de la tubería')");
                     conn.ExecuteCommand("insert into HELP values('PROFILE','SWMM_SHAPE','Texto','Forma geométrica de la sección transversal del tramo (CIRCULAR)')");
                     conn.ExecuteCommand("insert into HELP values('PROFILE','SWMM_DIAMETER','Decimal','Diámetro del tramo (Según unidades de SWMMM)')");
@@ -164,7 +162,7 @@ namespace Caldaria.Toolcaz.SEWER
                     // PROFILE and PLANE are used together to group profiles onto plan sheets, as
                     // the HELP rows explain. Note that PROFILE is both the table name and a column
                     // name.
-                    conn.ExecuteCommand("create table PROFILE (ID varchar, ID_FROM varchar, ID_TO varchar, START_LINK integer, PLANE integer, PROFILE integer, LAYER_TOPO varchar, LAYER_PROFILE varchar, INVERT_FROM number, INVERT_TO number, ELEV_FROM number, ELEV_TO number, RIM_ELEV_FROM number, RIM_ELEV_TO number, DIAMETER_MM number, LENGTH number, INFOP_BKATTS_FROM varchar, INFOP_BKATTS_TO varchar, LENGTH_ACUM number, SLOPE number, FLOW number, TIPO_PAV varchar, DIAMETER_TABLE number)");
+                    conn.ExecuteCommand("create table PROFILE (ID varchar, ID_FROM varchar, ID_TO varchar, START_LINK integer, PLANE integer, PROFILE integer, LAYER_TOPO varchar, LAYER_PROFILE varchar, INVERT_FROM number, INVERT_TO number, ELEV_FROM number, ELEV_TO number, RIM_ELEV_FROM number, RIM_ELEV_TO number, DIAMETER_MM number, LENGTH number, INFOP_BKATTS_FROM varchar, INFOP_BKATTS_TO varchar, LENGTH_ACUM number, SLOPE number, FLOW number, TIPO_PAV varchar, DIAMETER_TABLE number, SWMM_ROUGHNESS number, SWMM_SHAPE varchar, SWMM_DIAMETER number)");
                     conn.ExecuteCommand("create table PROFILE_SETTINGS (ROW_PROPERTY varchar, ROW_1 varchar, ROW_2 varchar, ROW_3 varchar, ROW_4 varchar, ROW_5 varchar, ROW_6 varchar, ROW_7 varchar)");
                     // Each PROFILE_SETTINGS row is one property, TITLE, ORIENTATION, FIELDS,
                     // FORMAT, ROW_HEIGHT or WIDTH_FACTOR, and each ROW_1..ROW_7 column is one row
@@ -234,8 +232,9 @@ namespace Caldaria.Toolcaz.SEWER
                 frmSewerFloor sF = new frmSewerFloor();
 
                 // ShowDialog blocks until the form closes, which keeps the lock from being
-                // released early. The form is not disposed afterwards.
+                // released early. The form is disposed afterwards.
                 sF.ShowDialog();
+                sF.Dispose();
             }
         }
     }

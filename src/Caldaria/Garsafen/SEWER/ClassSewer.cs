@@ -24,6 +24,7 @@ namespace Caldaria.Toolcaz.SEWER
             {
                 frmSewerProfile frm = new frmSewerProfile();
                 frm.ShowDialog();
+                frm.Dispose();
             }
         }
 
