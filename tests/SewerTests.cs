@@ -156,15 +156,15 @@ namespace Toolcaz.Tests
         {
             string book = TestHost.Path_("prof-interp.xlsx"), saved = TestHost.Path_("prof-interp-saved.json");
             Run("TCAZ_STEMPLATE", book);
-            // L1 is 50 m long, L2 10 m: with a 30 m step L1 gets one sample, L2 none
+            // L1 is 50 m long, L2 10 m in plan (12 m of pipe): with a 30 m step L1 gets one sample, L2 none
             Fill(book, "BLOCKS", null, "MH1,0,0,102,100,MH,RED,,PMH,PERFIL,1.2", "MH2,30,40,101,99,MH,RED,,PMH,PERFIL,1.2", "MH3,36,48,100.5,98.8,MH,RED,,PMH,PERFIL,1.2");
             Fill(book, "PROFILE", null, "L1,MH1,MH2,1,1,1,TERRENO,TUBERIA,100,99.2,102,101,102,101,300,50,A,B,50,1.6,10,ASFALTO,300",
-                "L2,MH2,MH3,0,1,1,TERRENO,TUBERIA,99.1,98.9,101,100.5,101,100.5,300,10,B,C,60,2,10,ASFALTO,300");
+                "L2,MH2,MH3,0,1,1,TERRENO,TUBERIA,99.1,98.9,101,100.5,101,100.5,300,12,B,C,62,2,10,ASFALTO,300");
             Fill(book, "TOPOGRAPHY", null, "T1,-10,-10,103", "T2,80,-10,101", "T3,-10,100,101");
             DrawProfile(book, ProfileDrawing("prof-interp.json"), saved, interpolation: true, step: "30", cross: false);
             var ground = TestHost.Read(saved)["entities"].Where(e => (string)e["Layer"] == "TERRENO").Select(e => string.Join(";", e["vertices"].Select(XY)));
-            // ground 10 units a metre above 96; the TIN gives 101.76 at 30 m along L1
-            Assert.Equal(new[] { "40 60;70 57.59596;90 50", "90 50;100 45" }, ground);
+            // ground 10 units a metre above 96, each line ending on its TO manhole; the TIN gives 101.76 at 30 m along L1
+            Assert.Equal(new[] { "40 60;70 57.59596;90 50", "90 50;102 45" }, ground);
         }
 
         #endregion

@@ -1972,7 +1972,7 @@ namespace Caldaria.Toolcaz.SEWER
                                             ptz_pl2++;
 
                                         //Se actualiza a la posición final en el MH dwg
-                                        myPolylineTopo2.AddVertexAt(ptz_pl2, new Point2d((ptX_bkFrom + myPolylineTopo.Length), (popLink.ElevationTo - factY) * settings.SProfile_Box + yT), 0, 0, 0);
+                                        myPolylineTopo2.AddVertexAt(ptz_pl2, new Point2d(ptBlockTo.X, (popLink.ElevationTo - factY) * settings.SProfile_Box + yT), 0, 0, 0);
 
 
 
