@@ -188,5 +188,25 @@ namespace Toolcaz.Tests
             Assert.Contains("[Mensaje] Error: Error en la estructura del archivo de Excel", output);
             Assert.Contains("SWMM_CONDUIT", File.ReadAllText(report));
         }
+
+        #region Issue 23: sequences, SWMM export and its conversion back
+
+        [Fact]
+        public void SwmmConvertReadsPointDecimalsUnderACommaCulture()
+        {
+            string inp = TestHost.Path_("comma.inp"), back = TestHost.Path_("comma-back.xlsx");
+            File.WriteAllText(inp, "[JUNCTIONS]\nMH1\t100.25\t2.5\t0\t0\t0\n\n[OUTFALLS]\nOUT\t98.5\tFREE\t\tNO\n\n"
+                + "[CONDUITS]\nC1\tMH1\tOUT\t50.5\t0.013\t0.15\t0.25\t0\t0\n\n[XSECTIONS]\nC1\tCIRCULAR\t0.3\t0\t0\t0\t1\n\n"
+                + "[COORDINATES]\nMH1\t10.5\t20.25\nOUT\t60.75\t20.25\n\n");
+            string output = TestHost.Run("TCAZ_SWMM_CONVERT_XLS\n" + inp + "\n" + back + "\nQUIT\n", null, "es-CO");
+            Assert.Contains("Proceso finalizado!!!", output);
+            // ID, X, Y, ELEVATION and, after the empty columns, INV_ELEVAT and MAX_DEPTH
+            Assert.Equal("MH1 10.5 20.25 102.75 100.25 2.5;OUT 60.75 20.25 98.5 98.5 0",
+                string.Join(";", Rows(back, "BLOCKS").Skip(1).Select(r => string.Join(" ", r[0], r[1], r[2], r[3], r[10], r[11]))));
+            // ID, LENGTH, INV_FROM, INV_TO, DIAMETER, ELEV_FROM, ELEV_TO
+            Assert.Equal("C1 50.5 0.15 0.25 0.3 102.75 98.5", string.Join(";", Rows(back, "POLYLINES").Skip(1).Select(r => string.Join(" ", r[0], r[11], r[12], r[13], r[14], r[15], r[16]))));
+        }
+
+        #endregion
     }
 }

@@ -4,6 +4,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Data;
 using System.Data.OleDb;
+using System.Globalization;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.ApplicationServices;
@@ -645,8 +646,8 @@ namespace Caldaria.Toolcaz.SEWER
                         Class_SMH _MH = new Class_SMH();
                         _MH.ID = values[0];
                         _MH.Type_Element = "JUNCTION";
-                        _MH.INVERT_Elevation = Convert.ToDouble(values[1]);
-                        _MH.MaxDepth = Convert.ToDouble(values[2]);
+                        _MH.INVERT_Elevation = Convert.ToDouble(values[1], CultureInfo.InvariantCulture);
+                        _MH.MaxDepth = Convert.ToDouble(values[2], CultureInfo.InvariantCulture);
                         // Rim elevation is derived as invert plus max depth. For example, an
                         // invert of 100.5 with a depth of 2.0 gives a rim of 102.5.
                         _MH.RIM_Elevation = _MH.INVERT_Elevation + _MH.MaxDepth;                        
@@ -667,7 +668,7 @@ namespace Caldaria.Toolcaz.SEWER
                         _MH.Type_Element = "OUTFALL";
                         // For outfalls the single elevation field is the invert; the rim is the
                         // same, and MaxDepth stays 0.
-                        _MH.INVERT_Elevation = _MH.RIM_Elevation = Convert.ToDouble(values[1]);
+                        _MH.INVERT_Elevation = _MH.RIM_Elevation = Convert.ToDouble(values[1], CultureInfo.InvariantCulture);
                         _LIST_MH.Add_MH(_MH);
                     }
                     Counter++;
@@ -684,11 +685,11 @@ namespace Caldaria.Toolcaz.SEWER
                         _LINK.ID = values[0];
                         _LINK.ID_FROM = values[1];
                         _LINK.ID_TO = values[2];
-                        _LINK.Length = Convert.ToDouble(values[3]);
+                        _LINK.Length = Convert.ToDouble(values[3], CultureInfo.InvariantCulture);
                         // Columns 5 and 6 are the inlet and outlet offset fields. Column 4, the
                         // roughness, is skipped.
-                        _LINK.InvertFrom = Convert.ToDouble(values[5]);
-                        _LINK.InvertTo = Convert.ToDouble(values[6]);
+                        _LINK.InvertFrom = Convert.ToDouble(values[5], CultureInfo.InvariantCulture);
+                        _LINK.InvertTo = Convert.ToDouble(values[6], CultureInfo.InvariantCulture);
                         _LIST_LINK.Add_Link(_LINK);
                     }
                     Counter++;
@@ -706,7 +707,7 @@ namespace Caldaria.Toolcaz.SEWER
                         // sections, so those sections must be read first. The new instances made
                         // on the lines just above are discarded.
                         _LINK = _LIST_LINK.GetLINK_By_ID(values[0]);
-                        _LINK.Diameter = Convert.ToDouble(values[2]);
+                        _LINK.Diameter = Convert.ToDouble(values[2], CultureInfo.InvariantCulture);
                     }
                     Counter++;
                 } while (Line != "" && Line != "\r");
@@ -720,8 +721,8 @@ namespace Caldaria.Toolcaz.SEWER
                         string[] values = Line.Split(' ');
                         Class_SMH _MH = new Class_SMH();
                         _MH = _LIST_MH.GetMH_By_ID(values[0]);
-                        _MH.X = Convert.ToDouble(values[1]);
-                        _MH.Y = Convert.ToDouble(values[2]);
+                        _MH.X = Convert.ToDouble(values[1], CultureInfo.InvariantCulture);
+                        _MH.Y = Convert.ToDouble(values[2], CultureInfo.InvariantCulture);
                     }
                     Counter++;
                 } while (Line != "" && Line != "\r");
@@ -738,10 +739,9 @@ namespace Caldaria.Toolcaz.SEWER
                         OLE_SWMM.ExecuteCommand("create table BLOCKS (ID varchar, X_COORD number, Y_COORD number, ELEVATION number,\tBCK_NAME varchar, BCK_LAYER varchar, BCK_ATTS varchar, PROFILE_BKNAME varchar, PROFILE_BKLAYER varchar, PROFILE_BKDIAM_M number, INV_ELEVAT number, MAX_DEPTH number, TYPE varchar, TYPE_NET varchar)");
                         foreach (Class_SMH row in _LIST_MH.ListMHs)
                         {
-                            // Text values escape single quotes by doubling them. Numbers are
-                            // written with ToString under the current culture, so a culture that
-                            // uses a comma decimal separator would break the SQL.
-                            OLE_SWMM.ExecuteCommand("insert into BLOCKS values('" + row.ID.Replace("'", "''") + "'," + row.X.ToString() + "," + row.Y.ToString() + "," + row.RIM_Elevation.ToString() + ",'','','','','',null," + row.INVERT_Elevation.ToString() + "," + row.MaxDepth.ToString() + ",'" + row.Type_Element + "','')");
+                            // Values go in as parameters, so quotes in an ID and the culture's
+                            // decimal separator leave the SQL as written.
+                            OLE_SWMM.ExecuteCommand("insert into BLOCKS values(?,?,?,?,'','','','','',null,?,?,?,'')", row.ID, row.X, row.Y, row.RIM_Elevation, row.INVERT_Elevation, row.MaxDepth, row.Type_Element);
                         }
                         OLE_SWMM.ExecuteCommand("create table POLYLINES (ID varchar, ID_FROM varchar, ID_TO varchar, LAYER_PLAN varchar, MID_BCK_NAME varchar, MID_BCK_LAYER varchar, MID_BCK_ATTS varchar, START_BCK_NAME varchar, START_BCK_LAYER varchar, END_BCK_NAME varchar, END_BCK_LAYER varchar, LENGTH number, INV_FROM number, INV_TO number, DIAMETER number, ELEV_FROM number, ELEV_TO number)");
                         foreach (Class_SLINK row in _LIST_LINK.ListLINKS)
@@ -755,7 +755,7 @@ namespace Caldaria.Toolcaz.SEWER
                             _elev_from = _MH.RIM_Elevation;
                             _MH = _LIST_MH.GetMH_By_ID(row.ID_TO);
                             _elev_to = _MH.RIM_Elevation;
-                            OLE_SWMM.ExecuteCommand("insert into POLYLINES values('" + row.ID.Replace("'", "''") + "','" + row.ID_FROM.Replace("'", "''") + "','" + row.ID_TO.Replace("'", "''") + "','','','','','','','',''," + row.Length.ToString() + "," + row.InvertFrom.ToString() + "," + row.InvertTo.ToString() + "," + row.Diameter.ToString()+ "," + _elev_from.ToString() + "," + _elev_to.ToString() + ")");
+                            OLE_SWMM.ExecuteCommand("insert into POLYLINES values(?,?,?,'','','','','','','','',?,?,?,?,?,?)", row.ID, row.ID_FROM, row.ID_TO, row.Length, row.InvertFrom, row.InvertTo, row.Diameter, _elev_from, _elev_to);
                         }
 
                     }
