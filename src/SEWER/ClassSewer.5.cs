@@ -72,6 +72,7 @@ namespace Caldaria.Toolcaz.SEWER
 
 
                 //Validar estructura Columnas
+                pm.Stop(); pm.Dispose();
                 pm = new ProgressMeter();
                 pm.SetLimit(2);
                 pm.Start("Validando Excel:");
@@ -160,7 +161,7 @@ namespace Caldaria.Toolcaz.SEWER
                 //Final de error 3    "Error en la estructura del archivo de Excel" 
                 if (myOLEDB.IsError) throw new Exception("3");
 
-                pm.Stop();
+                pm.Stop(); pm.Dispose();
 
                 var fek = string.Empty;
 

@@ -103,6 +103,7 @@ namespace Caldaria.Toolcaz.SEWER
                         bool flagIsCorrect;
                         bool flag = true;
                         
+                        progress.Stop(); progress.Dispose();
                         progress = new ProgressMeter();
                         // The meter limit of 10 matches the number of MeterProgress calls made
                         // during validation.
@@ -667,6 +668,7 @@ namespace Caldaria.Toolcaz.SEWER
                         #endregion
                         // FIN VALIDACIÓN DE EXCEL
                         stream = ClassOLEDB.CreateTextFile("ModelSewer.inp", "TXT File | *.inp");
+                        if (stream == null) throw new System.Exception("4");
                         
                         #region INICIO CREACIÓN DE EXPORTACIÓN A ARCHIVO SWMM (inp)
                         
@@ -1328,7 +1330,8 @@ namespace Caldaria.Toolcaz.SEWER
                             memory.Append("\n");
                         }
                         // The whole file is written in one call, and only after every section has
-                        // been built. An exception during the build leaves an empty file.
+                        // been built. After an exception during the build the catch removes the
+                        // file.
                         stream.WriteLine(memory);
                         //-------------------------------------------------------
                     }
@@ -1336,6 +1339,9 @@ namespace Caldaria.Toolcaz.SEWER
                     // FIN CREACIÓN DE EXPORTACIÓN A ARCHIVO SWMM (inp)
                     catch (System.Exception ex)
                     {
+                        // A file created before the error holds no model: it is closed and
+                        // removed, so finally reports the failure.
+                        if (stream != null) { string made = ((FileStream)stream.BaseStream).Name; stream.Close(); File.Delete(made); stream = null; }
                         // The message text is the error code. Any message that is not a code,
                         // including errors from the runtime, is shown as it is.
                         switch (ex.Message)
@@ -1368,9 +1374,8 @@ namespace Caldaria.Toolcaz.SEWER
                         Utilities.DeleteCopyFile(pathFileCopy);
                         System.Windows.Forms.Application.RemoveMessageFilter(filter);
 
-                        // A non-null stream means the file was created, so it is closed and
-                        // success is reported. This happens even if an error occurred after the
-                        // file was created.
+                        // A non-null stream means the file was created and written, so it is
+                        // closed and success is reported.
                         if (stream != null)
                         {
                             stream.Close();

@@ -127,6 +127,7 @@ namespace Caldaria.Toolcaz.SEWER
                 bool existSheet;
                 bool allColumns;
 
+                pm.Stop(); pm.Dispose();
                 pm = new ProgressMeter();
                 // The limit is 5 while only four sheet steps call MeterProgress.
                 pm.SetLimit(5);
@@ -398,9 +399,10 @@ namespace Caldaria.Toolcaz.SEWER
 
                 //CREA ARCHIVO.INP
                 string nameFile = "ModelSewer.inp";
-                // The writer only takes the text at the very end. If it stays null, finally shows
-                // the failure message instead of the finished message.
+                // The writer only takes the text at the very end. If the user cancels the dialog it
+                // stays null, and finally shows the failure message instead of the finished message.
                 streamWriterFile = ClassOLEDB.CreateTextFile(nameFile, "TXT File | *.inp");
+                if (streamWriterFile == null) throw new System.Exception("4");
 
                 #region TXT [TITULO]
                 stringBuilderFile.Append("[TITLE]\n");
@@ -816,13 +818,16 @@ namespace Caldaria.Toolcaz.SEWER
                 }
                 #endregion
 
-                // The whole model is written in one call, so an exception before this line leaves
-                // the file empty.
+                // The whole model is written in one call, so after an exception before this line
+                // the catch removes the empty file.
                 streamWriterFile.WriteLine(stringBuilderFile);
             }
             #region TRY CATCH EXCEPTIONS
             catch (System.Exception e) //ERRORES CONTROLADOS
             {
+                // A file created before the error holds no model: it is closed and removed, so
+                // finally reports the failure.
+                if (streamWriterFile != null) { string made = ((FileStream)streamWriterFile.BaseStream).Name; streamWriterFile.Close(); File.Delete(made); streamWriterFile = null; }
                 // Only the coded messages get their own text. Any other exception shows its raw
                 // message.
                 switch (e.Message)
@@ -859,8 +864,8 @@ namespace Caldaria.Toolcaz.SEWER
                 // closed.
                 ClassUtility.Utilities.DeleteCopyFile(pathFileCopy);
                 Application.RemoveMessageFilter(myfilter);
-                // A non-null writer means the .inp file was created, so it is closed here before
-                // the completion message is shown.
+                // A non-null writer means the .inp file was created and written, so it is closed
+                // here before the completion message is shown.
                 if (streamWriterFile != null)
                 {
                     streamWriterFile.Close();

@@ -80,6 +80,7 @@ namespace Caldaria.Toolcaz.SEWER
                 bool Bck = true;
                 // This replaces the meter started above without stopping it. From here on only
                 // this second meter is stopped and disposed.
+                progressBar.Stop(); progressBar.Dispose();
                 progressBar = new ProgressMeter();
                 // The limit of 5 matches the number of MeterProgress calls that follow, one after
                 // each of the four sheets plus one spare.
@@ -331,6 +332,7 @@ namespace Caldaria.Toolcaz.SEWER
                 // the user cancels here, MyFile stays null and finally shows the "could not
                 // generate" message.
                 MyFile = ClassOLEDB.CreateTextFile("ModelSewer.inp", "TXT File | *.inp");
+                if (MyFile == null) throw new System.Exception("4");
                 inp_file.Append("[TITLE]\n");
                 inp_file.Append("; Creado por TOOLCAZ (CALDARIA - COLOMBIA)" + "\n");
                 inp_file.Append("\n");
@@ -553,12 +555,15 @@ namespace Caldaria.Toolcaz.SEWER
                     inp_file.Append("\n");
                 }
                 #endregion
-                // The whole file is built in memory and written in a single call. An exception
-                // before this point leaves an empty file, since the writer was already created.
+                // The whole file is built in memory and written in a single call. After an
+                // exception before this point the catch removes the file the writer created.
                 MyFile.WriteLine(inp_file);
             }
             catch (System.Exception err)
             {
+                // A file created before the error holds no model: it is closed and removed, so
+                // finally reports the failure.
+                if (MyFile != null) { string made = ((FileStream)MyFile.BaseStream).Name; MyFile.Close(); File.Delete(made); MyFile = null; }
                 switch (err.Message)
                 {
                     case "1":
@@ -592,8 +597,8 @@ namespace Caldaria.Toolcaz.SEWER
                 OLEDBFile.CloseConnection();
                 ClassUtility.Utilities.DeleteCopyFile(filePathTemp);
                 System.Windows.Forms.Application.RemoveMessageFilter(filter);
-                // A non-null MyFile is reported as finished even when the catch block ran after
-                // the file was created.
+                // A non-null MyFile means the file was created and written, so it is reported as
+                // finished.
                 if (MyFile != null)
                 {
                     MyFile.Close();
