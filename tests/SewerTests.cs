@@ -207,6 +207,16 @@ namespace Toolcaz.Tests
             Assert.Equal("C1 50.5 0.15 0.25 0.3 102.75 98.5", string.Join(";", Rows(back, "POLYLINES").Skip(1).Select(r => string.Join(" ", r[0], r[11], r[12], r[13], r[14], r[15], r[16]))));
         }
 
+        [Fact]
+        public void SwmmReportsANonNumericJunctionValue()
+        {
+            string book = SwmmBook("abc.xlsx"), report = TestHost.Path_("abc-report.txt");
+            using (var wb = new XLWorkbook(book)) { wb.Worksheet("SWMM_JUNCTION").Cell(3, 4).Value = "abc"; wb.Save(); }
+            string output = Run("TCAZ_SWMM", book, report);
+            Assert.Contains("[Mensaje] Error: Error en la estructura del archivo de Excel", output);
+            Assert.Contains("Fila 3 -> INVERT_ELEV no es del tipo double", File.ReadAllText(report));
+        }
+
         #endregion
     }
 }
