@@ -96,7 +96,7 @@ namespace Caldaria.Toolcaz.SEWER
                                             @"SELECT DISTINCT
                                     BCK.ID 
                                  FROM [SEQ_BLOCKS$] BCK
-                                    WHERE BCK.ID IS NOT NULL OR BCK.ID <> '';"
+                                    WHERE BCK.ID IS NOT NULL AND BCK.ID <> '';"
                                     );
                         ramales = myOLEDB.MyDataSet.Tables[0].Rows;
                         col = new Dictionary<string, string>
@@ -139,7 +139,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     LINK.INVERT_TO AS INVERT_TO,
                                     LINK.LENGTH AS LENGTH 
                                  FROM [SEQ_POLYLINES$] LINK 
-                                    WHERE LINK.ID IS NOT NULL OR LINK.ID <> '';"
+                                    WHERE LINK.ID IS NOT NULL AND LINK.ID <> '';"
                             );
                         enlaces = myOLEDB.MyDataSet.Tables[0].Rows;
                         col = new Dictionary<string, string>
@@ -212,7 +212,7 @@ namespace Caldaria.Toolcaz.SEWER
                             // M1 has outgoing pipes at inverts 10.2 and 10.5, the 10.2 pipe
                             // continues the run and the 10.5 pipe becomes a start pipe.
                             var min = Convert.ToDouble(rect[0]["MIN_VALUE"]); //se necesita doble 
-                            myOLEDB.CreateDataSet($"SELECT ID AS ID FROM [SEQ_POLYLINES$] SEQ WHERE SEQ.ID_FROM = '{Slink.ID_FROM.Replace("'", "''")}' AND SEQ.INVERT_FROM = {min};");
+                            myOLEDB.CreateDataSet("SELECT ID AS ID FROM [SEQ_POLYLINES$] SEQ WHERE SEQ.ID_FROM = ? AND SEQ.INVERT_FROM = ?;", Slink.ID_FROM, min);
                             rect = myOLEDB.MyDataSet.Tables[0].Rows;
 
                             // A tie on the minimum invert returns more than one row, so every tied
@@ -313,12 +313,12 @@ namespace Caldaria.Toolcaz.SEWER
                         do
                         {
                             // The first non-empty column in row k is the next pipe downstream. If
-                            // the row is empty, FEK reaches the column count and the do-while
-                            // ends.
+                            // the row holds no pipe the run has not taken yet (a closed loop comes
+                            // back to one), FEK reaches the column count and the do-while ends.
                             for (FEK = 0; FEK < matriz_adyacencia.GetLength(0); FEK++)
                             {
 
-                                if (matriz_adyacencia[k, FEK] != null)
+                                if (matriz_adyacencia[k, FEK] != null && !Secuencia.Contains(matriz_adyacencia[k, FEK]))
                                 {
                                     Secuencia.Add(matriz_adyacencia[k, FEK]);
                                     // The run length adds up the length of every pipe in the run,

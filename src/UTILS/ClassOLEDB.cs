@@ -119,12 +119,15 @@ namespace Caldaria.Toolcaz.UTILS {
 
         /// <summary>
         /// Replaces MyDataSet on every call. After a failure MyDataSet is an empty DataSet, so
-        /// Tables[0] is not available to the next step.
+        /// Tables[0] is not available to the next step. The values, if any, fill the query's '?'
+        /// markers in order as parameters.
         /// </summary>
-        public void CreateDataSet(string query) {
+        public void CreateDataSet(string query, params object[] values) {
             try {
                 MyDataSet = new DataSet();
-                var dataAdapter = new OleDbDataAdapter(query, Connection);
+                var cmd = new OleDbCommand { Connection = Connection, CommandText = query };
+                foreach (object value in values) cmd.Parameters.AddWithValue("?", value);
+                var dataAdapter = new OleDbDataAdapter(cmd);
                 dataAdapter.Fill(MyDataSet);
 
             } catch (System.Exception ex) {

@@ -325,11 +325,17 @@ namespace System.Data.OleDb
     {
         readonly string _sql;
         readonly OleDbConnection _connection;
+        readonly OleDbParameterCollection _parameters;
 
         public OleDbDataAdapter(string selectCommandText, OleDbConnection selectConnection)
         {
             _sql = selectCommandText;
             _connection = selectConnection;
+        }
+
+        public OleDbDataAdapter(OleDbCommand selectCommand) : this(selectCommand.CommandText, selectCommand.Connection)
+        {
+            _parameters = selectCommand.Parameters;
         }
 
         // As DbDataAdapter: a closed connection is opened for the fill and closed again; the result
@@ -340,7 +346,7 @@ namespace System.Data.OleDb
             bool open = _connection.IsOpen;
             if (!open) _connection.Open();
             try {
-                DataTable table = _connection.Query(_sql, null);
+                DataTable table = _connection.Query(_sql, _parameters);
                 table.TableName = "Table";
                 dataSet.Tables.Add(table);
                 return table.Rows.Count;
