@@ -217,6 +217,21 @@ namespace Toolcaz.Tests
             Assert.Contains("Fila 3 -> INVERT_ELEV no es del tipo double", File.ReadAllText(report));
         }
 
+        [Fact]
+        public void SwmmExportWritesPointDecimalsUnderACommaCulture()
+        {
+            string book = SwmmBook("swmm-comma.xlsx"), inp = TestHost.Path_("model-comma.inp");
+            Fill(book, "SWMM_JUNCTION", null, "MH4,12.5,7.25,96.5,1.75,0,0,0");
+            string output = TestHost.Run("TCAZ_SWMM\n" + book + "\n" + inp + "\nQUIT\n", null, "es-CO");
+            Assert.Contains("[Mensaje] Estado: Proceso terminado", output);
+            string[] lines = File.ReadAllLines(inp);
+            Assert.Contains("C1\tMH1_2\tMH2\t50\t0.013\t0\t0\t0\t0", lines);
+            Assert.Contains(lines, l => l.StartsWith("C1\tCIRCULAR\t0.3\t"));
+            Assert.Contains("MH1_2\tFLOW\t\"\"\tFLOW\t1\t1\t1.5\t", lines);
+            Assert.Contains(lines, l => l.StartsWith("MH1_2\tFLOW\t0.5\t"));
+            Assert.Contains("DIMENSIONS\t0\t0\t100\t7.25", lines);
+        }
+
         #endregion
     }
 }

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Linq;
 using System.Data;
 using System.Data.OleDb;
+using System.Globalization;
 
 using System;
 using Autodesk.AutoCAD.Runtime;
@@ -682,7 +683,7 @@ namespace Caldaria.Toolcaz.SEWER
                         {
                             memory.Append(Row["SW_PARAMETER"].ToString());
                             memory.Append("\t");
-                            memory.Append(Row["SW_VALUE"].ToString());
+                            memory.Append(Convert.ToString(Row["SW_VALUE"], CultureInfo.InvariantCulture));
                             memory.Append("\n");
                         }
                         memory.Append("\n");
@@ -718,15 +719,15 @@ namespace Caldaria.Toolcaz.SEWER
                                     }
                                     memory.Append(Row["ID"].ToString());
                                     memory.Append("\t");
-                                    memory.Append(Row["INVERT_ELEV"].ToString());
+                                    memory.Append(Convert.ToString(Row["INVERT_ELEV"], CultureInfo.InvariantCulture));
                                     memory.Append("\t");
-                                    memory.Append(Row["MAX_DEPTH"].ToString());
+                                    memory.Append(Convert.ToString(Row["MAX_DEPTH"], CultureInfo.InvariantCulture));
                                     memory.Append("\t");
-                                    memory.Append(Row["INIT_DEPTH"].ToString());
+                                    memory.Append(Convert.ToString(Row["INIT_DEPTH"], CultureInfo.InvariantCulture));
                                     memory.Append("\t");
-                                    memory.Append(Row["S_DEPTH"].ToString());
+                                    memory.Append(Convert.ToString(Row["S_DEPTH"], CultureInfo.InvariantCulture));
                                     memory.Append("\t");
-                                    memory.Append(Row["A_PONDED"].ToString());
+                                    memory.Append(Convert.ToString(Row["A_PONDED"], CultureInfo.InvariantCulture));
                                     memory.Append("\n");
 
                                 }
@@ -746,9 +747,9 @@ namespace Caldaria.Toolcaz.SEWER
                             {
                                 memory.Append(rm.ID + "_" + j.ToString());
                                 memory.Append("\t");
-                                memory.Append(rm.INVERT_Elevation.ToString());
+                                memory.Append(rm.INVERT_Elevation.ToString(CultureInfo.InvariantCulture));
                                 memory.Append("\t");
-                                memory.Append(rm.MaxDepth.ToString());
+                                memory.Append(rm.MaxDepth.ToString(CultureInfo.InvariantCulture));
                                 memory.Append("\t");
                                 memory.Append("0");
                                 memory.Append("\t");
@@ -759,9 +760,9 @@ namespace Caldaria.Toolcaz.SEWER
                                 //----  Coordenadas ------
                                 memory_coord.Append(rm.ID + "_" + j.ToString());
                                 memory_coord.Append("\t");
-                                memory_coord.Append(rm.X.ToString());
+                                memory_coord.Append(rm.X.ToString(CultureInfo.InvariantCulture));
                                 memory_coord.Append("\t");
-                                memory_coord.Append(rm.Y.ToString());
+                                memory_coord.Append(rm.Y.ToString(CultureInfo.InvariantCulture));
                                 memory_coord.Append("\n");
                             }
                         }
@@ -779,7 +780,7 @@ namespace Caldaria.Toolcaz.SEWER
                             }
                             memory.Append(Row["ID"].ToString());
                             memory.Append("\t");
-                            memory.Append(Row["INVERT_ELEV"].ToString());
+                            memory.Append(Convert.ToString(Row["INVERT_ELEV"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
                             // The outfall type is compared in upper case and written in upper
                             // case. FREE and NORMAL leave the stage column blank. FIXED, TIDAL and
@@ -804,21 +805,21 @@ namespace Caldaria.Toolcaz.SEWER
                                     {
                                         memory.Append(Row["TYPE_OUTFALL"].ToString().ToUpper());
                                         memory.Append("\t");
-                                        memory.Append(Row["STAGE_DATA"].ToString());
+                                        memory.Append(Convert.ToString(Row["STAGE_DATA"], CultureInfo.InvariantCulture));
                                         break;
                                     }
                                 case "TIDAL":
                                     {
                                         memory.Append(Row["TYPE_OUTFALL"].ToString().ToUpper());
                                         memory.Append("\t");
-                                        memory.Append(Row["STAGE_DATA"].ToString());
+                                        memory.Append(Convert.ToString(Row["STAGE_DATA"], CultureInfo.InvariantCulture));
                                         break;
                                     }
                                 case "TIMESERIES":
                                     {
                                         memory.Append(Row["TYPE_OUTFALL"].ToString().ToUpper());
                                         memory.Append("\t");
-                                        memory.Append(Row["STAGE_DATA"].ToString());
+                                        memory.Append(Convert.ToString(Row["STAGE_DATA"], CultureInfo.InvariantCulture));
                                         break;
                                     }
                                 default:
@@ -848,7 +849,7 @@ namespace Caldaria.Toolcaz.SEWER
                             }
                             memory.Append(Row["ID"].ToString());
                             memory.Append("\t");
-                            memory.Append(Row["INVERT_ELEV"].ToString());
+                            memory.Append(Convert.ToString(Row["INVERT_ELEV"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
                             // An empty diverted link is written as "*" so the divider line keeps
                             // its column count.
@@ -864,25 +865,25 @@ namespace Caldaria.Toolcaz.SEWER
                                     {
                                         memory.Append(Row["TYPE_DIVIDER"].ToString().ToUpper());
                                         memory.Append("\t");
-                                        memory.Append(Row["PARAMETER_DIVIDER"].ToString());
+                                        memory.Append(Convert.ToString(Row["PARAMETER_DIVIDER"], CultureInfo.InvariantCulture));
                                         break;
                                     }
                                 case "TABULAR":
                                     {
                                         memory.Append(Row["TYPE_DIVIDER"].ToString().ToUpper());
                                         memory.Append("\t");
-                                        memory.Append(Row["PARAMETER_DIVIDER"].ToString());
+                                        memory.Append(Convert.ToString(Row["PARAMETER_DIVIDER"], CultureInfo.InvariantCulture));
                                         break;
                                     }
                                 case "WEIR":
                                     {
                                         memory.Append(Row["TYPE_DIVIDER"].ToString().ToUpper());
                                         memory.Append("\t");
-                                        memory.Append(Row["WEIR_MIN_FLOW"].ToString());
+                                        memory.Append(Convert.ToString(Row["WEIR_MIN_FLOW"], CultureInfo.InvariantCulture));
                                         memory.Append("\t");
-                                        memory.Append(Row["WEIR_MAX_DEPTH"].ToString());
+                                        memory.Append(Convert.ToString(Row["WEIR_MAX_DEPTH"], CultureInfo.InvariantCulture));
                                         memory.Append("\t");
-                                        memory.Append(Row["WEIR_COEFF"].ToString());
+                                        memory.Append(Convert.ToString(Row["WEIR_COEFF"], CultureInfo.InvariantCulture));
                                         break;
                                     }
                                 case "OVERFLOW":
@@ -915,11 +916,11 @@ namespace Caldaria.Toolcaz.SEWER
                             }
                             memory.Append(Row["ID"].ToString());
                             memory.Append("\t");
-                            memory.Append(Row["INVERT_ELEV"].ToString());
+                            memory.Append(Convert.ToString(Row["INVERT_ELEV"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["MAX_DEPTH"].ToString());
+                            memory.Append(Convert.ToString(Row["MAX_DEPTH"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["INIT_DEPTH"].ToString());
+                            memory.Append(Convert.ToString(Row["INIT_DEPTH"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
                             //------
                             switch (Row["STORAGE_CURVE"].ToString().ToUpper())
@@ -928,11 +929,11 @@ namespace Caldaria.Toolcaz.SEWER
                                     {
                                         memory.Append(Row["STORAGE_CURVE"].ToString().ToUpper());
                                         memory.Append("\t");
-                                        memory.Append(Row["FUNCT_COEFF"].ToString());
+                                        memory.Append(Convert.ToString(Row["FUNCT_COEFF"], CultureInfo.InvariantCulture));
                                         memory.Append("\t");
-                                        memory.Append(Row["FUNCT_EXP"].ToString());
+                                        memory.Append(Convert.ToString(Row["FUNCT_EXP"], CultureInfo.InvariantCulture));
                                         memory.Append("\t");
-                                        memory.Append(Row["FUNCT_CONST"].ToString());
+                                        memory.Append(Convert.ToString(Row["FUNCT_CONST"], CultureInfo.InvariantCulture));
                                         break;
                                     }
                                 case "TABULAR":
@@ -956,15 +957,15 @@ namespace Caldaria.Toolcaz.SEWER
                             }
                             //------
                             memory.Append("\t");
-                            memory.Append(Row["A_PONDED"].ToString());
+                            memory.Append(Convert.ToString(Row["A_PONDED"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["EVAP_FACTOR"].ToString());
+                            memory.Append(Convert.ToString(Row["EVAP_FACTOR"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["SUCTION_HEAD"].ToString());
+                            memory.Append(Convert.ToString(Row["SUCTION_HEAD"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["CONDUCTIVITY"].ToString());
+                            memory.Append(Convert.ToString(Row["CONDUCTIVITY"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["INIT_DEFICIT"].ToString());
+                            memory.Append(Convert.ToString(Row["INIT_DEFICIT"], CultureInfo.InvariantCulture));
                             memory.Append("\n");
                         }
 
@@ -998,9 +999,9 @@ namespace Caldaria.Toolcaz.SEWER
                                     memory_Flows.Append("\t");
                                     memory_Flows.Append("1");
                                     memory_Flows.Append("\t");
-                                    memory_Flows.Append(_flowstartlink.INFLOW_SCALE_FACTOR);
+                                    memory_Flows.Append(_flowstartlink.INFLOW_SCALE_FACTOR.ToString(CultureInfo.InvariantCulture));
                                     memory_Flows.Append("\t");
-                                    memory_Flows.Append(_flowstartlink.INFLOW_BASELINE.ToString());
+                                    memory_Flows.Append(_flowstartlink.INFLOW_BASELINE.ToString(CultureInfo.InvariantCulture));
                                     memory_Flows.Append("\t");
                                     memory_Flows.Append(_flowstartlink.INFLOW_BASELINE_PATT);
                                     memory_Flows.Append("\n");
@@ -1010,7 +1011,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     memory_dwf.Append("\t");
                                     memory_dwf.Append("FLOW");
                                     memory_dwf.Append("\t");
-                                    memory_dwf.Append(_flowstartlink.DWF_BASELINE.ToString());
+                                    memory_dwf.Append(_flowstartlink.DWF_BASELINE.ToString(CultureInfo.InvariantCulture));
                                     // Each of the four dry-weather patterns is wrapped in quotes,
                                     // so an empty pattern is still written as "".
                                     memory_dwf.Append("\t\"");
@@ -1037,17 +1038,17 @@ namespace Caldaria.Toolcaz.SEWER
                             memory.Append("\t");                                                            
                             memory.Append(Row["ID_TO"].ToString());                         // ID_NodeTo
                             memory.Append("\t");                                                            
-                            memory.Append(Row["LENGTH"].ToString());                        // Length
+                            memory.Append(Convert.ToString(Row["LENGTH"], CultureInfo.InvariantCulture));                        // Length
                             memory.Append("\t");                                                            
-                            memory.Append(Row["ROUGHNESS"].ToString());                     // Roughness
+                            memory.Append(Convert.ToString(Row["ROUGHNESS"], CultureInfo.InvariantCulture));                     // Roughness
                             memory.Append("\t");                                                            
-                            memory.Append(Row["INVERT_FROM"].ToString());                   // Invert_from
+                            memory.Append(Convert.ToString(Row["INVERT_FROM"], CultureInfo.InvariantCulture));                   // Invert_from
                             memory.Append("\t");                                                            
-                            memory.Append(Row["INVERT_TO"].ToString());                     // Invert_to
+                            memory.Append(Convert.ToString(Row["INVERT_TO"], CultureInfo.InvariantCulture));                     // Invert_to
                             memory.Append("\t");                                                            
-                            memory.Append(Row["INIT_FLOW"].ToString());                     // InitFlow
+                            memory.Append(Convert.ToString(Row["INIT_FLOW"], CultureInfo.InvariantCulture));                     // InitFlow
                             memory.Append("\t");                                                            
-                            memory.Append(Row["MAX_FLOW"].ToString());                      // MaxFlow
+                            memory.Append(Convert.ToString(Row["MAX_FLOW"], CultureInfo.InvariantCulture));                      // MaxFlow
                             memory.Append("\n");
                         }
                         
@@ -1072,9 +1073,9 @@ namespace Caldaria.Toolcaz.SEWER
                             memory.Append("\t");                                            
                             memory.Append(Row["INIT_STATUS"].ToString());       // InitStatus
                             memory.Append("\t");                                            
-                            memory.Append(Row["STARTUP_DEPTH"].ToString());     // StarupDepth
+                            memory.Append(Convert.ToString(Row["STARTUP_DEPTH"], CultureInfo.InvariantCulture));     // StarupDepth
                             memory.Append("\t");                                            
-                            memory.Append(Row["SHUTOFF_DEPTH"].ToString());     // ShutoffDepth
+                            memory.Append(Convert.ToString(Row["SHUTOFF_DEPTH"], CultureInfo.InvariantCulture));     // ShutoffDepth
                             memory.Append("\n");
                         }                        
 
@@ -1088,15 +1089,15 @@ namespace Caldaria.Toolcaz.SEWER
                             memory.Append("\t");
                             memory.Append(Row["SHAPE"].ToString());
                             memory.Append("\t");
-                            memory.Append(Row["GEOMETRY_1"].ToString());
+                            memory.Append(Convert.ToString(Row["GEOMETRY_1"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["GEOMETRY_2"].ToString());
+                            memory.Append(Convert.ToString(Row["GEOMETRY_2"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["GEOMETRY_3"].ToString());
+                            memory.Append(Convert.ToString(Row["GEOMETRY_3"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["GEOMETRY_4"].ToString());
+                            memory.Append(Convert.ToString(Row["GEOMETRY_4"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["BARRELS"].ToString());
+                            memory.Append(Convert.ToString(Row["BARRELS"], CultureInfo.InvariantCulture));
                             // Barrels is the last value written. The culvert column in the header
                             // is left empty.
                             memory.Append("");
@@ -1127,9 +1128,9 @@ namespace Caldaria.Toolcaz.SEWER
                                     memory.Append("\t");
                                     memory.Append("1");
                                     memory.Append("\t");
-                                    memory.Append(Row["SCALE_FACTOR"].ToString());
+                                    memory.Append(Convert.ToString(Row["SCALE_FACTOR"], CultureInfo.InvariantCulture));
                                     memory.Append("\t");
-                                    memory.Append(Row["BASELINE"].ToString());
+                                    memory.Append(Convert.ToString(Row["BASELINE"], CultureInfo.InvariantCulture));
                                     memory.Append("\t");
                                     memory.Append(Row["BASELINE_PATT"].ToString());
 
@@ -1156,7 +1157,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     memory.Append("\t");
                                     memory.Append("FLOW");
                                     memory.Append("\t");
-                                    memory.Append(Row["BASELINE"].ToString());
+                                    memory.Append(Convert.ToString(Row["BASELINE"], CultureInfo.InvariantCulture));
                                     memory.Append("\t\"");
                                     memory.Append(Row["BASELINE_PATT1"].ToString());
                                     memory.Append("\"\t\"");
@@ -1180,7 +1181,7 @@ namespace Caldaria.Toolcaz.SEWER
                         {
                             memory.Append(Row["SW_PARAMETER"].ToString());
                             memory.Append("\t");
-                            memory.Append(Row["SW_VALUE"].ToString());
+                            memory.Append(Convert.ToString(Row["SW_VALUE"], CultureInfo.InvariantCulture));
                             memory.Append("\n");
                         }
 
@@ -1264,7 +1265,7 @@ namespace Caldaria.Toolcaz.SEWER
                         {
                             // The aggregate query returns one row, so this loop assigns
                             // cornersCoord once.
-                            cornersCoord = Row["X_MIN"].ToString() + "\t" + Row["Y_MIN"].ToString() + "\t" + Row["X_MAX"].ToString() + "\t" + Row["Y_MAX"].ToString();
+                            cornersCoord = Convert.ToString(Row["X_MIN"], CultureInfo.InvariantCulture) + "\t" + Convert.ToString(Row["Y_MIN"], CultureInfo.InvariantCulture) + "\t" + Convert.ToString(Row["X_MAX"], CultureInfo.InvariantCulture) + "\t" + Convert.ToString(Row["Y_MAX"], CultureInfo.InvariantCulture);
                         }
                         memory.Append("DIMENSIONS" + "\t" + cornersCoord + "\n");
                         memory.Append("UNITS" + "\t" + "None\n");
@@ -1286,8 +1287,8 @@ namespace Caldaria.Toolcaz.SEWER
                                 if (_mh.NumLinksOut > _mh.TotalStarts)
                                 {
                                     memory.Append(Row["ID"].ToString()); memory.Append("\t");
-                                    memory.Append(Row["X_COORD"].ToString()); memory.Append("\t");
-                                    memory.Append(Row["Y_COORD"].ToString());
+                                    memory.Append(Convert.ToString(Row["X_COORD"], CultureInfo.InvariantCulture)); memory.Append("\t");
+                                    memory.Append(Convert.ToString(Row["Y_COORD"], CultureInfo.InvariantCulture));
                                     memory.Append("\n");
                                 }
                             }
@@ -1297,22 +1298,22 @@ namespace Caldaria.Toolcaz.SEWER
                         foreach (System.Data.DataRow Row in row_swmm_outfall)
                         {
                             memory.Append(Row["ID"].ToString()); memory.Append("\t");
-                            memory.Append(Row["X_COORD"].ToString()); memory.Append("\t");
-                            memory.Append(Row["Y_COORD"].ToString());
+                            memory.Append(Convert.ToString(Row["X_COORD"], CultureInfo.InvariantCulture)); memory.Append("\t");
+                            memory.Append(Convert.ToString(Row["Y_COORD"], CultureInfo.InvariantCulture));
                             memory.Append("\n");
                         }
                         foreach (System.Data.DataRow Row in row_swmm_dividers)
                         {
                             memory.Append(Row["ID"].ToString()); memory.Append("\t");
-                            memory.Append(Row["X_COORD"].ToString()); memory.Append("\t");
-                            memory.Append(Row["Y_COORD"].ToString());
+                            memory.Append(Convert.ToString(Row["X_COORD"], CultureInfo.InvariantCulture)); memory.Append("\t");
+                            memory.Append(Convert.ToString(Row["Y_COORD"], CultureInfo.InvariantCulture));
                             memory.Append("\n");
                         }
                         foreach (System.Data.DataRow Row in row_swmm_storage)
                         {
                             memory.Append(Row["ID"].ToString()); memory.Append("\t");
-                            memory.Append(Row["X_COORD"].ToString()); memory.Append("\t");
-                            memory.Append(Row["Y_COORD"].ToString());
+                            memory.Append(Convert.ToString(Row["X_COORD"], CultureInfo.InvariantCulture)); memory.Append("\t");
+                            memory.Append(Convert.ToString(Row["Y_COORD"], CultureInfo.InvariantCulture));
                             memory.Append("\n");
                         }
                         // Coordinates of the generated split nodes close the COORDINATES section.
@@ -1325,8 +1326,8 @@ namespace Caldaria.Toolcaz.SEWER
                             // Each vertex line starts with a single space before the link ID.
                             memory.Append(" ");
                             memory.Append(Row["ID"].ToString()); memory.Append("\t");
-                            memory.Append(Row["X_COORD"].ToString()); memory.Append("\t");
-                            memory.Append(Row["Y_COORD"].ToString());
+                            memory.Append(Convert.ToString(Row["X_COORD"], CultureInfo.InvariantCulture)); memory.Append("\t");
+                            memory.Append(Convert.ToString(Row["Y_COORD"], CultureInfo.InvariantCulture));
                             memory.Append("\n");
                         }
                         // The whole file is written in one call, and only after every section has

@@ -6,6 +6,7 @@ using static Caldaria.Toolcaz.UTILS.ClassUtility;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -418,7 +419,7 @@ namespace Caldaria.Toolcaz.SEWER
                 {
                     stringBuilderFile.Append(rowsSettingOption["PARAMETER"].ToString());
                     stringBuilderFile.Append("\t");
-                    stringBuilderFile.Append(rowsSettingOption["S_VALUE"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(rowsSettingOption["S_VALUE"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("\n");
                 }
                 stringBuilderFile.Append("\n");
@@ -447,9 +448,9 @@ namespace Caldaria.Toolcaz.SEWER
                     stringBuilderFile.Append("\n");
                     stringBuilderFile.Append(junctions["ID"].ToString());
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(junctions["INV_ELEVAT"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(junctions["INV_ELEVAT"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(junctions["MAX_DEPTH"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(junctions["MAX_DEPTH"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
                     // InitDepth, SurDepth and Aponded are always written as 0.
                     stringBuilderFile.Append("0");
@@ -512,9 +513,9 @@ namespace Caldaria.Toolcaz.SEWER
                             stringBuilderFile.Append("\n");
                             stringBuilderFile.Append(name);
                             stringBuilderFile.Append("	");
-                            stringBuilderFile.Append(links["INV_ELEVAT"].ToString());
+                            stringBuilderFile.Append(Convert.ToString(links["INV_ELEVAT"], CultureInfo.InvariantCulture));
                             stringBuilderFile.Append("	");
-                            stringBuilderFile.Append(links["MAX_DEPTH"].ToString());
+                            stringBuilderFile.Append(Convert.ToString(links["MAX_DEPTH"], CultureInfo.InvariantCulture));
                             stringBuilderFile.Append("	");
                             stringBuilderFile.Append("0");
                             stringBuilderFile.Append("	");
@@ -541,7 +542,7 @@ namespace Caldaria.Toolcaz.SEWER
                     stringBuilderFile.Append("\n");
                     stringBuilderFile.Append(outFalls["ID"].ToString());
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(outFalls["INV_ELEVAT"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(outFalls["INV_ELEVAT"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
                     // Every outfall is written as FREE with an empty stage field and Gated set to
                     // NO.
@@ -595,13 +596,13 @@ namespace Caldaria.Toolcaz.SEWER
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append(node_to);
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(rowsCon["LENGTH"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(rowsCon["LENGTH"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(rowsCon["SWMM_ROUGHNESS"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(rowsCon["SWMM_ROUGHNESS"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(rowsCon["INVERT_FROM"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(rowsCon["INVERT_FROM"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(rowsCon["INVERT_TO"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(rowsCon["INVERT_TO"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
                     // InitFlow and MaxFlow are always written as 0.
                     stringBuilderFile.Append("0");
@@ -633,7 +634,7 @@ namespace Caldaria.Toolcaz.SEWER
                     stringBuilderFile.Append("	");
                     // SWMM_DIAMETER is written as Geom1, Geom2 to Geom4 are 0, and Barrels is
                     // always 1.
-                    stringBuilderFile.Append(conduits["SWMM_DIAMETER"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(conduits["SWMM_DIAMETER"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("0");
                     stringBuilderFile.Append("	");
@@ -670,7 +671,7 @@ namespace Caldaria.Toolcaz.SEWER
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("1");
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(conduits["SWMM_FLOW_DIRECT"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(conduits["SWMM_FLOW_DIRECT"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("");
                     stringBuilderFile.Append("\n");
@@ -693,7 +694,7 @@ namespace Caldaria.Toolcaz.SEWER
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("1");
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(valuePair.Value.ToString());
+                    stringBuilderFile.Append(valuePair.Value.ToString(CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("");
                     stringBuilderFile.Append("\n");
@@ -712,7 +713,7 @@ namespace Caldaria.Toolcaz.SEWER
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("FLOW");
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(conduits["SWMM_FLOW_DRY"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(conduits["SWMM_FLOW_DRY"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
                     // Three empty quoted strings fill the pattern fields of each DWF line.
                     stringBuilderFile.Append("\"\"" + " " + "\"\"" + " " + "\"\"");
@@ -727,7 +728,7 @@ namespace Caldaria.Toolcaz.SEWER
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("FLOW");
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(valuePair.Value.ToString());
+                    stringBuilderFile.Append(valuePair.Value.ToString(CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("\"\"" + " " + "\"\"" + " " + "\"\"");
                     stringBuilderFile.Append("\n");
@@ -743,7 +744,7 @@ namespace Caldaria.Toolcaz.SEWER
                 {
                     stringBuilderFile.Append(settingReport["PARAMETER"].ToString());
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(settingReport["S_VALUE"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(settingReport["S_VALUE"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("\n");
                 }
                 #endregion
@@ -763,9 +764,9 @@ namespace Caldaria.Toolcaz.SEWER
                     {
                         stringBuilderFile.Append(name);
                         stringBuilderFile.Append("	");
-                        stringBuilderFile.Append(placement["X_COORD"].ToString());
+                        stringBuilderFile.Append(Convert.ToString(placement["X_COORD"], CultureInfo.InvariantCulture));
                         stringBuilderFile.Append("	");
-                        stringBuilderFile.Append(placement["Y_COORD"].ToString());
+                        stringBuilderFile.Append(Convert.ToString(placement["Y_COORD"], CultureInfo.InvariantCulture));
                         stringBuilderFile.Append("\n");
                     }
                 }
@@ -790,9 +791,9 @@ namespace Caldaria.Toolcaz.SEWER
                         {
                             stringBuilderFile.Append(links["ID"].ToString() + "_start" + i.ToString());
                             stringBuilderFile.Append("	");
-                            stringBuilderFile.Append(links["X_COORD"].ToString());
+                            stringBuilderFile.Append(Convert.ToString(links["X_COORD"], CultureInfo.InvariantCulture));
                             stringBuilderFile.Append("	");
-                            stringBuilderFile.Append(links["Y_COORD"].ToString());
+                            stringBuilderFile.Append(Convert.ToString(links["Y_COORD"], CultureInfo.InvariantCulture));
                             stringBuilderFile.Append("\n");
                         }
                     }
@@ -811,9 +812,9 @@ namespace Caldaria.Toolcaz.SEWER
                 {
                     stringBuilderFile.Append(vertex["ID"].ToString());
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(vertex["X_COORD"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(vertex["X_COORD"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(vertex["Y_COORD"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(vertex["Y_COORD"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("\n");
                 }
                 #endregion

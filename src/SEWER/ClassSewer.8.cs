@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Data;
 using System.Data.OleDb;
 using System.Globalization;
+using System.Globalization;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.ApplicationServices;
@@ -346,7 +347,7 @@ namespace Caldaria.Toolcaz.SEWER
                 {
                     inp_file.Append(item["PARAMETER"].ToString());
                     inp_file.Append("\t");
-                    inp_file.Append(item["S_VALUE"].ToString());
+                    inp_file.Append(Convert.ToString(item["S_VALUE"], CultureInfo.InvariantCulture));
                     inp_file.Append("\n");
                 }
                 inp_file.Append("\n");
@@ -374,9 +375,9 @@ namespace Caldaria.Toolcaz.SEWER
                     inp_file.Append("\n");
                     inp_file.Append(item["ID"].ToString());
                     inp_file.Append("\t");
-                    inp_file.Append(item["INV_ELEVAT"].ToString());
+                    inp_file.Append(Convert.ToString(item["INV_ELEVAT"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
-                    inp_file.Append(item["MAX_DEPTH"].ToString());
+                    inp_file.Append(Convert.ToString(item["MAX_DEPTH"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
                     // InitDepth, SurDepth and Aponded are always written as 0.
                     inp_file.Append("0");
@@ -399,7 +400,7 @@ namespace Caldaria.Toolcaz.SEWER
                     inp_file.Append("\n");
                     inp_file.Append(item["ID"].ToString());
                     inp_file.Append("\t");
-                    inp_file.Append(item["INV_ELEVAT"].ToString());
+                    inp_file.Append(Convert.ToString(item["INV_ELEVAT"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
                     // Every outfall is exported as FREE, with an empty stage field and no gate.
                     inp_file.Append("FREE");
@@ -424,13 +425,13 @@ namespace Caldaria.Toolcaz.SEWER
                     inp_file.Append("\t");
                     inp_file.Append(item["ID_TO"].ToString());
                     inp_file.Append("\t");
-                    inp_file.Append(item["LENGTH"].ToString());
+                    inp_file.Append(Convert.ToString(item["LENGTH"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
-                    inp_file.Append(item["SWMM_ROUGHNESS"].ToString());
+                    inp_file.Append(Convert.ToString(item["SWMM_ROUGHNESS"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
-                    inp_file.Append(item["INVERT_FROM"].ToString());
+                    inp_file.Append(Convert.ToString(item["INVERT_FROM"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
-                    inp_file.Append(item["INVERT_TO"].ToString());
+                    inp_file.Append(Convert.ToString(item["INVERT_TO"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
                     inp_file.Append("0");
                     inp_file.Append("\t");
@@ -451,7 +452,7 @@ namespace Caldaria.Toolcaz.SEWER
                     inp_file.Append("\t");
                     // Only Geom1 is taken from the sheet, as SWMM_DIAMETER. Geom2 to Geom4 are 0
                     // and Barrels is 1, which fits single circular-style shapes.
-                    inp_file.Append(item["SWMM_DIAMETER"].ToString());
+                    inp_file.Append(Convert.ToString(item["SWMM_DIAMETER"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
                     inp_file.Append("0");
                     inp_file.Append("\t");
@@ -486,7 +487,7 @@ namespace Caldaria.Toolcaz.SEWER
                     inp_file.Append("\t");
                     inp_file.Append("1");
                     inp_file.Append("\t");
-                    inp_file.Append(item["SWMM_FLOW_DIRECT"].ToString());
+                    inp_file.Append(Convert.ToString(item["SWMM_FLOW_DIRECT"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
                     inp_file.Append("");
                     inp_file.Append("\n");
@@ -505,7 +506,7 @@ namespace Caldaria.Toolcaz.SEWER
                     inp_file.Append("\t");
                     inp_file.Append("FLOW");
                     inp_file.Append("\t");
-                    inp_file.Append(item["SWMM_FLOW_DRY"].ToString());
+                    inp_file.Append(Convert.ToString(item["SWMM_FLOW_DRY"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
                     inp_file.Append("\"\" \"\" \"\"");
                     inp_file.Append("\n");
@@ -519,7 +520,7 @@ namespace Caldaria.Toolcaz.SEWER
                 {
                     inp_file.Append(item["PARAMETER"].ToString());
                     inp_file.Append("\t");
-                    inp_file.Append(item["S_VALUE"].ToString());
+                    inp_file.Append(Convert.ToString(item["S_VALUE"], CultureInfo.InvariantCulture));
                     inp_file.Append("\n");
                 }
                 inp_file.Append("\n");
@@ -534,9 +535,9 @@ namespace Caldaria.Toolcaz.SEWER
                 {
                     inp_file.Append(item["ID"].ToString());
                     inp_file.Append("\t");
-                    inp_file.Append(item["X_COORD"].ToString());
+                    inp_file.Append(Convert.ToString(item["X_COORD"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
-                    inp_file.Append(item["Y_COORD"].ToString());
+                    inp_file.Append(Convert.ToString(item["Y_COORD"], CultureInfo.InvariantCulture));
                     inp_file.Append("\n");
                 }
                 inp_file.Append("\n");
@@ -549,9 +550,9 @@ namespace Caldaria.Toolcaz.SEWER
                 {
                     inp_file.Append(item["ID"].ToString());
                     inp_file.Append("\t");
-                    inp_file.Append(item["X_COORD"].ToString());
+                    inp_file.Append(Convert.ToString(item["X_COORD"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
-                    inp_file.Append(item["Y_COORD"].ToString());
+                    inp_file.Append(Convert.ToString(item["Y_COORD"], CultureInfo.InvariantCulture));
                     inp_file.Append("\n");
                 }
                 #endregion
