@@ -232,6 +232,22 @@ namespace Toolcaz.Tests
             Assert.Contains("DIMENSIONS\t0\t0\t100\t7.25", lines);
         }
 
+        [Fact]
+        public void SwmmExportKeepsAJunctionThatDrainsThroughAPump()
+        {
+            string book = SwmmBook("swmm-pump.xlsx"), inp = TestHost.Path_("model-pump.inp");
+            // the wet well WW takes C5 from MH3 and leaves only through the pump P1
+            Fill(book, "SWMM_JUNCTION", null, "WW,120,10,96,3,0,0,0");
+            Fill(book, "SWMM_CONDUIT", null, "C5,MH3,WW,0,20,0.013,0,0,100,99,0,0,CIRCULAR,0.3,0,0,0,1");
+            Fill(book, "SWMM_PUMP", null, "P1,WW,OUT,*,ON,1,0");
+            string output = Run("TCAZ_SWMM", book, inp);
+            Assert.Contains("[Mensaje] Estado: Proceso terminado", output);
+            string[] lines = File.ReadAllLines(inp);
+            Assert.Contains("P1\tWW\tOUT\t*\tON\t1\t0", lines);
+            Assert.Contains("WW\t96\t3\t0\t0\t0", lines);
+            Assert.Contains("WW\t120\t10", lines);
+        }
+
         #endregion
     }
 }

@@ -705,11 +705,13 @@ namespace Caldaria.Toolcaz.SEWER
                             Class_SMH _mh = listMHs.ListMHs.FirstOrDefault(d => d.ID == Row["ID"].ToString());
                             if (_mh != null)
                             {
-                                // A junction is written only when more conduits leave it than
-                                // start links begin at it. Otherwise its flow is carried by the
-                                // numbered split nodes generated below. For example, 3 outgoing
-                                // links with 1 start writes the junction, but 1 with 1 does not.
-                                if (_mh.NumLinksOut > _mh.TotalStarts)
+                                // A junction where start links begin is written only when more
+                                // conduits leave it than start links begin at it. Otherwise its
+                                // flow is carried by the numbered split nodes generated below. For
+                                // example, 3 outgoing links with 1 start writes the junction, but
+                                // 1 with 1 does not. A junction with no start link, such as a
+                                // pump's wet well, is always written.
+                                if (_mh.TotalStarts == 0 || _mh.NumLinksOut > _mh.TotalStarts)
                                 {
                                     if (Row["DESCRIPTION"].ToString() != "")
                                     {
@@ -1116,7 +1118,7 @@ namespace Caldaria.Toolcaz.SEWER
                             {
                                 // Inflows use the same filter as the junctions, so no line refers
                                 // to a node that was left out of JUNCTIONS.
-                                if (_mh.NumLinksOut > _mh.TotalStarts)
+                                if (_mh.TotalStarts == 0 || _mh.NumLinksOut > _mh.TotalStarts)
                                 {
                                     memory.Append(Row["ID"].ToString());
                                     memory.Append("\t");
@@ -1151,7 +1153,7 @@ namespace Caldaria.Toolcaz.SEWER
                             Class_SMH _mh = listMHs.ListMHs.FirstOrDefault(d => d.ID == Row["ID"].ToString());
                             if (_mh != null)
                             {
-                                if (_mh.NumLinksOut > _mh.TotalStarts)
+                                if (_mh.TotalStarts == 0 || _mh.NumLinksOut > _mh.TotalStarts)
                                 {
                                     memory.Append(Row["ID"].ToString());
                                     memory.Append("\t");
@@ -1284,7 +1286,7 @@ namespace Caldaria.Toolcaz.SEWER
                             Class_SMH _mh = listMHs.ListMHs.FirstOrDefault(d => d.ID == Row["ID"].ToString());
                             if (_mh != null)
                             {
-                                if (_mh.NumLinksOut > _mh.TotalStarts)
+                                if (_mh.TotalStarts == 0 || _mh.NumLinksOut > _mh.TotalStarts)
                                 {
                                     memory.Append(Row["ID"].ToString()); memory.Append("\t");
                                     memory.Append(Convert.ToString(Row["X_COORD"], CultureInfo.InvariantCulture)); memory.Append("\t");
