@@ -216,5 +216,66 @@ namespace Toolcaz.Tests
             Assert.Contains("[Mensaje] Error: Error en la estructura del archivo de Excel", output);
             Assert.Contains("SWMM_CONDUIT", File.ReadAllText(report));
         }
+
+        #region Issue 23: sequences, SWMM export and its conversion back
+
+        [Fact]
+        public void SwmmConvertReadsPointDecimalsUnderACommaCulture()
+        {
+            string inp = TestHost.Path_("comma.inp"), back = TestHost.Path_("comma-back.xlsx");
+            File.WriteAllText(inp, "[JUNCTIONS]\nMH1\t100.25\t2.5\t0\t0\t0\n\n[OUTFALLS]\nOUT\t98.5\tFREE\t\tNO\n\n"
+                + "[CONDUITS]\nC1\tMH1\tOUT\t50.5\t0.013\t0.15\t0.25\t0\t0\n\n[XSECTIONS]\nC1\tCIRCULAR\t0.3\t0\t0\t0\t1\n\n"
+                + "[COORDINATES]\nMH1\t10.5\t20.25\nOUT\t60.75\t20.25\n\n");
+            string output = TestHost.Run("TCAZ_SWMM_CONVERT_XLS\n" + inp + "\n" + back + "\nQUIT\n", null, "es-CO");
+            Assert.Contains("Proceso finalizado!!!", output);
+            // ID, X, Y, ELEVATION and, after the empty columns, INV_ELEVAT and MAX_DEPTH
+            Assert.Equal("MH1 10.5 20.25 102.75 100.25 2.5;OUT 60.75 20.25 98.5 98.5 0",
+                string.Join(";", Rows(back, "BLOCKS").Skip(1).Select(r => string.Join(" ", r[0], r[1], r[2], r[3], r[10], r[11]))));
+            // ID, LENGTH, INV_FROM, INV_TO, DIAMETER, ELEV_FROM, ELEV_TO
+            Assert.Equal("C1 50.5 0.15 0.25 0.3 102.75 98.5", string.Join(";", Rows(back, "POLYLINES").Skip(1).Select(r => string.Join(" ", r[0], r[11], r[12], r[13], r[14], r[15], r[16]))));
+        }
+
+        [Fact]
+        public void SwmmReportsANonNumericJunctionValue()
+        {
+            string book = SwmmBook("abc.xlsx"), report = TestHost.Path_("abc-report.txt");
+            using (var wb = new XLWorkbook(book)) { wb.Worksheet("SWMM_JUNCTION").Cell(3, 4).Value = "abc"; wb.Save(); }
+            string output = Run("TCAZ_SWMM", book, report);
+            Assert.Contains("[Mensaje] Error: Error en la estructura del archivo de Excel", output);
+            Assert.Contains("Fila 3 -> INVERT_ELEV no es del tipo double", File.ReadAllText(report));
+        }
+
+        [Fact]
+        public void SwmmExportWritesPointDecimalsUnderACommaCulture()
+        {
+            string book = SwmmBook("swmm-comma.xlsx"), inp = TestHost.Path_("model-comma.inp");
+            Fill(book, "SWMM_JUNCTION", null, "MH4,12.5,7.25,96.5,1.75,0,0,0");
+            string output = TestHost.Run("TCAZ_SWMM\n" + book + "\n" + inp + "\nQUIT\n", null, "es-CO");
+            Assert.Contains("[Mensaje] Estado: Proceso terminado", output);
+            string[] lines = File.ReadAllLines(inp);
+            Assert.Contains("C1\tMH1_2\tMH2\t50\t0.013\t0\t0\t0\t0", lines);
+            Assert.Contains(lines, l => l.StartsWith("C1\tCIRCULAR\t0.3\t"));
+            Assert.Contains("MH1_2\tFLOW\t\"\"\tFLOW\t1\t1\t1.5\t", lines);
+            Assert.Contains(lines, l => l.StartsWith("MH1_2\tFLOW\t0.5\t"));
+            Assert.Contains("DIMENSIONS\t0\t0\t100\t7.25", lines);
+        }
+
+        [Fact]
+        public void SwmmExportKeepsAJunctionThatDrainsThroughAPump()
+        {
+            string book = SwmmBook("swmm-pump.xlsx"), inp = TestHost.Path_("model-pump.inp");
+            // the wet well WW takes C5 from MH3 and leaves only through the pump P1
+            Fill(book, "SWMM_JUNCTION", null, "WW,120,10,96,3,0,0,0");
+            Fill(book, "SWMM_CONDUIT", null, "C5,MH3,WW,0,20,0.013,0,0,100,99,0,0,CIRCULAR,0.3,0,0,0,1");
+            Fill(book, "SWMM_PUMP", null, "P1,WW,OUT,*,ON,1,0");
+            string output = Run("TCAZ_SWMM", book, inp);
+            Assert.Contains("[Mensaje] Estado: Proceso terminado", output);
+            string[] lines = File.ReadAllLines(inp);
+            Assert.Contains("P1\tWW\tOUT\t*\tON\t1\t0", lines);
+            Assert.Contains("WW\t96\t3\t0\t0\t0", lines);
+            Assert.Contains("WW\t120\t10", lines);
+        }
+
+        #endregion
     }
 }

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Linq;
 using System.Data;
 using System.Data.OleDb;
+using System.Globalization;
 
 using System;
 using Autodesk.AutoCAD.Runtime;
@@ -103,6 +104,7 @@ namespace Caldaria.Toolcaz.SEWER
                         bool flagIsCorrect;
                         bool flag = true;
                         
+                        progress.Stop(); progress.Dispose();
                         progress = new ProgressMeter();
                         // The meter limit of 10 matches the number of MeterProgress calls made
                         // during validation.
@@ -667,6 +669,7 @@ namespace Caldaria.Toolcaz.SEWER
                         #endregion
                         // FIN VALIDACIÓN DE EXCEL
                         stream = ClassOLEDB.CreateTextFile("ModelSewer.inp", "TXT File | *.inp");
+                        if (stream == null) throw new System.Exception("4");
                         
                         #region INICIO CREACIÓN DE EXPORTACIÓN A ARCHIVO SWMM (inp)
                         
@@ -680,7 +683,7 @@ namespace Caldaria.Toolcaz.SEWER
                         {
                             memory.Append(Row["SW_PARAMETER"].ToString());
                             memory.Append("\t");
-                            memory.Append(Row["SW_VALUE"].ToString());
+                            memory.Append(Convert.ToString(Row["SW_VALUE"], CultureInfo.InvariantCulture));
                             memory.Append("\n");
                         }
                         memory.Append("\n");
@@ -702,11 +705,13 @@ namespace Caldaria.Toolcaz.SEWER
                             Class_SMH _mh = listMHs.ListMHs.FirstOrDefault(d => d.ID == Row["ID"].ToString());
                             if (_mh != null)
                             {
-                                // A junction is written only when more conduits leave it than
-                                // start links begin at it. Otherwise its flow is carried by the
-                                // numbered split nodes generated below. For example, 3 outgoing
-                                // links with 1 start writes the junction, but 1 with 1 does not.
-                                if (_mh.NumLinksOut > _mh.TotalStarts)
+                                // A junction where start links begin is written only when more
+                                // conduits leave it than start links begin at it. Otherwise its
+                                // flow is carried by the numbered split nodes generated below. For
+                                // example, 3 outgoing links with 1 start writes the junction, but
+                                // 1 with 1 does not. A junction with no start link, such as a
+                                // pump's wet well, is always written.
+                                if (_mh.TotalStarts == 0 || _mh.NumLinksOut > _mh.TotalStarts)
                                 {
                                     if (Row["DESCRIPTION"].ToString() != "")
                                     {
@@ -716,15 +721,15 @@ namespace Caldaria.Toolcaz.SEWER
                                     }
                                     memory.Append(Row["ID"].ToString());
                                     memory.Append("\t");
-                                    memory.Append(Row["INVERT_ELEV"].ToString());
+                                    memory.Append(Convert.ToString(Row["INVERT_ELEV"], CultureInfo.InvariantCulture));
                                     memory.Append("\t");
-                                    memory.Append(Row["MAX_DEPTH"].ToString());
+                                    memory.Append(Convert.ToString(Row["MAX_DEPTH"], CultureInfo.InvariantCulture));
                                     memory.Append("\t");
-                                    memory.Append(Row["INIT_DEPTH"].ToString());
+                                    memory.Append(Convert.ToString(Row["INIT_DEPTH"], CultureInfo.InvariantCulture));
                                     memory.Append("\t");
-                                    memory.Append(Row["S_DEPTH"].ToString());
+                                    memory.Append(Convert.ToString(Row["S_DEPTH"], CultureInfo.InvariantCulture));
                                     memory.Append("\t");
-                                    memory.Append(Row["A_PONDED"].ToString());
+                                    memory.Append(Convert.ToString(Row["A_PONDED"], CultureInfo.InvariantCulture));
                                     memory.Append("\n");
 
                                 }
@@ -744,9 +749,9 @@ namespace Caldaria.Toolcaz.SEWER
                             {
                                 memory.Append(rm.ID + "_" + j.ToString());
                                 memory.Append("\t");
-                                memory.Append(rm.INVERT_Elevation.ToString());
+                                memory.Append(rm.INVERT_Elevation.ToString(CultureInfo.InvariantCulture));
                                 memory.Append("\t");
-                                memory.Append(rm.MaxDepth.ToString());
+                                memory.Append(rm.MaxDepth.ToString(CultureInfo.InvariantCulture));
                                 memory.Append("\t");
                                 memory.Append("0");
                                 memory.Append("\t");
@@ -757,9 +762,9 @@ namespace Caldaria.Toolcaz.SEWER
                                 //----  Coordenadas ------
                                 memory_coord.Append(rm.ID + "_" + j.ToString());
                                 memory_coord.Append("\t");
-                                memory_coord.Append(rm.X.ToString());
+                                memory_coord.Append(rm.X.ToString(CultureInfo.InvariantCulture));
                                 memory_coord.Append("\t");
-                                memory_coord.Append(rm.Y.ToString());
+                                memory_coord.Append(rm.Y.ToString(CultureInfo.InvariantCulture));
                                 memory_coord.Append("\n");
                             }
                         }
@@ -777,7 +782,7 @@ namespace Caldaria.Toolcaz.SEWER
                             }
                             memory.Append(Row["ID"].ToString());
                             memory.Append("\t");
-                            memory.Append(Row["INVERT_ELEV"].ToString());
+                            memory.Append(Convert.ToString(Row["INVERT_ELEV"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
                             // The outfall type is compared in upper case and written in upper
                             // case. FREE and NORMAL leave the stage column blank. FIXED, TIDAL and
@@ -802,21 +807,21 @@ namespace Caldaria.Toolcaz.SEWER
                                     {
                                         memory.Append(Row["TYPE_OUTFALL"].ToString().ToUpper());
                                         memory.Append("\t");
-                                        memory.Append(Row["STAGE_DATA"].ToString());
+                                        memory.Append(Convert.ToString(Row["STAGE_DATA"], CultureInfo.InvariantCulture));
                                         break;
                                     }
                                 case "TIDAL":
                                     {
                                         memory.Append(Row["TYPE_OUTFALL"].ToString().ToUpper());
                                         memory.Append("\t");
-                                        memory.Append(Row["STAGE_DATA"].ToString());
+                                        memory.Append(Convert.ToString(Row["STAGE_DATA"], CultureInfo.InvariantCulture));
                                         break;
                                     }
                                 case "TIMESERIES":
                                     {
                                         memory.Append(Row["TYPE_OUTFALL"].ToString().ToUpper());
                                         memory.Append("\t");
-                                        memory.Append(Row["STAGE_DATA"].ToString());
+                                        memory.Append(Convert.ToString(Row["STAGE_DATA"], CultureInfo.InvariantCulture));
                                         break;
                                     }
                                 default:
@@ -846,7 +851,7 @@ namespace Caldaria.Toolcaz.SEWER
                             }
                             memory.Append(Row["ID"].ToString());
                             memory.Append("\t");
-                            memory.Append(Row["INVERT_ELEV"].ToString());
+                            memory.Append(Convert.ToString(Row["INVERT_ELEV"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
                             // An empty diverted link is written as "*" so the divider line keeps
                             // its column count.
@@ -862,25 +867,25 @@ namespace Caldaria.Toolcaz.SEWER
                                     {
                                         memory.Append(Row["TYPE_DIVIDER"].ToString().ToUpper());
                                         memory.Append("\t");
-                                        memory.Append(Row["PARAMETER_DIVIDER"].ToString());
+                                        memory.Append(Convert.ToString(Row["PARAMETER_DIVIDER"], CultureInfo.InvariantCulture));
                                         break;
                                     }
                                 case "TABULAR":
                                     {
                                         memory.Append(Row["TYPE_DIVIDER"].ToString().ToUpper());
                                         memory.Append("\t");
-                                        memory.Append(Row["PARAMETER_DIVIDER"].ToString());
+                                        memory.Append(Convert.ToString(Row["PARAMETER_DIVIDER"], CultureInfo.InvariantCulture));
                                         break;
                                     }
                                 case "WEIR":
                                     {
                                         memory.Append(Row["TYPE_DIVIDER"].ToString().ToUpper());
                                         memory.Append("\t");
-                                        memory.Append(Row["WEIR_MIN_FLOW"].ToString());
+                                        memory.Append(Convert.ToString(Row["WEIR_MIN_FLOW"], CultureInfo.InvariantCulture));
                                         memory.Append("\t");
-                                        memory.Append(Row["WEIR_MAX_DEPTH"].ToString());
+                                        memory.Append(Convert.ToString(Row["WEIR_MAX_DEPTH"], CultureInfo.InvariantCulture));
                                         memory.Append("\t");
-                                        memory.Append(Row["WEIR_COEFF"].ToString());
+                                        memory.Append(Convert.ToString(Row["WEIR_COEFF"], CultureInfo.InvariantCulture));
                                         break;
                                     }
                                 case "OVERFLOW":
@@ -913,11 +918,11 @@ namespace Caldaria.Toolcaz.SEWER
                             }
                             memory.Append(Row["ID"].ToString());
                             memory.Append("\t");
-                            memory.Append(Row["INVERT_ELEV"].ToString());
+                            memory.Append(Convert.ToString(Row["INVERT_ELEV"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["MAX_DEPTH"].ToString());
+                            memory.Append(Convert.ToString(Row["MAX_DEPTH"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["INIT_DEPTH"].ToString());
+                            memory.Append(Convert.ToString(Row["INIT_DEPTH"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
                             //------
                             switch (Row["STORAGE_CURVE"].ToString().ToUpper())
@@ -926,11 +931,11 @@ namespace Caldaria.Toolcaz.SEWER
                                     {
                                         memory.Append(Row["STORAGE_CURVE"].ToString().ToUpper());
                                         memory.Append("\t");
-                                        memory.Append(Row["FUNCT_COEFF"].ToString());
+                                        memory.Append(Convert.ToString(Row["FUNCT_COEFF"], CultureInfo.InvariantCulture));
                                         memory.Append("\t");
-                                        memory.Append(Row["FUNCT_EXP"].ToString());
+                                        memory.Append(Convert.ToString(Row["FUNCT_EXP"], CultureInfo.InvariantCulture));
                                         memory.Append("\t");
-                                        memory.Append(Row["FUNCT_CONST"].ToString());
+                                        memory.Append(Convert.ToString(Row["FUNCT_CONST"], CultureInfo.InvariantCulture));
                                         break;
                                     }
                                 case "TABULAR":
@@ -954,15 +959,15 @@ namespace Caldaria.Toolcaz.SEWER
                             }
                             //------
                             memory.Append("\t");
-                            memory.Append(Row["A_PONDED"].ToString());
+                            memory.Append(Convert.ToString(Row["A_PONDED"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["EVAP_FACTOR"].ToString());
+                            memory.Append(Convert.ToString(Row["EVAP_FACTOR"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["SUCTION_HEAD"].ToString());
+                            memory.Append(Convert.ToString(Row["SUCTION_HEAD"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["CONDUCTIVITY"].ToString());
+                            memory.Append(Convert.ToString(Row["CONDUCTIVITY"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["INIT_DEFICIT"].ToString());
+                            memory.Append(Convert.ToString(Row["INIT_DEFICIT"], CultureInfo.InvariantCulture));
                             memory.Append("\n");
                         }
 
@@ -996,9 +1001,9 @@ namespace Caldaria.Toolcaz.SEWER
                                     memory_Flows.Append("\t");
                                     memory_Flows.Append("1");
                                     memory_Flows.Append("\t");
-                                    memory_Flows.Append(_flowstartlink.INFLOW_SCALE_FACTOR);
+                                    memory_Flows.Append(_flowstartlink.INFLOW_SCALE_FACTOR.ToString(CultureInfo.InvariantCulture));
                                     memory_Flows.Append("\t");
-                                    memory_Flows.Append(_flowstartlink.INFLOW_BASELINE.ToString());
+                                    memory_Flows.Append(_flowstartlink.INFLOW_BASELINE.ToString(CultureInfo.InvariantCulture));
                                     memory_Flows.Append("\t");
                                     memory_Flows.Append(_flowstartlink.INFLOW_BASELINE_PATT);
                                     memory_Flows.Append("\n");
@@ -1008,7 +1013,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     memory_dwf.Append("\t");
                                     memory_dwf.Append("FLOW");
                                     memory_dwf.Append("\t");
-                                    memory_dwf.Append(_flowstartlink.DWF_BASELINE.ToString());
+                                    memory_dwf.Append(_flowstartlink.DWF_BASELINE.ToString(CultureInfo.InvariantCulture));
                                     // Each of the four dry-weather patterns is wrapped in quotes,
                                     // so an empty pattern is still written as "".
                                     memory_dwf.Append("\t\"");
@@ -1035,17 +1040,17 @@ namespace Caldaria.Toolcaz.SEWER
                             memory.Append("\t");                                                            
                             memory.Append(Row["ID_TO"].ToString());                         // ID_NodeTo
                             memory.Append("\t");                                                            
-                            memory.Append(Row["LENGTH"].ToString());                        // Length
+                            memory.Append(Convert.ToString(Row["LENGTH"], CultureInfo.InvariantCulture));                        // Length
                             memory.Append("\t");                                                            
-                            memory.Append(Row["ROUGHNESS"].ToString());                     // Roughness
+                            memory.Append(Convert.ToString(Row["ROUGHNESS"], CultureInfo.InvariantCulture));                     // Roughness
                             memory.Append("\t");                                                            
-                            memory.Append(Row["INVERT_FROM"].ToString());                   // Invert_from
+                            memory.Append(Convert.ToString(Row["INVERT_FROM"], CultureInfo.InvariantCulture));                   // Invert_from
                             memory.Append("\t");                                                            
-                            memory.Append(Row["INVERT_TO"].ToString());                     // Invert_to
+                            memory.Append(Convert.ToString(Row["INVERT_TO"], CultureInfo.InvariantCulture));                     // Invert_to
                             memory.Append("\t");                                                            
-                            memory.Append(Row["INIT_FLOW"].ToString());                     // InitFlow
+                            memory.Append(Convert.ToString(Row["INIT_FLOW"], CultureInfo.InvariantCulture));                     // InitFlow
                             memory.Append("\t");                                                            
-                            memory.Append(Row["MAX_FLOW"].ToString());                      // MaxFlow
+                            memory.Append(Convert.ToString(Row["MAX_FLOW"], CultureInfo.InvariantCulture));                      // MaxFlow
                             memory.Append("\n");
                         }
                         
@@ -1070,9 +1075,9 @@ namespace Caldaria.Toolcaz.SEWER
                             memory.Append("\t");                                            
                             memory.Append(Row["INIT_STATUS"].ToString());       // InitStatus
                             memory.Append("\t");                                            
-                            memory.Append(Row["STARTUP_DEPTH"].ToString());     // StarupDepth
+                            memory.Append(Convert.ToString(Row["STARTUP_DEPTH"], CultureInfo.InvariantCulture));     // StarupDepth
                             memory.Append("\t");                                            
-                            memory.Append(Row["SHUTOFF_DEPTH"].ToString());     // ShutoffDepth
+                            memory.Append(Convert.ToString(Row["SHUTOFF_DEPTH"], CultureInfo.InvariantCulture));     // ShutoffDepth
                             memory.Append("\n");
                         }                        
 
@@ -1086,15 +1091,15 @@ namespace Caldaria.Toolcaz.SEWER
                             memory.Append("\t");
                             memory.Append(Row["SHAPE"].ToString());
                             memory.Append("\t");
-                            memory.Append(Row["GEOMETRY_1"].ToString());
+                            memory.Append(Convert.ToString(Row["GEOMETRY_1"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["GEOMETRY_2"].ToString());
+                            memory.Append(Convert.ToString(Row["GEOMETRY_2"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["GEOMETRY_3"].ToString());
+                            memory.Append(Convert.ToString(Row["GEOMETRY_3"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["GEOMETRY_4"].ToString());
+                            memory.Append(Convert.ToString(Row["GEOMETRY_4"], CultureInfo.InvariantCulture));
                             memory.Append("\t");
-                            memory.Append(Row["BARRELS"].ToString());
+                            memory.Append(Convert.ToString(Row["BARRELS"], CultureInfo.InvariantCulture));
                             // Barrels is the last value written. The culvert column in the header
                             // is left empty.
                             memory.Append("");
@@ -1113,7 +1118,7 @@ namespace Caldaria.Toolcaz.SEWER
                             {
                                 // Inflows use the same filter as the junctions, so no line refers
                                 // to a node that was left out of JUNCTIONS.
-                                if (_mh.NumLinksOut > _mh.TotalStarts)
+                                if (_mh.TotalStarts == 0 || _mh.NumLinksOut > _mh.TotalStarts)
                                 {
                                     memory.Append(Row["ID"].ToString());
                                     memory.Append("\t");
@@ -1125,9 +1130,9 @@ namespace Caldaria.Toolcaz.SEWER
                                     memory.Append("\t");
                                     memory.Append("1");
                                     memory.Append("\t");
-                                    memory.Append(Row["SCALE_FACTOR"].ToString());
+                                    memory.Append(Convert.ToString(Row["SCALE_FACTOR"], CultureInfo.InvariantCulture));
                                     memory.Append("\t");
-                                    memory.Append(Row["BASELINE"].ToString());
+                                    memory.Append(Convert.ToString(Row["BASELINE"], CultureInfo.InvariantCulture));
                                     memory.Append("\t");
                                     memory.Append(Row["BASELINE_PATT"].ToString());
 
@@ -1148,13 +1153,13 @@ namespace Caldaria.Toolcaz.SEWER
                             Class_SMH _mh = listMHs.ListMHs.FirstOrDefault(d => d.ID == Row["ID"].ToString());
                             if (_mh != null)
                             {
-                                if (_mh.NumLinksOut > _mh.TotalStarts)
+                                if (_mh.TotalStarts == 0 || _mh.NumLinksOut > _mh.TotalStarts)
                                 {
                                     memory.Append(Row["ID"].ToString());
                                     memory.Append("\t");
                                     memory.Append("FLOW");
                                     memory.Append("\t");
-                                    memory.Append(Row["BASELINE"].ToString());
+                                    memory.Append(Convert.ToString(Row["BASELINE"], CultureInfo.InvariantCulture));
                                     memory.Append("\t\"");
                                     memory.Append(Row["BASELINE_PATT1"].ToString());
                                     memory.Append("\"\t\"");
@@ -1178,7 +1183,7 @@ namespace Caldaria.Toolcaz.SEWER
                         {
                             memory.Append(Row["SW_PARAMETER"].ToString());
                             memory.Append("\t");
-                            memory.Append(Row["SW_VALUE"].ToString());
+                            memory.Append(Convert.ToString(Row["SW_VALUE"], CultureInfo.InvariantCulture));
                             memory.Append("\n");
                         }
 
@@ -1262,7 +1267,7 @@ namespace Caldaria.Toolcaz.SEWER
                         {
                             // The aggregate query returns one row, so this loop assigns
                             // cornersCoord once.
-                            cornersCoord = Row["X_MIN"].ToString() + "\t" + Row["Y_MIN"].ToString() + "\t" + Row["X_MAX"].ToString() + "\t" + Row["Y_MAX"].ToString();
+                            cornersCoord = Convert.ToString(Row["X_MIN"], CultureInfo.InvariantCulture) + "\t" + Convert.ToString(Row["Y_MIN"], CultureInfo.InvariantCulture) + "\t" + Convert.ToString(Row["X_MAX"], CultureInfo.InvariantCulture) + "\t" + Convert.ToString(Row["Y_MAX"], CultureInfo.InvariantCulture);
                         }
                         memory.Append("DIMENSIONS" + "\t" + cornersCoord + "\n");
                         memory.Append("UNITS" + "\t" + "None\n");
@@ -1281,11 +1286,11 @@ namespace Caldaria.Toolcaz.SEWER
                             Class_SMH _mh = listMHs.ListMHs.FirstOrDefault(d => d.ID == Row["ID"].ToString());
                             if (_mh != null)
                             {
-                                if (_mh.NumLinksOut > _mh.TotalStarts)
+                                if (_mh.TotalStarts == 0 || _mh.NumLinksOut > _mh.TotalStarts)
                                 {
                                     memory.Append(Row["ID"].ToString()); memory.Append("\t");
-                                    memory.Append(Row["X_COORD"].ToString()); memory.Append("\t");
-                                    memory.Append(Row["Y_COORD"].ToString());
+                                    memory.Append(Convert.ToString(Row["X_COORD"], CultureInfo.InvariantCulture)); memory.Append("\t");
+                                    memory.Append(Convert.ToString(Row["Y_COORD"], CultureInfo.InvariantCulture));
                                     memory.Append("\n");
                                 }
                             }
@@ -1295,22 +1300,22 @@ namespace Caldaria.Toolcaz.SEWER
                         foreach (System.Data.DataRow Row in row_swmm_outfall)
                         {
                             memory.Append(Row["ID"].ToString()); memory.Append("\t");
-                            memory.Append(Row["X_COORD"].ToString()); memory.Append("\t");
-                            memory.Append(Row["Y_COORD"].ToString());
+                            memory.Append(Convert.ToString(Row["X_COORD"], CultureInfo.InvariantCulture)); memory.Append("\t");
+                            memory.Append(Convert.ToString(Row["Y_COORD"], CultureInfo.InvariantCulture));
                             memory.Append("\n");
                         }
                         foreach (System.Data.DataRow Row in row_swmm_dividers)
                         {
                             memory.Append(Row["ID"].ToString()); memory.Append("\t");
-                            memory.Append(Row["X_COORD"].ToString()); memory.Append("\t");
-                            memory.Append(Row["Y_COORD"].ToString());
+                            memory.Append(Convert.ToString(Row["X_COORD"], CultureInfo.InvariantCulture)); memory.Append("\t");
+                            memory.Append(Convert.ToString(Row["Y_COORD"], CultureInfo.InvariantCulture));
                             memory.Append("\n");
                         }
                         foreach (System.Data.DataRow Row in row_swmm_storage)
                         {
                             memory.Append(Row["ID"].ToString()); memory.Append("\t");
-                            memory.Append(Row["X_COORD"].ToString()); memory.Append("\t");
-                            memory.Append(Row["Y_COORD"].ToString());
+                            memory.Append(Convert.ToString(Row["X_COORD"], CultureInfo.InvariantCulture)); memory.Append("\t");
+                            memory.Append(Convert.ToString(Row["Y_COORD"], CultureInfo.InvariantCulture));
                             memory.Append("\n");
                         }
                         // Coordinates of the generated split nodes close the COORDINATES section.
@@ -1323,12 +1328,13 @@ namespace Caldaria.Toolcaz.SEWER
                             // Each vertex line starts with a single space before the link ID.
                             memory.Append(" ");
                             memory.Append(Row["ID"].ToString()); memory.Append("\t");
-                            memory.Append(Row["X_COORD"].ToString()); memory.Append("\t");
-                            memory.Append(Row["Y_COORD"].ToString());
+                            memory.Append(Convert.ToString(Row["X_COORD"], CultureInfo.InvariantCulture)); memory.Append("\t");
+                            memory.Append(Convert.ToString(Row["Y_COORD"], CultureInfo.InvariantCulture));
                             memory.Append("\n");
                         }
                         // The whole file is written in one call, and only after every section has
-                        // been built. An exception during the build leaves an empty file.
+                        // been built. After an exception during the build the catch removes the
+                        // file.
                         stream.WriteLine(memory);
                         //-------------------------------------------------------
                     }
@@ -1336,6 +1342,9 @@ namespace Caldaria.Toolcaz.SEWER
                     // FIN CREACIÓN DE EXPORTACIÓN A ARCHIVO SWMM (inp)
                     catch (System.Exception ex)
                     {
+                        // A file created before the error holds no model: it is closed and
+                        // removed, so finally reports the failure.
+                        if (stream != null) { string made = ((FileStream)stream.BaseStream).Name; stream.Close(); File.Delete(made); stream = null; }
                         // The message text is the error code. Any message that is not a code,
                         // including errors from the runtime, is shown as it is.
                         switch (ex.Message)
@@ -1368,9 +1377,8 @@ namespace Caldaria.Toolcaz.SEWER
                         Utilities.DeleteCopyFile(pathFileCopy);
                         System.Windows.Forms.Application.RemoveMessageFilter(filter);
 
-                        // A non-null stream means the file was created, so it is closed and
-                        // success is reported. This happens even if an error occurred after the
-                        // file was created.
+                        // A non-null stream means the file was created and written, so it is
+                        // closed and success is reported.
                         if (stream != null)
                         {
                             stream.Close();

@@ -6,6 +6,7 @@ using static Caldaria.Toolcaz.UTILS.ClassUtility;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -127,6 +128,7 @@ namespace Caldaria.Toolcaz.SEWER
                 bool existSheet;
                 bool allColumns;
 
+                pm.Stop(); pm.Dispose();
                 pm = new ProgressMeter();
                 // The limit is 5 while only four sheet steps call MeterProgress.
                 pm.SetLimit(5);
@@ -398,9 +400,10 @@ namespace Caldaria.Toolcaz.SEWER
 
                 //CREA ARCHIVO.INP
                 string nameFile = "ModelSewer.inp";
-                // The writer only takes the text at the very end. If it stays null, finally shows
-                // the failure message instead of the finished message.
+                // The writer only takes the text at the very end. If the user cancels the dialog it
+                // stays null, and finally shows the failure message instead of the finished message.
                 streamWriterFile = ClassOLEDB.CreateTextFile(nameFile, "TXT File | *.inp");
+                if (streamWriterFile == null) throw new System.Exception("4");
 
                 #region TXT [TITULO]
                 stringBuilderFile.Append("[TITLE]\n");
@@ -416,7 +419,7 @@ namespace Caldaria.Toolcaz.SEWER
                 {
                     stringBuilderFile.Append(rowsSettingOption["PARAMETER"].ToString());
                     stringBuilderFile.Append("\t");
-                    stringBuilderFile.Append(rowsSettingOption["S_VALUE"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(rowsSettingOption["S_VALUE"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("\n");
                 }
                 stringBuilderFile.Append("\n");
@@ -445,9 +448,9 @@ namespace Caldaria.Toolcaz.SEWER
                     stringBuilderFile.Append("\n");
                     stringBuilderFile.Append(junctions["ID"].ToString());
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(junctions["INV_ELEVAT"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(junctions["INV_ELEVAT"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(junctions["MAX_DEPTH"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(junctions["MAX_DEPTH"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
                     // InitDepth, SurDepth and Aponded are always written as 0.
                     stringBuilderFile.Append("0");
@@ -510,9 +513,9 @@ namespace Caldaria.Toolcaz.SEWER
                             stringBuilderFile.Append("\n");
                             stringBuilderFile.Append(name);
                             stringBuilderFile.Append("	");
-                            stringBuilderFile.Append(links["INV_ELEVAT"].ToString());
+                            stringBuilderFile.Append(Convert.ToString(links["INV_ELEVAT"], CultureInfo.InvariantCulture));
                             stringBuilderFile.Append("	");
-                            stringBuilderFile.Append(links["MAX_DEPTH"].ToString());
+                            stringBuilderFile.Append(Convert.ToString(links["MAX_DEPTH"], CultureInfo.InvariantCulture));
                             stringBuilderFile.Append("	");
                             stringBuilderFile.Append("0");
                             stringBuilderFile.Append("	");
@@ -539,7 +542,7 @@ namespace Caldaria.Toolcaz.SEWER
                     stringBuilderFile.Append("\n");
                     stringBuilderFile.Append(outFalls["ID"].ToString());
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(outFalls["INV_ELEVAT"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(outFalls["INV_ELEVAT"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
                     // Every outfall is written as FREE with an empty stage field and Gated set to
                     // NO.
@@ -593,13 +596,13 @@ namespace Caldaria.Toolcaz.SEWER
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append(node_to);
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(rowsCon["LENGTH"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(rowsCon["LENGTH"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(rowsCon["SWMM_ROUGHNESS"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(rowsCon["SWMM_ROUGHNESS"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(rowsCon["INVERT_FROM"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(rowsCon["INVERT_FROM"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(rowsCon["INVERT_TO"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(rowsCon["INVERT_TO"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
                     // InitFlow and MaxFlow are always written as 0.
                     stringBuilderFile.Append("0");
@@ -631,7 +634,7 @@ namespace Caldaria.Toolcaz.SEWER
                     stringBuilderFile.Append("	");
                     // SWMM_DIAMETER is written as Geom1, Geom2 to Geom4 are 0, and Barrels is
                     // always 1.
-                    stringBuilderFile.Append(conduits["SWMM_DIAMETER"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(conduits["SWMM_DIAMETER"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("0");
                     stringBuilderFile.Append("	");
@@ -668,7 +671,7 @@ namespace Caldaria.Toolcaz.SEWER
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("1");
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(conduits["SWMM_FLOW_DIRECT"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(conduits["SWMM_FLOW_DIRECT"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("");
                     stringBuilderFile.Append("\n");
@@ -691,7 +694,7 @@ namespace Caldaria.Toolcaz.SEWER
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("1");
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(valuePair.Value.ToString());
+                    stringBuilderFile.Append(valuePair.Value.ToString(CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("");
                     stringBuilderFile.Append("\n");
@@ -710,7 +713,7 @@ namespace Caldaria.Toolcaz.SEWER
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("FLOW");
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(conduits["SWMM_FLOW_DRY"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(conduits["SWMM_FLOW_DRY"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
                     // Three empty quoted strings fill the pattern fields of each DWF line.
                     stringBuilderFile.Append("\"\"" + " " + "\"\"" + " " + "\"\"");
@@ -725,7 +728,7 @@ namespace Caldaria.Toolcaz.SEWER
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("FLOW");
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(valuePair.Value.ToString());
+                    stringBuilderFile.Append(valuePair.Value.ToString(CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("\"\"" + " " + "\"\"" + " " + "\"\"");
                     stringBuilderFile.Append("\n");
@@ -741,7 +744,7 @@ namespace Caldaria.Toolcaz.SEWER
                 {
                     stringBuilderFile.Append(settingReport["PARAMETER"].ToString());
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(settingReport["S_VALUE"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(settingReport["S_VALUE"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("\n");
                 }
                 #endregion
@@ -761,9 +764,9 @@ namespace Caldaria.Toolcaz.SEWER
                     {
                         stringBuilderFile.Append(name);
                         stringBuilderFile.Append("	");
-                        stringBuilderFile.Append(placement["X_COORD"].ToString());
+                        stringBuilderFile.Append(Convert.ToString(placement["X_COORD"], CultureInfo.InvariantCulture));
                         stringBuilderFile.Append("	");
-                        stringBuilderFile.Append(placement["Y_COORD"].ToString());
+                        stringBuilderFile.Append(Convert.ToString(placement["Y_COORD"], CultureInfo.InvariantCulture));
                         stringBuilderFile.Append("\n");
                     }
                 }
@@ -788,9 +791,9 @@ namespace Caldaria.Toolcaz.SEWER
                         {
                             stringBuilderFile.Append(links["ID"].ToString() + "_start" + i.ToString());
                             stringBuilderFile.Append("	");
-                            stringBuilderFile.Append(links["X_COORD"].ToString());
+                            stringBuilderFile.Append(Convert.ToString(links["X_COORD"], CultureInfo.InvariantCulture));
                             stringBuilderFile.Append("	");
-                            stringBuilderFile.Append(links["Y_COORD"].ToString());
+                            stringBuilderFile.Append(Convert.ToString(links["Y_COORD"], CultureInfo.InvariantCulture));
                             stringBuilderFile.Append("\n");
                         }
                     }
@@ -809,20 +812,23 @@ namespace Caldaria.Toolcaz.SEWER
                 {
                     stringBuilderFile.Append(vertex["ID"].ToString());
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(vertex["X_COORD"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(vertex["X_COORD"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(vertex["Y_COORD"].ToString());
+                    stringBuilderFile.Append(Convert.ToString(vertex["Y_COORD"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("\n");
                 }
                 #endregion
 
-                // The whole model is written in one call, so an exception before this line leaves
-                // the file empty.
+                // The whole model is written in one call, so after an exception before this line
+                // the catch removes the empty file.
                 streamWriterFile.WriteLine(stringBuilderFile);
             }
             #region TRY CATCH EXCEPTIONS
             catch (System.Exception e) //ERRORES CONTROLADOS
             {
+                // A file created before the error holds no model: it is closed and removed, so
+                // finally reports the failure.
+                if (streamWriterFile != null) { string made = ((FileStream)streamWriterFile.BaseStream).Name; streamWriterFile.Close(); File.Delete(made); streamWriterFile = null; }
                 // Only the coded messages get their own text. Any other exception shows its raw
                 // message.
                 switch (e.Message)
@@ -859,8 +865,8 @@ namespace Caldaria.Toolcaz.SEWER
                 // closed.
                 ClassUtility.Utilities.DeleteCopyFile(pathFileCopy);
                 Application.RemoveMessageFilter(myfilter);
-                // A non-null writer means the .inp file was created, so it is closed here before
-                // the completion message is shown.
+                // A non-null writer means the .inp file was created and written, so it is closed
+                // here before the completion message is shown.
                 if (streamWriterFile != null)
                 {
                     streamWriterFile.Close();

@@ -4,6 +4,8 @@ using System.Text;
 using System.Windows.Forms;
 using System.Data;
 using System.Data.OleDb;
+using System.Globalization;
+using System.Globalization;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.ApplicationServices;
@@ -79,6 +81,7 @@ namespace Caldaria.Toolcaz.SEWER
                 bool Bck = true;
                 // This replaces the meter started above without stopping it. From here on only
                 // this second meter is stopped and disposed.
+                progressBar.Stop(); progressBar.Dispose();
                 progressBar = new ProgressMeter();
                 // The limit of 5 matches the number of MeterProgress calls that follow, one after
                 // each of the four sheets plus one spare.
@@ -330,6 +333,7 @@ namespace Caldaria.Toolcaz.SEWER
                 // the user cancels here, MyFile stays null and finally shows the "could not
                 // generate" message.
                 MyFile = ClassOLEDB.CreateTextFile("ModelSewer.inp", "TXT File | *.inp");
+                if (MyFile == null) throw new System.Exception("4");
                 inp_file.Append("[TITLE]\n");
                 inp_file.Append("; Creado por TOOLCAZ (CALDARIA - COLOMBIA)" + "\n");
                 inp_file.Append("\n");
@@ -343,7 +347,7 @@ namespace Caldaria.Toolcaz.SEWER
                 {
                     inp_file.Append(item["PARAMETER"].ToString());
                     inp_file.Append("\t");
-                    inp_file.Append(item["S_VALUE"].ToString());
+                    inp_file.Append(Convert.ToString(item["S_VALUE"], CultureInfo.InvariantCulture));
                     inp_file.Append("\n");
                 }
                 inp_file.Append("\n");
@@ -371,9 +375,9 @@ namespace Caldaria.Toolcaz.SEWER
                     inp_file.Append("\n");
                     inp_file.Append(item["ID"].ToString());
                     inp_file.Append("\t");
-                    inp_file.Append(item["INV_ELEVAT"].ToString());
+                    inp_file.Append(Convert.ToString(item["INV_ELEVAT"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
-                    inp_file.Append(item["MAX_DEPTH"].ToString());
+                    inp_file.Append(Convert.ToString(item["MAX_DEPTH"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
                     // InitDepth, SurDepth and Aponded are always written as 0.
                     inp_file.Append("0");
@@ -396,7 +400,7 @@ namespace Caldaria.Toolcaz.SEWER
                     inp_file.Append("\n");
                     inp_file.Append(item["ID"].ToString());
                     inp_file.Append("\t");
-                    inp_file.Append(item["INV_ELEVAT"].ToString());
+                    inp_file.Append(Convert.ToString(item["INV_ELEVAT"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
                     // Every outfall is exported as FREE, with an empty stage field and no gate.
                     inp_file.Append("FREE");
@@ -421,13 +425,13 @@ namespace Caldaria.Toolcaz.SEWER
                     inp_file.Append("\t");
                     inp_file.Append(item["ID_TO"].ToString());
                     inp_file.Append("\t");
-                    inp_file.Append(item["LENGTH"].ToString());
+                    inp_file.Append(Convert.ToString(item["LENGTH"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
-                    inp_file.Append(item["SWMM_ROUGHNESS"].ToString());
+                    inp_file.Append(Convert.ToString(item["SWMM_ROUGHNESS"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
-                    inp_file.Append(item["INVERT_FROM"].ToString());
+                    inp_file.Append(Convert.ToString(item["INVERT_FROM"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
-                    inp_file.Append(item["INVERT_TO"].ToString());
+                    inp_file.Append(Convert.ToString(item["INVERT_TO"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
                     inp_file.Append("0");
                     inp_file.Append("\t");
@@ -448,7 +452,7 @@ namespace Caldaria.Toolcaz.SEWER
                     inp_file.Append("\t");
                     // Only Geom1 is taken from the sheet, as SWMM_DIAMETER. Geom2 to Geom4 are 0
                     // and Barrels is 1, which fits single circular-style shapes.
-                    inp_file.Append(item["SWMM_DIAMETER"].ToString());
+                    inp_file.Append(Convert.ToString(item["SWMM_DIAMETER"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
                     inp_file.Append("0");
                     inp_file.Append("\t");
@@ -483,7 +487,7 @@ namespace Caldaria.Toolcaz.SEWER
                     inp_file.Append("\t");
                     inp_file.Append("1");
                     inp_file.Append("\t");
-                    inp_file.Append(item["SWMM_FLOW_DIRECT"].ToString());
+                    inp_file.Append(Convert.ToString(item["SWMM_FLOW_DIRECT"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
                     inp_file.Append("");
                     inp_file.Append("\n");
@@ -502,7 +506,7 @@ namespace Caldaria.Toolcaz.SEWER
                     inp_file.Append("\t");
                     inp_file.Append("FLOW");
                     inp_file.Append("\t");
-                    inp_file.Append(item["SWMM_FLOW_DRY"].ToString());
+                    inp_file.Append(Convert.ToString(item["SWMM_FLOW_DRY"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
                     inp_file.Append("\"\" \"\" \"\"");
                     inp_file.Append("\n");
@@ -516,7 +520,7 @@ namespace Caldaria.Toolcaz.SEWER
                 {
                     inp_file.Append(item["PARAMETER"].ToString());
                     inp_file.Append("\t");
-                    inp_file.Append(item["S_VALUE"].ToString());
+                    inp_file.Append(Convert.ToString(item["S_VALUE"], CultureInfo.InvariantCulture));
                     inp_file.Append("\n");
                 }
                 inp_file.Append("\n");
@@ -531,9 +535,9 @@ namespace Caldaria.Toolcaz.SEWER
                 {
                     inp_file.Append(item["ID"].ToString());
                     inp_file.Append("\t");
-                    inp_file.Append(item["X_COORD"].ToString());
+                    inp_file.Append(Convert.ToString(item["X_COORD"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
-                    inp_file.Append(item["Y_COORD"].ToString());
+                    inp_file.Append(Convert.ToString(item["Y_COORD"], CultureInfo.InvariantCulture));
                     inp_file.Append("\n");
                 }
                 inp_file.Append("\n");
@@ -546,18 +550,21 @@ namespace Caldaria.Toolcaz.SEWER
                 {
                     inp_file.Append(item["ID"].ToString());
                     inp_file.Append("\t");
-                    inp_file.Append(item["X_COORD"].ToString());
+                    inp_file.Append(Convert.ToString(item["X_COORD"], CultureInfo.InvariantCulture));
                     inp_file.Append("\t");
-                    inp_file.Append(item["Y_COORD"].ToString());
+                    inp_file.Append(Convert.ToString(item["Y_COORD"], CultureInfo.InvariantCulture));
                     inp_file.Append("\n");
                 }
                 #endregion
-                // The whole file is built in memory and written in a single call. An exception
-                // before this point leaves an empty file, since the writer was already created.
+                // The whole file is built in memory and written in a single call. After an
+                // exception before this point the catch removes the file the writer created.
                 MyFile.WriteLine(inp_file);
             }
             catch (System.Exception err)
             {
+                // A file created before the error holds no model: it is closed and removed, so
+                // finally reports the failure.
+                if (MyFile != null) { string made = ((FileStream)MyFile.BaseStream).Name; MyFile.Close(); File.Delete(made); MyFile = null; }
                 switch (err.Message)
                 {
                     case "1":
@@ -591,8 +598,8 @@ namespace Caldaria.Toolcaz.SEWER
                 OLEDBFile.CloseConnection();
                 ClassUtility.Utilities.DeleteCopyFile(filePathTemp);
                 System.Windows.Forms.Application.RemoveMessageFilter(filter);
-                // A non-null MyFile is reported as finished even when the catch block ran after
-                // the file was created.
+                // A non-null MyFile means the file was created and written, so it is reported as
+                // finished.
                 if (MyFile != null)
                 {
                     MyFile.Close();
@@ -645,8 +652,8 @@ namespace Caldaria.Toolcaz.SEWER
                         Class_SMH _MH = new Class_SMH();
                         _MH.ID = values[0];
                         _MH.Type_Element = "JUNCTION";
-                        _MH.INVERT_Elevation = Convert.ToDouble(values[1]);
-                        _MH.MaxDepth = Convert.ToDouble(values[2]);
+                        _MH.INVERT_Elevation = Convert.ToDouble(values[1], CultureInfo.InvariantCulture);
+                        _MH.MaxDepth = Convert.ToDouble(values[2], CultureInfo.InvariantCulture);
                         // Rim elevation is derived as invert plus max depth. For example, an
                         // invert of 100.5 with a depth of 2.0 gives a rim of 102.5.
                         _MH.RIM_Elevation = _MH.INVERT_Elevation + _MH.MaxDepth;                        
@@ -667,7 +674,7 @@ namespace Caldaria.Toolcaz.SEWER
                         _MH.Type_Element = "OUTFALL";
                         // For outfalls the single elevation field is the invert; the rim is the
                         // same, and MaxDepth stays 0.
-                        _MH.INVERT_Elevation = _MH.RIM_Elevation = Convert.ToDouble(values[1]);
+                        _MH.INVERT_Elevation = _MH.RIM_Elevation = Convert.ToDouble(values[1], CultureInfo.InvariantCulture);
                         _LIST_MH.Add_MH(_MH);
                     }
                     Counter++;
@@ -684,11 +691,11 @@ namespace Caldaria.Toolcaz.SEWER
                         _LINK.ID = values[0];
                         _LINK.ID_FROM = values[1];
                         _LINK.ID_TO = values[2];
-                        _LINK.Length = Convert.ToDouble(values[3]);
+                        _LINK.Length = Convert.ToDouble(values[3], CultureInfo.InvariantCulture);
                         // Columns 5 and 6 are the inlet and outlet offset fields. Column 4, the
                         // roughness, is skipped.
-                        _LINK.InvertFrom = Convert.ToDouble(values[5]);
-                        _LINK.InvertTo = Convert.ToDouble(values[6]);
+                        _LINK.InvertFrom = Convert.ToDouble(values[5], CultureInfo.InvariantCulture);
+                        _LINK.InvertTo = Convert.ToDouble(values[6], CultureInfo.InvariantCulture);
                         _LIST_LINK.Add_Link(_LINK);
                     }
                     Counter++;
@@ -706,7 +713,7 @@ namespace Caldaria.Toolcaz.SEWER
                         // sections, so those sections must be read first. The new instances made
                         // on the lines just above are discarded.
                         _LINK = _LIST_LINK.GetLINK_By_ID(values[0]);
-                        _LINK.Diameter = Convert.ToDouble(values[2]);
+                        _LINK.Diameter = Convert.ToDouble(values[2], CultureInfo.InvariantCulture);
                     }
                     Counter++;
                 } while (Line != "" && Line != "\r");
@@ -720,8 +727,8 @@ namespace Caldaria.Toolcaz.SEWER
                         string[] values = Line.Split(' ');
                         Class_SMH _MH = new Class_SMH();
                         _MH = _LIST_MH.GetMH_By_ID(values[0]);
-                        _MH.X = Convert.ToDouble(values[1]);
-                        _MH.Y = Convert.ToDouble(values[2]);
+                        _MH.X = Convert.ToDouble(values[1], CultureInfo.InvariantCulture);
+                        _MH.Y = Convert.ToDouble(values[2], CultureInfo.InvariantCulture);
                     }
                     Counter++;
                 } while (Line != "" && Line != "\r");
@@ -738,10 +745,9 @@ namespace Caldaria.Toolcaz.SEWER
                         OLE_SWMM.ExecuteCommand("create table BLOCKS (ID varchar, X_COORD number, Y_COORD number, ELEVATION number,\tBCK_NAME varchar, BCK_LAYER varchar, BCK_ATTS varchar, PROFILE_BKNAME varchar, PROFILE_BKLAYER varchar, PROFILE_BKDIAM_M number, INV_ELEVAT number, MAX_DEPTH number, TYPE varchar, TYPE_NET varchar)");
                         foreach (Class_SMH row in _LIST_MH.ListMHs)
                         {
-                            // Text values escape single quotes by doubling them. Numbers are
-                            // written with ToString under the current culture, so a culture that
-                            // uses a comma decimal separator would break the SQL.
-                            OLE_SWMM.ExecuteCommand("insert into BLOCKS values('" + row.ID.Replace("'", "''") + "'," + row.X.ToString() + "," + row.Y.ToString() + "," + row.RIM_Elevation.ToString() + ",'','','','','',null," + row.INVERT_Elevation.ToString() + "," + row.MaxDepth.ToString() + ",'" + row.Type_Element + "','')");
+                            // Values go in as parameters, so quotes in an ID and the culture's
+                            // decimal separator leave the SQL as written.
+                            OLE_SWMM.ExecuteCommand("insert into BLOCKS values(?,?,?,?,'','','','','',null,?,?,?,'')", row.ID, row.X, row.Y, row.RIM_Elevation, row.INVERT_Elevation, row.MaxDepth, row.Type_Element);
                         }
                         OLE_SWMM.ExecuteCommand("create table POLYLINES (ID varchar, ID_FROM varchar, ID_TO varchar, LAYER_PLAN varchar, MID_BCK_NAME varchar, MID_BCK_LAYER varchar, MID_BCK_ATTS varchar, START_BCK_NAME varchar, START_BCK_LAYER varchar, END_BCK_NAME varchar, END_BCK_LAYER varchar, LENGTH number, INV_FROM number, INV_TO number, DIAMETER number, ELEV_FROM number, ELEV_TO number)");
                         foreach (Class_SLINK row in _LIST_LINK.ListLINKS)
@@ -755,7 +761,7 @@ namespace Caldaria.Toolcaz.SEWER
                             _elev_from = _MH.RIM_Elevation;
                             _MH = _LIST_MH.GetMH_By_ID(row.ID_TO);
                             _elev_to = _MH.RIM_Elevation;
-                            OLE_SWMM.ExecuteCommand("insert into POLYLINES values('" + row.ID.Replace("'", "''") + "','" + row.ID_FROM.Replace("'", "''") + "','" + row.ID_TO.Replace("'", "''") + "','','','','','','','',''," + row.Length.ToString() + "," + row.InvertFrom.ToString() + "," + row.InvertTo.ToString() + "," + row.Diameter.ToString()+ "," + _elev_from.ToString() + "," + _elev_to.ToString() + ")");
+                            OLE_SWMM.ExecuteCommand("insert into POLYLINES values(?,?,?,'','','','','','','','',?,?,?,?,?,?)", row.ID, row.ID_FROM, row.ID_TO, row.Length, row.InvertFrom, row.InvertTo, row.Diameter, _elev_from, _elev_to);
                         }
 
                     }
