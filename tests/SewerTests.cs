@@ -73,6 +73,20 @@ namespace Toolcaz.Tests
         }
 
         [Fact]
+        public void SequenceProfilesEndARunThatClosesALoop()
+        {
+            string book = TestHost.Path_("seq-loop.xlsx"), result = TestHost.Path_("seq-loop-out.xlsx");
+            Run("TCAZ_SSQPROF_TEMP", book);
+            // P-193, P-194 and P-195 go round MH184, MH186, MH187 and back to MH184
+            Fill(book, "SEQ_BLOCKS", null, "MH184", "MH186", "MH187");
+            Fill(book, "SEQ_POLYLINES", null, "P-191,MH183,MH184,37.5,37.2,30,300", "P-193,MH184,MH186,37.1,37,10,300",
+                "P-194,MH186,MH187,36.9,36.8,10,300", "P-195,MH187,MH184,36.7,36.6,10,300");
+            string output = Run("TCAZ_SSEQPROFILE", book, result);
+            Assert.Contains("Proceso terminado!!!", output);
+            Assert.Equal("ID;PROFILE\nP-190;1\nP-191;1\nP-193;1\nP-194;1\nP-195;1", Sheet(result, "PROFILE_FULL"));
+        }
+
+        [Fact]
         public void SequenceProfilesNameTheFileOfMissingManholes()
         {
             string book = TestHost.Path_("seq-missing.xlsx"), missing = TestHost.Path_("MHsFaltantes.txt");

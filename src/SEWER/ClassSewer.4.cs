@@ -421,7 +421,8 @@ namespace Caldaria.Toolcaz.SEWER
                         _keyFrom = _listBlocks[_link.Value.ID_TO];
 
                         int _i;
-                        // Follows the first non-null column in the current manhole's row and moves
+                        // Follows the first column in the current manhole's row holding a pipe the
+                        // sequence has not taken yet (a closed loop comes back to one) and moves
                         // to that manhole. The loop ends when a full row scan finds nothing, which
                         // leaves _i equal to the count. The matrix is square, so GetLength(0) and
                         // GetLength(1) are equal.
@@ -429,7 +430,7 @@ namespace Caldaria.Toolcaz.SEWER
                         {
                             for (_i = 0; _i < _invert.GetLength(0); _i++)
                             {
-                                if (_invert[_keyFrom, _i] != null)
+                                if (_invert[_keyFrom, _i] != null && !_tempList.Contains(_invert[_keyFrom, _i]))
                                 {
                                     _tempList.Add(_invert[_keyFrom, _i]);
                                     _lengthSum += _listLinks[_invert[_keyFrom, _i]].Length;

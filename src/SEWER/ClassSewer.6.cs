@@ -179,7 +179,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     JUNCTS.TAG,
                                     JUNCTS.DESCRIPTION 
                                  FROM [SWMM_JUNCTION$] JUNCTS
-                                    WHERE JUNCTS.ID IS NOT NULL OR JUNCTS.ID <> '';";
+                                    WHERE JUNCTS.ID IS NOT NULL AND JUNCTS.ID <> '';";
                                 ExcelObj.CreateDataSet(SQLString);
                                 row_swmm_junctions = ExcelObj.MyDataSet.Tables[0].Rows;
                                 // Fuente verdad //
@@ -224,7 +224,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     OUTFALL.TAG,
                                     OUTFALL.DESCRIPTION 
                                  FROM [SWMM_OUTFALL$] OUTFALL
-                                    WHERE OUTFALL.ID IS NOT NULL OR OUTFALL.ID <> '';";
+                                    WHERE OUTFALL.ID IS NOT NULL AND OUTFALL.ID <> '';";
                                 ExcelObj.CreateDataSet(SQLString);
                                 row_swmm_outfall = ExcelObj.MyDataSet.Tables[0].Rows;
                                 // Fuente verdad //
@@ -268,7 +268,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     DIVIDER.TAG,
                                     DIVIDER.DESCRIPTION 
                                  FROM [SWMM_DIVIDER$] DIVIDER
-                                    WHERE DIVIDER.ID IS NOT NULL OR DIVIDER.ID <> '';";
+                                    WHERE DIVIDER.ID IS NOT NULL AND DIVIDER.ID <> '';";
                                 ExcelObj.CreateDataSet(SQLString);
                                 row_swmm_dividers = ExcelObj.MyDataSet.Tables[0].Rows;
                                 // Fuente verdad //
@@ -318,7 +318,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     STORAGE.TAG,
                                     STORAGE.DESCRIPTION 
                                  FROM [SWMM_STORAGE$] STORAGE
-                                    WHERE STORAGE.ID IS NOT NULL OR STORAGE.ID <> '';";
+                                    WHERE STORAGE.ID IS NOT NULL AND STORAGE.ID <> '';";
                                 ExcelObj.CreateDataSet(SQLString);
                                 row_swmm_storage = ExcelObj.MyDataSet.Tables[0].Rows;
                                 // Fuente verdad //
@@ -375,7 +375,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     CONDUIT.TAG, 
                                     CONDUIT.DESCRIPTION 
                                  FROM [SWMM_CONDUIT$] CONDUIT
-                                    WHERE CONDUIT.ID IS NOT NULL OR CONDUIT.ID <> '';";
+                                    WHERE CONDUIT.ID IS NOT NULL AND CONDUIT.ID <> '';";
                                 // Several conduit values are rounded in the query itself:
                                 // ROUGHNESS to 4 decimals, and lengths, inverts, elevations and
                                 // geometry to 3. The rounded values are the ones written to the
@@ -424,7 +424,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     FLOW_START.DWF_BASELINE_PATT3,
                                     FLOW_START.DWF_BASELINE_PATT4 
                                  FROM [SWMM_STARTLINK$] FLOW_START
-                                    WHERE FLOW_START.ID_LINK IS NOT NULL OR FLOW_START.ID_LINK <> '';";
+                                    WHERE FLOW_START.ID_LINK IS NOT NULL AND FLOW_START.ID_LINK <> '';";
                                 ExcelObj.CreateDataSet(SQLString);
                                 row_swmm_startlink = ExcelObj.MyDataSet.Tables[0].Rows;
                                 // Fuente verdad //
@@ -482,7 +482,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     PUMP.TAG, 
                                     PUMP.DESCRIPTION 
                                  FROM [SWMM_PUMP$] PUMP
-                                    WHERE PUMP.ID IS NOT NULL OR PUMP.ID <> '';";
+                                    WHERE PUMP.ID IS NOT NULL AND PUMP.ID <> '';";
                                 ExcelObj.CreateDataSet(SQLString);
                                 row_swmm_pump = ExcelObj.MyDataSet.Tables[0].Rows;
                                 // Fuente verdad //
@@ -578,7 +578,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     INFLOW.TIMESERIES,
                                     INFLOW.SCALE_FACTOR
                                     FROM [SWMM_INFLOWS$] INFLOW
-                                    WHERE INFLOW.ID IS NOT NULL OR INFLOW.ID <> ''";
+                                    WHERE INFLOW.ID IS NOT NULL AND INFLOW.ID <> ''";
                                 ExcelObj.CreateDataSet(SQLString);
                                 row_swmm_inflows = ExcelObj.MyDataSet.Tables[0].Rows;
                                 
@@ -615,7 +615,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     DWF.BASELINE_PATT3,
                                     DWF.BASELINE_PATT4 
                                  FROM [SWMM_DWF$] DWF
-                                    WHERE DWF.ID IS NOT NULL OR DWF.ID <> '';";
+                                    WHERE DWF.ID IS NOT NULL AND DWF.ID <> '';";
                                 ExcelObj.CreateDataSet(SQLString);
                                 row_swmm_dwf = ExcelObj.MyDataSet.Tables[0].Rows;
                                 validateVALUEDataset = new Dictionary<string, string>()
@@ -647,7 +647,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     VERTEX.X_COORD,
                                     VERTEX.Y_COORD 
                                  FROM [VERTICES$] VERTEX
-                                    WHERE VERTEX.ID IS NOT NULL OR VERTEX.ID <> '' ORDER BY VERTEX.ID ASC, VERTEX.INDEX_V ASC;";
+                                    WHERE VERTEX.ID IS NOT NULL AND VERTEX.ID <> '' ORDER BY VERTEX.ID ASC, VERTEX.INDEX_V ASC;";
                                 // Vertices are sorted by link ID and then by INDEX_V. This keeps
                                 // each link's points together and in drawing order in the VERTICES
                                 // section.

@@ -176,7 +176,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     BCK.SWMM_DESCRIPTION,
                                     BCK.SWMM_TYPE
                                  FROM [BLOCKS$] BCK
-                                    WHERE BCK.ID IS NOT NULL OR BCK.ID <> '';";
+                                    WHERE BCK.ID IS NOT NULL AND BCK.ID <> '';";
 
                         fileManager.CreateDataSet(query);
                         rowsBlocks = fileManager.MyDataSet.Tables[0].Rows;
@@ -210,7 +210,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     ROUND(JUNCT.MAX_DEPTH, 3) AS MAX_DEPTH,
                                     JUNCT.SWMM_DESCRIPTION
                                  FROM [BLOCKS$] JUNCT
-                                    WHERE (JUNCT.ID IS NOT NULL OR JUNCT.ID <> '') AND UCASE(JUNCT.SWMM_TYPE) = 'JUNCTION';";
+                                    WHERE (JUNCT.ID IS NOT NULL AND JUNCT.ID <> '') AND UCASE(JUNCT.SWMM_TYPE) = 'JUNCTION';";
                         fileManager.CreateDataSet(query);
                         rowsJunctions = fileManager.MyDataSet.Tables[0].Rows;
 
@@ -220,7 +220,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     ROUND(OUTFALL.INV_ELEVAT,3) AS INV_ELEVAT,
                                     OUTFALL.SWMM_DESCRIPTION
                                  FROM [BLOCKS$] OUTFALL
-                                    WHERE (OUTFALL.ID IS NOT NULL OR OUTFALL.ID <> '') AND UCASE(OUTFALL.SWMM_TYPE) = 'OUTFALL';";
+                                    WHERE (OUTFALL.ID IS NOT NULL AND OUTFALL.ID <> '') AND UCASE(OUTFALL.SWMM_TYPE) = 'OUTFALL';";
 
                         fileManager.CreateDataSet(query);
                         rowsOutfalls = fileManager.MyDataSet.Tables[0].Rows;
@@ -260,7 +260,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     VERTEX.X_COORD AS X_COORD,
                                     VERTEX.Y_COORD AS Y_COORD,
                                     VERTEX.ELEVATION AS ELEVATION                                     
-                                FROM [VERTICES$] VERTEX WHERE VERTEX.ID IS NOT NULL OR VERTEX.ID <> '' ORDER BY INDEX_V ASC;";
+                                FROM [VERTICES$] VERTEX WHERE VERTEX.ID IS NOT NULL AND VERTEX.ID <> '' ORDER BY INDEX_V ASC;";
                         fileManager.CreateDataSet(query);
                         rowsVerticeLine = fileManager.MyDataSet.Tables[0].Rows;
                         total_elements += rowsVerticeLine.Count;
@@ -317,7 +317,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     ROUND(PROFILE.INVERT_TO, 3) AS INVERT_TO,
                                     PROFILE.SWMM_SHAPE AS SWMM_SHAPE,
                                     PROFILE.SWMM_DIAMETER AS SWMM_DIAMETER 
-                                FROM [PROFILE$] PROFILE WHERE PROFILE.ID IS NOT NULL OR PROFILE.ID <> '';";
+                                FROM [PROFILE$] PROFILE WHERE PROFILE.ID IS NOT NULL AND PROFILE.ID <> '';";
 
                         fileManager.CreateDataSet(query);
                         rowsProfile = fileManager.MyDataSet.Tables[0].Rows;

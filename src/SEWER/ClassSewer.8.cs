@@ -130,7 +130,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     BCK.SWMM_DESCRIPTION,
                                     BCK.SWMM_TYPE
                                  FROM [BLOCKS$] BCK
-                                    WHERE BCK.ID IS NOT NULL OR BCK.ID <> '';";
+                                    WHERE BCK.ID IS NOT NULL AND BCK.ID <> '';";
                         // MyDataSet is replaced on each CreateDataSet call. The row collection has
                         // to be taken from it right away, before the next query runs.
                         OLEDBFile.CreateDataSet(query);
@@ -166,7 +166,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     ROUND(JUNCT.MAX_DEPTH, 3) AS MAX_DEPTH,
                                     JUNCT.SWMM_DESCRIPTION
                                  FROM [BLOCKS$] JUNCT
-                                    WHERE (JUNCT.ID IS NOT NULL OR JUNCT.ID <> '') AND UCASE(JUNCT.SWMM_TYPE) = 'JUNCTION';";
+                                    WHERE (JUNCT.ID IS NOT NULL AND JUNCT.ID <> '') AND UCASE(JUNCT.SWMM_TYPE) = 'JUNCTION';";
                         OLEDBFile.CreateDataSet(query);
                         dr_junct = OLEDBFile.MyDataSet.Tables[0].Rows;
                         // The outfall query selects no MAX_DEPTH, because the OUTFALLS section
@@ -176,7 +176,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     ROUND(OUTFALL.INV_ELEVAT,3) AS INV_ELEVAT,
                                     OUTFALL.SWMM_DESCRIPTION
                                  FROM [BLOCKS$] OUTFALL
-                                    WHERE (OUTFALL.ID IS NOT NULL OR OUTFALL.ID <> '') AND UCASE(OUTFALL.SWMM_TYPE) = 'OUTFALL';";
+                                    WHERE (OUTFALL.ID IS NOT NULL AND OUTFALL.ID <> '') AND UCASE(OUTFALL.SWMM_TYPE) = 'OUTFALL';";
                         OLEDBFile.CreateDataSet(query);
                         dr_outfall = OLEDBFile.MyDataSet.Tables[0].Rows;
                     }
@@ -213,7 +213,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     VERTEX.X_COORD AS X_COORD,
                                     VERTEX.Y_COORD AS Y_COORD,
                                     VERTEX.ELEVATION AS ELEVATION                                     
-                                FROM [VERTICES$] VERTEX WHERE VERTEX.ID IS NOT NULL OR VERTEX.ID <> '' ORDER BY INDEX_V ASC;";
+                                FROM [VERTICES$] VERTEX WHERE VERTEX.ID IS NOT NULL AND VERTEX.ID <> '' ORDER BY INDEX_V ASC;";
                         OLEDBFile.CreateDataSet(query);
                         dr_vertices = OLEDBFile.MyDataSet.Tables[0].Rows;
                         nCount += dr_vertices.Count;
@@ -265,7 +265,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     ROUND(PROFILE.INVERT_TO, 3) AS INVERT_TO,
                                     PROFILE.SWMM_SHAPE AS SWMM_SHAPE,
                                     PROFILE.SWMM_DIAMETER AS SWMM_DIAMETER 
-                                FROM [PROFILE$] PROFILE WHERE PROFILE.ID IS NOT NULL OR PROFILE.ID <> '';";
+                                FROM [PROFILE$] PROFILE WHERE PROFILE.ID IS NOT NULL AND PROFILE.ID <> '';";
                         OLEDBFile.CreateDataSet(query);
                         dr_profile = OLEDBFile.MyDataSet.Tables[0].Rows;
                         nCount += dr_profile.Count;
