@@ -1344,7 +1344,7 @@ namespace Caldaria.Toolcaz.SEWER
                     {
                         // A file created before the error holds no model: it is closed and
                         // removed, so finally reports the failure.
-                        if (stream != null) { string made = ((FileStream)stream.BaseStream).Name; stream.Close(); File.Delete(made); stream = null; }
+                        if (stream != null) ClassOLEDB.DeleteTextFile(ref stream);
                         // The message text is the error code. Any message that is not a code,
                         // including errors from the runtime, is shown as it is.
                         switch (ex.Message)

@@ -828,7 +828,7 @@ namespace Caldaria.Toolcaz.SEWER
             {
                 // A file created before the error holds no model: it is closed and removed, so
                 // finally reports the failure.
-                if (streamWriterFile != null) { string made = ((FileStream)streamWriterFile.BaseStream).Name; streamWriterFile.Close(); File.Delete(made); streamWriterFile = null; }
+                if (streamWriterFile != null) ClassOLEDB.DeleteTextFile(ref streamWriterFile);
                 // Only the coded messages get their own text. Any other exception shows its raw
                 // message.
                 switch (e.Message)

@@ -563,7 +563,7 @@ namespace Caldaria.Toolcaz.SEWER
             {
                 // A file created before the error holds no model: it is closed and removed, so
                 // finally reports the failure.
-                if (MyFile != null) { string made = ((FileStream)MyFile.BaseStream).Name; MyFile.Close(); File.Delete(made); MyFile = null; }
+                if (MyFile != null) ClassOLEDB.DeleteTextFile(ref MyFile);
                 switch (err.Message)
                 {
                     case "1":

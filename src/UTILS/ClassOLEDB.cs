@@ -501,5 +501,16 @@ namespace Caldaria.Toolcaz.UTILS {
 
             return sw;
         }
+
+        /// <summary>
+        /// Closes a writer made by CreateTextFile and removes its file, for a run that failed
+        /// before writing it. The writer is left null, so the caller's finally reports the failure.
+        /// </summary>
+        public static void DeleteTextFile(ref StreamWriter sw) {
+            string path = ((FileStream)sw.BaseStream).Name;
+            sw.Close();
+            File.Delete(path);
+            sw = null;
+        }
     }
 }

@@ -352,13 +352,7 @@ namespace Caldaria.Toolcaz.UTILS
             {
                 // A failure after the output file was made leaves it empty: it is removed, and
                 // finally then reports the failure instead of success.
-                if (w != null)
-                {
-                    string pathTxt = ((System.IO.FileStream)w.BaseStream).Name;
-                    w.Close();
-                    System.IO.File.Delete(pathTxt);
-                    w = null;
-                }
+                if (w != null) ClassOLEDB.DeleteTextFile(ref w);
 
                 // Errors are routed by the exception message. "1" means the connection failed and
                 // "3" means the data failed validation, and only "3" saves a report. Any other

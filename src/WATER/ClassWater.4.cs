@@ -1300,7 +1300,7 @@ namespace Caldaria.Toolcaz.WATER
             {
                 // An error after the file was created leaves no half-written file, and the finally
                 // block reports the failure.
-                if (writeFile != null) { string pathInp = ((FileStream)writeFile.BaseStream).Name; writeFile.Close(); File.Delete(pathInp); writeFile = null; }
+                if (writeFile != null) ClassOLEDB.DeleteTextFile(ref writeFile);
                 // Validation failures are signalled by throwing exceptions whose message is a
                 // short code. "1", "3" and "4" get specific messages, and any other exception
                 // shows its own message text.
