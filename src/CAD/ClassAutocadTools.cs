@@ -295,7 +295,7 @@ namespace Caldaria.Toolcaz.CAD
                 string gridXYTextPrefixX = Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("GridXY_PrefixX"));
                 string gridXYTextPrefixY = Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("GridXY_PrefixY"));
 
-                bool sworldxymobilstylelayer = Convert.ToBoolean(ClassLicenseToolcaz.GetKeyRegistryWin("GralSetPropLayer"));
+                bool setPropLayer = Convert.ToBoolean(ClassLicenseToolcaz.GetKeyRegistryWin("GralSetPropLayer"));
 
                 #region ValidLayer
 
@@ -417,7 +417,7 @@ namespace Caldaria.Toolcaz.CAD
                             tr.AddNewlyCreatedDBObject(acPoly, true);
 
                             // Establece las propiedades del layer
-                            ClassAutocad.SetLayerProperties(acPoly, layername, sworldxymobilstylelayer);
+                            ClassAutocad.SetLayerProperties(acPoly, layername, setPropLayer);
 
                             //DBText para la coordenada
                             DBText dbText = new DBText();
@@ -438,7 +438,7 @@ namespace Caldaria.Toolcaz.CAD
                             tr.AddNewlyCreatedDBObject(dbText, true);
 
                             // Establece las propiedades del layer
-                            ClassAutocad.SetLayerProperties(dbText, layername, sworldxymobilstylelayer);
+                            ClassAutocad.SetLayerProperties(dbText, layername, setPropLayer);
 
                             //DBText para la coordenada
                             DBText dbText2;
@@ -460,7 +460,7 @@ namespace Caldaria.Toolcaz.CAD
                             tr.AddNewlyCreatedDBObject(dbText2, true);
 
                             // Establece las propiedades del layer
-                            ClassAutocad.SetLayerProperties(dbText2, layername, sworldxymobilstylelayer);
+                            ClassAutocad.SetLayerProperties(dbText2, layername, setPropLayer);
 
                             // Create a Polyline for vertical line
                             Polyline acPoly2 = new Polyline();
@@ -474,7 +474,7 @@ namespace Caldaria.Toolcaz.CAD
                             tr.AddNewlyCreatedDBObject(acPoly2, true);
 
                             // Establece las propiedades del layer
-                            ClassAutocad.SetLayerProperties(acPoly2, layername, sworldxymobilstylelayer);
+                            ClassAutocad.SetLayerProperties(acPoly2, layername, setPropLayer);
 
                             //DBText para la coordenada
                             DBText dbText3 = new DBText();
@@ -496,7 +496,7 @@ namespace Caldaria.Toolcaz.CAD
                             tr.AddNewlyCreatedDBObject(dbText3, true);
 
                             // Establece las propiedades del layer
-                            ClassAutocad.SetLayerProperties(dbText3, layername, sworldxymobilstylelayer);
+                            ClassAutocad.SetLayerProperties(dbText3, layername, setPropLayer);
 
                             //DBText para la coordenada
                             DBText dbText4 = new DBText();
@@ -517,7 +517,7 @@ namespace Caldaria.Toolcaz.CAD
                             tr.AddNewlyCreatedDBObject(dbText4, true);
 
                             // Establece las propiedades del layer
-                            ClassAutocad.SetLayerProperties(dbText4, layername, sworldxymobilstylelayer);
+                            ClassAutocad.SetLayerProperties(dbText4, layername, setPropLayer);
                         }
 
                         // All lines and labels are committed together. Any failure inside the loop
@@ -616,7 +616,7 @@ namespace Caldaria.Toolcaz.CAD
 
             string acGridXYTextFormat = Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("CrossXY_TextFormat"));
 
-            bool sworldxymobilstylelayer = Convert.ToBoolean(ClassLicenseToolcaz.GetKeyRegistryWin("GralSetPropLayer"));
+            bool setPropLayer = Convert.ToBoolean(ClassLicenseToolcaz.GetKeyRegistryWin("GralSetPropLayer"));
 
             #endregion Nombre Bloque
 
@@ -716,7 +716,7 @@ namespace Caldaria.Toolcaz.CAD
                         // Set the XData on our entity
                         ClassAutocad.SetXData(tr, ent2, "CruceCoord", acRegAppTbl);
                         // Establece las propiedades del layer
-                        ClassAutocad.SetLayerProperties(ent2, layername, sworldxymobilstylelayer);
+                        ClassAutocad.SetLayerProperties(ent2, layername, setPropLayer);
                     }
 
                     // Insertion, attributes, extended data and layer all commit together.
@@ -801,7 +801,7 @@ namespace Caldaria.Toolcaz.CAD
             {
                 string layername = Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("DrawNet_LinkLayer"));
                 if (!DrawNet_Exist(null, layername)) return;
-                bool sworldxymobilstylelayer = Convert.ToBoolean(ClassLicenseToolcaz.GetKeyRegistryWin("GralSetPropLayer"));
+                bool setPropLayer = Convert.ToBoolean(ClassLicenseToolcaz.GetKeyRegistryWin("GralSetPropLayer"));
 
                 using (doc.LockDocument())
                 {
@@ -846,7 +846,7 @@ namespace Caldaria.Toolcaz.CAD
                         ClassAutocad.SetXData(tr, acPoly, ids[0] + "-" + ids[1], acRegAppTbl);
                         ClassAutocad.ConcatenateXData(tr, acPoly, "from=" + ids[0], acRegAppTbl);
                         ClassAutocad.ConcatenateXData(tr, acPoly, "to=" + ids[1], acRegAppTbl);
-                        ClassAutocad.SetLayerProperties(acPoly, layername, sworldxymobilstylelayer);
+                        ClassAutocad.SetLayerProperties(acPoly, layername, setPropLayer);
 
                         tr.Commit();
                     }
@@ -1074,7 +1074,7 @@ namespace Caldaria.Toolcaz.CAD
             string layername = Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("DrawNet_BckLayer"));
             double acScale = Convert.ToDouble(ClassLicenseToolcaz.GetKeyRegistryWin("DrawNet_BckScale"));
             double acTextWidthFactor = Convert.ToDouble(ClassLicenseToolcaz.GetKeyRegistryWin("DrawNet_TextWidthFactor"));
-            bool sworldxymobilstylelayer = Convert.ToBoolean(ClassLicenseToolcaz.GetKeyRegistryWin("GralSetPropLayer"));
+            bool setPropLayer = Convert.ToBoolean(ClassLicenseToolcaz.GetKeyRegistryWin("GralSetPropLayer"));
 
             BlockTable acBlkTbl = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
             BlockTableRecord acBlkTblRec = tr.GetObject(acBlkTbl[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
@@ -1107,7 +1107,7 @@ namespace Caldaria.Toolcaz.CAD
                 }
 
                 ClassAutocad.SetXData(tr, acBlkRef, id, acRegAppTbl);
-                ClassAutocad.SetLayerProperties(acBlkRef, layername, sworldxymobilstylelayer);
+                ClassAutocad.SetLayerProperties(acBlkRef, layername, setPropLayer);
             }
         }
 

@@ -472,7 +472,7 @@ namespace Caldaria.Toolcaz.TABLE
                 // is never filled or read.
                 var tableParam = new ClassSettingsTable[numCol + 1];
 
-                bool isDefaultLayer = System.Convert.ToBoolean(Utilities.GetValueDictionary(settings, "GralSetPropLayer"));
+                bool setPropLayer = System.Convert.ToBoolean(Utilities.GetValueDictionary(settings, "GralSetPropLayer"));
                 string tableLayer = System.Convert.ToString(Utilities.GetValueDictionary(settings, "TableLayer"));
                 string tableTitle = System.Convert.ToString(Utilities.GetValueDictionary(settings, "TableTitle"));
 
@@ -767,7 +767,7 @@ namespace Caldaria.Toolcaz.TABLE
                             // The tag is written after the entity is added to the database and the
                             // transaction.
                             ClassAutocad.SetXData(trans, acEnt, "Tabla TOOLCAZ", acRegAppTbl);
-                            ClassAutocad.SetLayerProperties(acEnt, tableLayer, isDefaultLayer);
+                            ClassAutocad.SetLayerProperties(acEnt, tableLayer, setPropLayer);
                             #endregion
 
                             // The next table starts to the right of this one, with a gap of 20
