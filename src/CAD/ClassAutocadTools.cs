@@ -611,10 +611,10 @@ namespace Caldaria.Toolcaz.CAD
             #endregion ValidLayer
 
             // The block scale and the attribute width factor come from stored configuration.
-            double acEleConfigWork_ScaleFacInsertWall = Convert.ToDouble(ClassLicenseToolcaz.GetKeyRegistryWin("CrossXY_BckScale"));
-            double acGridXYTextWidthFactor = Convert.ToDouble(ClassLicenseToolcaz.GetKeyRegistryWin("CrossXY_TextWidthFactor"));
+            double blockScale = Convert.ToDouble(ClassLicenseToolcaz.GetKeyRegistryWin("CrossXY_BckScale"));
+            double textWidthFactor = Convert.ToDouble(ClassLicenseToolcaz.GetKeyRegistryWin("CrossXY_TextWidthFactor"));
 
-            string acGridXYTextFormat = Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("CrossXY_TextFormat"));
+            string textFormat = Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("CrossXY_TextFormat"));
 
             bool setPropLayer = Convert.ToBoolean(ClassLicenseToolcaz.GetKeyRegistryWin("GralSetPropLayer"));
 
@@ -636,10 +636,10 @@ namespace Caldaria.Toolcaz.CAD
                     // Snapping here is to tens rather than hundreds. For example, 1234.6 becomes
                     // 1235, then 123.5 rounds to 124 (halves go to even), giving 1240.
                     double eX = Math.Round(Math.Round(ptPoint.X) / 10) * 10;
-                    string eXConvert = ClassUtility.Utilities.ConvertToPersonalFormat(eX.ToString(), acGridXYTextFormat).Item2;
+                    string eXConvert = ClassUtility.Utilities.ConvertToPersonalFormat(eX.ToString(), textFormat).Item2;
 
                     double nY = Math.Round(Math.Round(ptPoint.Y) / 10) * 10;
-                    string nYConvert = ClassUtility.Utilities.ConvertToPersonalFormat(nY.ToString(), acGridXYTextFormat).Item2;
+                    string nYConvert = ClassUtility.Utilities.ConvertToPersonalFormat(nY.ToString(), textFormat).Item2;
 
                     // The insert point is replaced by the snapped values, with Z forced to 0. The
                     // labels therefore match the block's actual position.
@@ -663,7 +663,7 @@ namespace Caldaria.Toolcaz.CAD
                     {
                         // The scale is set before the attributes are built, because
                         // SetAttributeFromBlock uses the reference's transform.
-                        acBlkRef.ScaleFactors = new Scale3d(acEleConfigWork_ScaleFacInsertWall);
+                        acBlkRef.ScaleFactors = new Scale3d(blockScale);
 
                         // Add the new object to the block table record and the transaction
                         acBlkTblRec.AppendEntity(acBlkRef);
@@ -673,7 +673,7 @@ namespace Caldaria.Toolcaz.CAD
 
                         // Loop through the block's attribute defs, adding
                         // correspondings references to our block reference
-                        int wrap = 0;
+                        int attributeIndex = 0;
                         Entity ent2;
                         foreach (ObjectId id in blockTableRecord)
                         {
@@ -689,11 +689,11 @@ namespace Caldaria.Toolcaz.CAD
                                     // Set the location, rotation, height, etc.  from the attDef
                                     attRef.SetAttributeFromBlock(attDef, acBlkRef.BlockTransform);
 
-                                    attRef.WidthFactor = acGridXYTextWidthFactor;
+                                    attRef.WidthFactor = textWidthFactor;
                                     // The first non-constant attribute receives the easting and
                                     // every later one receives the northing. Attribute order
                                     // follows the block definition.
-                                    if (wrap == 0)
+                                    if (attributeIndex == 0)
                                         attRef.TextString = eXConvert + " E";
                                     else
                                         attRef.TextString = nYConvert + " N";
@@ -704,7 +704,7 @@ namespace Caldaria.Toolcaz.CAD
                                     // not saved with the block reference.
                                     tr.AddNewlyCreatedDBObject(attRef, true);
 
-                                    wrap++;
+                                    attributeIndex++;
                                 }
                             }
                         }
@@ -1052,11 +1052,11 @@ namespace Caldaria.Toolcaz.CAD
                 msg = msg + "\n* El bloque " + acBckName + ".";
             foreach (string layerString in layerStrings)
             {
-                string[] wrld = layerString.Split(';');
-                if (!ClassAutocad.HasLayer(wrld[0]))
-                    msg = msg + "\n* El layer " + wrld[0] + ".";
-                if (wrld.Length > 2 && wrld[2] != "" && !ClassAutocad.HasLineType(wrld[2]))
-                    msg = msg + "\n* El tipo de línea " + wrld[2] + ".";
+                string[] layerFields = layerString.Split(';');
+                if (!ClassAutocad.HasLayer(layerFields[0]))
+                    msg = msg + "\n* El layer " + layerFields[0] + ".";
+                if (layerFields.Length > 2 && layerFields[2] != "" && !ClassAutocad.HasLineType(layerFields[2]))
+                    msg = msg + "\n* El tipo de línea " + layerFields[2] + ".";
             }
             if (msg == string.Empty) return true;
 
@@ -1087,7 +1087,7 @@ namespace Caldaria.Toolcaz.CAD
                 acBlkTblRec.AppendEntity(acBlkRef);
                 tr.AddNewlyCreatedDBObject(acBlkRef, true);
 
-                int wrap = 0;
+                int attributeIndex = 0;
                 foreach (ObjectId objId in blockTableRecord)
                 {
                     AttributeDefinition attDef = tr.GetObject(objId, OpenMode.ForRead) as AttributeDefinition;
@@ -1098,10 +1098,10 @@ namespace Caldaria.Toolcaz.CAD
                             attRef.SetAttributeFromBlock(attDef, acBlkRef.BlockTransform);
                             attRef.WidthFactor = acTextWidthFactor;
                             // The first attribute shows the ID; the others keep their defaults.
-                            if (wrap == 0) attRef.TextString = id;
+                            if (attributeIndex == 0) attRef.TextString = id;
                             acBlkRef.AttributeCollection.AppendAttribute(attRef);
                             tr.AddNewlyCreatedDBObject(attRef, true);
-                            wrap++;
+                            attributeIndex++;
                         }
                     }
                 }
