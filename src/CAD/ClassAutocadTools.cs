@@ -123,7 +123,7 @@ namespace Caldaria.Toolcaz.CAD
         /// the selected block references.
         /// </summary>
         [CommandMethod("TCAZ_TEXT_WFACTOR")]
-        public void WithFactorText()
+        public void WidthFactorText()
         {
             ClassLicenseToolcaz.ToolcazIsLogin();
             if (!ClassLicenseToolcaz.ToolcazAccountIsFree())
@@ -145,7 +145,7 @@ namespace Caldaria.Toolcaz.CAD
                 PromptDoubleResult prWidthResult = ed.GetDouble(acPromptDoubleOpts);
                 if (prWidthResult.Status == PromptStatus.OK)
                 {
-                    widthFactor = Convert.ToDouble(prWidthResult.Value);
+                    widthFactor = prWidthResult.Value;
                     // Both bounds are exclusive, so 0 and 1 are rejected. For example, 0.8 passes
                     // and 1.0 is refused.
                     if (!(widthFactor > 0 && widthFactor < 1))
@@ -363,10 +363,8 @@ namespace Caldaria.Toolcaz.CAD
                         // Math.Round rounds halves to even, so 1250 becomes 12.5, which rounds to
                         // 12, giving 1200.
                         double eX = Math.Round(Math.Round(ptPoint.X) / 100) * 100;
-                        string eXConvert = eX.ToString(gridXYTextFormat);
 
                         double nY = Math.Round(Math.Round(ptPoint.Y) / 100) * 100;
-                        string nYConvert = nY.ToString(gridXYTextFormat);
 
                         // Open the Block table for read
                         BlockTable acBlkTbl;
