@@ -129,9 +129,9 @@ namespace Caldaria.Toolcaz.CAD
             if (acRat.Has(ClassAutocad.xData) == true)
             {
                 // GET XDATA
-                DBObject DBObject_0 = acTrans.GetObject(ent.ObjectId, OpenMode.ForRead);
+                DBObject dbObject = acTrans.GetObject(ent.ObjectId, OpenMode.ForRead);
 
-                ResultBuffer result = DBObject_0.XData;
+                ResultBuffer result = dbObject.XData;
                 if (result != null)
                 {
                     // If several string or real groups are present, only the last one is kept.
@@ -220,9 +220,9 @@ namespace Caldaria.Toolcaz.CAD
             if (acRat.Has(ClassAutocad.xData) == true)
             {
                 // GET XDATA
-                DBObject DBObject_0 = acTrans.GetObject(ent.ObjectId, OpenMode.ForRead);
+                DBObject dbObject = acTrans.GetObject(ent.ObjectId, OpenMode.ForRead);
 
-                ResultBuffer result = DBObject_0.XData;
+                ResultBuffer result = dbObject.XData;
                 if (result != null)
                 {
                     foreach (TypedValue v in result)
@@ -239,15 +239,15 @@ namespace Caldaria.Toolcaz.CAD
             {
                 // Splits on the tag including its leading ";". With ";d=150;r=0.01", ";d=" yields
                 // ["", "150;r=0.01"].
-                string[] w = string_xdata.Split(sep_model_property, StringSplitOptions.None);
+                string[] afterTag = string_xdata.Split(sep_model_property, StringSplitOptions.None);
 
                 // A length of 1 means the tag is absent, so the default value is returned.
-                if (w.Length > 1)
+                if (afterTag.Length > 1)
                 {
                     // Keeps text up to the next ";", so "150;r=0.01" yields "150". If a tag
                     // appears twice, the first occurrence wins.
-                    string[] q = w[1].Split(';');
-                    string_result = q[0].ToString();
+                    string[] tagValue = afterTag[1].Split(';');
+                    string_result = tagValue[0];
                 }
             }
 
