@@ -298,7 +298,6 @@ namespace Caldaria.Toolcaz.TABLE
                                 switch (RXObject.GetClass(acEnt.GetType()).DxfName)
                                 {
                                     case "ACAD_TABLE":
-                                        table = new Table();
                                         table = acEnt as Table;
 
                                         //comenzamos en la tercera fila porque en las primeras se encuentran el título y los encabezados de la tabla
@@ -318,13 +317,13 @@ namespace Caldaria.Toolcaz.TABLE
                                             // be parsed.
                                             string eastText = cont1[1].Remove(cont1[1].Length - 1, 1);
                                             eastText = Regex.Replace(eastText, @"\s", "");
-                                            double cant = Convert.ToDouble(eastText) + addEast;
+                                            double shiftedEast = Convert.ToDouble(eastText) + addEast;
                                             // The prefix is rebuilt around the shifted value. For
                                             // example, 919021.42 with an East offset of 10 becomes
                                             // "{\W0.8;919 031.42}". The pattern "### ### ##0.00"
                                             // rounds to two decimals and puts spaces between digit
                                             // groups.
-                                            easting.Contents[0].TextString = cont1[0] + ";" + cant.ToString("### ### ##0.00") + "}";
+                                            easting.Contents[0].TextString = cont1[0] + ";" + shiftedEast.ToString("### ### ##0.00") + "}";
 
                                             //NORTE
                                             Cell northing = table.Cells[row, 2];
@@ -332,10 +331,10 @@ namespace Caldaria.Toolcaz.TABLE
 
                                             string northText = cont2[1].Remove(cont2[1].Length - 1, 1);
                                             northText = Regex.Replace(northText, @"\s", "");
-                                            double cant2 = Convert.ToDouble(northText) + addNorth;
+                                            double shiftedNorth = Convert.ToDouble(northText) + addNorth;
                                             // Same rebuild as for the East column. Column 2 is
                                             // taken to hold the North coordinate.
-                                            northing.Contents[0].TextString = cont2[0] + ";" + cant2.ToString("### ### ##0.00") + "}";
+                                            northing.Contents[0].TextString = cont2[0] + ";" + shiftedNorth.ToString("### ### ##0.00") + "}";
 
                                         }
                                         break;
@@ -432,7 +431,7 @@ namespace Caldaria.Toolcaz.TABLE
             #region Definición de variables de trabajo
             // Pause in milliseconds after each progress step, together with DoEvents, so the
             // progress meter can repaint.
-            int sl = 5;
+            int progressPause = 5;
 
             Document acDoc = Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
@@ -464,7 +463,7 @@ namespace Caldaria.Toolcaz.TABLE
 
                 #region Configuraciones de las hojas de excel
 
-                double hCAZ_tableSettings = System.Convert.ToDouble(Utilities.GetValueDictionary(settings, "TableHText"));
+                double textHeight = System.Convert.ToDouble(Utilities.GetValueDictionary(settings, "TableHText"));
 
                 int numCol = System.Convert.ToUInt16(Utilities.GetValueDictionary(settings, "TableNumCol"));
                 string fWidth = System.Convert.ToString(Utilities.GetValueDictionary(settings, "TableWidthFactor"));
@@ -503,13 +502,13 @@ namespace Caldaria.Toolcaz.TABLE
                     // with a null Format or zero width factor are skipped when drawing.
                     if (allColumns)
                     {
-                        string var = @"SELECT 
+                        string selectColumns = @"SELECT 
                                     HCAZ_TABLE.PROPERTY ";
                         for (int c = 1; c < numCol + 1; c++)
                         {
-                            var += ", HCAZ_TABLE.COL_" + c.ToString();
+                            selectColumns += ", HCAZ_TABLE.COL_" + c.ToString();
                         }
-                        string query = var + " FROM [TABLE_SETTINGS$] HCAZ_TABLE " +
+                        string query = selectColumns + " FROM [TABLE_SETTINGS$] HCAZ_TABLE " +
                                                 @"
                                                 WHERE HCAZ_TABLE.PROPERTY IS NOT NULL OR HCAZ_TABLE.PROPERTY <> '';";
                         dbcnn.CreateDataSet(query);
@@ -552,7 +551,7 @@ namespace Caldaria.Toolcaz.TABLE
 
                 p.MeterProgress();
                 System.Windows.Forms.Application.DoEvents();
-                System.Threading.Thread.Sleep(sl);
+                System.Threading.Thread.Sleep(progressPause);
 
                 #region Hoja de valores
                 sheet = "TABLE_VALUES";
@@ -580,7 +579,7 @@ namespace Caldaria.Toolcaz.TABLE
 
                 p.MeterProgress();
                 System.Windows.Forms.Application.DoEvents();
-                System.Threading.Thread.Sleep(sl);
+                System.Threading.Thread.Sleep(progressPause);
 
                 if (dbcnn.IsError) throw new Exception("2");
                 p.Stop();
@@ -603,26 +602,26 @@ namespace Caldaria.Toolcaz.TABLE
                         {
                             acTextTbl.UpgradeOpen();
 
-                            TextStyleTableRecord fontsHCAZ = new TextStyleTableRecord();
-                            fontsHCAZ.FileName = "romans.shx";
-                            fontsHCAZ.Name = "ROMANS_2";
-                            acTextTbl.Add(fontsHCAZ);
-                            trans.AddNewlyCreatedDBObject(fontsHCAZ, true);
+                            TextStyleTableRecord romansStyle = new TextStyleTableRecord();
+                            romansStyle.FileName = "romans.shx";
+                            romansStyle.Name = "ROMANS_2";
+                            acTextTbl.Add(romansStyle);
+                            trans.AddNewlyCreatedDBObject(romansStyle, true);
                         }
                         var romans_2 = acTextTbl["ROMANS_2"];
                         #endregion
 
                         #region Comprabo la existencía del estilo de tabla  propio de la tabla creada
-                        ObjectId tableStyleHCAZ = ObjectId.Null;
+                        ObjectId tableStyleId = ObjectId.Null;
                         DBDictionary acTableTbl = (DBDictionary)trans.GetObject(acCurDb.TableStyleDictionaryId, OpenMode.ForRead);
                         // There is one table style per text height. For example, a height of 2.5
                         // gives "TCAZ_TABLE_2.5". If the style already exists it is reused
                         // unchanged, so edits to the creation block below do not reach drawings
                         // that already have that name.
-                        var aCAZName = "TCAZ_TABLE_" + hCAZ_tableSettings;
-                        if (acTableTbl.Contains(aCAZName))
+                        var tableStyleName = "TCAZ_TABLE_" + textHeight;
+                        if (acTableTbl.Contains(tableStyleName))
                         {
-                            tableStyleHCAZ = acTableTbl.GetAt(aCAZName);
+                            tableStyleId = acTableTbl.GetAt(tableStyleName);
                         }
                         else
                         {
@@ -636,15 +635,15 @@ namespace Caldaria.Toolcaz.TABLE
                             tSTyle.SetAlignment(CellAlignment.MiddleCenter, (int)(RowType.DataRow | RowType.TitleRow | RowType.HeaderRow));
                             // The cell margins are a third of the text height, for example 0.833
                             // for a height of 2.5.
-                            tSTyle.VerticalCellMargin = hCAZ_tableSettings / 3;
-                            tSTyle.HorizontalCellMargin = hCAZ_tableSettings / 3;
+                            tSTyle.VerticalCellMargin = textHeight / 3;
+                            tSTyle.HorizontalCellMargin = textHeight / 3;
                             tSTyle.SetDataType(DataType.String, UnitType.Unitless, RowType.DataRow | RowType.TitleRow | RowType.HeaderRow);
                             tSTyle.SetFormat("ROMANS_2", RowType.TitleRow);
                             tSTyle.SetTextStyle(romans_2, (int)RowType.TitleRow);
-                            tSTyle.SetTextHeight(hCAZ_tableSettings, (int)RowType.TitleRow);
+                            tSTyle.SetTextHeight(textHeight, (int)RowType.TitleRow);
                             tSTyle.SetFormat("ROMANS_2", RowType.DataRow | RowType.HeaderRow);
                             tSTyle.SetTextStyle(romans_2, (int)(RowType.DataRow | RowType.HeaderRow));
-                            tSTyle.SetTextHeight(hCAZ_tableSettings, (int)(RowType.DataRow | RowType.HeaderRow));
+                            tSTyle.SetTextHeight(textHeight, (int)(RowType.DataRow | RowType.HeaderRow));
                             tSTyle.SetGridLineWeight(LineWeight.LineWeight015, (int)GridLineType.AllGridLines, (int)(RowType.DataRow | RowType.TitleRow | RowType.HeaderRow));
                             // These heavier lineweights are applied after the all-grid 0.15
                             // setting so they override it on the outer edges of the title, header
@@ -655,7 +654,7 @@ namespace Caldaria.Toolcaz.TABLE
                             tSTyle.BitFlags = 1;
                             // The style must be posted to the dictionary before it is registered
                             // with the transaction. The returned id is what new tables point to.
-                            tableStyleHCAZ = tSTyle.PostTableStyleToDatabase(acCurDb, aCAZName);
+                            tableStyleId = tSTyle.PostTableStyleToDatabase(acCurDb, tableStyleName);
                             trans.AddNewlyCreatedDBObject(tSTyle, true);
                         }
                         #endregion
@@ -697,16 +696,16 @@ namespace Caldaria.Toolcaz.TABLE
                             drvalue = dbcnn.MyDataSet.Tables[0].Rows;
 
                             #region Creación de la tabla
-                            Table mtext = new Table();
-                            mtext.Position = point;
+                            Table table = new Table();
+                            table.Position = point;
 
                             //Configurar independientemente número de filas y número de columnas
-                            mtext.SetSize(drvalue.Count + 2, numCol);
+                            table.SetSize(drvalue.Count + 2, numCol);
 
                             // Apply the style to the table
-                            mtext.TableStyle = tableStyleHCAZ;
+                            table.TableStyle = tableStyleId;
 
-                            Cell oCell = mtext.Cells[0, 0];
+                            Cell oCell = table.Cells[0, 0];
                             oCell.Contents.Add();
                             // The \W mtext code sets the width factor for the text inside the
                             // braces. The title uses the global factor, and data cells use each
@@ -715,15 +714,14 @@ namespace Caldaria.Toolcaz.TABLE
 
                             for (int c = 1; c < numCol + 1; c++)
                             {
-                                oCell = mtext.Cells[1, c - 1];
+                                oCell = table.Cells[1, c - 1];
                                 oCell.Contents.Add();
                                 oCell.Contents[0].TextString = "{\\W" + fWidth + ";" + tableParam[c].Title + "}";
 
-                                var lengthText = tableParam[c].Title?.Length ?? 0;
                                 // The column width is the text height times the number of
                                 // characters. For example, 2.5 × 15 = 37.5. A width of 0 or less
                                 // leaves the style's default width.
-                                if (tableParam[c].Column_width > 0) mtext.Columns[c - 1].Width = hCAZ_tableSettings * tableParam[c].Column_width;
+                                if (tableParam[c].Column_width > 0) table.Columns[c - 1].Width = textHeight * tableParam[c].Column_width;
                             }
 
                             // count is incremented before use, so the first data row lands in
@@ -745,7 +743,7 @@ namespace Caldaria.Toolcaz.TABLE
                                         // table is built.
                                         if (!valida) dbcnn.AddError("Formato no valido en la fila " + count.ToString() + " columna " + c.ToString(), "FAIL_VALUES", "TABLE_VALUES");
 
-                                        oCell = mtext.Cells[count, c - 1];
+                                        oCell = table.Cells[count, c - 1];
                                         oCell.Contents.Add();
                                         oCell.Contents[0].TextString = "{\\" + $"W{tableParam[c].Widt_factor};{text}" + "}";
                                     }
@@ -756,14 +754,14 @@ namespace Caldaria.Toolcaz.TABLE
                             // transaction is then disposed without a commit, which also discards
                             // tables already drawn earlier in this run.
                             if (dbcnn.IsError) throw new Exception("3");
-                            blkTblRec.AppendEntity(mtext);
-                            trans.AddNewlyCreatedDBObject(mtext, true);
+                            blkTblRec.AppendEntity(table);
+                            trans.AddNewlyCreatedDBObject(table, true);
                             #endregion
 
                             #region Trabajo con datos extendidos
                             RegAppTable acRegAppTbl;
                             acRegAppTbl = (RegAppTable)trans.GetObject(acCurDb.RegAppTableId, OpenMode.ForRead, false);
-                            Entity acEnt = trans.GetObject(mtext.ObjectId, OpenMode.ForWrite) as Entity;
+                            Entity acEnt = trans.GetObject(table.ObjectId, OpenMode.ForWrite) as Entity;
                             // The tag is written after the entity is added to the database and the
                             // transaction.
                             ClassAutocad.SetXData(trans, acEnt, "Tabla TOOLCAZ", acRegAppTbl);
@@ -772,11 +770,11 @@ namespace Caldaria.Toolcaz.TABLE
 
                             // The next table starts to the right of this one, with a gap of 20
                             // drawing units. Y stays fixed and Z is reset to 0.
-                            point = new Point3d((point.X) + mtext.Width + 20, point.Y, 0);
+                            point = new Point3d((point.X) + table.Width + 20, point.Y, 0);
 
                             p.MeterProgress();
                             System.Windows.Forms.Application.DoEvents();
-                            System.Threading.Thread.Sleep(sl);
+                            System.Threading.Thread.Sleep(progressPause);
                         }
 
                         trans.Commit();
