@@ -112,7 +112,6 @@ namespace Caldaria.Toolcaz
             if (result.Status == PromptStatus.OK)
             {
                 MessageBox.Show(result.Value.Count.ToString());
-                SelectionSet acSSet = result.Value;
                 ed.WriteMessage("Number of MyEntities found: {0}", result.Value.Count);
             }
 
@@ -122,7 +121,7 @@ namespace Caldaria.Toolcaz
 
 
         [CommandMethod("delaunator")]
-        public void delatk()
+        public void TestDelaunator()
         {
             var points = new IPoint[]
             {
@@ -136,8 +135,6 @@ namespace Caldaria.Toolcaz
             // here.
             var delaunator = new Delaunator(points);  // Calculations performed
 
-            var x = 0;
-            x += 2;
         }
 
 
