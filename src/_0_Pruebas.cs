@@ -28,7 +28,7 @@ namespace Caldaria.Toolcaz
             Point2d point2 = new Point2d(10, 10);
             polyline.AddVertexAt(0, point1, 0, 0, 0);
             polyline.AddVertexAt(1, point2, 0, 0, 0);
-            Point3d acPoint3dVar = new Point3d();
+            Point3d acPoint3dVar;
             // GetPointAtDist measures along the polyline from its start, so distance 1 on the
             // segment from (0,0) to (10,10) gives about (0.707, 0.707, 0).
             acPoint3dVar = polyline.GetPointAtDist(1);
