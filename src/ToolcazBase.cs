@@ -123,7 +123,7 @@ namespace Caldaria.Toolcaz
         /// <summary>
         /// Draws a red line from (0,0,0) to (100,100,0) in model space.
         /// </summary>
-        public void DrawFloorWater()
+        public void DrawTestLine()
         {
             Autodesk.AutoCAD.ApplicationServices.Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
