@@ -672,7 +672,7 @@ namespace Caldaria.Toolcaz.CAD
                         // Loop through the block's attribute defs, adding
                         // correspondings references to our block reference
                         int attributeIndex = 0;
-                        Entity ent2;
+                        Entity blockEntity;
                         foreach (ObjectId id in blockTableRecord)
                         {
                             DBObject obj = id.GetObject(OpenMode.ForRead);
@@ -709,12 +709,12 @@ namespace Caldaria.Toolcaz.CAD
 
                         // The reference is reopened for write through the transaction so that
                         // extended data and layer properties can be set on it.
-                        ent2 = tr.GetObject(acBlkRef.ObjectId, OpenMode.ForWrite) as Entity;
+                        blockEntity = tr.GetObject(acBlkRef.ObjectId, OpenMode.ForWrite) as Entity;
 
                         // Set the XData on our entity
-                        ClassAutocad.SetXData(tr, ent2, "CruceCoord", acRegAppTbl);
+                        ClassAutocad.SetXData(tr, blockEntity, "CruceCoord", acRegAppTbl);
                         // Establece las propiedades del layer
-                        ClassAutocad.SetLayerProperties(ent2, layername, setPropLayer);
+                        ClassAutocad.SetLayerProperties(blockEntity, layername, setPropLayer);
                     }
 
                     // Insertion, attributes, extended data and layer all commit together.
