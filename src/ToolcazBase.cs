@@ -98,15 +98,15 @@ namespace Caldaria.Toolcaz
             Database db = doc.Database;
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
-                TextStyleTable ltt =
+                TextStyleTable styleTable =
                     tr.GetObject(db.TextStyleTableId, OpenMode.ForRead) as
                     TextStyleTable;
-                foreach (ObjectId id in ltt)
+                foreach (ObjectId id in styleTable)
                 {
-                    TextStyleTableRecord lttr =
+                    TextStyleTableRecord styleRecord =
                         tr.GetObject(id, OpenMode.ForRead) as
                         TextStyleTableRecord;
-                    array.Add(lttr.Name);
+                    array.Add(styleRecord.Name);
                 }
             }
 
