@@ -348,15 +348,15 @@ namespace Caldaria.Toolcaz.CAD
                     using (Transaction tr = db.TransactionManager.StartTransaction())
                     {
                         // Request object to be selected in the drawing area
-                        PromptPointResult acPoint;
+                        PromptPointResult pointResult;
                         PromptPointOptions ptOptions = new PromptPointOptions("");
                         ptOptions.Message = string.Format("\nEspecificar las coordenadas de la cruceta XY: ");
-                        acPoint = doc.Editor.GetPoint(ptOptions);
+                        pointResult = doc.Editor.GetPoint(ptOptions);
                         // Value is read before the status check. On cancel, the exception ends the
                         // command through the catch, and the transaction is disposed without
                         // commit.
-                        Point3d ptPoint = acPoint.Value;
-                        if (acPoint.Status == PromptStatus.Cancel) throw new System.Exception("Cancelado por el usuario");
+                        Point3d ptPoint = pointResult.Value;
+                        if (pointResult.Status == PromptStatus.Cancel) throw new System.Exception("Cancelado por el usuario");
 
                         // The coordinate is rounded to a whole unit, then to the nearest hundred.
                         // For example, 1234.6 becomes 1235, then 12.35 rounds to 12, giving 1200.
@@ -623,13 +623,13 @@ namespace Caldaria.Toolcaz.CAD
                 using (Transaction tr = db.TransactionManager.StartTransaction())
                 {
                     // Request object to be selected in the drawing area
-                    PromptPointResult acPoint;
+                    PromptPointResult pointResult;
                     PromptPointOptions ptOptions = new PromptPointOptions("");
                     ptOptions.Message = string.Format("\nEspecificar las coordenadas de la cruceta XY: ");
-                    acPoint = doc.Editor.GetPoint(ptOptions);
-                    Point3d ptPoint = acPoint.Value;
+                    pointResult = doc.Editor.GetPoint(ptOptions);
+                    Point3d ptPoint = pointResult.Value;
                     // Escape ends the command here; the transaction is disposed without commit.
-                    if (acPoint.Status == PromptStatus.Cancel) return;
+                    if (pointResult.Status == PromptStatus.Cancel) return;
 
                     // Snapping here is to tens rather than hundreds. For example, 1234.6 becomes
                     // 1235, then 123.5 rounds to 124 (halves go to even), giving 1240.
@@ -761,8 +761,8 @@ namespace Caldaria.Toolcaz.CAD
                 if (!DrawNet_Exist(Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("DrawNet_BckName")), Convert.ToString(ClassLicenseToolcaz.GetKeyRegistryWin("DrawNet_BckLayer"))))
                     return;
 
-                PromptPointResult acPoint = ed.GetPoint(new PromptPointOptions("\nEspecificar la ubicación del nodo: "));
-                if (acPoint.Status != PromptStatus.OK) return;
+                PromptPointResult pointResult = ed.GetPoint(new PromptPointOptions("\nEspecificar la ubicación del nodo: "));
+                if (pointResult.Status != PromptStatus.OK) return;
 
                 PromptResult acId = ed.GetString(new PromptStringOptions("\nID del nodo: ") { AllowSpaces = true });
                 if (acId.Status != PromptStatus.OK || acId.StringResult.Trim() == "") return;
@@ -771,7 +771,7 @@ namespace Caldaria.Toolcaz.CAD
                 {
                     using (Transaction tr = db.TransactionManager.StartTransaction())
                     {
-                        DrawNet_InsertNode(tr, db, acPoint.Value, acId.StringResult.Trim());
+                        DrawNet_InsertNode(tr, db, pointResult.Value, acId.StringResult.Trim());
                         tr.Commit();
                     }
                 }
