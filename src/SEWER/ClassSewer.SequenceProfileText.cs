@@ -49,9 +49,9 @@ namespace Caldaria.Toolcaz.SEWER
             System.Windows.Forms.Application.AddMessageFilter(filter);
 
             //Indices de los ramales
-            Dictionary<string, int> LSTRAMAL = new Dictionary<string, int>();
+            Dictionary<string, int> manholeIndex = new Dictionary<string, int>();
             //Enlaces por Id
-            Dictionary<string, Class_SLINK> LSLINKS = new Dictionary<string, Class_SLINK>();
+            Dictionary<string, Class_SLINK> linksById = new Dictionary<string, Class_SLINK>();
             //Columnas a validar
             Dictionary<string, bool> vcolumnas;
 
@@ -65,7 +65,7 @@ namespace Caldaria.Toolcaz.SEWER
 
                 // Pause in milliseconds after each progress step, letting the progress meter and
                 // the cancel filter process messages.
-                int vslepp = 5;
+                int pauseMs = 5;
 
                 Boolean IsAllCol = false;
                 Boolean ExisteHoja = true;
@@ -108,7 +108,7 @@ namespace Caldaria.Toolcaz.SEWER
                 }
                 pm.MeterProgress();
                 System.Windows.Forms.Application.DoEvents();
-                Thread.Sleep(vslepp);
+                Thread.Sleep(pauseMs);
 
                 //-----------------
                 Hoja = "SEQ_POLYLINES";
@@ -156,14 +156,14 @@ namespace Caldaria.Toolcaz.SEWER
                 }
                 pm.MeterProgress();
                 System.Windows.Forms.Application.DoEvents();
-                Thread.Sleep(vslepp);
+                Thread.Sleep(pauseMs);
 
                 //Final de error 3    "Error en la estructura del archivo de Excel" 
                 if (myOLEDB.IsError) throw new Exception("3");
 
                 pm.Stop(); pm.Dispose();
 
-                var fek = string.Empty;
+                var fileText = string.Empty;
 
                 pm = new ProgressMeter();
                 pm.SetLimit(8);
@@ -177,13 +177,13 @@ namespace Caldaria.Toolcaz.SEWER
                         if (filter.bCanceled) throw new Exception("4");
                         // Each manhole Id gets a consecutive row and column index in the adjacency
                         // matrix, so an Id repeated after DISTINCT makes Add throw.
-                        LSTRAMAL.Add(ramal["ID"].ToString(), Numero_Ramal);
+                        manholeIndex.Add(ramal["ID"].ToString(), Numero_Ramal);
                         Numero_Ramal++;
                     }
                 }
                 pm.MeterProgress();
                 System.Windows.Forms.Application.DoEvents();
-                Thread.Sleep(vslepp);
+                Thread.Sleep(pauseMs);
 
                 if (enlaces != null)//Almacena los enlaces con clave Id 
                 {
@@ -199,45 +199,45 @@ namespace Caldaria.Toolcaz.SEWER
                         Slink.InvertTo = Convert.ToDouble(enlace["INVERT_TO"].ToString());
                         Slink.Length = Convert.ToDouble(enlace["LENGTH"].ToString());
 
-                        DataRowCollection rect = null;
+                        DataRowCollection rows = null;
                         // Quotes in the manhole Id are doubled so the value stays inside the SQL
                         // string literal.
                         myOLEDB.CreateDataSet($"SELECT MIN(SEQ.INVERT_FROM) AS MIN_VALUE FROM [SEQ_POLYLINES$] SEQ WHERE ID_FROM = '{Slink.ID_FROM.Replace("'", "''")}';");
-                        rect = myOLEDB.MyDataSet.Tables[0].Rows;
+                        rows = myOLEDB.MyDataSet.Tables[0].Rows;
 
-                        if (rect.Count == 1)
+                        if (rows.Count == 1)
                         {
                             // The minimum invert leaving this pipe's upstream manhole decides
                             // whether the pipe continues a run or starts one. Example: if manhole
                             // M1 has outgoing pipes at inverts 10.2 and 10.5, the 10.2 pipe
                             // continues the run and the 10.5 pipe becomes a start pipe.
-                            var min = Convert.ToDouble(rect[0]["MIN_VALUE"]); //se necesita doble 
+                            var min = Convert.ToDouble(rows[0]["MIN_VALUE"]); //se necesita doble 
                             myOLEDB.CreateDataSet("SELECT ID AS ID FROM [SEQ_POLYLINES$] SEQ WHERE SEQ.ID_FROM = ? AND SEQ.INVERT_FROM = ?;", Slink.ID_FROM, min);
-                            rect = myOLEDB.MyDataSet.Tables[0].Rows;
+                            rows = myOLEDB.MyDataSet.Tables[0].Rows;
 
                             // A tie on the minimum invert returns more than one row, so every tied
                             // pipe is marked as a start pipe.
-                            if (rect.Count == 1 && rect[0]["ID"].ToString() == Slink.ID)
+                            if (rows.Count == 1 && rows[0]["ID"].ToString() == Slink.ID)
                             { Slink.START_LINK = false; }//Si la link from es igual es tsl link 
                             else { Slink.START_LINK = true; }//Si no, es link de arranque 
                         }
                         // A pipe whose upstream manhole receives no pipe starts a run, whatever
                         // the invert test decided.
                         myOLEDB.CreateDataSet($"SELECT ID AS ID FROM [SEQ_POLYLINES$] SEQ WHERE SEQ.ID_TO = '{Slink.ID_FROM.Replace("'", "''")}';");
-                        rect = myOLEDB.MyDataSet.Tables[0].Rows;
-                        if (rect.Count == 0)
+                        rows = myOLEDB.MyDataSet.Tables[0].Rows;
+                        if (rows.Count == 0)
                         {
                             Slink.START_LINK = true;
                         }
 
                         // Dictionary.Add throws on a repeated pipe Id, and that message reaches
                         // the default branch of the catch.
-                        LSLINKS.Add(Slink.ID, Slink);
+                        linksById.Add(Slink.ID, Slink);
                     }
                 }
                 pm.MeterProgress();
                 System.Windows.Forms.Application.DoEvents();
-                Thread.Sleep(vslepp);
+                Thread.Sleep(pauseMs);
 
 
 
@@ -245,16 +245,16 @@ namespace Caldaria.Toolcaz.SEWER
                 //Valida que todas las estructuras existan en la hoja de ramales Error: No existen todas las estructuras en ramales 
                 col = new Dictionary<string, string>();
                 //Acumula las dependencias que no se encuentra
-                foreach (KeyValuePair<string, Class_SLINK> link in LSLINKS)
+                foreach (KeyValuePair<string, Class_SLINK> link in linksById)
                 {
                     int x;
                     // Every pipe end must be a listed manhole, because the matrix indexing below
                     // looks the ends up without a fallback.
-                    if (!LSTRAMAL.TryGetValue(link.Value.ID_FROM, out x))
+                    if (!manholeIndex.TryGetValue(link.Value.ID_FROM, out x))
                         if (!col.ContainsKey(link.Value.ID_FROM)) col.Add(link.Value.ID_FROM, link.Value.ID_FROM);
 
                     int y;
-                    if (!LSTRAMAL.TryGetValue(link.Value.ID_TO, out y))
+                    if (!manholeIndex.TryGetValue(link.Value.ID_TO, out y))
                         if (!col.ContainsKey(link.Value.ID_TO)) col.Add(link.Value.ID_TO, link.Value.ID_TO);
                 }
                 //Si hay dependencias se notifica 
@@ -262,26 +262,26 @@ namespace Caldaria.Toolcaz.SEWER
                 {
                     foreach (KeyValuePair<string, string> item in col)
                     {
-                        fek = fek + item.Key + "\n";
+                        fileText = fileText + item.Key + "\n";
                     }
                     // The missing manholes are written one per line before the structure error is
                     // raised, so the user gets both the list and the report.
-                    ClassOLEDB.CreateTextFile("MHsFaltantes.txt", "Text File | *.txt", fek);
+                    ClassOLEDB.CreateTextFile("MHsFaltantes.txt", "Text File | *.txt", fileText);
 
                     throw new Exception("3");
                 }
                 pm.MeterProgress();
                 System.Windows.Forms.Application.DoEvents();
-                Thread.Sleep(vslepp);
+                Thread.Sleep(pauseMs);
                 //Fin valida que todas las estructuras existan en la hoja de ramales
 
 
                 //Crear matriz de todas las conecciones 
                 string[,] matriz_adyacencia = new string[ramales.Count, ramales.Count];
-                foreach (KeyValuePair<string, Class_SLINK> link in LSLINKS)
+                foreach (KeyValuePair<string, Class_SLINK> link in linksById)
                 {
-                    int x = LSTRAMAL[link.Value.ID_FROM];
-                    int y = LSTRAMAL[link.Value.ID_TO];
+                    int x = manholeIndex[link.Value.ID_FROM];
+                    int y = manholeIndex[link.Value.ID_TO];
                     // Start pipes stay out of the matrix, so a walk never continues onto a pipe
                     // that begins its own run.
                     if (!link.Value.START_LINK)
@@ -290,7 +290,7 @@ namespace Caldaria.Toolcaz.SEWER
                 }
                 pm.MeterProgress();
                 System.Windows.Forms.Application.DoEvents();
-                Thread.Sleep(vslepp);
+                Thread.Sleep(pauseMs);
 
 
                 // Comienza a construir las secuencias de perfiles 
@@ -299,7 +299,7 @@ namespace Caldaria.Toolcaz.SEWER
                 Dictionary<int, double> Secuencia_Lenth = new Dictionary<int, double>();
                 int Secuencia_Número = 0;
                 List<List<string>> Lista_Secuencia = new List<List<string>>();
-                foreach (KeyValuePair<string, Class_SLINK> link in LSLINKS)
+                foreach (KeyValuePair<string, Class_SLINK> link in linksById)
                 {
                     if (link.Value.START_LINK)
                     {
@@ -308,27 +308,27 @@ namespace Caldaria.Toolcaz.SEWER
                         double length = link.Value.Length;
                         int k = -1;
                         // The walk starts at the downstream manhole of the start pipe.
-                        k = (LSTRAMAL[link.Value.ID_TO]);
-                        int FEK;
+                        k = manholeIndex[link.Value.ID_TO];
+                        int column;
                         do
                         {
                             // The first non-empty column in row k is the next pipe downstream. If
                             // the row holds no pipe the run has not taken yet (a closed loop comes
-                            // back to one), FEK reaches the column count and the do-while ends.
-                            for (FEK = 0; FEK < matriz_adyacencia.GetLength(0); FEK++)
+                            // back to one), column reaches the column count and the do-while ends.
+                            for (column = 0; column < matriz_adyacencia.GetLength(0); column++)
                             {
 
-                                if (matriz_adyacencia[k, FEK] != null && !Secuencia.Contains(matriz_adyacencia[k, FEK]))
+                                if (matriz_adyacencia[k, column] != null && !Secuencia.Contains(matriz_adyacencia[k, column]))
                                 {
-                                    Secuencia.Add(matriz_adyacencia[k, FEK]);
+                                    Secuencia.Add(matriz_adyacencia[k, column]);
                                     // The run length adds up the length of every pipe in the run,
                                     // for example 40 + 35.5 + 12 = 87.5.
-                                    length += LSLINKS[matriz_adyacencia[k, FEK]].Length;
-                                    k = FEK;
+                                    length += linksById[matriz_adyacencia[k, column]].Length;
+                                    k = column;
                                     break;
                                 }
                             }
-                        } while (FEK < matriz_adyacencia.GetLength(1));
+                        } while (column < matriz_adyacencia.GetLength(1));
 
                         // The key is the run's position in Lista_Secuencia, which lets the length
                         // ordering below map back to the run.
@@ -341,7 +341,7 @@ namespace Caldaria.Toolcaz.SEWER
 
                 pm.MeterProgress();
                 System.Windows.Forms.Application.DoEvents();
-                Thread.Sleep(vslepp);
+                Thread.Sleep(pauseMs);
 
                 //******************Secuencias completas originales
                 int numeroPerfil = 0;
@@ -352,18 +352,18 @@ namespace Caldaria.Toolcaz.SEWER
                     {
                         // Each output line is "pipeId;profileNumber", and profiles are numbered
                         // from 1 in the order they were built.
-                        fek = fek + item.ElementAt(RCont) + ";" + numeroPerfil + "\n";
+                        fileText = fileText + item.ElementAt(RCont) + ";" + numeroPerfil + "\n";
                     }
                 }
-                // fek holds nothing before this point, because a missing-manhole list would
+                // fileText holds nothing before this point, because a missing-manhole list would
                 // already have thrown.
-                ClassOLEDB.CreateTextFile("PerfilesCompletos.txt", "Text File | *.txt", fek);
+                ClassOLEDB.CreateTextFile("PerfilesCompletos.txt", "Text File | *.txt", fileText);
 
 
                 //******************Trazado optimo
                 pm.MeterProgress();
                 System.Windows.Forms.Application.DoEvents();
-                Thread.Sleep(vslepp);
+                Thread.Sleep(pauseMs);
 
                 List<List<string>> Optima = new List<List<string>>();
                 Dictionary<int, double> Optima_Lenth = new Dictionary<int, double>();
@@ -375,37 +375,37 @@ namespace Caldaria.Toolcaz.SEWER
                     // changes the lists written to PerfilesTrazadoOptimo.txt.
                     Optima.Add(Lista_Secuencia.ElementAt(item.Key));
                 }
-                for (int FOP = 0; FOP < Optima.Count; FOP++)
+                for (int indexA = 0; indexA < Optima.Count; indexA++)
                 {
-                    for (int FOP2 = FOP + 1; FOP2 < Optima.Count; FOP2++)
+                    for (int indexB = indexA + 1; indexB < Optima.Count; indexB++)
                     {
-                        var A = Optima.ElementAt(FOP);
-                        var B = Optima.ElementAt(FOP2);
+                        var A = Optima.ElementAt(indexA);
+                        var B = Optima.ElementAt(indexB);
 
-                        int iA = A.Count - 1;
-                        int iB = A.Count - 1;
-                        int IIA = B.Count - 1;
-                        int IIB = B.Count - 1;
+                        int tailA = A.Count - 1;
+                        int lastA = A.Count - 1;
+                        int tailB = B.Count - 1;
+                        int lastB = B.Count - 1;
 
                         // Both runs are compared from their downstream ends backwards to find the
                         // shared tail.
-                        while (A.ElementAt(iA) == B.ElementAt(IIA))
+                        while (A.ElementAt(tailA) == B.ElementAt(tailB))
                         {
-                            iA = iA - 1;
-                            IIA = IIA - 1;
+                            tailA = tailA - 1;
+                            tailB = tailB - 1;
                         }
-                        if (!(iA == iB) && !(IIA == IIB))
+                        if (!(tailA == lastA) && !(tailB == lastB))
                         {
                             // The shared downstream tail is removed from the shorter run B, which
                             // keeps its pipes up to the point where the runs meet.
-                            for (int II = B.Count - 1; II > IIA; II--)
+                            for (int II = B.Count - 1; II > tailB; II--)
                             {
                                 B.RemoveAt(II);
                             }
                         }
                     }
                 }
-                fek = string.Empty;
+                fileText = string.Empty;
                 numeroPerfil = 0;
                 // Lista_Secuencia is iterated again in build order, so profile numbers match those
                 // in PerfilesCompletos.txt while the contents are the trimmed runs.
@@ -414,35 +414,35 @@ namespace Caldaria.Toolcaz.SEWER
                     numeroPerfil = numeroPerfil + 1;
                     for (int RCont = 0; RCont < item.Count; RCont++)
                     {
-                        fek = fek + item.ElementAt(RCont) + ";" + numeroPerfil + "\n";
+                        fileText = fileText + item.ElementAt(RCont) + ";" + numeroPerfil + "\n";
                     }
                 }
-                ClassOLEDB.CreateTextFile("PerfilesTrazadoOptimo.txt", "Text File | *.txt", fek);
+                ClassOLEDB.CreateTextFile("PerfilesTrazadoOptimo.txt", "Text File | *.txt", fileText);
 
 
 
                 pm.MeterProgress();
                 System.Windows.Forms.Application.DoEvents();
-                Thread.Sleep(vslepp);
+                Thread.Sleep(pauseMs);
 
 
                 //******************arranques
 
-                fek = string.Empty;
-                foreach (var link in LSLINKS)
+                fileText = string.Empty;
+                foreach (var link in linksById)
                 {
                     if (link.Value.START_LINK)
                     {
                         // Start pipes are listed in pipe dictionary order, which is the same order
                         // in which runs were built.
-                        fek = fek + link.Value.ID + "\n";
+                        fileText = fileText + link.Value.ID + "\n";
                     }
                 }
-                ClassOLEDB.CreateTextFile("Arranques.txt", "Text File | *.txt", fek);
+                ClassOLEDB.CreateTextFile("Arranques.txt", "Text File | *.txt", fileText);
 
                 pm.MeterProgress();
                 System.Windows.Forms.Application.DoEvents();
-                Thread.Sleep(vslepp);
+                Thread.Sleep(pauseMs);
 
             }
             catch (System.Exception vex)
