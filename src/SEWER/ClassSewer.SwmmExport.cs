@@ -102,7 +102,7 @@ namespace Caldaria.Toolcaz.SEWER
                         // same message text must be kept on both sides.
                         if (ExcelObj.IsError) throw new System.Exception("1");
                         bool flagIsCorrect;
-                        bool flag = true;
+                        bool sheetExists = true;
                         
                         progress.Stop(); progress.Dispose();
                         progress = new ProgressMeter();
@@ -118,8 +118,8 @@ namespace Caldaria.Toolcaz.SEWER
                         //----------------------------- [OPTIONS] HIDRAULICA ----
                         //-------------------------------------------------------
                         nameSheet = "SWMM_DEFAULTS";
-                        flag = ExcelObj.ValidateExistSheet(nameSheet);
-                        if (flag)
+                        sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
+                        if (sheetExists)
                         {   // Verifica columnas
                             // ALL_COLUMNS starts as true. After ValidateColumns it is read back as
                             // the overall result, and only then are the SWMM_DEFAULTS sheets
@@ -160,8 +160,8 @@ namespace Caldaria.Toolcaz.SEWER
                         System.Windows.Forms.Application.DoEvents();
 
                         nameSheet = "SWMM_JUNCTION";
-                        flag = ExcelObj.ValidateExistSheet(nameSheet);
-                        if (flag)
+                        sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
+                        if (sheetExists)
                         {   // Verifica columnas
                             ValidateColumns = new Dictionary<string, bool>() { { "ID", false }, { "X_COORD", false }, { "Y_COORD", false }, { "INVERT_ELEV", false }, { "MAX_DEPTH", false }, { "INIT_DEPTH", false }, { "S_DEPTH", false }, { "A_PONDED", false }, { "TAG", false }, { "DESCRIPTION", false }, { "ALL_COLUMNS", true } };
                             ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
@@ -204,8 +204,8 @@ namespace Caldaria.Toolcaz.SEWER
                         progress.MeterProgress();
                         System.Windows.Forms.Application.DoEvents();
                         nameSheet = "SWMM_OUTFALL";
-                        flag = ExcelObj.ValidateExistSheet(nameSheet);
-                        if (flag)
+                        sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
+                        if (sheetExists)
                         {   // Verifica columnas
                             ValidateColumns = new Dictionary<string, bool>() { { "ID", false }, { "X_COORD", false }, { "Y_COORD", false }, { "INVERT_ELEV", false }, { "TYPE_OUTFALL", false }, { "STAGE_DATA", false }, { "TIDE_GATE", false }, { "ROUTED_TO", false }, { "TAG", false }, { "DESCRIPTION", false }, { "ALL_COLUMNS", true } };
                             ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
@@ -246,8 +246,8 @@ namespace Caldaria.Toolcaz.SEWER
                         progress.MeterProgress();
                         System.Windows.Forms.Application.DoEvents();
                         nameSheet = "SWMM_DIVIDER";
-                        flag = ExcelObj.ValidateExistSheet(nameSheet);
-                        if (flag)
+                        sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
+                        if (sheetExists)
                         {   // Verifica columnas
                             ValidateColumns = new Dictionary<string, bool>() { { "ID", false }, { "X_COORD", false }, { "Y_COORD", false }, { "INVERT_ELEV", false }, { "DIVERTED_LINK", false }, { "TYPE_DIVIDER", false }, { "PARAMETER_DIVIDER", false }, { "WEIR_MIN_FLOW", false }, { "WEIR_MAX_DEPTH", false }, { "WEIR_COEFF", false }, { "TAG", false }, { "DESCRIPTION", false }, { "ALL_COLUMNS", true } };
                             ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
@@ -290,8 +290,8 @@ namespace Caldaria.Toolcaz.SEWER
                         progress.MeterProgress();
                         System.Windows.Forms.Application.DoEvents();
                         nameSheet = "SWMM_STORAGE";
-                        flag = ExcelObj.ValidateExistSheet(nameSheet);
-                        if (flag)
+                        sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
+                        if (sheetExists)
                         {   // Verifica columnas
                             ValidateColumns = new Dictionary<string, bool>() { { "ID", false }, { "X_COORD", false }, { "Y_COORD", false }, { "INVERT_ELEV", false }, { "MAX_DEPTH", false }, { "INIT_DEPTH", false }, { "A_PONDED", false }, { "EVAP_FACTOR", false }, { "SUCTION_HEAD", false }, { "CONDUCTIVITY", false }, { "INIT_DEFICIT", false }, { "STORAGE_CURVE", false }, { "FUNCT_COEFF", false }, { "FUNCT_EXP", false }, { "FUNCT_CONST", false }, { "TAB_NAME", false }, { "TAG", false }, { "DESCRIPTION", false }, { "ALL_COLUMNS", true } };
                             ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
@@ -343,8 +343,8 @@ namespace Caldaria.Toolcaz.SEWER
                         progress.MeterProgress();
                         System.Windows.Forms.Application.DoEvents();
                         nameSheet = "SWMM_CONDUIT";
-                        flag = ExcelObj.ValidateExistSheet(nameSheet);
-                        if (flag)
+                        sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
+                        if (sheetExists)
                         {   // Verifica columnas
                             ValidateColumns = new Dictionary<string, bool>() { { "ID", false }, { "ID_FROM", false }, { "ID_TO", false }, { "START_LINK", false }, { "LENGTH", false }, { "ROUGHNESS", false }, { "INVERT_FROM", false }, { "INVERT_TO", false }, { "ELEV_FROM", false }, { "ELEV_TO", false }, { "INIT_FLOW", false }, { "MAX_FLOW", false }, { "SHAPE", false }, { "GEOMETRY_1", false }, { "GEOMETRY_2", false }, { "GEOMETRY_3", false }, { "GEOMETRY_4", false }, { "BARRELS", false }, { "TAG", false }, { "DESCRIPTION", false }, { "ALL_COLUMNS", true } };
                             ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
@@ -404,8 +404,8 @@ namespace Caldaria.Toolcaz.SEWER
                         progress.MeterProgress();
                         System.Windows.Forms.Application.DoEvents();
                         nameSheet = "SWMM_STARTLINK";
-                        flag = ExcelObj.ValidateExistSheet(nameSheet);
-                        if (flag)
+                        sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
+                        if (sheetExists)
                         {   // Verifica columnas
                             ValidateColumns = new Dictionary<string, bool>() { { "ID_LINK", false }, { "INFLOW_BASELINE", false }, { "DWF_BASELINE", false }, { "INFLOW_SCALE_FACTOR", false }, { "INFLOW_BASELINE_PATT", false }, { "INFLOW_TIMESERIES", false }, { "DWF_BASELINE_PATT1", false }, { "DWF_BASELINE_PATT2", false }, { "DWF_BASELINE_PATT3", false }, { "DWF_BASELINE_PATT4", false },  { "ALL_COLUMNS", true } };
                             ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
@@ -442,7 +442,7 @@ namespace Caldaria.Toolcaz.SEWER
                         // This block turns every SWMM_STARTLINK row into a typed object. The
                         // conduit loop then looks these objects up by conduit ID. The rows are
                         // walked only while no check has failed; the report comes at the end.
-                        var _classStartLink = new Class_SWMM_List_Flow_StartLink();
+                        var startLinkFlows = new Class_SWMM_List_Flow_StartLink();
                         if (!ExcelObj.IsError) foreach (System.Data.DataRow Row in row_swmm_startlink)
                         {   Class_SWMM_Flow_StartLink _flow_startlink = new Class_SWMM_Flow_StartLink();
                             _flow_startlink.ID = Row["ID_LINK"].ToString();
@@ -455,7 +455,7 @@ namespace Caldaria.Toolcaz.SEWER
                             _flow_startlink.DWF_BASELINE_PATT2 = Row["DWF_BASELINE_PATT2"].ToString();
                             _flow_startlink.DWF_BASELINE_PATT3 = Row["DWF_BASELINE_PATT3"].ToString();
                             _flow_startlink.DWF_BASELINE_PATT4 = Row["DWF_BASELINE_PATT4"].ToString();
-                            _classStartLink.Add_FlowStartLink(_flow_startlink);
+                            startLinkFlows.Add_FlowStartLink(_flow_startlink);
                         }
                         //-------------------------------------------------------
                         //----------------------------- [PUMPS] -----------------
@@ -463,8 +463,8 @@ namespace Caldaria.Toolcaz.SEWER
                         progress.MeterProgress();
                         System.Windows.Forms.Application.DoEvents();
                         nameSheet = "SWMM_PUMP";
-                        flag = ExcelObj.ValidateExistSheet(nameSheet);
-                        if (flag)
+                        sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
+                        if (sheetExists)
                         {   // Verifica columnas
                             ValidateColumns = new Dictionary<string, bool>() { { "ID", false }, { "ID_FROM", false }, { "ID_TO", false }, { "CURVE", false }, { "INIT_STATUS", false }, { "STARTUP_DEPTH", false }, { "SHUTOFF_DEPTH", false }, { "TAG", false }, { "DESCRIPTION", false }, { "ALL_COLUMNS", true } };
                             ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
@@ -534,8 +534,8 @@ namespace Caldaria.Toolcaz.SEWER
                                 // own. Their generated split nodes are therefore placed at 0,0 in
                                 // COORDINATES unless Add_MH merges them into a junction that has
                                 // coordinates.
-                                _mh.X = Convert.ToDouble(0);
-                                _mh.Y = Convert.ToDouble(0);
+                                _mh.X = 0;
+                                _mh.Y = 0;
                                 listMHs.Add_MH(_mh, true);
                             }
 
@@ -547,7 +547,6 @@ namespace Caldaria.Toolcaz.SEWER
                             // becomes the fixed number compared with NumLinksOut in every later
                             // section.
                             mh.TotalStarts = mh.NumStarts;
-                            row_count_links = null;
                             // Single quotes in the node ID are doubled so the ID stays one SQL
                             // string literal. For example, O'R becomes 'O''R'.
                             ExcelObj.CreateDataSet($"SELECT COUNT(*) AS NUM_LINKS FROM [SWMM_CONDUIT$] CONDUIT WHERE CONDUIT.ID_FROM = '{mh.ID?.Replace("'", "''")}';");
@@ -564,8 +563,8 @@ namespace Caldaria.Toolcaz.SEWER
                         progress.MeterProgress();
                         System.Windows.Forms.Application.DoEvents();
                         nameSheet = "SWMM_INFLOWS";
-                        flag = ExcelObj.ValidateExistSheet(nameSheet);
-                        if (flag)
+                        sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
+                        if (sheetExists)
                         {   // Verifica columnas
                             ValidateColumns = new Dictionary<string, bool>() { { "ID", false }, { "BASELINE", false }, { "BASELINE_PATT", false }, { "TIMESERIES", false }, { "SCALE_FACTOR", false }, { "ALL_COLUMNS", true } };
                             ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
@@ -597,8 +596,8 @@ namespace Caldaria.Toolcaz.SEWER
                         progress.MeterProgress();
                         System.Windows.Forms.Application.DoEvents();
                         nameSheet = "SWMM_DWF";
-                        flag = ExcelObj.ValidateExistSheet(nameSheet);
-                        if (flag)
+                        sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
+                        if (sheetExists)
                         {   // Verifica columnas
                             ValidateColumns = new Dictionary<string, bool>() { { "ID", false },
                                 { "BASELINE", false }, { "BASELINE_PATT1", false }, { "BASELINE_PATT2", false }, { "BASELINE_PATT3", false }, { "BASELINE_PATT4", false },
@@ -633,8 +632,8 @@ namespace Caldaria.Toolcaz.SEWER
                         progress.MeterProgress();
                         System.Windows.Forms.Application.DoEvents();
                         nameSheet = "VERTICES";
-                        flag = ExcelObj.ValidateExistSheet(nameSheet);
-                        if (flag)
+                        sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
+                        if (sheetExists)
                         {   // Verifica columnas
                             ValidateColumns = new Dictionary<string, bool>() { { "ID", false }, { "INDEX_V", false }, { "X_COORD", false }, { "Y_COORD", false }, { "ALL_COLUMNS", true } };
                             ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
@@ -743,15 +742,15 @@ namespace Caldaria.Toolcaz.SEWER
                         // depth, surcharge depth and ponded area.
                         for (int i = 0; i < listMHs.ListMHs.Count; i++)
                         {
-                            var rm = listMHs.ListMHs[i];
+                            var manhole = listMHs.ListMHs[i];
                             var j = 1;
-                            for (; j <= rm.NumStarts; j++)
+                            for (; j <= manhole.NumStarts; j++)
                             {
-                                memory.Append(rm.ID + "_" + j.ToString());
+                                memory.Append(manhole.ID + "_" + j.ToString());
                                 memory.Append("\t");
-                                memory.Append(rm.INVERT_Elevation.ToString(CultureInfo.InvariantCulture));
+                                memory.Append(manhole.INVERT_Elevation.ToString(CultureInfo.InvariantCulture));
                                 memory.Append("\t");
-                                memory.Append(rm.MaxDepth.ToString(CultureInfo.InvariantCulture));
+                                memory.Append(manhole.MaxDepth.ToString(CultureInfo.InvariantCulture));
                                 memory.Append("\t");
                                 memory.Append("0");
                                 memory.Append("\t");
@@ -760,11 +759,11 @@ namespace Caldaria.Toolcaz.SEWER
                                 memory.Append("0");
                                 memory.Append("\n");
                                 //----  Coordenadas ------
-                                memory_coord.Append(rm.ID + "_" + j.ToString());
+                                memory_coord.Append(manhole.ID + "_" + j.ToString());
                                 memory_coord.Append("\t");
-                                memory_coord.Append(rm.X.ToString(CultureInfo.InvariantCulture));
+                                memory_coord.Append(manhole.X.ToString(CultureInfo.InvariantCulture));
                                 memory_coord.Append("\t");
-                                memory_coord.Append(rm.Y.ToString(CultureInfo.InvariantCulture));
+                                memory_coord.Append(manhole.Y.ToString(CultureInfo.InvariantCulture));
                                 memory_coord.Append("\n");
                             }
                         }
@@ -983,7 +982,7 @@ namespace Caldaria.Toolcaz.SEWER
                             if (Convert.ToInt16(Row["START_LINK"].ToString()) == 1)
                             {
                                 ID_NodeFrom_conduit = listMHs.Get_ID_StartLink(ID_NodeFrom_conduit);
-                                var _flowstartlink = _classStartLink.Get_FlowStartLink(Row["ID"].ToString());
+                                var _flowstartlink = startLinkFlows.Get_FlowStartLink(Row["ID"].ToString());
                                 // Inflow and dry-weather lines are added only when SWMM_STARTLINK
                                 // has a row for this conduit ID. A start link without a row still
                                 // gets its conduit line.
