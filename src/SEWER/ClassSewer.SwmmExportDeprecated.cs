@@ -39,16 +39,16 @@ namespace Caldaria.Toolcaz.SEWER
 
             #region INTERFAZ EXCEL - ARCHIVO Y HOJAS
 
-            string fileXlsans;
+            string pathFile;
 
-            fileXlsans = ClassUtility.Utilities.GetPathFile("Archivo Excel para exportar ALCANTARILLADO a SWMM");
+            pathFile = ClassUtility.Utilities.GetPathFile("Archivo Excel para exportar ALCANTARILLADO a SWMM");
 
             ///verifica si elegio ruta
-            if (fileXlsans == null)
+            if (pathFile == null)
                 return;
 
             ///crea una copia del archivo xls y me retorna la ruta
-            string pathFileCopy = ClassUtility.Utilities.CreateCopyFile(fileXlsans);
+            string pathFileCopy = ClassUtility.Utilities.CreateCopyFile(pathFile);
             // From here on, the copy is deleted in finally, and the original workbook is only read
             // through that copy.
             if (pathFileCopy == null)
@@ -399,10 +399,9 @@ namespace Caldaria.Toolcaz.SEWER
                 rowsDistinctId_From = fileManager.MyDataSet.Tables[0].Rows;
 
                 //CREA ARCHIVO.INP
-                string nameFile = "ModelSewer.inp";
                 // The writer only takes the text at the very end. If the user cancels the dialog it
                 // stays null, and finally shows the failure message instead of the finished message.
-                streamWriterFile = ClassOLEDB.CreateTextFile(nameFile, "TXT File | *.inp");
+                streamWriterFile = ClassOLEDB.CreateTextFile("ModelSewer.inp", "TXT File | *.inp");
                 if (streamWriterFile == null) throw new System.Exception("4");
 
                 #region TXT [TITULO]
@@ -490,8 +489,8 @@ namespace Caldaria.Toolcaz.SEWER
 
 
                     fileManager.CreateDataSet(query);
-                    DataRowCollection rowsCoordinates = fileManager.MyDataSet.Tables[0].Rows;
-                    foreach (DataRow links in rowsCoordinates)
+                    DataRowCollection blockRows = fileManager.MyDataSet.Tables[0].Rows;
+                    foreach (DataRow block in blockRows)
                     {
                         for (int i = 1; (i <= Convert.ToInt16(cloneLine["NUM_ID_FROM"])); i++)
                         {
@@ -499,23 +498,23 @@ namespace Caldaria.Toolcaz.SEWER
                             // count, so M7 with 3 start conduits gives M7_start1, M7_start2 and
                             // M7_start3. The [CONDUITS] loop and the coordinate loop rebuild these
                             // same names, so all three must keep this exact format.
-                            string name = links["ID"].ToString() + "_start" + i.ToString();
+                            string name = block["ID"].ToString() + "_start" + i.ToString();
                             // Add throws ArgumentException if the name already exists, which
                             // happens when two BLOCKS rows share the same ID. That exception
                             // reaches the default catch branch and its message is shown as it
                             // stands.
-                            dictionaryJunctionsFlowsDirect.Add(name, Convert.ToDouble(links["SWMM_FLOW_DIRECT"]));
-                            dictionaryJunctionsFlowsDry.Add(name, Convert.ToDouble(links["SWMM_FLOW_DRY"]));
+                            dictionaryJunctionsFlowsDirect.Add(name, Convert.ToDouble(block["SWMM_FLOW_DIRECT"]));
+                            dictionaryJunctionsFlowsDry.Add(name, Convert.ToDouble(block["SWMM_FLOW_DRY"]));
 
 
                             stringBuilderFile.Append(";");
-                            stringBuilderFile.Append(links["SWMM_DESCRIPTION"].ToString());
+                            stringBuilderFile.Append(block["SWMM_DESCRIPTION"].ToString());
                             stringBuilderFile.Append("\n");
                             stringBuilderFile.Append(name);
                             stringBuilderFile.Append("	");
-                            stringBuilderFile.Append(Convert.ToString(links["INV_ELEVAT"], CultureInfo.InvariantCulture));
+                            stringBuilderFile.Append(Convert.ToString(block["INV_ELEVAT"], CultureInfo.InvariantCulture));
                             stringBuilderFile.Append("	");
-                            stringBuilderFile.Append(Convert.ToString(links["MAX_DEPTH"], CultureInfo.InvariantCulture));
+                            stringBuilderFile.Append(Convert.ToString(block["MAX_DEPTH"], CultureInfo.InvariantCulture));
                             stringBuilderFile.Append("	");
                             stringBuilderFile.Append("0");
                             stringBuilderFile.Append("	");
@@ -657,9 +656,9 @@ namespace Caldaria.Toolcaz.SEWER
                 stringBuilderFile.Append(";;--------------	----------------	----------------	--------	--------	--------	--------	--------\n");
                 // Every BLOCKS row gets a direct FLOW inflow with Mfactor 1.0, Sfactor 1 and
                 // SWMM_FLOW_DIRECT as the baseline, whatever its SWMM_TYPE.
-                foreach (DataRow conduits in rowsBlocks)
+                foreach (DataRow block in rowsBlocks)
                 {
-                    stringBuilderFile.Append(conduits["ID"].ToString());
+                    stringBuilderFile.Append(block["ID"].ToString());
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("FLOW");
                     stringBuilderFile.Append("	");
@@ -671,7 +670,7 @@ namespace Caldaria.Toolcaz.SEWER
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("1");
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(Convert.ToString(conduits["SWMM_FLOW_DIRECT"], CultureInfo.InvariantCulture));
+                    stringBuilderFile.Append(Convert.ToString(block["SWMM_FLOW_DIRECT"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("");
                     stringBuilderFile.Append("\n");
@@ -707,13 +706,13 @@ namespace Caldaria.Toolcaz.SEWER
                 stringBuilderFile.Append("[DWF]\n");
                 stringBuilderFile.Append(";;Node	Constituent	Baseline	Patterns\n");
                 stringBuilderFile.Append(";;--------------	----------------	----------	----------\n");
-                foreach (DataRow conduits in rowsBlocks)
+                foreach (DataRow block in rowsBlocks)
                 {
-                    stringBuilderFile.Append(conduits["ID"].ToString());
+                    stringBuilderFile.Append(block["ID"].ToString());
                     stringBuilderFile.Append("	");
                     stringBuilderFile.Append("FLOW");
                     stringBuilderFile.Append("	");
-                    stringBuilderFile.Append(Convert.ToString(conduits["SWMM_FLOW_DRY"], CultureInfo.InvariantCulture));
+                    stringBuilderFile.Append(Convert.ToString(block["SWMM_FLOW_DRY"], CultureInfo.InvariantCulture));
                     stringBuilderFile.Append("	");
                     // Three empty quoted strings fill the pattern fields of each DWF line.
                     stringBuilderFile.Append("\"\"" + " " + "\"\"" + " " + "\"\"");
@@ -785,15 +784,15 @@ namespace Caldaria.Toolcaz.SEWER
 
                     fileManager.CreateDataSet(query);
                     DataRowCollection rowsCoordinates = fileManager.MyDataSet.Tables[0].Rows;
-                    foreach (DataRow links in rowsCoordinates)
+                    foreach (DataRow block in rowsCoordinates)
                     {
                         for (int i = 1; (i <= Convert.ToInt16(cloneLine["NUM_ID_FROM"])); i++)
                         {
-                            stringBuilderFile.Append(links["ID"].ToString() + "_start" + i.ToString());
+                            stringBuilderFile.Append(block["ID"].ToString() + "_start" + i.ToString());
                             stringBuilderFile.Append("	");
-                            stringBuilderFile.Append(Convert.ToString(links["X_COORD"], CultureInfo.InvariantCulture));
+                            stringBuilderFile.Append(Convert.ToString(block["X_COORD"], CultureInfo.InvariantCulture));
                             stringBuilderFile.Append("	");
-                            stringBuilderFile.Append(Convert.ToString(links["Y_COORD"], CultureInfo.InvariantCulture));
+                            stringBuilderFile.Append(Convert.ToString(block["Y_COORD"], CultureInfo.InvariantCulture));
                             stringBuilderFile.Append("\n");
                         }
                     }
