@@ -40,7 +40,6 @@ namespace Caldaria.Toolcaz.SEWER
             if (filePathTemp == null) return;
             ClassOLEDB OLEDBFile = new ClassOLEDB(filePathTemp, ClassOLEDB.ModeFile.fileRead);
             int nMiliSeconds = 5;
-            int nCount = 0;
             Document dwg = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Database db = dwg.Database;
             Editor ed = dwg.Editor;
@@ -77,7 +76,7 @@ namespace Caldaria.Toolcaz.SEWER
                 // together.
                 if (OLEDBFile.IsError)
                     throw new System.Exception("1");
-                bool Bck = true;
+                bool sheetExists = true;
                 // This replaces the meter started above without stopping it. From here on only
                 // this second meter is stopped and disposed.
                 progressBar.Stop(); progressBar.Dispose();
@@ -88,8 +87,8 @@ namespace Caldaria.Toolcaz.SEWER
                 progressBar.Start("Validando Excel:");
                 //Read file blocks
                 sheet = "BLOCKS";
-                Bck = OLEDBFile.ValidateExistSheet(sheet);
-                if (Bck)
+                sheetExists = OLEDBFile.ValidateExistSheet(sheet);
+                if (sheetExists)
                 {
                     // The ALL_COLUMNS entry starts true. The query below runs only if the entry is
                     // still true after the column check, that is, only when every listed column
@@ -134,8 +133,6 @@ namespace Caldaria.Toolcaz.SEWER
                         // to be taken from it right away, before the next query runs.
                         OLEDBFile.CreateDataSet(query);
                         dr_blocks = OLEDBFile.MyDataSet.Tables[0].Rows;
-                        // nCount only adds up the row totals; nothing below reads it.
-                        nCount += dr_blocks.Count;
 
                         Dictionary<string, string> dStructBCK = new Dictionary<string, string>
                         {
@@ -187,8 +184,8 @@ namespace Caldaria.Toolcaz.SEWER
                 System.Threading.Thread.Sleep(nMiliSeconds);
                 //Read file vertices
                 sheet = "VERTICES";
-                Bck = OLEDBFile.ValidateExistSheet(sheet);
-                if (Bck)
+                sheetExists = OLEDBFile.ValidateExistSheet(sheet);
+                if (sheetExists)
                 {
                     dCols = new Dictionary<string, bool>
                     {
@@ -215,7 +212,6 @@ namespace Caldaria.Toolcaz.SEWER
                                 FROM [VERTICES$] VERTEX WHERE VERTEX.ID IS NOT NULL AND VERTEX.ID <> '' ORDER BY INDEX_V ASC;";
                         OLEDBFile.CreateDataSet(query);
                         dr_vertices = OLEDBFile.MyDataSet.Tables[0].Rows;
-                        nCount += dr_vertices.Count;
                         Dictionary<string, string> dStructVertex = new Dictionary<string, string>
                         {
                             { "ID","string" },
@@ -232,8 +228,8 @@ namespace Caldaria.Toolcaz.SEWER
                 System.Threading.Thread.Sleep(nMiliSeconds);
                 //Read file profile
                 sheet = "PROFILE";
-                Bck = OLEDBFile.ValidateExistSheet(sheet);
-                if (Bck)
+                sheetExists = OLEDBFile.ValidateExistSheet(sheet);
+                if (sheetExists)
                 {
                     dCols = new Dictionary<string, bool>
                     {
@@ -267,7 +263,6 @@ namespace Caldaria.Toolcaz.SEWER
                                 FROM [PROFILE$] PROFILE WHERE PROFILE.ID IS NOT NULL AND PROFILE.ID <> '';";
                         OLEDBFile.CreateDataSet(query);
                         dr_profile = OLEDBFile.MyDataSet.Tables[0].Rows;
-                        nCount += dr_profile.Count;
                         Dictionary<string, string> dStructPROFILE = new Dictionary<string, string>
                         {
                             { "ID","string" },
@@ -288,8 +283,8 @@ namespace Caldaria.Toolcaz.SEWER
                 System.Threading.Thread.Sleep(nMiliSeconds);
                 //Read file swmm defaults
                 sheet = "SWMM_DEFAULTS";
-                Bck = OLEDBFile.ValidateExistSheet(sheet);
-                if (Bck)
+                sheetExists = OLEDBFile.ValidateExistSheet(sheet);
+                if (sheetExists)
                 {
                     dCols = new Dictionary<string, bool>
                     {
@@ -707,11 +702,9 @@ namespace Caldaria.Toolcaz.SEWER
                     if (Line != "" && Line.Substring(0, 1) != ";" && Line != "\r")
                     {
                         string[] values = Line.Split(' ');
-                        Class_SLINK _LINK = new Class_SLINK();
                         // XSECTIONS and COORDINATES only update objects created by the earlier
-                        // sections, so those sections must be read first. The new instances made
-                        // on the lines just above are discarded.
-                        _LINK = _LIST_LINK.GetLINK_By_ID(values[0]);
+                        // sections, so those sections must be read first.
+                        Class_SLINK _LINK = _LIST_LINK.GetLINK_By_ID(values[0]);
                         _LINK.Diameter = Convert.ToDouble(values[2], CultureInfo.InvariantCulture);
                     }
                     Counter++;
@@ -724,8 +717,7 @@ namespace Caldaria.Toolcaz.SEWER
                     if (Line != "" && Line.Substring(0, 1) != ";" && Line != "\r")
                     {
                         string[] values = Line.Split(' ');
-                        Class_SMH _MH = new Class_SMH();
-                        _MH = _LIST_MH.GetMH_By_ID(values[0]);
+                        Class_SMH _MH = _LIST_MH.GetMH_By_ID(values[0]);
                         _MH.X = Convert.ToDouble(values[1], CultureInfo.InvariantCulture);
                         _MH.Y = Convert.ToDouble(values[2], CultureInfo.InvariantCulture);
                     }
@@ -752,7 +744,7 @@ namespace Caldaria.Toolcaz.SEWER
                         foreach (Class_SLINK row in _LIST_LINK.ListLINKS)
                         {
                             double _elev_from, _elev_to;
-                            Class_SMH _MH = new Class_SMH();
+                            Class_SMH _MH;
                             // Pipe end elevations are taken from the rims of the two nodes the
                             // pipe connects, so both IDs must exist among the junctions or
                             // outfalls.
