@@ -199,11 +199,10 @@ namespace Caldaria.Toolcaz.SEWER
                         Slink.InvertTo = Convert.ToDouble(enlace["INVERT_TO"].ToString());
                         Slink.Length = Convert.ToDouble(enlace["LENGTH"].ToString());
 
-                        DataRowCollection rows = null;
                         // Quotes in the manhole Id are doubled so the value stays inside the SQL
                         // string literal.
                         myOLEDB.CreateDataSet($"SELECT MIN(SEQ.INVERT_FROM) AS MIN_VALUE FROM [SEQ_POLYLINES$] SEQ WHERE ID_FROM = '{Slink.ID_FROM.Replace("'", "''")}';");
-                        rows = myOLEDB.MyDataSet.Tables[0].Rows;
+                        DataRowCollection rows = myOLEDB.MyDataSet.Tables[0].Rows;
 
                         if (rows.Count == 1)
                         {
@@ -306,9 +305,8 @@ namespace Caldaria.Toolcaz.SEWER
                         Secuencia = new List<string>();
                         Secuencia.Add(link.Value.ID);
                         double length = link.Value.Length;
-                        int k = -1;
                         // The walk starts at the downstream manhole of the start pipe.
-                        k = manholeIndex[link.Value.ID_TO];
+                        int k = manholeIndex[link.Value.ID_TO];
                         int column;
                         do
                         {

@@ -102,7 +102,7 @@ namespace Caldaria.Toolcaz.SEWER
                         // same message text must be kept on both sides.
                         if (ExcelObj.IsError) throw new System.Exception("1");
                         bool flagIsCorrect;
-                        bool sheetExists = true;
+                        bool sheetExists;
                         
                         progress.Stop(); progress.Dispose();
                         progress = new ProgressMeter();

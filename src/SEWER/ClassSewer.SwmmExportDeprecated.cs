@@ -61,7 +61,6 @@ namespace Caldaria.Toolcaz.SEWER
             // Pause in milliseconds after each sheet step, together with DoEvents, so the progress
             // meter can repaint.
             int delay = 5;
-            int total_elements = 0;
 
             //REFERENCIAS EDITORES DE AUTOCAD
             Autodesk.AutoCAD.ApplicationServices.Document acadDoc = ApplicationAutocad.DocumentManager.MdiActiveDocument;
@@ -180,7 +179,6 @@ namespace Caldaria.Toolcaz.SEWER
 
                         fileManager.CreateDataSet(query);
                         rowsBlocks = fileManager.MyDataSet.Tables[0].Rows;
-                        total_elements += rowsBlocks.Count;
 
                         columnsTypes = new Dictionary<string, string>()
                         {
@@ -263,7 +261,6 @@ namespace Caldaria.Toolcaz.SEWER
                                 FROM [VERTICES$] VERTEX WHERE VERTEX.ID IS NOT NULL AND VERTEX.ID <> '' ORDER BY INDEX_V ASC;";
                         fileManager.CreateDataSet(query);
                         rowsVerticeLine = fileManager.MyDataSet.Tables[0].Rows;
-                        total_elements += rowsVerticeLine.Count;
 
                         columnsTypes = new Dictionary<string, string>()
                         {
@@ -321,7 +318,6 @@ namespace Caldaria.Toolcaz.SEWER
 
                         fileManager.CreateDataSet(query);
                         rowsProfile = fileManager.MyDataSet.Tables[0].Rows;
-                        total_elements += rowsProfile.Count;
 
                         columnsTypes = new Dictionary<string, string>()
                         {

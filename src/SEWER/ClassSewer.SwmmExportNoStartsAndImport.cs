@@ -76,7 +76,7 @@ namespace Caldaria.Toolcaz.SEWER
                 // together.
                 if (OLEDBFile.IsError)
                     throw new System.Exception("1");
-                bool sheetExists = true;
+                bool sheetExists;
                 // This replaces the meter started above without stopping it. From here on only
                 // this second meter is stopped and disposed.
                 progressBar.Stop(); progressBar.Dispose();
