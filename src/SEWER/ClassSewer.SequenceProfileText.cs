@@ -364,7 +364,6 @@ namespace Caldaria.Toolcaz.SEWER
                 Thread.Sleep(pauseMs);
 
                 List<List<string>> Optima = new List<List<string>>();
-                Dictionary<int, double> Optima_Lenth = new Dictionary<int, double>();
                 // Runs are ordered by total length, longest first, so longer profiles keep shared
                 // downstream pipes and shorter ones lose them.
                 foreach (KeyValuePair<int, double> item in Secuencia_Lenth.OrderByDescending(key => key.Value))
