@@ -85,7 +85,7 @@ namespace Caldaria.Toolcaz.SEWER
                     DataRowCollection row_swmm_dwf = null;
                     DataRowCollection row_swmm_startlink = null;
                     DataRowCollection row_swmm_vertices = null;
-                    Dictionary<string, bool> ValidateColumns ; // Diccionario
+                    Dictionary<string, bool> columns ; // Diccionario
                     Dictionary<string, string> validateVALUEDataset;
 
                     // This metric dictionary is sent from the finally block. Usage is therefore
@@ -124,9 +124,9 @@ namespace Caldaria.Toolcaz.SEWER
                             // ALL_COLUMNS starts as true. After ValidateColumns it is read back as
                             // the overall result, and only then are the SWMM_DEFAULTS sheets
                             // queried.
-                            ValidateColumns = new Dictionary<string, bool>() { {"SW_SECTION", false}, {"SW_PARAMETER", false}, {"SW_VALUE", false}, { "ALL_COLUMNS", true } };
-                            ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
-                            ValidateColumns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
+                            columns = new Dictionary<string, bool>() { {"SW_SECTION", false}, {"SW_PARAMETER", false}, {"SW_VALUE", false}, { "ALL_COLUMNS", true } };
+                            columns = ExcelObj.ValidateColumns(nameSheet, columns);
+                            columns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
                             if (flagIsCorrect)
                             {   //------------------ OPTIONS
                                 // OPTIONS and REPORT rows come from the same sheet, split by
@@ -163,9 +163,9 @@ namespace Caldaria.Toolcaz.SEWER
                         sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
                         if (sheetExists)
                         {   // Verifica columnas
-                            ValidateColumns = new Dictionary<string, bool>() { { "ID", false }, { "X_COORD", false }, { "Y_COORD", false }, { "INVERT_ELEV", false }, { "MAX_DEPTH", false }, { "INIT_DEPTH", false }, { "S_DEPTH", false }, { "A_PONDED", false }, { "TAG", false }, { "DESCRIPTION", false }, { "ALL_COLUMNS", true } };
-                            ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
-                            ValidateColumns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
+                            columns = new Dictionary<string, bool>() { { "ID", false }, { "X_COORD", false }, { "Y_COORD", false }, { "INVERT_ELEV", false }, { "MAX_DEPTH", false }, { "INIT_DEPTH", false }, { "S_DEPTH", false }, { "A_PONDED", false }, { "TAG", false }, { "DESCRIPTION", false }, { "ALL_COLUMNS", true } };
+                            columns = ExcelObj.ValidateColumns(nameSheet, columns);
+                            columns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
                             if (flagIsCorrect)
                             {   SQLString = @"SELECT
                                     JUNCTS.ID,                                     
@@ -207,9 +207,9 @@ namespace Caldaria.Toolcaz.SEWER
                         sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
                         if (sheetExists)
                         {   // Verifica columnas
-                            ValidateColumns = new Dictionary<string, bool>() { { "ID", false }, { "X_COORD", false }, { "Y_COORD", false }, { "INVERT_ELEV", false }, { "TYPE_OUTFALL", false }, { "STAGE_DATA", false }, { "TIDE_GATE", false }, { "ROUTED_TO", false }, { "TAG", false }, { "DESCRIPTION", false }, { "ALL_COLUMNS", true } };
-                            ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
-                            ValidateColumns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
+                            columns = new Dictionary<string, bool>() { { "ID", false }, { "X_COORD", false }, { "Y_COORD", false }, { "INVERT_ELEV", false }, { "TYPE_OUTFALL", false }, { "STAGE_DATA", false }, { "TIDE_GATE", false }, { "ROUTED_TO", false }, { "TAG", false }, { "DESCRIPTION", false }, { "ALL_COLUMNS", true } };
+                            columns = ExcelObj.ValidateColumns(nameSheet, columns);
+                            columns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
 
                             if (flagIsCorrect)
                             {   SQLString = @"SELECT
@@ -249,9 +249,9 @@ namespace Caldaria.Toolcaz.SEWER
                         sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
                         if (sheetExists)
                         {   // Verifica columnas
-                            ValidateColumns = new Dictionary<string, bool>() { { "ID", false }, { "X_COORD", false }, { "Y_COORD", false }, { "INVERT_ELEV", false }, { "DIVERTED_LINK", false }, { "TYPE_DIVIDER", false }, { "PARAMETER_DIVIDER", false }, { "WEIR_MIN_FLOW", false }, { "WEIR_MAX_DEPTH", false }, { "WEIR_COEFF", false }, { "TAG", false }, { "DESCRIPTION", false }, { "ALL_COLUMNS", true } };
-                            ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
-                            ValidateColumns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
+                            columns = new Dictionary<string, bool>() { { "ID", false }, { "X_COORD", false }, { "Y_COORD", false }, { "INVERT_ELEV", false }, { "DIVERTED_LINK", false }, { "TYPE_DIVIDER", false }, { "PARAMETER_DIVIDER", false }, { "WEIR_MIN_FLOW", false }, { "WEIR_MAX_DEPTH", false }, { "WEIR_COEFF", false }, { "TAG", false }, { "DESCRIPTION", false }, { "ALL_COLUMNS", true } };
+                            columns = ExcelObj.ValidateColumns(nameSheet, columns);
+                            columns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
 
                             if (flagIsCorrect)
                             {   SQLString = @"SELECT 
@@ -293,9 +293,9 @@ namespace Caldaria.Toolcaz.SEWER
                         sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
                         if (sheetExists)
                         {   // Verifica columnas
-                            ValidateColumns = new Dictionary<string, bool>() { { "ID", false }, { "X_COORD", false }, { "Y_COORD", false }, { "INVERT_ELEV", false }, { "MAX_DEPTH", false }, { "INIT_DEPTH", false }, { "A_PONDED", false }, { "EVAP_FACTOR", false }, { "SUCTION_HEAD", false }, { "CONDUCTIVITY", false }, { "INIT_DEFICIT", false }, { "STORAGE_CURVE", false }, { "FUNCT_COEFF", false }, { "FUNCT_EXP", false }, { "FUNCT_CONST", false }, { "TAB_NAME", false }, { "TAG", false }, { "DESCRIPTION", false }, { "ALL_COLUMNS", true } };
-                            ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
-                            ValidateColumns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
+                            columns = new Dictionary<string, bool>() { { "ID", false }, { "X_COORD", false }, { "Y_COORD", false }, { "INVERT_ELEV", false }, { "MAX_DEPTH", false }, { "INIT_DEPTH", false }, { "A_PONDED", false }, { "EVAP_FACTOR", false }, { "SUCTION_HEAD", false }, { "CONDUCTIVITY", false }, { "INIT_DEFICIT", false }, { "STORAGE_CURVE", false }, { "FUNCT_COEFF", false }, { "FUNCT_EXP", false }, { "FUNCT_CONST", false }, { "TAB_NAME", false }, { "TAG", false }, { "DESCRIPTION", false }, { "ALL_COLUMNS", true } };
+                            columns = ExcelObj.ValidateColumns(nameSheet, columns);
+                            columns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
                             if (flagIsCorrect)
                             {   
                                 SQLString = @"SELECT 
@@ -346,9 +346,9 @@ namespace Caldaria.Toolcaz.SEWER
                         sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
                         if (sheetExists)
                         {   // Verifica columnas
-                            ValidateColumns = new Dictionary<string, bool>() { { "ID", false }, { "ID_FROM", false }, { "ID_TO", false }, { "START_LINK", false }, { "LENGTH", false }, { "ROUGHNESS", false }, { "INVERT_FROM", false }, { "INVERT_TO", false }, { "ELEV_FROM", false }, { "ELEV_TO", false }, { "INIT_FLOW", false }, { "MAX_FLOW", false }, { "SHAPE", false }, { "GEOMETRY_1", false }, { "GEOMETRY_2", false }, { "GEOMETRY_3", false }, { "GEOMETRY_4", false }, { "BARRELS", false }, { "TAG", false }, { "DESCRIPTION", false }, { "ALL_COLUMNS", true } };
-                            ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
-                            ValidateColumns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
+                            columns = new Dictionary<string, bool>() { { "ID", false }, { "ID_FROM", false }, { "ID_TO", false }, { "START_LINK", false }, { "LENGTH", false }, { "ROUGHNESS", false }, { "INVERT_FROM", false }, { "INVERT_TO", false }, { "ELEV_FROM", false }, { "ELEV_TO", false }, { "INIT_FLOW", false }, { "MAX_FLOW", false }, { "SHAPE", false }, { "GEOMETRY_1", false }, { "GEOMETRY_2", false }, { "GEOMETRY_3", false }, { "GEOMETRY_4", false }, { "BARRELS", false }, { "TAG", false }, { "DESCRIPTION", false }, { "ALL_COLUMNS", true } };
+                            columns = ExcelObj.ValidateColumns(nameSheet, columns);
+                            columns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
 
                             if (flagIsCorrect)
                             {   SQLString = @"SELECT
@@ -407,9 +407,9 @@ namespace Caldaria.Toolcaz.SEWER
                         sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
                         if (sheetExists)
                         {   // Verifica columnas
-                            ValidateColumns = new Dictionary<string, bool>() { { "ID_LINK", false }, { "INFLOW_BASELINE", false }, { "DWF_BASELINE", false }, { "INFLOW_SCALE_FACTOR", false }, { "INFLOW_BASELINE_PATT", false }, { "INFLOW_TIMESERIES", false }, { "DWF_BASELINE_PATT1", false }, { "DWF_BASELINE_PATT2", false }, { "DWF_BASELINE_PATT3", false }, { "DWF_BASELINE_PATT4", false },  { "ALL_COLUMNS", true } };
-                            ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
-                            ValidateColumns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
+                            columns = new Dictionary<string, bool>() { { "ID_LINK", false }, { "INFLOW_BASELINE", false }, { "DWF_BASELINE", false }, { "INFLOW_SCALE_FACTOR", false }, { "INFLOW_BASELINE_PATT", false }, { "INFLOW_TIMESERIES", false }, { "DWF_BASELINE_PATT1", false }, { "DWF_BASELINE_PATT2", false }, { "DWF_BASELINE_PATT3", false }, { "DWF_BASELINE_PATT4", false },  { "ALL_COLUMNS", true } };
+                            columns = ExcelObj.ValidateColumns(nameSheet, columns);
+                            columns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
 
                             if (flagIsCorrect)
                             {   SQLString = @"SELECT
@@ -466,9 +466,9 @@ namespace Caldaria.Toolcaz.SEWER
                         sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
                         if (sheetExists)
                         {   // Verifica columnas
-                            ValidateColumns = new Dictionary<string, bool>() { { "ID", false }, { "ID_FROM", false }, { "ID_TO", false }, { "CURVE", false }, { "INIT_STATUS", false }, { "STARTUP_DEPTH", false }, { "SHUTOFF_DEPTH", false }, { "TAG", false }, { "DESCRIPTION", false }, { "ALL_COLUMNS", true } };
-                            ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
-                            ValidateColumns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
+                            columns = new Dictionary<string, bool>() { { "ID", false }, { "ID_FROM", false }, { "ID_TO", false }, { "CURVE", false }, { "INIT_STATUS", false }, { "STARTUP_DEPTH", false }, { "SHUTOFF_DEPTH", false }, { "TAG", false }, { "DESCRIPTION", false }, { "ALL_COLUMNS", true } };
+                            columns = ExcelObj.ValidateColumns(nameSheet, columns);
+                            columns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
 
                             if (flagIsCorrect)
                             {   SQLString = @"SELECT
@@ -566,9 +566,9 @@ namespace Caldaria.Toolcaz.SEWER
                         sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
                         if (sheetExists)
                         {   // Verifica columnas
-                            ValidateColumns = new Dictionary<string, bool>() { { "ID", false }, { "BASELINE", false }, { "BASELINE_PATT", false }, { "TIMESERIES", false }, { "SCALE_FACTOR", false }, { "ALL_COLUMNS", true } };
-                            ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
-                            ValidateColumns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
+                            columns = new Dictionary<string, bool>() { { "ID", false }, { "BASELINE", false }, { "BASELINE_PATT", false }, { "TIMESERIES", false }, { "SCALE_FACTOR", false }, { "ALL_COLUMNS", true } };
+                            columns = ExcelObj.ValidateColumns(nameSheet, columns);
+                            columns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
                             if (flagIsCorrect)
                             {   SQLString = @"SELECT 
                                     INFLOW.ID,                                    
@@ -599,11 +599,11 @@ namespace Caldaria.Toolcaz.SEWER
                         sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
                         if (sheetExists)
                         {   // Verifica columnas
-                            ValidateColumns = new Dictionary<string, bool>() { { "ID", false },
+                            columns = new Dictionary<string, bool>() { { "ID", false },
                                 { "BASELINE", false }, { "BASELINE_PATT1", false }, { "BASELINE_PATT2", false }, { "BASELINE_PATT3", false }, { "BASELINE_PATT4", false },
                                 {"ALL_COLUMNS", true } };
-                            ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
-                            ValidateColumns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
+                            columns = ExcelObj.ValidateColumns(nameSheet, columns);
+                            columns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
 
                             if (flagIsCorrect)
                             {   SQLString = @"SELECT 
@@ -635,9 +635,9 @@ namespace Caldaria.Toolcaz.SEWER
                         sheetExists = ExcelObj.ValidateExistSheet(nameSheet);
                         if (sheetExists)
                         {   // Verifica columnas
-                            ValidateColumns = new Dictionary<string, bool>() { { "ID", false }, { "INDEX_V", false }, { "X_COORD", false }, { "Y_COORD", false }, { "ALL_COLUMNS", true } };
-                            ValidateColumns = ExcelObj.ValidateColumns(nameSheet, ValidateColumns);
-                            ValidateColumns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
+                            columns = new Dictionary<string, bool>() { { "ID", false }, { "INDEX_V", false }, { "X_COORD", false }, { "Y_COORD", false }, { "ALL_COLUMNS", true } };
+                            columns = ExcelObj.ValidateColumns(nameSheet, columns);
+                            columns.TryGetValue("ALL_COLUMNS", out flagIsCorrect);
                             
                             if (flagIsCorrect)
                             {   SQLString = @"SELECT 
