@@ -49,8 +49,8 @@ namespace Caldaria.Toolcaz.WATER
             string query;
             string sheetName;
             DataRowCollection rowsTable = null;
-            Dictionary<string, string> dcLayers;
-            Dictionary<string, bool> dcBlock = new Dictionary<string, bool>();
+            Dictionary<string, string> dcColumnTypes;
+            Dictionary<string, bool> dcProfileColumns = new Dictionary<string, bool>();
             // These usage counters are always sent in the finally block, even when the run fails
             // part way. They therefore hold whatever was counted up to that point.
             Dictionary<string, double> dcWatger = new Dictionary<string, double>
@@ -182,7 +182,7 @@ namespace Caldaria.Toolcaz.WATER
 
                         oleDB.CreateDataSet(query);
                         settingsBlocksTable = oleDB.MyDataSet.Tables[0].Rows;
-                        dcLayers = new Dictionary<string, string>
+                        dcColumnTypes = new Dictionary<string, string>
                         {
                             { "ID", "string" },
                             { "X_COORD",  "double" },
@@ -191,7 +191,7 @@ namespace Caldaria.Toolcaz.WATER
                         };
                         // A BLOCKS row is a node with plan coordinates and ground elevation.
                         // WPROFILE links join to it by ID_FROM and ID_TO.
-                        oleDB.ValidateDataSet(sheetName, settingsBlocksTable, dcLayers);
+                        oleDB.ValidateDataSet(sheetName, settingsBlocksTable, dcColumnTypes);
                     }
                 }
                 progressMeter.MeterProgress();
@@ -204,7 +204,7 @@ namespace Caldaria.Toolcaz.WATER
                 // the run at code "2" below.
                 if ((isExistValue) && (!oleDB.IsError))
                 {
-                    dcBlock = new Dictionary<string, bool>
+                    dcProfileColumns = new Dictionary<string, bool>
                     {
                         { "ALL_COLUMNS", true }
                     };
@@ -212,104 +212,104 @@ namespace Caldaria.Toolcaz.WATER
                     // these fields are added to the required set before the fixed columns.
                     for (int i = 1; i < settings.WProfileTable_NumRows + 1; i++)
                         for (int j = 0; j < profileTable[i].Fields.Length; j++)
-                            if (!dcBlock.ContainsKey(profileTable[i].Fields[j]))
+                            if (!dcProfileColumns.ContainsKey(profileTable[i].Fields[j]))
                             {
-                                dcBlock.Add(profileTable[i].Fields[j], false);
+                                dcProfileColumns.Add(profileTable[i].Fields[j], false);
                             }
                     // The fixed link columns are added only when absent. A table field with the
                     // same name is therefore not added twice.
-                    if (!dcBlock.ContainsKey("ID")) dcBlock.Add("ID", false);
-                    if (!dcBlock.ContainsKey("ID_FROM")) dcBlock.Add("ID_FROM", false);
-                    if (!dcBlock.ContainsKey("ID_TO")) dcBlock.Add("ID_TO", false);
-                    if (!dcBlock.ContainsKey("PLANE")) dcBlock.Add("PLANE", false);
-                    if (!dcBlock.ContainsKey("PROFILE")) dcBlock.Add("PROFILE", false);
-                    if (!dcBlock.ContainsKey("LAYER_TOPO")) dcBlock.Add("LAYER_TOPO", false);
-                    if (!dcBlock.ContainsKey("LAYER_PROFILE")) dcBlock.Add("LAYER_PROFILE", false);
-                    if (!dcBlock.ContainsKey("ELEV_FROM")) dcBlock.Add("ELEV_FROM", false);
-                    if (!dcBlock.ContainsKey("ELEV_TO")) dcBlock.Add("ELEV_TO", false);
-                    if (!dcBlock.ContainsKey("DEPTH_FROM")) dcBlock.Add("DEPTH_FROM", false);
-                    if (!dcBlock.ContainsKey("DEPTH_TO")) dcBlock.Add("DEPTH_TO", false);
-                    if (!dcBlock.ContainsKey("INVERT_FROM")) dcBlock.Add("INVERT_FROM", false);
-                    if (!dcBlock.ContainsKey("INVERT_TO")) dcBlock.Add("INVERT_TO", false);
-                    if (!dcBlock.ContainsKey("GRADIENT_FROM")) dcBlock.Add("GRADIENT_FROM", false);
-                    if (!dcBlock.ContainsKey("GRADIENT_TO")) dcBlock.Add("GRADIENT_TO", false);
-                    if (!dcBlock.ContainsKey("DIAMETER_MM")) dcBlock.Add("DIAMETER_MM", false);
-                    if (!dcBlock.ContainsKey("ATT_BCK_FROM")) dcBlock.Add("ATT_BCK_FROM", false);
-                    if (!dcBlock.ContainsKey("ATT_BCK_TO")) dcBlock.Add("ATT_BCK_TO", false);
-                    dcBlock = oleDB.ValidateColumns(sheetName, dcBlock);
-                    dcBlock.TryGetValue("ALL_COLUMNS", out allColumns);
+                    if (!dcProfileColumns.ContainsKey("ID")) dcProfileColumns.Add("ID", false);
+                    if (!dcProfileColumns.ContainsKey("ID_FROM")) dcProfileColumns.Add("ID_FROM", false);
+                    if (!dcProfileColumns.ContainsKey("ID_TO")) dcProfileColumns.Add("ID_TO", false);
+                    if (!dcProfileColumns.ContainsKey("PLANE")) dcProfileColumns.Add("PLANE", false);
+                    if (!dcProfileColumns.ContainsKey("PROFILE")) dcProfileColumns.Add("PROFILE", false);
+                    if (!dcProfileColumns.ContainsKey("LAYER_TOPO")) dcProfileColumns.Add("LAYER_TOPO", false);
+                    if (!dcProfileColumns.ContainsKey("LAYER_PROFILE")) dcProfileColumns.Add("LAYER_PROFILE", false);
+                    if (!dcProfileColumns.ContainsKey("ELEV_FROM")) dcProfileColumns.Add("ELEV_FROM", false);
+                    if (!dcProfileColumns.ContainsKey("ELEV_TO")) dcProfileColumns.Add("ELEV_TO", false);
+                    if (!dcProfileColumns.ContainsKey("DEPTH_FROM")) dcProfileColumns.Add("DEPTH_FROM", false);
+                    if (!dcProfileColumns.ContainsKey("DEPTH_TO")) dcProfileColumns.Add("DEPTH_TO", false);
+                    if (!dcProfileColumns.ContainsKey("INVERT_FROM")) dcProfileColumns.Add("INVERT_FROM", false);
+                    if (!dcProfileColumns.ContainsKey("INVERT_TO")) dcProfileColumns.Add("INVERT_TO", false);
+                    if (!dcProfileColumns.ContainsKey("GRADIENT_FROM")) dcProfileColumns.Add("GRADIENT_FROM", false);
+                    if (!dcProfileColumns.ContainsKey("GRADIENT_TO")) dcProfileColumns.Add("GRADIENT_TO", false);
+                    if (!dcProfileColumns.ContainsKey("DIAMETER_MM")) dcProfileColumns.Add("DIAMETER_MM", false);
+                    if (!dcProfileColumns.ContainsKey("ATT_BCK_FROM")) dcProfileColumns.Add("ATT_BCK_FROM", false);
+                    if (!dcProfileColumns.ContainsKey("ATT_BCK_TO")) dcProfileColumns.Add("ATT_BCK_TO", false);
+                    dcProfileColumns = oleDB.ValidateColumns(sheetName, dcProfileColumns);
+                    dcProfileColumns.TryGetValue("ALL_COLUMNS", out allColumns);
                     if (allColumns)
                     {
                         // ID is selected first and skipped inside the loop. The ALL_COLUMNS marker
                         // is not a real column and is skipped too.
                         query = @"SELECT WPROFILE.ID AS ID ";
-                        foreach (KeyValuePair<string, bool> column in dcBlock)
+                        foreach (KeyValuePair<string, bool> column in dcProfileColumns)
                         {
                             if (column.Key != "ID" && column.Key != "ALL_COLUMNS") query = query + $", WPROFILE.{column.Key} AS {column.Key}";
                         }
                         query += $" FROM [{sheetName}$] WPROFILE WHERE WPROFILE.ID IS NOT NULL AND WPROFILE.ID <> '';";
                         oleDB.CreateDataSet(query);
                         plansTable = oleDB.MyDataSet.Tables[0].Rows;
-                        dcLayers = new Dictionary<string, string>();
-                        foreach (KeyValuePair<string, bool> column in dcBlock)
+                        dcColumnTypes = new Dictionary<string, string>();
+                        foreach (KeyValuePair<string, bool> column in dcProfileColumns)
                         {
                             switch (column.Key)
                             {
                                 case "ID":
-                                    dcLayers.Add("ID", "string");
+                                    dcColumnTypes.Add("ID", "string");
                                     break;
                                 case "ID_FROM":
-                                    dcLayers.Add("ID_FROM", "string");
+                                    dcColumnTypes.Add("ID_FROM", "string");
                                     break;
                                 case "ID_TO":
-                                    dcLayers.Add("ID_TO", "string");
+                                    dcColumnTypes.Add("ID_TO", "string");
                                     break;
                                 case "PLANE":
-                                    dcLayers.Add("PLANE", "integer");
+                                    dcColumnTypes.Add("PLANE", "integer");
                                     break;
                                 case "PROFILE":
-                                    dcLayers.Add("PROFILE", "integer");
+                                    dcColumnTypes.Add("PROFILE", "integer");
                                     break;
                                 case "LAYER_TOPO":
-                                    dcLayers.Add("LAYER_TOPO", "string");
+                                    dcColumnTypes.Add("LAYER_TOPO", "string");
                                     break;
                                 case "LAYER_PROFILE":
-                                    dcLayers.Add("LAYER_PROFILE", "string");
+                                    dcColumnTypes.Add("LAYER_PROFILE", "string");
                                     break;
                                 case "ELEV_FROM":
-                                    dcLayers.Add("ELEV_FROM", "double");
+                                    dcColumnTypes.Add("ELEV_FROM", "double");
                                     break;
                                 case "ELEV_TO":
-                                    dcLayers.Add("ELEV_TO", "double");
+                                    dcColumnTypes.Add("ELEV_TO", "double");
                                     break;
                                 case "INVERT_FROM":
-                                    dcLayers.Add("INVERT_FROM", "double");
+                                    dcColumnTypes.Add("INVERT_FROM", "double");
                                     break;
                                 case "INVERT_TO":
-                                    dcLayers.Add("INVERT_TO", "double");
+                                    dcColumnTypes.Add("INVERT_TO", "double");
                                     break;
                                 case "DEPTH_FROM":
-                                    dcLayers.Add("DEPTH_FROM", "double");
+                                    dcColumnTypes.Add("DEPTH_FROM", "double");
                                     break;
                                 case "DEPTH_TO":
-                                    dcLayers.Add("DEPTH_TO", "double");
+                                    dcColumnTypes.Add("DEPTH_TO", "double");
                                     break;
                                 case "GRADIENT_FROM":
-                                    dcLayers.Add("GRADIENT_FROM", "double");
+                                    dcColumnTypes.Add("GRADIENT_FROM", "double");
                                     break;
                                 case "GRADIENT_TO":
-                                    dcLayers.Add("GRADIENT_TO", "double");
+                                    dcColumnTypes.Add("GRADIENT_TO", "double");
                                     break;
                                 case "DIAMETER_MM":
-                                    dcLayers.Add("DIAMETER_MM", "double");
+                                    dcColumnTypes.Add("DIAMETER_MM", "double");
                                     break;
                                 case "ATT_BCK_FROM":
                                     // The "-null" types accept empty cells. An empty attribute
                                     // list later splits into a single empty string.
-                                    dcLayers.Add("ATT_BCK_FROM", "string-null");
+                                    dcColumnTypes.Add("ATT_BCK_FROM", "string-null");
                                     break;
                                 case "ATT_BCK_TO":
-                                    dcLayers.Add("ATT_BCK_TO", "string-null");
+                                    dcColumnTypes.Add("ATT_BCK_TO", "string-null");
                                     break;
                             }
                         }
@@ -318,8 +318,8 @@ namespace Caldaria.Toolcaz.WATER
                         // also a table field.
                         for (int i = 1; i < settings.WProfileTable_NumRows + 1; i++)
                             for (int j = 0; j < profileTable[i].Fields.Length; j++)
-                                if (!dcLayers.ContainsKey(profileTable[i].Fields[j])) dcLayers.Add(profileTable[i].Fields[j], profileTable[i].Format);
-                        oleDB.ValidateDataSet(sheetName, plansTable, dcLayers);
+                                if (!dcColumnTypes.ContainsKey(profileTable[i].Fields[j])) dcColumnTypes.Add(profileTable[i].Fields[j], profileTable[i].Format);
+                        oleDB.ValidateDataSet(sheetName, plansTable, dcColumnTypes);
                         // Both layer columns are checked against the drawing. Every link is later
                         // drawn on LAYER_PROFILE and LAYER_TOPO.
                         oleDB.ValidateLayers(sheetName, "LAYER_TOPO");
@@ -361,7 +361,7 @@ namespace Caldaria.Toolcaz.WATER
                                         WHERE TOPO.ID IS NOT NULL AND TOPO.ID <> '';";
                                 oleDB.CreateDataSet(query);
                                 rowsTable = oleDB.MyDataSet.Tables[0].Rows;
-                                dcLayers = new Dictionary<string, string>
+                                dcColumnTypes = new Dictionary<string, string>
                                 {
                                     { "ID", "string" },
                                     { "X_COORD",  "double" },
@@ -370,7 +370,7 @@ namespace Caldaria.Toolcaz.WATER
                                 };
                                 // rowsTable keeps these TOPOGRAPHY rows for the whole run. A
                                 // triangulation is rebuilt from them for every link.
-                                oleDB.ValidateDataSet(sheetName, rowsTable, dcLayers);
+                                oleDB.ValidateDataSet(sheetName, rowsTable, dcColumnTypes);
                             }
                         }
                     }
@@ -421,7 +421,7 @@ namespace Caldaria.Toolcaz.WATER
 
                         oleDB.CreateDataSet(query);
                         settingsBlocksTable = oleDB.MyDataSet.Tables[0].Rows;
-                        dcLayers = new Dictionary<string, string>
+                        dcColumnTypes = new Dictionary<string, string>
                         {
                             { "ID", "string" },
                             { "INDEX_V", "integer" },
@@ -435,7 +435,7 @@ namespace Caldaria.Toolcaz.WATER
                             { "ACCESSORY_BCK_ATTS", "string-null" },
                             { "ACCESSORY_POSITION", "integer-null" }
                         };
-                        oleDB.ValidateDataSet(sheetName, settingsBlocksTable, dcLayers);
+                        oleDB.ValidateDataSet(sheetName, settingsBlocksTable, dcColumnTypes);
                         oleDB.ValidateBlocks(sheetName, "ACCESSORY_BCK_NAME");
                         oleDB.ValidateLayers(sheetName, "ACCESSORY_BCK_LAYER");
                     }
@@ -483,7 +483,7 @@ namespace Caldaria.Toolcaz.WATER
 
                             oleDB.CreateDataSet(query);
                             settingsBlocksTable = oleDB.MyDataSet.Tables[0].Rows;
-                            dcLayers = new Dictionary<string, string>
+                            dcColumnTypes = new Dictionary<string, string>
                             {
                                 { "ID_CROSS", "string" },
                                 { "ID_PROFILE", "string" },
@@ -495,7 +495,7 @@ namespace Caldaria.Toolcaz.WATER
                                 { "CROSS_DEPTH", "double" },
                                 { "BCK_CROSS_INFO_ATTS", "string" }
                             };
-                            oleDB.ValidateDataSet(sheetName, settingsBlocksTable, dcLayers);
+                            oleDB.ValidateDataSet(sheetName, settingsBlocksTable, dcColumnTypes);
                             oleDB.ValidateBlocks(sheetName, "CROSS_BCK_NAME");
                             oleDB.ValidateLayers(sheetName, "CROSS_BCK_LAYER");
                         }
@@ -674,7 +674,7 @@ namespace Caldaria.Toolcaz.WATER
                         //Consultar bloques:
                         sheetName = "BLOCKS - WPROFILE";
                         query = @"SELECT PROFILE.ID AS ID ";
-                        foreach (KeyValuePair<string, bool> column in dcBlock)
+                        foreach (KeyValuePair<string, bool> column in dcProfileColumns)
                         {
                             if (column.Key != "ID" && column.Key != "ALL_COLUMNS") query = query + $", PROFILE.{column.Key} AS {column.Key}";
                         }
@@ -692,7 +692,7 @@ namespace Caldaria.Toolcaz.WATER
 
                         oleDB.CreateDataSet(query);
                         plansTable = oleDB.MyDataSet.Tables[0].Rows;
-                        dcLayers = new Dictionary<string, string>
+                        dcColumnTypes = new Dictionary<string, string>
                         {
                                                             { "X_COORD_FROM", "double" },
                                                             { "Y_COORD_FROM", "double" },
@@ -703,7 +703,7 @@ namespace Caldaria.Toolcaz.WATER
                         };
                         // The joined node coordinates are type-checked under the name "BLOCKS -
                         // WPROFILE". A failure here stops the run at code "3".
-                        oleDB.ValidateDataSet(sheetName, plansTable, dcLayers);
+                        oleDB.ValidateDataSet(sheetName, plansTable, dcColumnTypes);
                         if (oleDB.IsError)
                             throw new System.Exception("3");
                         foreach (DataRow row in plansTable)
