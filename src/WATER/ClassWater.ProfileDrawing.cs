@@ -53,7 +53,7 @@ namespace Caldaria.Toolcaz.WATER
             Dictionary<string, bool> dcProfileColumns = new Dictionary<string, bool>();
             // These usage counters are always sent in the finally block, even when the run fails
             // part way. They therefore hold whatever was counted up to that point.
-            Dictionary<string, double> dcWatger = new Dictionary<string, double>
+            Dictionary<string, double> dcMetrics = new Dictionary<string, double>
             {
                 { "WPBlockNum", 0 },
                 { "WPCrossNum", 0 },
@@ -514,7 +514,7 @@ namespace Caldaria.Toolcaz.WATER
                 progressMeter.SetLimit(settings.WProfile_DrawPlane.Count);
                 progressMeter.Start($"Construyendo perfiles");
                 List<Class_WPPlane> plansList = new List<Class_WPPlane>();
-                foreach (int pilaneNumber in settings.WProfile_DrawPlane)
+                foreach (int planeNumber in settings.WProfile_DrawPlane)
                 {
                     // This counts the links of this plane across all of its profiles. It later
                     // sets the number of table columns.
@@ -522,7 +522,7 @@ namespace Caldaria.Toolcaz.WATER
                     plansTable = oleDB.MyDataSet.Tables[0].Rows;
                     Class_WPPlane plane = new Class_WPPlane
                     {
-                        NumPlane = pilaneNumber
+                        NumPlane = planeNumber
                     };
                     // The vertical range decides the grid height. With a shared grid, gradient
                     // values must fit inside the same range as ground and invert. With an
@@ -537,7 +537,7 @@ namespace Caldaria.Toolcaz.WATER
                             SELECT ELEV_FROM AS Y FROM [WPROFILE$] WHERE PLANE = {0} 
                             UNION SELECT ELEV_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} 
                             UNION SELECT GRADIENT_FROM AS Y FROM[WPROFILE$] WHERE PLANE = {2} 
-                            UNION SELECT GRADIENT_TO AS Y FROM[WPROFILE$] WHERE PLANE = {3} ) Result;", pilaneNumber, pilaneNumber, pilaneNumber, pilaneNumber);
+                            UNION SELECT GRADIENT_TO AS Y FROM[WPROFILE$] WHERE PLANE = {3} ) Result;", planeNumber, planeNumber, planeNumber, planeNumber);
                             oleDB.CreateDataSet(query);
                             plansTable = oleDB.MyDataSet.Tables[0].Rows;
                             // MAX over no rows returns NULL, which means no WPROFILE row has this
@@ -545,9 +545,9 @@ namespace Caldaria.Toolcaz.WATER
                             // message.
                             if (Convert.DBNull.Equals(plansTable[0]["MaxY"]))
                             {
-                                MessageBox.Show("El plano " + pilaneNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
+                                MessageBox.Show("El plano " + planeNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", pilaneNumber);
+                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", planeNumber);
                                 throw new System.Exception("7");
                             }
                             plane.MaxY = Convert.ToDouble(plansTable[0]["MaxY"]);
@@ -555,14 +555,14 @@ namespace Caldaria.Toolcaz.WATER
                             // assumed to lie above it.
                             query = string.Format(@"SELECT MIN(Result.Y) AS MinY FROM (
                             SELECT INVERT_FROM AS Y FROM [WPROFILE$] WHERE PLANE = {0} 
-                            UNION SELECT INVERT_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", pilaneNumber, pilaneNumber);
+                            UNION SELECT INVERT_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", planeNumber, planeNumber);
                             oleDB.CreateDataSet(query);
                             plansTable = oleDB.MyDataSet.Tables[0].Rows;
                             if (Convert.DBNull.Equals(plansTable[0]["MinY"]))
                             {
-                                MessageBox.Show("El plano " + pilaneNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
+                                MessageBox.Show("El plano " + planeNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", pilaneNumber);
+                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", planeNumber);
                                 throw new System.Exception("7");
                             }
                             plane.MinY = Convert.ToDouble(plansTable[0]["MinY"]);
@@ -573,27 +573,27 @@ namespace Caldaria.Toolcaz.WATER
                             // upper bound of the main grid.
                             query = string.Format(@"SELECT MAX(Result.Y) AS MaxY FROM (
                             SELECT ELEV_FROM AS Y FROM [WPROFILE$] WHERE PLANE = {0} 
-                            UNION SELECT ELEV_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", pilaneNumber, pilaneNumber);
+                            UNION SELECT ELEV_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", planeNumber, planeNumber);
                             oleDB.CreateDataSet(query);
                             plansTable = oleDB.MyDataSet.Tables[0].Rows;
                             if (Convert.DBNull.Equals(plansTable[0]["MaxY"]))
                             {
-                                MessageBox.Show("El plano " + pilaneNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
+                                MessageBox.Show("El plano " + planeNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", pilaneNumber);
+                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", planeNumber);
                                 throw new System.Exception("7");
                             }
                             plane.MaxY = Convert.ToDouble(plansTable[0]["MaxY"]);
                             query = string.Format(@"SELECT MIN(Result.Y) AS MinY FROM (
                             SELECT INVERT_FROM AS Y FROM [WPROFILE$] WHERE PLANE = {0} 
-                            UNION SELECT INVERT_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", pilaneNumber, pilaneNumber);
+                            UNION SELECT INVERT_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", planeNumber, planeNumber);
                             oleDB.CreateDataSet(query);
                             plansTable = oleDB.MyDataSet.Tables[0].Rows;
                             if (Convert.DBNull.Equals(plansTable[0]["MinY"]))
                             {
-                                MessageBox.Show("El plano " + pilaneNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
+                                MessageBox.Show("El plano " + planeNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", pilaneNumber);
+                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", planeNumber);
                                 throw new System.Exception("7");
                             }
                             plane.MinY = Convert.ToDouble(plansTable[0]["MinY"]);
@@ -602,28 +602,28 @@ namespace Caldaria.Toolcaz.WATER
                             query = string.Format(@"SELECT MAX(Y) AS MaxGY FROM (
                             SELECT GRADIENT_FROM AS Y FROM [WPROFILE$] WHERE PLANE = {0} UNION
                             SELECT GRADIENT_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1}  UNION
-                            SELECT GRADIENT AS Y FROM [VERTICES$] WHERE ID IN ( SELECT ID FROM [WPROFILE$] WHERE PLANE = {2}));", pilaneNumber, pilaneNumber, pilaneNumber);
+                            SELECT GRADIENT AS Y FROM [VERTICES$] WHERE ID IN ( SELECT ID FROM [WPROFILE$] WHERE PLANE = {2}));", planeNumber, planeNumber, planeNumber);
                             oleDB.CreateDataSet(query);
                             plansTable = oleDB.MyDataSet.Tables[0].Rows;
                             if (Convert.DBNull.Equals(plansTable[0]["MaxGY"]))
                             {
-                                MessageBox.Show("El plano " + pilaneNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
+                                MessageBox.Show("El plano " + planeNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", pilaneNumber);
+                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", planeNumber);
                                 throw new System.Exception("7");
                             }
                             plane.MaxY_Gradient = Convert.ToDouble(plansTable[0]["MaxGY"]);
                             query = string.Format(@"SELECT MIN(Y) AS MinGY FROM (
                             SELECT GRADIENT_FROM AS Y FROM [WPROFILE$] WHERE PLANE = {0} UNION
                             SELECT GRADIENT_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1}  UNION
-                            SELECT GRADIENT AS Y FROM [VERTICES$] WHERE ID IN ( SELECT ID FROM [WPROFILE$] WHERE PLANE = {2}));", pilaneNumber, pilaneNumber, pilaneNumber);
+                            SELECT GRADIENT AS Y FROM [VERTICES$] WHERE ID IN ( SELECT ID FROM [WPROFILE$] WHERE PLANE = {2}));", planeNumber, planeNumber, planeNumber);
                             oleDB.CreateDataSet(query);
                             plansTable = oleDB.MyDataSet.Tables[0].Rows;
                             if (Convert.DBNull.Equals(plansTable[0]["MinGY"]))
                             {
-                                MessageBox.Show("El plano " + pilaneNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
+                                MessageBox.Show("El plano " + planeNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", pilaneNumber);
+                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", planeNumber);
                                 throw new System.Exception("7");
                             }
                             plane.MinY_Gradient = Convert.ToDouble(plansTable[0]["MinGY"]);
@@ -633,34 +633,34 @@ namespace Caldaria.Toolcaz.WATER
                     {
                         query = string.Format(@"SELECT MAX(Result.Y) AS MaxY FROM (
                             SELECT ELEV_FROM AS Y FROM [WPROFILE$] WHERE PLANE = {0} 
-                            UNION SELECT ELEV_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", pilaneNumber, pilaneNumber);
+                            UNION SELECT ELEV_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", planeNumber, planeNumber);
                         oleDB.CreateDataSet(query);
                         plansTable = oleDB.MyDataSet.Tables[0].Rows;
                         if (Convert.DBNull.Equals(plansTable[0]["MaxY"]))
                         {
-                            MessageBox.Show("El plano " + pilaneNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
+                            MessageBox.Show("El plano " + planeNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
                                         MessageBoxButtons.OK, MessageBoxIcon.Error);
-                            ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", pilaneNumber);
+                            ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", planeNumber);
                             throw new System.Exception("7");
                         }
                         plane.MaxY = Convert.ToDouble(plansTable[0]["MaxY"]);
                         query = string.Format(@"SELECT MIN(Result.Y) AS MinY FROM (
                             SELECT INVERT_FROM AS Y FROM [WPROFILE$] WHERE PLANE = {0} 
-                            UNION SELECT INVERT_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", pilaneNumber, pilaneNumber);
+                            UNION SELECT INVERT_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", planeNumber, planeNumber);
                         oleDB.CreateDataSet(query);
                         plansTable = oleDB.MyDataSet.Tables[0].Rows;
                         if (Convert.DBNull.Equals(plansTable[0]["MinY"]))
                         {
-                            MessageBox.Show("El plano " + pilaneNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
+                            MessageBox.Show("El plano " + planeNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
                                         MessageBoxButtons.OK, MessageBoxIcon.Error);
-                            ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", pilaneNumber);
+                            ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", planeNumber);
                             throw new System.Exception("7");
                         }
                         plane.MinY = Convert.ToDouble(plansTable[0]["MinY"]);
                     }
                     // Each distinct PROFILE value within the plane becomes a profile on the sheet.
                     // Profiles are separated by a padding column in the table and on the grid.
-                    query = string.Format(@"SELECT DISTINCT PROFILE AS Profile FROM [WPROFILE$] WHERE PLANE = {0}", pilaneNumber);
+                    query = string.Format(@"SELECT DISTINCT PROFILE AS Profile FROM [WPROFILE$] WHERE PLANE = {0}", planeNumber);
                     oleDB.CreateDataSet(query);
                     plansTable = oleDB.MyDataSet.Tables[0].Rows;
                     plane.NumProfiles = Convert.ToInt16(plansTable.Count);
@@ -688,7 +688,7 @@ namespace Caldaria.Toolcaz.WATER
                         // Such a link is neither drawn nor counted.
                         query = query + $@" FROM (([WPROFILE$] PROFILE 
                                                     INNER JOIN [BLOCKS$] NFROM ON PROFILE.ID_FROM = NFROM.ID) 
-                                                    INNER JOIN [BLOCKS$] NTO ON PROFILE.ID_TO = NTO.ID) WHERE (PROFILE.ID IS NOT NULL AND PROFILE.ID <> '') AND PROFILE.PLANE = {pilaneNumber} AND PROFILE.PROFILE = {rowPlane["Profile"].ToString().Trim()};";
+                                                    INNER JOIN [BLOCKS$] NTO ON PROFILE.ID_TO = NTO.ID) WHERE (PROFILE.ID IS NOT NULL AND PROFILE.ID <> '') AND PROFILE.PLANE = {planeNumber} AND PROFILE.PROFILE = {rowPlane["Profile"].ToString().Trim()};";
 
                         oleDB.CreateDataSet(query);
                         plansTable = oleDB.MyDataSet.Tables[0].Rows;
@@ -1427,7 +1427,7 @@ namespace Caldaria.Toolcaz.WATER
                                             ClassAutocad.SetXData(tr, lPlaneGridTextInfo, link.ID_FROM, rat);
                                             ClassAutocad.SetLayerProperties(lPlaneGridTextInfo, settings.WProfileBlockID_Layer, settings.GralSetPropLayer);
                                             idCol.Add(br.ObjectId);
-                                            dcWatger["WPBlockNum"]++;
+                                            dcMetrics["WPBlockNum"]++;
                                         }
 
                                     }
@@ -1721,8 +1721,8 @@ namespace Caldaria.Toolcaz.WATER
                                             }
                                         }
                                     }
-                                    dcWatger["WPPolylineNum"]++;
-                                    dcWatger["WPPolylineLength"] += link.Length;
+                                    dcMetrics["WPPolylineNum"]++;
+                                    dcMetrics["WPPolylineLength"] += link.Length;
 
 
                                     // Without interpolation, the terrain line joins the ground
@@ -1792,7 +1792,7 @@ namespace Caldaria.Toolcaz.WATER
                                                         Entity lPlaneGridTextInfoCross = tr.GetObject(brCross.ObjectId, OpenMode.ForWrite) as Entity;
                                                         ClassAutocad.SetXData(tr, lPlaneGridTextInfoCross, cross.IdCross.ToString(), rat);
                                                         ClassAutocad.SetLayerProperties(lPlaneGridTextInfoCross, cross.BlockLayer, settings.GralSetPropLayer);
-                                                        dcWatger["WPCrossNum"]++;
+                                                        dcMetrics["WPCrossNum"]++;
                                                     }
                                                 }
 
@@ -1954,7 +1954,7 @@ namespace Caldaria.Toolcaz.WATER
                                                                 Entity lPlaneGridTextInfoCross = tr.GetObject(brCross.ObjectId, OpenMode.ForWrite) as Entity;
                                                                 ClassAutocad.SetXData(tr, lPlaneGridTextInfoCross, cross.IdCross.ToString(), rat);
                                                                 ClassAutocad.SetLayerProperties(lPlaneGridTextInfoCross, cross.BlockLayer, settings.GralSetPropLayer);
-                                                                dcWatger["WPCrossNum"]++;
+                                                                dcMetrics["WPCrossNum"]++;
                                                             }
                                                         }
 
@@ -2084,7 +2084,7 @@ namespace Caldaria.Toolcaz.WATER
                                         ClassAutocad.SetXData(tr, lPlaneGridTextInfo, ID_FROM, rat);
                                         ClassAutocad.SetLayerProperties(lPlaneGridTextInfo, settings.WProfileBlockID_Layer, settings.GralSetPropLayer);
                                         idCol.Add(br.ObjectId);
-                                        dcWatger["WPBlockNum"]++;
+                                        dcMetrics["WPBlockNum"]++;
                                     }
 
                                 }
@@ -2224,7 +2224,7 @@ namespace Caldaria.Toolcaz.WATER
                     }
                 }
                 // Counted once per run, not per link.
-                if (settings.WProfile_InterpolationDraw) dcWatger["WPInterpolationNum"]++;
+                if (settings.WProfile_InterpolationDraw) dcMetrics["WPInterpolationNum"]++;
             }
             catch (System.Exception exp)
             {
@@ -2262,7 +2262,7 @@ namespace Caldaria.Toolcaz.WATER
             {
                 // Always runs, after success or any error code. The connection closes before the
                 // copied file is deleted.
-                ClassLicenseToolcaz.ToolcazUpdateMetrics_WIN(dcWatger);
+                ClassLicenseToolcaz.ToolcazUpdateMetrics_WIN(dcMetrics);
                 progressMeter.Stop();
                 progressMeter.Dispose();
                 oleDB.CloseConnection();
