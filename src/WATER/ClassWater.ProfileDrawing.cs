@@ -155,7 +155,7 @@ namespace Caldaria.Toolcaz.WATER
                 progressMeter.MeterProgress();
                 System.Windows.Forms.Application.DoEvents();
                 Thread.Sleep(mseg);
-                DataRowCollection settingsBlocksTable = null;
+                DataRowCollection sheetRows = null;
                 sheetName = "BLOCKS";
                 isExistValue = oleDB.ValidateExistSheet(sheetName);
                 if (isExistValue)
@@ -181,7 +181,7 @@ namespace Caldaria.Toolcaz.WATER
                                         WHERE BCK.ID IS NOT NULL AND BCK.ID <> '';";
 
                         oleDB.CreateDataSet(query);
-                        settingsBlocksTable = oleDB.MyDataSet.Tables[0].Rows;
+                        sheetRows = oleDB.MyDataSet.Tables[0].Rows;
                         dcColumnTypes = new Dictionary<string, string>
                         {
                             { "ID", "string" },
@@ -191,7 +191,7 @@ namespace Caldaria.Toolcaz.WATER
                         };
                         // A BLOCKS row is a node with plan coordinates and ground elevation.
                         // WPROFILE links join to it by ID_FROM and ID_TO.
-                        oleDB.ValidateDataSet(sheetName, settingsBlocksTable, dcColumnTypes);
+                        oleDB.ValidateDataSet(sheetName, sheetRows, dcColumnTypes);
                     }
                 }
                 progressMeter.MeterProgress();
@@ -420,7 +420,7 @@ namespace Caldaria.Toolcaz.WATER
                                         WHERE VERTICE.ID IS NOT NULL AND VERTICE.ID <> '';";
 
                         oleDB.CreateDataSet(query);
-                        settingsBlocksTable = oleDB.MyDataSet.Tables[0].Rows;
+                        sheetRows = oleDB.MyDataSet.Tables[0].Rows;
                         dcColumnTypes = new Dictionary<string, string>
                         {
                             { "ID", "string" },
@@ -435,7 +435,7 @@ namespace Caldaria.Toolcaz.WATER
                             { "ACCESSORY_BCK_ATTS", "string-null" },
                             { "ACCESSORY_POSITION", "integer-null" }
                         };
-                        oleDB.ValidateDataSet(sheetName, settingsBlocksTable, dcColumnTypes);
+                        oleDB.ValidateDataSet(sheetName, sheetRows, dcColumnTypes);
                         oleDB.ValidateBlocks(sheetName, "ACCESSORY_BCK_NAME");
                         oleDB.ValidateLayers(sheetName, "ACCESSORY_BCK_LAYER");
                     }
@@ -482,7 +482,7 @@ namespace Caldaria.Toolcaz.WATER
                                         WHERE CR.ID_CROSS IS NOT NULL AND CR.ID_CROSS <> '';";
 
                             oleDB.CreateDataSet(query);
-                            settingsBlocksTable = oleDB.MyDataSet.Tables[0].Rows;
+                            sheetRows = oleDB.MyDataSet.Tables[0].Rows;
                             dcColumnTypes = new Dictionary<string, string>
                             {
                                 { "ID_CROSS", "string" },
@@ -495,7 +495,7 @@ namespace Caldaria.Toolcaz.WATER
                                 { "CROSS_DEPTH", "double" },
                                 { "BCK_CROSS_INFO_ATTS", "string" }
                             };
-                            oleDB.ValidateDataSet(sheetName, settingsBlocksTable, dcColumnTypes);
+                            oleDB.ValidateDataSet(sheetName, sheetRows, dcColumnTypes);
                             oleDB.ValidateBlocks(sheetName, "CROSS_BCK_NAME");
                             oleDB.ValidateLayers(sheetName, "CROSS_BCK_LAYER");
                         }
@@ -856,11 +856,11 @@ namespace Caldaria.Toolcaz.WATER
                         // plus SpaceBetween extra boxes. With length 37, box 10 and SpaceBetween
                         // 2: (3 + 2) × 10 − 37 = 13. The pad is added to both lists as a separate
                         // gap column.
-                        double profileProAdd =
+                        double profilePad =
                             ((Math.Truncate(profileTableLength / settings.WProfile_Box) + settings.WProfile_SpaceBetween) * settings.WProfile_Box) -
                             profileTableLength;
-                        plane.AddLengthTable(profileProAdd);
-                        plane.AddLengthProfile(profileProAdd);
+                        plane.AddLengthTable(profilePad);
+                        plane.AddLengthProfile(profilePad);
                         plane.AddProfile(profile);
                     }
                     // Counted across every profile of the plane. The table column count uses this
@@ -967,24 +967,24 @@ namespace Caldaria.Toolcaz.WATER
                             // Int16 conversion throws above 32767.
                             int yMin = Convert.ToInt16(Math.Truncate(plane.MinY) - settings.WProfileGrid_MarginBottom);
                             int yMax = Convert.ToInt16(Math.Truncate(plane.MaxY) + settings.WProfileGrid_MarginTop);
-                            double YEcualAdivide;
+                            double yFraction;
                             int yMinGradient = 0;
                             // The gradient grid bounds are chosen from the fractional part. For a
                             // minimum of 3.2, 4 − 2 gives 2; for 3.7, 4 − 1 gives 3. For a maximum
                             // of 5.2, round 5 + 1 gives 6; for 5.7, ceil 6 + 1 gives 7. C# % keeps
                             // the sign, so a negative value always takes the < 0.5 branch.
-                            YEcualAdivide = plane.MinY_Gradient % 1;
-                            if (YEcualAdivide < 0.5)
+                            yFraction = plane.MinY_Gradient % 1;
+                            if (yFraction < 0.5)
                                 yMinGradient = Convert.ToInt16(Math.Ceiling(plane.MinY_Gradient)) - 2;
                             else
-                            if (YEcualAdivide >= 0.5)
+                            if (yFraction >= 0.5)
                                 yMinGradient = Convert.ToInt16(Math.Ceiling(plane.MinY_Gradient)) - 1;
 
                             int yMaxGradient = 0;
-                            YEcualAdivide = plane.MaxY_Gradient % 1;
-                            if (YEcualAdivide < 0.5)
+                            yFraction = plane.MaxY_Gradient % 1;
+                            if (yFraction < 0.5)
                                 yMaxGradient = Convert.ToInt16(Math.Round(plane.MaxY_Gradient)) + 1;
-                            if (YEcualAdivide >= 0.5)
+                            if (yFraction >= 0.5)
                                 yMaxGradient = Convert.ToInt16(Math.Ceiling(plane.MaxY_Gradient)) + 1;
 
                             //Plano:
@@ -1335,7 +1335,7 @@ namespace Caldaria.Toolcaz.WATER
                                 // The height of the leader's lower horizontal segment. It grows by
                                 // a third of a box at each node so neighbouring leaders do not
                                 // overlap, and goes back to nearly zero when a node has no room.
-                                double lineWithInt = 1E-07;
+                                double lowerLineHeight = 1E-07;
                                 //Tabla de datos
                                 foreach (Class_WLINK link in profile.Links)
                                 {
@@ -1495,13 +1495,13 @@ namespace Caldaria.Toolcaz.WATER
                                             // The leader restarts nearly flat when the next step
                                             // would reach the start node's invert, or when the
                                             // table column and the profile position coincide.
-                                            if ((link.InvertFrom - yMin) * settings.WProfile_Box - lineWithInt <= 0 || xAxis == xCurve)
+                                            if ((link.InvertFrom - yMin) * settings.WProfile_Box - lowerLineHeight <= 0 || xAxis == xCurve)
                                             {
-                                                lineWithInt = 1E-07;
+                                                lowerLineHeight = 1E-07;
                                             }
                                             else
                                             {
-                                                lineWithInt += (settings.WProfile_Box / 3);
+                                                lowerLineHeight += (settings.WProfile_Box / 3);
                                             }
                                             double topLine = 1;
 
@@ -1517,7 +1517,7 @@ namespace Caldaria.Toolcaz.WATER
                                                 }
                                                 else if (prop.PropertyName == "HLowerLine")
                                                 {
-                                                    prop.Value = lineWithInt;
+                                                    prop.Value = lowerLineHeight;
                                                 }
                                                 else if (prop.PropertyName == "HTopLine")
                                                 {
@@ -1530,22 +1530,22 @@ namespace Caldaria.Toolcaz.WATER
                                     }
                                     else
                                     {
-                                        if ((link.InvertFrom - yMin) * settings.WProfile_Box - lineWithInt <= 0 || xAxis == xCurve)
+                                        if ((link.InvertFrom - yMin) * settings.WProfile_Box - lowerLineHeight <= 0 || xAxis == xCurve)
                                         {
-                                            lineWithInt = 1E-07;
+                                            lowerLineHeight = 1E-07;
                                         }
                                         else
                                         {
-                                            lineWithInt += (settings.WProfile_Box / 3);
+                                            lowerLineHeight += (settings.WProfile_Box / 3);
                                         }
                                         Polyline polyline = new Polyline();
                                         Point2d points2D = new Point2d(xAxis, yInserPlanePoint);
                                         polyline.AddVertexAt(0, points2D, 0.0, 0.0, 0.0);
-                                        points2D = new Point2d(xAxis, yInserPlanePoint + lineWithInt);
+                                        points2D = new Point2d(xAxis, yInserPlanePoint + lowerLineHeight);
                                         polyline.AddVertexAt(1, points2D, 0.0, 0.0, 0.0);
                                         // xAxis − (xAxis − xCurve) is xCurve, so the leader ends
                                         // under the node on the profile.
-                                        points2D = new Point2d(xAxis - (xAxis - xCurve), yInserPlanePoint + lineWithInt);
+                                        points2D = new Point2d(xAxis - (xAxis - xCurve), yInserPlanePoint + lowerLineHeight);
                                         polyline.AddVertexAt(2, points2D, 0.0, 0.0, 0.0);
                                         points2D = new Point2d(xAxis - (xAxis - xCurve), yInserPlanePoint + (link.ElevationFrom - yMin) * settings.WProfile_Box);
                                         polyline.AddVertexAt(3, points2D, 0.0, 0.0, 0.0);
@@ -2142,13 +2142,13 @@ namespace Caldaria.Toolcaz.WATER
                                         Entity lPlaneGridTextInfo = tr.GetObject(br.ObjectId, OpenMode.ForWrite) as Entity;
                                         ClassAutocad.SetXData(tr, lPlaneGridTextInfo, ID_FROM, rat);
                                         ClassAutocad.SetLayerProperties(lPlaneGridTextInfo, settings.WProfileAxis_Layer, settings.GralSetPropLayer);
-                                        if ((elevation_BCK_FROM - yMin) * settings.WProfile_Box - lineWithInt <= 0 || xAxis == xCurve)
+                                        if ((elevation_BCK_FROM - yMin) * settings.WProfile_Box - lowerLineHeight <= 0 || xAxis == xCurve)
                                         {
-                                            lineWithInt = 1E-07;
+                                            lowerLineHeight = 1E-07;
                                         }
                                         else
                                         {
-                                            lineWithInt += (settings.WProfile_Box / 3);
+                                            lowerLineHeight += (settings.WProfile_Box / 3);
                                         }
                                         double topLine = 1;
                                         DynamicBlockReferencePropertyCollection pc = br.DynamicBlockReferencePropertyCollection;
@@ -2160,7 +2160,7 @@ namespace Caldaria.Toolcaz.WATER
                                             }
                                             else if (prop.PropertyName == "HLowerLine")
                                             {
-                                                prop.Value = lineWithInt;
+                                                prop.Value = lowerLineHeight;
                                             }
                                             else if (prop.PropertyName == "HTopLine")
                                             {
@@ -2171,20 +2171,20 @@ namespace Caldaria.Toolcaz.WATER
                                 }
                                 else
                                 {
-                                    if ((elevation_BCK_FROM - yMin) * settings.WProfile_Box - lineWithInt <= 0 || xAxis == xCurve)
+                                    if ((elevation_BCK_FROM - yMin) * settings.WProfile_Box - lowerLineHeight <= 0 || xAxis == xCurve)
                                     {
-                                        lineWithInt = 1E-07;
+                                        lowerLineHeight = 1E-07;
                                     }
                                     else
                                     {
-                                        lineWithInt += (settings.WProfile_Box / 3);
+                                        lowerLineHeight += (settings.WProfile_Box / 3);
                                     }
                                     Polyline polyline = new Polyline();
                                     Point2d points2D = new Point2d(xAxis, yInserPlanePoint);
                                     polyline.AddVertexAt(0, points2D, 0.0, 0.0, 0.0);
-                                    points2D = new Point2d(xAxis, yInserPlanePoint + lineWithInt);
+                                    points2D = new Point2d(xAxis, yInserPlanePoint + lowerLineHeight);
                                     polyline.AddVertexAt(1, points2D, 0.0, 0.0, 0.0);
-                                    points2D = new Point2d(xAxis - (xAxis - xCurve), yInserPlanePoint + lineWithInt);
+                                    points2D = new Point2d(xAxis - (xAxis - xCurve), yInserPlanePoint + lowerLineHeight);
                                     polyline.AddVertexAt(2, points2D, 0.0, 0.0, 0.0);
                                     points2D = new Point2d(xAxis - (xAxis - xCurve), yInserPlanePoint + (elevation_BCK_TO - yMin) * settings.WProfile_Box);
                                     polyline.AddVertexAt(3, points2D, 0.0, 0.0, 0.0);
