@@ -30,7 +30,7 @@ namespace Caldaria.Toolcaz.WATER
 
             //Conexion con el archivo de Excel
             ClassOLEDB oOLEDB = new ClassOLEDB(FilePathExcelCopy, ClassOLEDB.ModeFile.fileRead);
-            int Speed = 5;
+            int delayTime = 5;
             int NumRegisters = 0;
 
             //Referencias de AutoCAD
@@ -135,7 +135,7 @@ namespace Caldaria.Toolcaz.WATER
                     }
                     Progreso.MeterProgress();
                     System.Windows.Forms.Application.DoEvents();
-                    Thread.Sleep(Speed);
+                    Thread.Sleep(delayTime);
 
                     //Verifica si existe la hoja VERTICES
                     SheetName = "VERTICES";
@@ -181,7 +181,7 @@ namespace Caldaria.Toolcaz.WATER
                     }
                     Progreso.MeterProgress();
                     System.Windows.Forms.Application.DoEvents();
-                    Thread.Sleep(Speed);
+                    Thread.Sleep(delayTime);
 
                     //Verifica si existe la hoja POLYLINES
                     SheetName = "POLYLINES";
@@ -273,7 +273,7 @@ namespace Caldaria.Toolcaz.WATER
                     }
                     Progreso.MeterProgress();
                     System.Windows.Forms.Application.DoEvents();
-                    Thread.Sleep(Speed);
+                    Thread.Sleep(delayTime);
 
                     // Validation problems are collected in oOLEDB rather than thrown one at a
                     // time. This single check after all three sheets lets the report list every
@@ -514,26 +514,26 @@ namespace Caldaria.Toolcaz.WATER
                                                 AttributeDefinition SourceAttDef = DBObjLoop as AttributeDefinition;
                                                 if ((SourceAttDef != null) && (!SourceAttDef.Constant))
                                                 {
-                                                    using (AttributeReference AttDefNew = new AttributeReference())
+                                                    using (AttributeReference AttRefNew = new AttributeReference())
                                                     {
                                                         // An empty MID_BCK_ATTS cell still splits into one
                                                         // empty element, so the first attribute gets "" in
                                                         // that case too.
                                                         if (IdxMidBlockAtt < ArrMidBlockAtts.Length)
                                                         {
-                                                            AttDefNew.SetAttributeFromBlock(SourceAttDef, BrcMidBlock.BlockTransform);
-                                                            AttDefNew.WidthFactor = settings.WBlocksMid_WidthFactor;
-                                                            AttDefNew.TextString = ArrMidBlockAtts[IdxMidBlockAtt].ToString();
-                                                            BrcMidBlock.AttributeCollection.AppendAttribute(AttDefNew);
-                                                            Tr.AddNewlyCreatedDBObject(AttDefNew, true);
+                                                            AttRefNew.SetAttributeFromBlock(SourceAttDef, BrcMidBlock.BlockTransform);
+                                                            AttRefNew.WidthFactor = settings.WBlocksMid_WidthFactor;
+                                                            AttRefNew.TextString = ArrMidBlockAtts[IdxMidBlockAtt].ToString();
+                                                            BrcMidBlock.AttributeCollection.AppendAttribute(AttRefNew);
+                                                            Tr.AddNewlyCreatedDBObject(AttRefNew, true);
                                                         }
                                                         else
                                                         {
-                                                            AttDefNew.SetAttributeFromBlock(SourceAttDef, BrcMidBlock.BlockTransform);
-                                                            AttDefNew.WidthFactor = settings.WBlocksMid_WidthFactor;
-                                                            AttDefNew.TextString = "";
-                                                            BrcMidBlock.AttributeCollection.AppendAttribute(AttDefNew);
-                                                            Tr.AddNewlyCreatedDBObject(AttDefNew, true);
+                                                            AttRefNew.SetAttributeFromBlock(SourceAttDef, BrcMidBlock.BlockTransform);
+                                                            AttRefNew.WidthFactor = settings.WBlocksMid_WidthFactor;
+                                                            AttRefNew.TextString = "";
+                                                            BrcMidBlock.AttributeCollection.AppendAttribute(AttRefNew);
+                                                            Tr.AddNewlyCreatedDBObject(AttRefNew, true);
                                                         }
                                                         IdxMidBlockAtt++;
                                                     }
@@ -555,7 +555,7 @@ namespace Caldaria.Toolcaz.WATER
                                 Progreso.MeterProgress();
                                 System.Windows.Forms.Application.DoEvents();
                             }
-                            Thread.Sleep(Speed);
+                            Thread.Sleep(delayTime);
                         }
 
                         if (settings.WBlocks && DrcRowsBlocks != null)
@@ -598,7 +598,7 @@ namespace Caldaria.Toolcaz.WATER
                                             AttributeDefinition SourceAttDef = DBObjLoop as AttributeDefinition;
                                             if ((SourceAttDef != null) && (!SourceAttDef.Constant))
                                             {
-                                                using (AttributeReference AttDefNew = new AttributeReference())
+                                                using (AttributeReference AttRefNew = new AttributeReference())
                                                 {
                                                     // The same mapping rule applies as for the mid
                                                     // blocks: values go in block-definition order,
@@ -606,19 +606,19 @@ namespace Caldaria.Toolcaz.WATER
                                                     // dropped.
                                                     if (IdxBlockAtt < ArrBlockAtts.Length)
                                                     {
-                                                        AttDefNew.SetAttributeFromBlock(SourceAttDef, BrcBlock.BlockTransform);
-                                                        AttDefNew.WidthFactor = settings.WBlocks_WidthFactor;
-                                                        AttDefNew.TextString = ArrBlockAtts[IdxBlockAtt].ToString();
-                                                        BrcBlock.AttributeCollection.AppendAttribute(AttDefNew);
-                                                        Tr.AddNewlyCreatedDBObject(AttDefNew, true);
+                                                        AttRefNew.SetAttributeFromBlock(SourceAttDef, BrcBlock.BlockTransform);
+                                                        AttRefNew.WidthFactor = settings.WBlocks_WidthFactor;
+                                                        AttRefNew.TextString = ArrBlockAtts[IdxBlockAtt].ToString();
+                                                        BrcBlock.AttributeCollection.AppendAttribute(AttRefNew);
+                                                        Tr.AddNewlyCreatedDBObject(AttRefNew, true);
                                                     }
                                                     else
                                                     {
-                                                        AttDefNew.SetAttributeFromBlock(SourceAttDef, BrcBlock.BlockTransform);
-                                                        AttDefNew.WidthFactor = settings.WBlocks_WidthFactor;
-                                                        AttDefNew.TextString = "";
-                                                        BrcBlock.AttributeCollection.AppendAttribute(AttDefNew);
-                                                        Tr.AddNewlyCreatedDBObject(AttDefNew, true);
+                                                        AttRefNew.SetAttributeFromBlock(SourceAttDef, BrcBlock.BlockTransform);
+                                                        AttRefNew.WidthFactor = settings.WBlocks_WidthFactor;
+                                                        AttRefNew.TextString = "";
+                                                        BrcBlock.AttributeCollection.AppendAttribute(AttRefNew);
+                                                        Tr.AddNewlyCreatedDBObject(AttRefNew, true);
                                                     }
                                                     IdxBlockAtt++;
                                                 }
@@ -637,7 +637,7 @@ namespace Caldaria.Toolcaz.WATER
                                 Progreso.MeterProgress();
                                 System.Windows.Forms.Application.DoEvents();
                             }
-                            Thread.Sleep(Speed);
+                            Thread.Sleep(delayTime);
                         }
                         // Commit happens only after both loops finish. A cancellation or error
                         // thrown earlier leaves the transaction uncommitted, so none of the
