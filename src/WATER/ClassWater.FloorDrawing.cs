@@ -478,13 +478,13 @@ namespace Caldaria.Toolcaz.WATER
                                         // PtColl[2]; with 2 points it is PtColl[0] to PtColl[1].
                                         // PtColl always holds at least the start and end points,
                                         // so AvgIndexCoords - 1 is never negative.
-                                        int AvgIndexCoords = Convert.ToInt32(PtColl.Count / 2);
+                                        int AvgIndexCoords = PtColl.Count / 2;
                                         Point2d Pt2dAvgStart = PtColl[AvgIndexCoords - 1];
                                         Point2d Pt2dAvgEnd = PtColl[AvgIndexCoords];
                                         // The mid block sits at the midpoint of that middle
                                         // segment, with Z fixed at 0 even when Gral3D is set,
                                         // because PtColl keeps only X and Y.
-                                        Point3d Pt3dInterpolate = new Point3d(Convert.ToDouble((Pt2dAvgStart.X + Pt2dAvgEnd.X) / 2), Convert.ToDouble((Pt2dAvgStart.Y + Pt2dAvgEnd.Y) / 2), 0);
+                                        Point3d Pt3dInterpolate = new Point3d((Pt2dAvgStart.X + Pt2dAvgEnd.X) / 2, (Pt2dAvgStart.Y + Pt2dAvgEnd.Y) / 2, 0);
                                         // The block is turned to the direction of the middle
                                         // segment, in radians from the X axis, as
                                         // BlockReference.Rotation expects.
@@ -523,7 +523,7 @@ namespace Caldaria.Toolcaz.WATER
                                                         {
                                                             AttRefNew.SetAttributeFromBlock(SourceAttDef, BrcMidBlock.BlockTransform);
                                                             AttRefNew.WidthFactor = settings.WBlocksMid_WidthFactor;
-                                                            AttRefNew.TextString = ArrMidBlockAtts[IdxMidBlockAtt].ToString();
+                                                            AttRefNew.TextString = ArrMidBlockAtts[IdxMidBlockAtt];
                                                             BrcMidBlock.AttributeCollection.AppendAttribute(AttRefNew);
                                                             Tr.AddNewlyCreatedDBObject(AttRefNew, true);
                                                         }
@@ -608,7 +608,7 @@ namespace Caldaria.Toolcaz.WATER
                                                     {
                                                         AttRefNew.SetAttributeFromBlock(SourceAttDef, BrcBlock.BlockTransform);
                                                         AttRefNew.WidthFactor = settings.WBlocks_WidthFactor;
-                                                        AttRefNew.TextString = ArrBlockAtts[IdxBlockAtt].ToString();
+                                                        AttRefNew.TextString = ArrBlockAtts[IdxBlockAtt];
                                                         BrcBlock.AttributeCollection.AppendAttribute(AttRefNew);
                                                         Tr.AddNewlyCreatedDBObject(AttRefNew, true);
                                                     }

@@ -130,8 +130,7 @@ namespace Caldaria.Toolcaz.WATER
                                         // FIELDS holds one name, or two names separated by ';'.
                                         // The VERTICAL orientation later reads Fields[1], so it
                                         // needs two names.
-                                        string[] iFields = row[profileTable[i].Row].ToString().Trim().Split(';');
-                                        profileTable[i].Fields = iFields;
+                                        profileTable[i].Fields = row[profileTable[i].Row].ToString().Trim().Split(';');
                                         break;
                                     case "FORMAT":
                                         profileTable[i].Format = row[profileTable[i].Row].ToString().Trim();
@@ -765,8 +764,8 @@ namespace Caldaria.Toolcaz.WATER
                                     ELEVATION = Convert.ToDouble(vertexRow["ELEVATION"].ToString()),
                                     GRADIENT = Convert.ToDouble(vertexRow["GRADIENT"].ToString()),
                                     DEPTH_PIPE = Convert.ToDouble(vertexRow["DEPTH_PIPE"].ToString()),
-                                    ACCESSORY_BCK_NAME = Convert.ToString(vertexRow["ACCESSORY_BCK_NAME"].ToString()),
-                                    ACCESSORY_BCK_LAYER = Convert.ToString(vertexRow["ACCESSORY_BCK_LAYER"].ToString()),
+                                    ACCESSORY_BCK_NAME = vertexRow["ACCESSORY_BCK_NAME"].ToString(),
+                                    ACCESSORY_BCK_LAYER = vertexRow["ACCESSORY_BCK_LAYER"].ToString(),
                                     ACCESSORY_BCK_ATTS = vertexRow["ACCESSORY_BCK_ATTS"].ToString().Trim().Split(';'),
                                 };
                                 if (vertexRow["ACCESSORY_POSITION"].ToString() != "")
@@ -829,14 +828,14 @@ namespace Caldaria.Toolcaz.WATER
                                     Class_WCROSS cross = new Class_WCROSS()
                                     {
                                         IsDrawCross = false,
-                                        IdCross = Convert.ToString(crossRow["ID_CROSS"].ToString()),
+                                        IdCross = crossRow["ID_CROSS"].ToString(),
                                         Distance = Convert.ToDouble(crossRow["CROSS_DISTANCE"].ToString()),
-                                        BlockName = Convert.ToString(crossRow["CROSS_BCK_NAME"].ToString()),
-                                        BlockLayer = Convert.ToString(crossRow["CROSS_BCK_LAYER"].ToString()),
+                                        BlockName = crossRow["CROSS_BCK_NAME"].ToString(),
+                                        BlockLayer = crossRow["CROSS_BCK_LAYER"].ToString(),
                                         Diameter = Convert.ToDouble(crossRow["CROSS_DIAMETER_MM"].ToString()) / 1000,
                                         Elevation = Convert.ToDouble(crossRow["CROSS_ELEVATION"].ToString()),
                                         Depth = Convert.ToDouble(crossRow["CROSS_DEPTH"].ToString()),
-                                        AttsBlockInfoCross = Convert.ToString(crossRow["BCK_CROSS_INFO_ATTS"].ToString())
+                                        AttsBlockInfoCross = crossRow["BCK_CROSS_INFO_ATTS"].ToString()
                                     };
                                     link.AddCross(cross);
                                 }
@@ -1473,7 +1472,7 @@ namespace Caldaria.Toolcaz.WATER
                                                 }
                                             }
                                             Entity lPlaneGridTextInfo = tr.GetObject(br.ObjectId, OpenMode.ForWrite) as Entity;
-                                            ClassAutocad.SetXData(tr, lPlaneGridTextInfo, link.ID.ToString(), rat);
+                                            ClassAutocad.SetXData(tr, lPlaneGridTextInfo, link.ID, rat);
                                             ClassAutocad.SetLayerProperties(lPlaneGridTextInfo, settings.WProfileBlockInfo_Layer, settings.GralSetPropLayer);
                                             idCol.Add(br.ObjectId);
                                         }
@@ -1489,7 +1488,7 @@ namespace Caldaria.Toolcaz.WATER
                                             btr.AppendEntity(br);
                                             tr.AddNewlyCreatedDBObject(br, true);
                                             Entity lPlaneGridTextInfo = tr.GetObject(br.ObjectId, OpenMode.ForWrite) as Entity;
-                                            ClassAutocad.SetXData(tr, lPlaneGridTextInfo, link.ID.ToString(), rat);
+                                            ClassAutocad.SetXData(tr, lPlaneGridTextInfo, link.ID, rat);
                                             ClassAutocad.SetLayerProperties(lPlaneGridTextInfo, settings.WProfileAxis_Layer, settings.GralSetPropLayer);
                                             idCol.Add(br.ObjectId);
                                             // The leader restarts nearly flat when the next step
@@ -1553,7 +1552,7 @@ namespace Caldaria.Toolcaz.WATER
                                         btr.AppendEntity(polyline);
                                         tr.AddNewlyCreatedDBObject(polyline, true);
                                         Entity lPlaneGrid1Cur = tr.GetObject(polyline.ObjectId, OpenMode.ForWrite) as Entity;
-                                        ClassAutocad.SetXData(tr, lPlaneGrid1Cur, link.ID.ToString(), rat);
+                                        ClassAutocad.SetXData(tr, lPlaneGrid1Cur, link.ID, rat);
                                         ClassAutocad.SetLayerProperties(lPlaneGrid1Cur, settings.WProfileAxis_Layer, settings.GralSetPropLayer);
                                         idCol.Add(polyline.ObjectId);
                                     }
@@ -1716,7 +1715,7 @@ namespace Caldaria.Toolcaz.WATER
                                                     }
                                                 }
                                                 Entity lPlaneGridTextInfo = tr.GetObject(brVertex.ObjectId, OpenMode.ForWrite) as Entity;
-                                                ClassAutocad.SetXData(tr, lPlaneGridTextInfo, link.ID.ToString(), rat);
+                                                ClassAutocad.SetXData(tr, lPlaneGridTextInfo, link.ID, rat);
                                                 ClassAutocad.SetLayerProperties(lPlaneGridTextInfo, vertex.ACCESSORY_BCK_LAYER, settings.GralSetPropLayer);
                                             }
                                         }
@@ -1894,7 +1893,7 @@ namespace Caldaria.Toolcaz.WATER
                                         //Agregar punto del tramo de tubería:
                                         Point2d points2D = new Point2d(link.X_COORD_FROM, link.Y_COORD_FROM);
                                         polyline.AddVertexAt(indexU, points2D, 0.0, 0.0, 0.0);
-                                        oleDB.CreateDataSet(@"SELECT ID, INDEX_V, X_COORD, Y_COORD, ELEVATION FROM [VERTICES$] WHERE ID = '" + link.ID.ToString().Replace("'", "''") + "' ORDER BY INDEX_V ASC;");
+                                        oleDB.CreateDataSet(@"SELECT ID, INDEX_V, X_COORD, Y_COORD, ELEVATION FROM [VERTICES$] WHERE ID = '" + link.ID.Replace("'", "''") + "' ORDER BY INDEX_V ASC;");
                                         vertexsTable = oleDB.MyDataSet.Tables[0].Rows;
                                         foreach (DataRow rowVertex in vertexsTable)
                                         {
@@ -2047,7 +2046,7 @@ namespace Caldaria.Toolcaz.WATER
                                         btr.AppendEntity(polylineInterpol);
                                         tr.AddNewlyCreatedDBObject(polylineInterpol, true);
                                         Entity pInterpol = tr.GetObject(polylineInterpol.ObjectId, OpenMode.ForWrite) as Entity;
-                                        ClassAutocad.SetXData(tr, pInterpol, link.ID.ToString(), rat);
+                                        ClassAutocad.SetXData(tr, pInterpol, link.ID, rat);
                                         ClassAutocad.SetLayerProperties(pInterpol, link.LayerTopo, settings.GralSetPropLayer);
                                     }
                                 }

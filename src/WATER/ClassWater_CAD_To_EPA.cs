@@ -133,8 +133,7 @@ namespace Caldaria.Toolcaz.WATER
 
                                             break;
                                         case "LINE":
-                                            Line ePIPE = new Line();
-                                            ePIPE = ent as Line;
+                                            Line ePIPE = ent as Line;
 
                                             Point3d lineSTART = ePIPE.StartPoint;
                                             item_id_from = ListNodes.CheckNode(lineSTART.X, lineSTART.Y, 0.1);

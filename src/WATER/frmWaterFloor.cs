@@ -53,19 +53,18 @@ namespace Caldaria.Toolcaz.WATER {
             sw.WBlocks = chkWBlocks.Checked;
             // Parsing uses the current culture. An empty box throws a FormatException before the
             // dialog is hidden, so nothing is drawn.
-            sw.WBlocks_Scale = Convert.ToDouble(txbWBlocks_Scale.Text.ToString());
-            sw.WBlocks_WidthFactor = Convert.ToDouble(txbWBlocks_WidthFactor.Text.ToString());
+            sw.WBlocks_Scale = Convert.ToDouble(txbWBlocks_Scale.Text);
+            sw.WBlocks_WidthFactor = Convert.ToDouble(txbWBlocks_WidthFactor.Text);
             sw.WBlocksMid = chkWBlocksMid.Checked;
-            sw.WBlocksMid_Scale = Convert.ToDouble(txbWBlocksMid_Scale.Text.ToString());
-            sw.WBlocksMid_WidthFactor = Convert.ToDouble(txbWBlocksMid_WidthFactor.Text.ToString());
+            sw.WBlocksMid_Scale = Convert.ToDouble(txbWBlocksMid_Scale.Text);
+            sw.WBlocksMid_WidthFactor = Convert.ToDouble(txbWBlocksMid_WidthFactor.Text);
             sw.WPolylines = chkWPolylines.Checked;
             sw.GralSetPropLayer = chkGralSetPropLayer.Checked;
             sw.Gral3D = chk3D.Checked;
             // All fields are read before hiding. Hiding comes before WaterFloor runs and the
             // dialog is never shown again here.
             this.Hide();
-            ClassWater w = new ClassWater();
-            w.WaterFloor(sw);
+            new ClassWater().WaterFloor(sw);
         }
         private void BtnWaterFloorSettings_Click(Object sender, EventArgs e) {
             // Key names must match the ones read in FrmWaterFloor_Load. Numbers are stored as the
