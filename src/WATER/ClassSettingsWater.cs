@@ -14,7 +14,7 @@ namespace Caldaria.Toolcaz.WATER
     /// CLASE DE SETTING PARA WATER - ACUEDUCTO
     /// </summary>
 
-    #region ClassComplementaryCross WATER
+    #region ClassSettingsWater, ClassSettingsWProfileTable
         public class ClassSettingsWater
         {//Clase setting inicial de water
             public bool WBlocks { set; get; }//Dibujar los bloques
