@@ -34,7 +34,7 @@ namespace Caldaria.Toolcaz.WATER
             int NumRegisters = 0;
 
             //Referencias de AutoCAD
-            Double dSZ;
+            Double blockZ;
             Autodesk.AutoCAD.ApplicationServices.Document MyDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Autodesk.AutoCAD.DatabaseServices.Database MyDb = MyDoc.Database;
             Autodesk.AutoCAD.EditorInput.Editor MyEd = MyDoc.Editor;
@@ -577,12 +577,12 @@ namespace Caldaria.Toolcaz.WATER
                                     string[] ArrBlockAtts = DRwRowBlock["BCK_ATTS"].ToString().Trim().Split(';');
                                     int IdxBlockAtt = 0;
                                     BlockTableRecord BlkRecord = BlkTbl[BlockName].GetObject(OpenMode.ForRead) as BlockTableRecord;
-                                    dSZ = 0;
+                                    blockZ = 0;
                                     // The elevation is used only for 3D drawings. In 2D every
                                     // block is placed at Z = 0, matching the flat polylines.
-                                    if (settings.Gral3D) dSZ = Convert.ToDouble(DRwRowBlock["ELEVATION"]);
+                                    if (settings.Gral3D) blockZ = Convert.ToDouble(DRwRowBlock["ELEVATION"]);
 
-                                    Point3d Pt = new Point3d(Convert.ToDouble(DRwRowBlock["X_COORD"]), Convert.ToDouble(DRwRowBlock["Y_COORD"]), dSZ);
+                                    Point3d Pt = new Point3d(Convert.ToDouble(DRwRowBlock["X_COORD"]), Convert.ToDouble(DRwRowBlock["Y_COORD"]), blockZ);
                                     using (BlockReference BrcBlock = new BlockReference(Pt, BlkRecord.ObjectId))
                                     {
                                         //Asigno la escala

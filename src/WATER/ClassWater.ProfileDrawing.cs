@@ -48,7 +48,7 @@ namespace Caldaria.Toolcaz.WATER
             System.Windows.Forms.Application.AddMessageFilter(mf);
             string query;
             string sheetName;
-            DataRowCollection rowsTable = null;
+            DataRowCollection topographyRows = null;
             Dictionary<string, string> dcColumnTypes;
             Dictionary<string, bool> dcProfileColumns = new Dictionary<string, bool>();
             // These usage counters are always sent in the finally block, even when the run fails
@@ -328,7 +328,7 @@ namespace Caldaria.Toolcaz.WATER
                 progressMeter.MeterProgress();
                 System.Windows.Forms.Application.DoEvents();
                 Thread.Sleep(mseg);
-                // Terrain points are read only when interpolation is on. rowsTable stays null
+                // Terrain points are read only when interpolation is on. topographyRows stays null
                 // otherwise, and it is only used in the interpolation branch.
                 if (settings.WProfile_InterpolationDraw)
                 {
@@ -359,7 +359,7 @@ namespace Caldaria.Toolcaz.WATER
                                      FROM [{sheetName}$] TOPO
                                         WHERE TOPO.ID IS NOT NULL AND TOPO.ID <> '';";
                                 oleDB.CreateDataSet(query);
-                                rowsTable = oleDB.MyDataSet.Tables[0].Rows;
+                                topographyRows = oleDB.MyDataSet.Tables[0].Rows;
                                 dcColumnTypes = new Dictionary<string, string>
                                 {
                                     { "ID", "string" },
@@ -367,9 +367,9 @@ namespace Caldaria.Toolcaz.WATER
                                     { "Y_COORD", "double" },
                                     { "ELEVATION", "double" }
                                 };
-                                // rowsTable keeps these TOPOGRAPHY rows for the whole run. A
+                                // topographyRows keeps these TOPOGRAPHY rows for the whole run. A
                                 // triangulation is rebuilt from them for every link.
-                                oleDB.ValidateDataSet(sheetName, rowsTable, dcColumnTypes);
+                                oleDB.ValidateDataSet(sheetName, topographyRows, dcColumnTypes);
                             }
                         }
                     }
@@ -1621,31 +1621,31 @@ namespace Caldaria.Toolcaz.WATER
                                         {
                                             // In the shared grid the gradient uses the same yMin
                                             // scale as ground and pipe.
-                                            Point2d point2TGFrom = new Point2d(XPointCurve, (link.GradienteFrom - yMin) * settings.WProfile_Box + yInserPlanePoint);
-                                            polylineGradiente.AddVertexAt(iPolylineVertex1, point2TGFrom, 0.0, 0.0, 0.0);
+                                            Point2d linePoint = new Point2d(XPointCurve, (link.GradienteFrom - yMin) * settings.WProfile_Box + yInserPlanePoint);
+                                            polylineGradiente.AddVertexAt(iPolylineVertex1, linePoint, 0.0, 0.0, 0.0);
                                             foreach (Class_WVERTICES vertex in link.Vertices)
                                             {
                                                 iPolylineVertex1++;
-                                                point2TGFrom = new Point2d(XPointCurve + vertex.LENGTH_VERTICE, (vertex.GRADIENT - yMin) * settings.WProfile_Box + yInserPlanePoint);
-                                                polylineGradiente.AddVertexAt(iPolylineVertex1, point2TGFrom, 0.0, 0.0, 0.0);
+                                                linePoint = new Point2d(XPointCurve + vertex.LENGTH_VERTICE, (vertex.GRADIENT - yMin) * settings.WProfile_Box + yInserPlanePoint);
+                                                polylineGradiente.AddVertexAt(iPolylineVertex1, linePoint, 0.0, 0.0, 0.0);
                                             }
                                             iPolylineVertex1++;
-                                            point2TGFrom = new Point2d(XPointCurve + link.Length, (link.GradienteTo - yMin) * settings.WProfile_Box + yInserPlanePoint);
-                                            polylineGradiente.AddVertexAt(iPolylineVertex1, point2TGFrom, 0.0, 0.0, 0.0);
+                                            linePoint = new Point2d(XPointCurve + link.Length, (link.GradienteTo - yMin) * settings.WProfile_Box + yInserPlanePoint);
+                                            polylineGradiente.AddVertexAt(iPolylineVertex1, linePoint, 0.0, 0.0, 0.0);
                                         }
                                         else
                                         {
-                                            Point2d point2TGFrom = new Point2d(XPointCurve, yInserGradientPoint + ((link.GradienteFrom - yMinGradient) * settings.WProfile_Box));
-                                            polylineGradiente.AddVertexAt(iPolylineVertex1, point2TGFrom, 0.0, 0.0, 0.0);
+                                            Point2d linePoint = new Point2d(XPointCurve, yInserGradientPoint + ((link.GradienteFrom - yMinGradient) * settings.WProfile_Box));
+                                            polylineGradiente.AddVertexAt(iPolylineVertex1, linePoint, 0.0, 0.0, 0.0);
                                             foreach (Class_WVERTICES vertex in link.Vertices)
                                             {
                                                 iPolylineVertex1++;
-                                                point2TGFrom = new Point2d(XPointCurve + vertex.LENGTH_VERTICE, yInserGradientPoint + ((vertex.GRADIENT - yMinGradient) * settings.WProfile_Box));
-                                                polylineGradiente.AddVertexAt(iPolylineVertex1, point2TGFrom, 0.0, 0.0, 0.0);
+                                                linePoint = new Point2d(XPointCurve + vertex.LENGTH_VERTICE, yInserGradientPoint + ((vertex.GRADIENT - yMinGradient) * settings.WProfile_Box));
+                                                polylineGradiente.AddVertexAt(iPolylineVertex1, linePoint, 0.0, 0.0, 0.0);
                                             }
                                             iPolylineVertex1++;
-                                            point2TGFrom = new Point2d(XPointCurve + link.Length, yInserGradientPoint + ((link.GradienteTo - yMinGradient) * settings.WProfile_Box));
-                                            polylineGradiente.AddVertexAt(iPolylineVertex1, point2TGFrom, 0.0, 0.0, 0.0);
+                                            linePoint = new Point2d(XPointCurve + link.Length, yInserGradientPoint + ((link.GradienteTo - yMinGradient) * settings.WProfile_Box));
+                                            polylineGradiente.AddVertexAt(iPolylineVertex1, linePoint, 0.0, 0.0, 0.0);
 
                                         }
                                         btr.AppendEntity(polylineGradiente);
@@ -1731,13 +1731,13 @@ namespace Caldaria.Toolcaz.WATER
                                     {
                                         int iPolylineVertex2 = 0;
                                         Polyline polylineGradiente = new Polyline();
-                                        Point2d point2TGFrom = new Point2d(XPointCurve, (link.ElevationFrom - yMin) * settings.WProfile_Box + yInserPlanePoint);
-                                        polylineGradiente.AddVertexAt(iPolylineVertex2, point2TGFrom, 0.0, 0.0, 0.0);
+                                        Point2d linePoint = new Point2d(XPointCurve, (link.ElevationFrom - yMin) * settings.WProfile_Box + yInserPlanePoint);
+                                        polylineGradiente.AddVertexAt(iPolylineVertex2, linePoint, 0.0, 0.0, 0.0);
                                         foreach (Class_WVERTICES vertex in link.Vertices)
                                         {
                                             iPolylineVertex2++;
-                                            point2TGFrom = new Point2d(XPointCurve + vertex.LENGTH_VERTICE, (vertex.ELEVATION - yMin) * settings.WProfile_Box + yInserPlanePoint);
-                                            polylineGradiente.AddVertexAt(iPolylineVertex2, point2TGFrom, 0.0, 0.0, 0.0);
+                                            linePoint = new Point2d(XPointCurve + vertex.LENGTH_VERTICE, (vertex.ELEVATION - yMin) * settings.WProfile_Box + yInserPlanePoint);
+                                            polylineGradiente.AddVertexAt(iPolylineVertex2, linePoint, 0.0, 0.0, 0.0);
                                             if (settings.WProfile_Cross)
                                             {
                                                 foreach (Class_WCROSS cross in link.Cross)
@@ -1752,7 +1752,7 @@ namespace Caldaria.Toolcaz.WATER
                                                         polylineGradiente.RemoveVertexAt(iPolylineVertex2);
                                                         polylineGradiente.AddVertexAt(iPolylineVertex2, new Point2d(XPointCurve + cross.Distance, (cross.Elevation - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
                                                         iPolylineVertex2++;
-                                                        polylineGradiente.AddVertexAt(iPolylineVertex2, point2TGFrom, 0.0, 0.0, 0.0);
+                                                        polylineGradiente.AddVertexAt(iPolylineVertex2, linePoint, 0.0, 0.0, 0.0);
                                                         cross.IsDrawCross = true;
                                                     }
                                                 }
@@ -1776,8 +1776,8 @@ namespace Caldaria.Toolcaz.WATER
                                                 double profileElevation = ((link.Length - cross.Distance) * (link.InvertFrom - link.InvertTo) / link.Length) + link.InvertTo;
                                                 // The crossing utility sits at its ground elevation
                                                 // minus its depth.
-                                                double crossEleva = cross.Elevation - cross.Depth;
-                                                Point3d crossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossEleva - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
+                                                double crossInvert = cross.Elevation - cross.Depth;
+                                                Point3d crossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossInvert - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
                                                 if (blockTable.Has(cross.BlockName))
                                                 {
                                                     BlockTableRecord btrCross = blockTable[cross.BlockName].GetObject(OpenMode.ForRead) as BlockTableRecord;
@@ -1795,7 +1795,7 @@ namespace Caldaria.Toolcaz.WATER
                                                     }
                                                 }
 
-                                                Point3d infoCrossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossEleva + cross.Diameter - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
+                                                Point3d infoCrossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossInvert + cross.Diameter - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
                                                 if (blockTable.Has(settings.WProfile_Cross_BckInfo))
                                                 {
                                                     string[] attsBlockInfoInvert = cross.AttsBlockInfoCross.ToString().Trim().Split(';');
@@ -1827,7 +1827,7 @@ namespace Caldaria.Toolcaz.WATER
                                                                         // {CBCross} and {CBProfile} in the attribute text
                                                                         // become the utility and pipe elevations, rounded to
                                                                         // 2 decimals.
-                                                                        textInfo = textInfo.Replace("{CBCross}", Math.Round(crossEleva, 2).ToString());
+                                                                        textInfo = textInfo.Replace("{CBCross}", Math.Round(crossInvert, 2).ToString());
                                                                         textInfo = textInfo.Replace("{CBProfile}", Math.Round(profileElevation, 2).ToString());
                                                                         attRef.TextString = textInfo;
                                                                         if (numChars < textInfo.Length) numChars = textInfo.Length;
@@ -1872,8 +1872,8 @@ namespace Caldaria.Toolcaz.WATER
                                             }
                                         }
                                         iPolylineVertex2++;
-                                        point2TGFrom = new Point2d(XPointCurve + link.Length, (link.ElevationTo - yMin) * settings.WProfile_Box + yInserPlanePoint);
-                                        polylineGradiente.AddVertexAt(iPolylineVertex2, point2TGFrom, 0.0, 0.0, 0.0);
+                                        linePoint = new Point2d(XPointCurve + link.Length, (link.ElevationTo - yMin) * settings.WProfile_Box + yInserPlanePoint);
+                                        polylineGradiente.AddVertexAt(iPolylineVertex2, linePoint, 0.0, 0.0, 0.0);
                                         btr.AppendEntity(polylineGradiente);
                                         tr.AddNewlyCreatedDBObject(polylineGradiente, true);
                                         Entity plineGradiente = tr.GetObject(polylineGradiente.ObjectId, OpenMode.ForWrite) as Entity;
@@ -1885,7 +1885,7 @@ namespace Caldaria.Toolcaz.WATER
                                         // The triangulation is rebuilt from the TOPOGRAPHY rows
                                         // for every link.
                                         ClassTopography topography = new ClassTopography();
-                                        (Delaunator delaunator, IPoint[] crossings, double[] values) = topography.CreateDelaunator(rowsTable);
+                                        (Delaunator delaunator, IPoint[] crossings, double[] values) = topography.CreateDelaunator(topographyRows);
                                         List<ClassSpatialAnalysis.Point> points3D = new List<ClassSpatialAnalysis.Point>();
                                         Polyline polyline = new Polyline();
                                         int indexU = 0;
@@ -1939,9 +1939,9 @@ namespace Caldaria.Toolcaz.WATER
                                                     {
                                                         v++;
                                                         polylineInterpol.AddVertexAt(v, new Point2d(XPointCurve + cross.Distance, (cross.Elevation - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
-                                                        double crossEleva = cross.Elevation - cross.Depth;
+                                                        double crossInvert = cross.Elevation - cross.Depth;
                                                         double profileElevation = ((link.Length - cross.Distance) * (link.InvertFrom - link.InvertTo) / link.Length) + link.InvertTo;
-                                                        Point3d crossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossEleva - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
+                                                        Point3d crossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossInvert - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
                                                         if (blockTable.Has(cross.BlockName))
                                                         {
                                                             BlockTableRecord btrCross = blockTable[cross.BlockName].GetObject(OpenMode.ForRead) as BlockTableRecord;
@@ -1957,7 +1957,7 @@ namespace Caldaria.Toolcaz.WATER
                                                             }
                                                         }
 
-                                                        Point3d infoCrossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossEleva + cross.Diameter - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
+                                                        Point3d infoCrossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossInvert + cross.Diameter - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
                                                         if (blockTable.Has(settings.WProfile_Cross_BckInfo))
                                                         {
                                                             string[] attsBlockInfoInvert = cross.AttsBlockInfoCross.ToString().Trim().Split(';');
@@ -1986,7 +1986,7 @@ namespace Caldaria.Toolcaz.WATER
                                                                                 attRef.SetAttributeFromBlock(attDef, brInfoCross.BlockTransform);
                                                                                 attRef.WidthFactor = settings.WProfile_Cross_BckInfoWFactor;
                                                                                 string textInfo = attsBlockInfoInvert[i].ToString();
-                                                                                textInfo = textInfo.Replace("{CBCross}", Math.Round(crossEleva, 2).ToString());
+                                                                                textInfo = textInfo.Replace("{CBCross}", Math.Round(crossInvert, 2).ToString());
                                                                                 textInfo = textInfo.Replace("{CBProfile}", Math.Round(profileElevation, 2).ToString());
                                                                                 attRef.TextString = textInfo;
                                                                                 if (numChars < textInfo.Length) numChars = textInfo.Length;

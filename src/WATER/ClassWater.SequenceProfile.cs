@@ -265,7 +265,7 @@ namespace Caldaria.Toolcaz.WATER
                 int wait = 5;
                 // Reused for all three sheets and overwritten by each ValidateColumns call.
                 bool isAllColumns = false;
-                bool bCorrectFile = true;
+                bool hasSheet = true;
 
                 prg.Stop();
                 prg = new ProgressMeter();
@@ -275,10 +275,10 @@ namespace Caldaria.Toolcaz.WATER
                 string strSheetName = "SEQ_BLOCKS";
 
                 //Validando si existe la hoja.
-                bCorrectFile = objOleDB.ValidateExistSheet(strSheetName);
+                hasSheet = objOleDB.ValidateExistSheet(strSheetName);
 
 
-                if (bCorrectFile)
+                if (hasSheet)
                 {
 
                     //Validando si existe los nombre de los campos
@@ -330,9 +330,9 @@ namespace Caldaria.Toolcaz.WATER
                 strSheetName = "SEQ_POLYLINES";
 
                 //Validando si existe la hoja.
-                bCorrectFile = objOleDB.ValidateExistSheet(strSheetName);
+                hasSheet = objOleDB.ValidateExistSheet(strSheetName);
  
-                if (bCorrectFile)
+                if (hasSheet)
                 {
 
                     //Validando si existe los nombre de los campos
@@ -386,10 +386,10 @@ namespace Caldaria.Toolcaz.WATER
                 strSheetName = "SEQ_PATH";
 
                 //Validando si existe la hoja.
-                bCorrectFile = objOleDB.ValidateExistSheet(strSheetName);
+                hasSheet = objOleDB.ValidateExistSheet(strSheetName);
 
 
-                if (bCorrectFile)
+                if (hasSheet)
                 {
 
                     //Validando si existe los nombre de los campos
