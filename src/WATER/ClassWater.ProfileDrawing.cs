@@ -1398,7 +1398,7 @@ namespace Caldaria.Toolcaz.WATER
                                         BlockTableRecord btrInfo = blockTable[settings.WProfileBlockID_Name].GetObject(OpenMode.ForRead) as BlockTableRecord;
                                         using (BlockReference br = new BlockReference(blockInsertionPoint, btrInfo.ObjectId))
                                         {
-                                            br.ScaleFactors = new Scale3d(Convert.ToDouble(settings.WProfileBlockID_Scale));
+                                            br.ScaleFactors = new Scale3d(settings.WProfileBlockID_Scale);
                                             btr.AppendEntity(br);
                                             tr.AddNewlyCreatedDBObject(br, true);
 
@@ -1412,7 +1412,7 @@ namespace Caldaria.Toolcaz.WATER
                                                     using (AttributeReference attRef = new AttributeReference())
                                                     {
                                                         attRef.SetAttributeFromBlock(attDef, br.BlockTransform);
-                                                        attRef.WidthFactor = Convert.ToDouble(settings.WProfileBlockID_WidthFactor);
+                                                        attRef.WidthFactor = settings.WProfileBlockID_WidthFactor;
                                                         attRef.TextString = link.ID_FROM.ToString();
                                                         br.AttributeCollection.AppendAttribute(attRef);
                                                         tr.AddNewlyCreatedDBObject(attRef, true);
@@ -1438,7 +1438,7 @@ namespace Caldaria.Toolcaz.WATER
                                         BlockTableRecord btrInfo = blockTable[settings.WProfileBlockInfo_Name].GetObject(OpenMode.ForRead) as BlockTableRecord;
                                         using (BlockReference br = new BlockReference(blockInsertionPoint, btrInfo.ObjectId))
                                         {
-                                            br.ScaleFactors = new Scale3d(Convert.ToDouble(settings.WProfileBlockInfo_Scale));
+                                            br.ScaleFactors = new Scale3d(settings.WProfileBlockInfo_Scale);
                                             btr.AppendEntity(br);
                                             tr.AddNewlyCreatedDBObject(br, true);
 
@@ -1457,7 +1457,7 @@ namespace Caldaria.Toolcaz.WATER
                                                         if (i < link.ATT_BCK_FROM.Length)
                                                         {
                                                             attRef.SetAttributeFromBlock(attDef, br.BlockTransform);
-                                                            attRef.TextString = link.ATT_BCK_FROM[i].ToString();
+                                                            attRef.TextString = link.ATT_BCK_FROM[i];
                                                         }
                                                         else
                                                         {
@@ -1685,7 +1685,7 @@ namespace Caldaria.Toolcaz.WATER
                                             {
                                                 // Accessories use the node ID block's scale and
                                                 // width factor, not their own settings.
-                                                brVertex.ScaleFactors = new Scale3d(Convert.ToDouble(settings.WProfileBlockID_Scale));
+                                                brVertex.ScaleFactors = new Scale3d(settings.WProfileBlockID_Scale);
                                                 btr.AppendEntity(brVertex);
                                                 tr.AddNewlyCreatedDBObject(brVertex, true);
                                                 int i = 0;
@@ -1701,7 +1701,7 @@ namespace Caldaria.Toolcaz.WATER
                                                             attRef.SetAttributeFromBlock(attDef, brVertex.BlockTransform);
                                                             if (i < vertex.ACCESSORY_BCK_ATTS.Length)
                                                             {
-                                                                attRef.TextString = vertex.ACCESSORY_BCK_ATTS[i].ToString();
+                                                                attRef.TextString = vertex.ACCESSORY_BCK_ATTS[i];
                                                             }
                                                             else
                                                             {
@@ -1789,7 +1789,7 @@ namespace Caldaria.Toolcaz.WATER
                                                         btr.AppendEntity(brCross);
                                                         tr.AddNewlyCreatedDBObject(brCross, true);
                                                         Entity lPlaneGridTextInfoCross = tr.GetObject(brCross.ObjectId, OpenMode.ForWrite) as Entity;
-                                                        ClassAutocad.SetXData(tr, lPlaneGridTextInfoCross, cross.IdCross.ToString(), rat);
+                                                        ClassAutocad.SetXData(tr, lPlaneGridTextInfoCross, cross.IdCross, rat);
                                                         ClassAutocad.SetLayerProperties(lPlaneGridTextInfoCross, cross.BlockLayer, settings.GralSetPropLayer);
                                                         dcMetrics["WPCrossNum"]++;
                                                     }
@@ -1798,7 +1798,7 @@ namespace Caldaria.Toolcaz.WATER
                                                 Point3d infoCrossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossInvert + cross.Diameter - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
                                                 if (blockTable.Has(settings.WProfile_Cross_BckInfo))
                                                 {
-                                                    string[] attsBlockInfoInvert = cross.AttsBlockInfoCross.ToString().Trim().Split(';');
+                                                    string[] attsBlockInfoInvert = cross.AttsBlockInfoCross.Trim().Split(';');
                                                     int i = 0;
                                                     BlockTableRecord btrInfoCross = blockTable[settings.WProfile_Cross_BckInfo].GetObject(OpenMode.ForRead) as BlockTableRecord;
                                                     using (BlockReference brInfoCross = new BlockReference(infoCrossInsertionPoint, btrInfoCross.ObjectId))
@@ -1808,7 +1808,7 @@ namespace Caldaria.Toolcaz.WATER
                                                         btr.AppendEntity(brInfoCross);
                                                         tr.AddNewlyCreatedDBObject(brInfoCross, true);
                                                         Entity lPlaneGridTextInfoCrossBck = tr.GetObject(brInfoCross.ObjectId, OpenMode.ForWrite) as Entity;
-                                                        ClassAutocad.SetXData(tr, lPlaneGridTextInfoCrossBck, cross.IdCross.ToString(), rat);
+                                                        ClassAutocad.SetXData(tr, lPlaneGridTextInfoCrossBck, cross.IdCross, rat);
                                                         ClassAutocad.SetLayerProperties(lPlaneGridTextInfoCrossBck, settings.WProfile_Cross_BckInfoLayer, settings.GralSetPropLayer);
                                                         foreach (ObjectId id in btrInfoCross)
                                                         {
@@ -1823,7 +1823,7 @@ namespace Caldaria.Toolcaz.WATER
                                                                     {
                                                                         attRef.SetAttributeFromBlock(attDef, brInfoCross.BlockTransform);
                                                                         attRef.WidthFactor = settings.WProfile_Cross_BckInfoWFactor;
-                                                                        string textInfo = attsBlockInfoInvert[i].ToString();
+                                                                        string textInfo = attsBlockInfoInvert[i];
                                                                         // {CBCross} and {CBProfile} in the attribute text
                                                                         // become the utility and pipe elevations, rounded to
                                                                         // 2 decimals.
@@ -1859,11 +1859,11 @@ namespace Caldaria.Toolcaz.WATER
                                                             }
                                                             else if (prop.PropertyName == "SlopingLine")
                                                             {
-                                                                prop.Value = Convert.ToDouble(10);
+                                                                prop.Value = 10.0;
                                                             }
                                                             else if (prop.PropertyName == "AngleSlopingLine")
                                                             {
-                                                                prop.Value = Convert.ToDouble(90);
+                                                                prop.Value = 90.0;
                                                             }
                                                         }
                                                     }
@@ -1951,7 +1951,7 @@ namespace Caldaria.Toolcaz.WATER
                                                                 btr.AppendEntity(brCross);
                                                                 tr.AddNewlyCreatedDBObject(brCross, true);
                                                                 Entity lPlaneGridTextInfoCross = tr.GetObject(brCross.ObjectId, OpenMode.ForWrite) as Entity;
-                                                                ClassAutocad.SetXData(tr, lPlaneGridTextInfoCross, cross.IdCross.ToString(), rat);
+                                                                ClassAutocad.SetXData(tr, lPlaneGridTextInfoCross, cross.IdCross, rat);
                                                                 ClassAutocad.SetLayerProperties(lPlaneGridTextInfoCross, cross.BlockLayer, settings.GralSetPropLayer);
                                                                 dcMetrics["WPCrossNum"]++;
                                                             }
@@ -1960,7 +1960,7 @@ namespace Caldaria.Toolcaz.WATER
                                                         Point3d infoCrossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossInvert + cross.Diameter - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
                                                         if (blockTable.Has(settings.WProfile_Cross_BckInfo))
                                                         {
-                                                            string[] attsBlockInfoInvert = cross.AttsBlockInfoCross.ToString().Trim().Split(';');
+                                                            string[] attsBlockInfoInvert = cross.AttsBlockInfoCross.Trim().Split(';');
                                                             int i = 0;
                                                             BlockTableRecord btrInfoCross = blockTable[settings.WProfile_Cross_BckInfo].GetObject(OpenMode.ForRead) as BlockTableRecord;
                                                             using (BlockReference brInfoCross = new BlockReference(infoCrossInsertionPoint, btrInfoCross.ObjectId))
@@ -1970,7 +1970,7 @@ namespace Caldaria.Toolcaz.WATER
                                                                 btr.AppendEntity(brInfoCross);
                                                                 tr.AddNewlyCreatedDBObject(brInfoCross, true);
                                                                 Entity lPlaneGridTextInfoCrossBck = tr.GetObject(brInfoCross.ObjectId, OpenMode.ForWrite) as Entity;
-                                                                ClassAutocad.SetXData(tr, lPlaneGridTextInfoCrossBck, cross.IdCross.ToString(), rat);
+                                                                ClassAutocad.SetXData(tr, lPlaneGridTextInfoCrossBck, cross.IdCross, rat);
                                                                 ClassAutocad.SetLayerProperties(lPlaneGridTextInfoCrossBck, settings.WProfile_Cross_BckInfoLayer, settings.GralSetPropLayer);
                                                                 foreach (ObjectId id in btrInfoCross)
                                                                 {
@@ -1985,7 +1985,7 @@ namespace Caldaria.Toolcaz.WATER
                                                                             {
                                                                                 attRef.SetAttributeFromBlock(attDef, brInfoCross.BlockTransform);
                                                                                 attRef.WidthFactor = settings.WProfile_Cross_BckInfoWFactor;
-                                                                                string textInfo = attsBlockInfoInvert[i].ToString();
+                                                                                string textInfo = attsBlockInfoInvert[i];
                                                                                 textInfo = textInfo.Replace("{CBCross}", Math.Round(crossInvert, 2).ToString());
                                                                                 textInfo = textInfo.Replace("{CBProfile}", Math.Round(profileElevation, 2).ToString());
                                                                                 attRef.TextString = textInfo;
@@ -2015,11 +2015,11 @@ namespace Caldaria.Toolcaz.WATER
                                                                     }
                                                                     else if (prop.PropertyName == "SlopingLine")
                                                                     {
-                                                                        prop.Value = Convert.ToDouble(10);
+                                                                        prop.Value = 10.0;
                                                                     }
                                                                     else if (prop.PropertyName == "AngleSlopingLine")
                                                                     {
-                                                                        prop.Value = Convert.ToDouble(90);
+                                                                        prop.Value = 90.0;
                                                                     }
                                                                 }
                                                             }
@@ -2057,7 +2057,7 @@ namespace Caldaria.Toolcaz.WATER
                                     BlockTableRecord btrInfo = blockTable[settings.WProfileBlockID_Name].GetObject(OpenMode.ForRead) as BlockTableRecord;
                                     using (BlockReference br = new BlockReference(points, btrInfo.ObjectId))
                                     {
-                                        br.ScaleFactors = new Scale3d(Convert.ToDouble(settings.WProfileBlockID_Scale));
+                                        br.ScaleFactors = new Scale3d(settings.WProfileBlockID_Scale);
                                         btr.AppendEntity(br);
                                         tr.AddNewlyCreatedDBObject(br, true);
 
@@ -2071,7 +2071,7 @@ namespace Caldaria.Toolcaz.WATER
                                                 using (AttributeReference attRef = new AttributeReference())
                                                 {
                                                     attRef.SetAttributeFromBlock(attDef, br.BlockTransform);
-                                                    attRef.WidthFactor = Convert.ToDouble(settings.WProfileBlockID_WidthFactor);
+                                                    attRef.WidthFactor = settings.WProfileBlockID_WidthFactor;
                                                     attRef.TextString = ID_FROM;
                                                     br.AttributeCollection.AppendAttribute(attRef);
                                                     tr.AddNewlyCreatedDBObject(attRef, true);
@@ -2094,7 +2094,7 @@ namespace Caldaria.Toolcaz.WATER
                                     BlockTableRecord btrInfo = blockTable[settings.WProfileBlockInfo_Name].GetObject(OpenMode.ForRead) as BlockTableRecord;
                                     using (BlockReference br = new BlockReference(points, btrInfo.ObjectId))
                                     {
-                                        br.ScaleFactors = new Scale3d(Convert.ToDouble(settings.WProfileBlockInfo_Scale));
+                                        br.ScaleFactors = new Scale3d(settings.WProfileBlockInfo_Scale);
                                         btr.AppendEntity(br);
                                         tr.AddNewlyCreatedDBObject(br, true);
 
@@ -2110,7 +2110,7 @@ namespace Caldaria.Toolcaz.WATER
                                                     if (i < ATT_BCK_FROM.Length)
                                                     {
                                                         attRef.SetAttributeFromBlock(attDef, br.BlockTransform);
-                                                        attRef.TextString = ATT_BCK_FROM[i].ToString();
+                                                        attRef.TextString = ATT_BCK_FROM[i];
                                                     }
                                                     else
                                                     {
