@@ -1730,14 +1730,14 @@ namespace Caldaria.Toolcaz.WATER
                                     if (!settings.WProfile_InterpolationDraw)
                                     {
                                         int iPolylineVertex2 = 0;
-                                        Polyline polylineGradiente = new Polyline();
+                                        Polyline polylineTerrain = new Polyline();
                                         Point2d linePoint = new Point2d(XPointCurve, (link.ElevationFrom - yMin) * settings.WProfile_Box + yInserPlanePoint);
-                                        polylineGradiente.AddVertexAt(iPolylineVertex2, linePoint, 0.0, 0.0, 0.0);
+                                        polylineTerrain.AddVertexAt(iPolylineVertex2, linePoint, 0.0, 0.0, 0.0);
                                         foreach (Class_WVERTICES vertex in link.Vertices)
                                         {
                                             iPolylineVertex2++;
                                             linePoint = new Point2d(XPointCurve + vertex.LENGTH_VERTICE, (vertex.ELEVATION - yMin) * settings.WProfile_Box + yInserPlanePoint);
-                                            polylineGradiente.AddVertexAt(iPolylineVertex2, linePoint, 0.0, 0.0, 0.0);
+                                            polylineTerrain.AddVertexAt(iPolylineVertex2, linePoint, 0.0, 0.0, 0.0);
                                             if (settings.WProfile_Cross)
                                             {
                                                 foreach (Class_WCROSS cross in link.Cross)
@@ -1749,10 +1749,10 @@ namespace Caldaria.Toolcaz.WATER
                                                     // inserted twice.
                                                     if (vertex.LENGTH_VERTICE > cross.Distance && !cross.IsDrawCross)
                                                     {
-                                                        polylineGradiente.RemoveVertexAt(iPolylineVertex2);
-                                                        polylineGradiente.AddVertexAt(iPolylineVertex2, new Point2d(XPointCurve + cross.Distance, (cross.Elevation - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
+                                                        polylineTerrain.RemoveVertexAt(iPolylineVertex2);
+                                                        polylineTerrain.AddVertexAt(iPolylineVertex2, new Point2d(XPointCurve + cross.Distance, (cross.Elevation - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
                                                         iPolylineVertex2++;
-                                                        polylineGradiente.AddVertexAt(iPolylineVertex2, linePoint, 0.0, 0.0, 0.0);
+                                                        polylineTerrain.AddVertexAt(iPolylineVertex2, linePoint, 0.0, 0.0, 0.0);
                                                         cross.IsDrawCross = true;
                                                     }
                                                 }
@@ -1767,7 +1767,7 @@ namespace Caldaria.Toolcaz.WATER
                                                 if (!cross.IsDrawCross)
                                                 {
                                                     iPolylineVertex2++;
-                                                    polylineGradiente.AddVertexAt(iPolylineVertex2, new Point2d(XPointCurve + cross.Distance, (cross.Elevation - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
+                                                    polylineTerrain.AddVertexAt(iPolylineVertex2, new Point2d(XPointCurve + cross.Distance, (cross.Elevation - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
                                                     cross.IsDrawCross = true;
                                                 }
                                                 // The pipe invert at the crossing, linear between
@@ -1873,12 +1873,12 @@ namespace Caldaria.Toolcaz.WATER
                                         }
                                         iPolylineVertex2++;
                                         linePoint = new Point2d(XPointCurve + link.Length, (link.ElevationTo - yMin) * settings.WProfile_Box + yInserPlanePoint);
-                                        polylineGradiente.AddVertexAt(iPolylineVertex2, linePoint, 0.0, 0.0, 0.0);
-                                        btr.AppendEntity(polylineGradiente);
-                                        tr.AddNewlyCreatedDBObject(polylineGradiente, true);
-                                        Entity plineGradiente = tr.GetObject(polylineGradiente.ObjectId, OpenMode.ForWrite) as Entity;
-                                        ClassAutocad.SetXData(tr, plineGradiente, link.ID, rat);
-                                        ClassAutocad.SetLayerProperties(plineGradiente, link.LayerTopo, settings.GralSetPropLayer);
+                                        polylineTerrain.AddVertexAt(iPolylineVertex2, linePoint, 0.0, 0.0, 0.0);
+                                        btr.AppendEntity(polylineTerrain);
+                                        tr.AddNewlyCreatedDBObject(polylineTerrain, true);
+                                        Entity plineTerrain = tr.GetObject(polylineTerrain.ObjectId, OpenMode.ForWrite) as Entity;
+                                        ClassAutocad.SetXData(tr, plineTerrain, link.ID, rat);
+                                        ClassAutocad.SetLayerProperties(plineTerrain, link.LayerTopo, settings.GralSetPropLayer);
                                     }
                                     else
                                     {
