@@ -452,7 +452,7 @@ namespace Caldaria.Toolcaz.WATER
                 Graph grafo = new Graph(rBlocks.Count)
                 {
                     //Número máximo de rutas encontradas.
-                    numMaxPath = 10
+                    numMaxPath = numMaxPaths
                 };
 
                 // Vertices are numbered 0..Count-1 in row order, matching the size given to Graph.
