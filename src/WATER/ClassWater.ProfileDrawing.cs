@@ -1911,9 +1911,9 @@ namespace Caldaria.Toolcaz.WATER
                                         double distanceInter = 0;
                                         // −9999 is the value CalculateZ returns for points where
                                         // no elevation is found. Those samples are skipped.
-                                        double distanceInterOld = -9999;
-                                        int o = 0;
-                                        double totalLength = ClassSpatialAnalysis.Geometry.Distancia(points3D[o], points3D[o + 1]);
+                                        double sampleElevation = -9999;
+                                        int segmentIndex = 0;
+                                        double totalLength = ClassSpatialAnalysis.Geometry.Distancia(points3D[segmentIndex], points3D[segmentIndex + 1]);
                                         int v = 0;
                                         polylineInterpol.AddVertexAt(v, new Point2d(XPointCurve, (link.ElevationFrom - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
                                         // Ground is sampled every InterpolationDistance along the
@@ -1927,9 +1927,9 @@ namespace Caldaria.Toolcaz.WATER
                                             if (distanceInter > totalLength)
                                             {
                                                 v++;
-                                                polylineInterpol.AddVertexAt(v, new Point2d(XPointCurve + totalLength, (points3D[o + 1].z - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
-                                                o++;
-                                                totalLength += ClassSpatialAnalysis.Geometry.Distancia(points3D[o], points3D[o + 1]);
+                                                polylineInterpol.AddVertexAt(v, new Point2d(XPointCurve + totalLength, (points3D[segmentIndex + 1].z - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
+                                                segmentIndex++;
+                                                totalLength += ClassSpatialAnalysis.Geometry.Distancia(points3D[segmentIndex], points3D[segmentIndex + 1]);
                                             }
                                             if (settings.WProfile_Cross)
                                             {
@@ -2030,11 +2030,11 @@ namespace Caldaria.Toolcaz.WATER
                                             }
                                             Point3d p0 = polyline.GetPointAtDist(distanceInter);
                                             double[] PointValue = { p0.X, p0.Y, -9999 };
-                                            distanceInterOld = topography.CalculateZ(delaunator, crossings, values, PointValue);
-                                            if (distanceInterOld != -9999)
+                                            sampleElevation = topography.CalculateZ(delaunator, crossings, values, PointValue);
+                                            if (sampleElevation != -9999)
                                             {
                                                 v++;
-                                                polylineInterpol.AddVertexAt(v, new Point2d(XPointCurve + distanceInter, (distanceInterOld - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
+                                                polylineInterpol.AddVertexAt(v, new Point2d(XPointCurve + distanceInter, (sampleElevation - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
                                             }
                                             distanceInter += settings.WProfile_InterpolationDistance;
                                         }
