@@ -956,11 +956,11 @@ namespace Caldaria.Toolcaz.WATER
                             // The title column is fixed at 4 boxes wide, whatever the settings
                             // held.
                             settings.WProfileTable_WidthTitle = 4;
-                            double totalWithCuadricula = settings.WProfileTable_WidthTitle * settings.WProfile_Box;
+                            double titleWidthCuadricula = settings.WProfileTable_WidthTitle * settings.WProfile_Box;
                             // The sheet width is the total drawn length, rounded to whole boxes,
                             // plus the title column.
-                            double totalHeightCuadricula = Math.Round(plane.TotalLenght() / settings.WProfile_Box) * settings.WProfile_Box;
-                            double internalWidth = totalWithCuadricula + totalHeightCuadricula;
+                            double profilesWidthCuadricula = Math.Round(plane.TotalLenght() / settings.WProfile_Box) * settings.WProfile_Box;
+                            double internalWidth = titleWidthCuadricula + profilesWidthCuadricula;
                             // Grid rows are whole metres of elevation with margins. Each metre is
                             // drawn as one WProfile_Box, so y = (elevation − yMin) × Box + base Y.
                             // Int16 conversion throws above 32767.
