@@ -1320,8 +1320,8 @@ namespace Caldaria.Toolcaz.WATER
                                 tablePlan.Rows[r].Height = profileTable[r].Row_height * settings.WProfileTable_HText;
                             }
                             //Insertion point fondos:
-                            Point3d points = new Point3d();
-                            Point3d pointf = new Point3d();
+                            Point3d endNodePoint = new Point3d();
+                            Point3d endAxisPoint = new Point3d();
                             string ID_FROM = null;
                             string[] ATT_BCK_FROM = null;
                             double elevation_BCK_FROM = 0;
@@ -1563,8 +1563,8 @@ namespace Caldaria.Toolcaz.WATER
                                     xAxis += plane.ListLengthTable[cellNum - 1];
                                     xCurve += link.Length;
                                     //Punto de insercion fondos:
-                                    points = new Point3d(xCurve, (link.ElevationTo - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
-                                    pointf = new Point3d(xAxis, yInserPlanePoint, 0);
+                                    endNodePoint = new Point3d(xCurve, (link.ElevationTo - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
+                                    endAxisPoint = new Point3d(xAxis, yInserPlanePoint, 0);
                                     ID_FROM = link.ID_TO;
                                     ATT_BCK_FROM = link.ATT_BCK_TO;
                                     elevation_BCK_FROM = link.InvertTo;
@@ -2055,7 +2055,7 @@ namespace Caldaria.Toolcaz.WATER
                                 if (blockTable.Has(settings.WProfileBlockID_Name))
                                 {
                                     BlockTableRecord btrInfo = blockTable[settings.WProfileBlockID_Name].GetObject(OpenMode.ForRead) as BlockTableRecord;
-                                    using (BlockReference br = new BlockReference(points, btrInfo.ObjectId))
+                                    using (BlockReference br = new BlockReference(endNodePoint, btrInfo.ObjectId))
                                     {
                                         br.ScaleFactors = new Scale3d(settings.WProfileBlockID_Scale);
                                         btr.AppendEntity(br);
@@ -2092,7 +2092,7 @@ namespace Caldaria.Toolcaz.WATER
                                 {
                                     int i = 0;
                                     BlockTableRecord btrInfo = blockTable[settings.WProfileBlockInfo_Name].GetObject(OpenMode.ForRead) as BlockTableRecord;
-                                    using (BlockReference br = new BlockReference(points, btrInfo.ObjectId))
+                                    using (BlockReference br = new BlockReference(endNodePoint, btrInfo.ObjectId))
                                     {
                                         br.ScaleFactors = new Scale3d(settings.WProfileBlockInfo_Scale);
                                         btr.AppendEntity(br);
@@ -2133,7 +2133,7 @@ namespace Caldaria.Toolcaz.WATER
                                 if (blockTable.Has(settings.WProfileAxis_BlockName))
                                 {
                                     BlockTableRecord btrInfo = blockTable[settings.WProfileAxis_BlockName].GetObject(OpenMode.ForRead) as BlockTableRecord;
-                                    using (BlockReference br = new BlockReference(pointf, btrInfo.ObjectId))
+                                    using (BlockReference br = new BlockReference(endAxisPoint, btrInfo.ObjectId))
                                     {
                                         br.ScaleFactors = new Scale3d(1);
                                         btr.AppendEntity(br);
