@@ -876,7 +876,7 @@ namespace Caldaria.Toolcaz.WATER
                 PromptPointOptions ptOpts = new PromptPointOptions(string.Format("\nEspecificar coordenada perfiles de acueducto: "));
                 // The base point of the first sheet. Each later plane is shifted right from it.
                 PromptPointResult ppr = doc.Editor.GetPoint(ptOpts);
-                Point3d ptEdges = ppr.Value;
+                Point3d ptSheetBase = ppr.Value;
                 if (ppr.Status == PromptStatus.Cancel)
                     throw new System.Exception("7");
                 // Document locking is needed because the drawing is changed from a command that
@@ -987,8 +987,8 @@ namespace Caldaria.Toolcaz.WATER
                                 yMaxGradient = Convert.ToInt16(Math.Ceiling(plane.MaxY_Gradient)) + 1;
 
                             //Plano:
-                            double xInserPlanePoint = settings.WProfileTable_WidthTitle * settings.WProfile_Box + ptEdges.X;
-                            double yInserPlanePoint = ptEdges.Y;
+                            double xInserPlanePoint = settings.WProfileTable_WidthTitle * settings.WProfile_Box + ptSheetBase.X;
+                            double yInserPlanePoint = ptSheetBase.Y;
                             double xCurve = xInserPlanePoint;
                             //Punto de inserción de las columnas de la tabla
                             double xAxis = xInserPlanePoint;
@@ -996,14 +996,14 @@ namespace Caldaria.Toolcaz.WATER
                             if (!settings.WProfile_Gradiente || !settings.WProfile_GradienteIndependent)
                             {
                                 int iy;
-                                double yGrid = ptEdges.Y;
+                                double yGrid = ptSheetBase.Y;
                                 // One horizontal line for each whole elevation from yMin to yMax,
                                 // spaced one box apart.
                                 for (iy = yMin; iy <= yMax; iy++)
                                 {
                                     //Crear planta cuadricula
-                                    Point3d ptInsertionPoint = new Point3d(ptEdges.X, yGrid, 0);
-                                    Point3d ptInsertionPointNext = new Point3d(ptEdges.X + internalWidth, yGrid, 0);
+                                    Point3d ptInsertionPoint = new Point3d(ptSheetBase.X, yGrid, 0);
+                                    Point3d ptInsertionPointNext = new Point3d(ptSheetBase.X + internalWidth, yGrid, 0);
                                     Line linePlaneGrid = new Line(ptInsertionPoint, ptInsertionPointNext);
                                     linePlaneGrid.SetDatabaseDefaults();
                                     btr.AppendEntity(linePlaneGrid);
@@ -1046,11 +1046,11 @@ namespace Caldaria.Toolcaz.WATER
                                 // Vertical lines run every box across the full width, title column
                                 // included. The loop variable is a double, so the end point
                                 // depends on exact accumulation.
-                                for (double ix = ptEdges.X; ix <= internalWidth + ptEdges.X; ix += settings.WProfile_Box)
+                                for (double ix = ptSheetBase.X; ix <= internalWidth + ptSheetBase.X; ix += settings.WProfile_Box)
                                 {
                                     //Crear planta cuadricula
-                                    Point3d ptInsertionPoint = new Point3d(ix, ptEdges.Y, 0);
-                                    Point3d ptInsertionPointNext = new Point3d(ix, ptEdges.Y + ((yMax - yMin) * settings.WProfile_Box), 0);
+                                    Point3d ptInsertionPoint = new Point3d(ix, ptSheetBase.Y, 0);
+                                    Point3d ptInsertionPointNext = new Point3d(ix, ptSheetBase.Y + ((yMax - yMin) * settings.WProfile_Box), 0);
                                     Line linePlaneGrid = new Line(ptInsertionPoint, ptInsertionPointNext);
                                     linePlaneGrid.SetDatabaseDefaults();
                                     btr.AppendEntity(linePlaneGrid);
@@ -1061,7 +1061,7 @@ namespace Caldaria.Toolcaz.WATER
                                     ClassAutocad.SetXData(tr, lPlaneGrid, $"{iy}", rat);
                                     ClassAutocad.SetLayerProperties(lPlaneGrid, settings.WProfileGrid_Layer, settings.GralSetPropLayer);
                                     //Texto de la cuadricula:
-                                    double internalCalc = ix - ptEdges.X - (settings.WProfile_Box * settings.WProfileTable_WidthTitle);
+                                    double internalCalc = ix - ptSheetBase.X - (settings.WProfile_Box * settings.WProfileTable_WidthTitle);
                                     // Only exact multiples of IntervalX get a label, because the
                                     // test is floating-point equality with zero.
                                     if (internalCalc > 0 && internalCalc % settings.WProfileGrid_IntervalX == 0)
@@ -1095,12 +1095,12 @@ namespace Caldaria.Toolcaz.WATER
                             else
                             {
                                 int iy;
-                                double yGrid = ptEdges.Y;
+                                double yGrid = ptSheetBase.Y;
                                 for (iy = yMin; iy <= yMax; iy++)
                                 {
                                     //Crear planta cuadricula
-                                    Point3d ptInsertionPoint = new Point3d(ptEdges.X, yGrid, 0);
-                                    Point3d ptInsertionPointNext = new Point3d(ptEdges.X + internalWidth, yGrid, 0);
+                                    Point3d ptInsertionPoint = new Point3d(ptSheetBase.X, yGrid, 0);
+                                    Point3d ptInsertionPointNext = new Point3d(ptSheetBase.X + internalWidth, yGrid, 0);
                                     Line linePlaneGrid = new Line(ptInsertionPoint, ptInsertionPointNext);
                                     linePlaneGrid.SetDatabaseDefaults();
                                     btr.AppendEntity(linePlaneGrid);
@@ -1137,11 +1137,11 @@ namespace Caldaria.Toolcaz.WATER
                                 }
                                 if (oleDB.IsError)
                                     throw new System.Exception("Configuración cuadricula: Formato de elevación no válido");
-                                for (double ix = ptEdges.X; ix <= internalWidth + ptEdges.X; ix += settings.WProfile_Box)
+                                for (double ix = ptSheetBase.X; ix <= internalWidth + ptSheetBase.X; ix += settings.WProfile_Box)
                                 {
                                     //Crear planta cuadricula
-                                    Point3d ptInsertionPoint = new Point3d(ix, ptEdges.Y, 0);
-                                    Point3d ptInsertionPointNext = new Point3d(ix, ptEdges.Y + ((yMax - yMin) * settings.WProfile_Box), 0);
+                                    Point3d ptInsertionPoint = new Point3d(ix, ptSheetBase.Y, 0);
+                                    Point3d ptInsertionPointNext = new Point3d(ix, ptSheetBase.Y + ((yMax - yMin) * settings.WProfile_Box), 0);
                                     Line linePlaneGrid = new Line(ptInsertionPoint, ptInsertionPointNext);
                                     linePlaneGrid.SetDatabaseDefaults();
                                     btr.AppendEntity(linePlaneGrid);
@@ -1150,7 +1150,7 @@ namespace Caldaria.Toolcaz.WATER
                                     ClassAutocad.SetXData(tr, lPlaneGrid, $"{iy}", rat);
                                     ClassAutocad.SetLayerProperties(lPlaneGrid, settings.WProfileGrid_Layer, settings.GralSetPropLayer);
                                     //Texto de la cuadricula:
-                                    double internalCalc = ix - ptEdges.X - (settings.WProfile_Box * settings.WProfileTable_WidthTitle);
+                                    double internalCalc = ix - ptSheetBase.X - (settings.WProfile_Box * settings.WProfileTable_WidthTitle);
                                     if (internalCalc > 0 && internalCalc % settings.WProfileGrid_IntervalX == 0)
                                     {
                                         Point3d ptText = new Point3d(ptInsertionPointNext.X, ptInsertionPointNext.Y + (settings.WProfileGrid_HText / 3), 0);
@@ -1187,8 +1187,8 @@ namespace Caldaria.Toolcaz.WATER
                                 for (iy = yMinGradient; iy <= yMaxGradient; iy++)
                                 {
                                     //Crear planta cuadricula
-                                    Point3d ptInsertionPoint = new Point3d(ptEdges.X, yGrid, 0);
-                                    Point3d ptInsertionPointNext = new Point3d(ptEdges.X + internalWidth, yGrid, 0);
+                                    Point3d ptInsertionPoint = new Point3d(ptSheetBase.X, yGrid, 0);
+                                    Point3d ptInsertionPointNext = new Point3d(ptSheetBase.X + internalWidth, yGrid, 0);
                                     Line linePlaneGrid = new Line(ptInsertionPoint, ptInsertionPointNext);
                                     linePlaneGrid.SetDatabaseDefaults();
                                     btr.AppendEntity(linePlaneGrid);
@@ -1223,7 +1223,7 @@ namespace Caldaria.Toolcaz.WATER
                                     }
                                     yGrid += settings.WProfile_Box;
                                 }
-                                for (double ix = ptEdges.X; ix <= internalWidth + ptEdges.X; ix += settings.WProfile_Box)
+                                for (double ix = ptSheetBase.X; ix <= internalWidth + ptSheetBase.X; ix += settings.WProfile_Box)
                                 {
                                     //Crear planta cuadricula
                                     Point3d ptInsertionPoint = new Point3d(ix, yInserGradientPoint, 0);
@@ -1236,7 +1236,7 @@ namespace Caldaria.Toolcaz.WATER
                                     ClassAutocad.SetXData(tr, lPlaneGrid, $"{iy}", rat);
                                     ClassAutocad.SetLayerProperties(lPlaneGrid, settings.WProfileGrid_Layer, settings.GralSetPropLayer);
                                     //Texto de la cuadricula:
-                                    double internalCalc = ix - ptEdges.X - (settings.WProfile_Box * settings.WProfileTable_WidthTitle);
+                                    double internalCalc = ix - ptSheetBase.X - (settings.WProfile_Box * settings.WProfileTable_WidthTitle);
                                     if (internalCalc > 0 && internalCalc % settings.WProfileGrid_IntervalX == 0)
                                     {
                                         Point3d ptText = new Point3d(ptInsertionPointNext.X, ptInsertionPointNext.Y + (settings.WProfileGrid_HText / 3), 0);
@@ -1273,11 +1273,11 @@ namespace Caldaria.Toolcaz.WATER
                             {
                                 // The plane number sits one box above the highest grid, main or
                                 // gradient.
-                                planeNumberText = new Point3d(ptEdges.X, ptEdges.Y + ((yMax - yMin + 1) * settings.WProfile_Box), 0);
+                                planeNumberText = new Point3d(ptSheetBase.X, ptSheetBase.Y + ((yMax - yMin + 1) * settings.WProfile_Box), 0);
                             }
                             else
                             {
-                                planeNumberText = new Point3d(ptEdges.X, yInserGradientPoint + ((yMaxGradient - yMinGradient + 1) * settings.WProfile_Box), 0);
+                                planeNumberText = new Point3d(ptSheetBase.X, yInserGradientPoint + ((yMaxGradient - yMinGradient + 1) * settings.WProfile_Box), 0);
                             }
 
                             using (MText planeNumberMText = new MText())
@@ -1299,7 +1299,7 @@ namespace Caldaria.Toolcaz.WATER
                                 ClassAutocad.SetLayerProperties(lPlaneGridTextAbs, "0;2;Continuous;50", true);
                             }
                             //Dibujar tabla evaluacion:
-                            Table tablePlan = new Table { Position = ptEdges, TableStyle = tableStyleId };
+                            Table tablePlan = new Table { Position = ptSheetBase, TableStyle = tableStyleId };
                             // Rows are row 0 plus one per settings row. Columns are the title
                             // column, one per link, and one gap column per profile, which gives
                             // links + (profiles − 1) + 2.
@@ -2215,7 +2215,7 @@ namespace Caldaria.Toolcaz.WATER
                             //Dibujador:
                             drawOrderTable.MoveToTop(idCol);
                             // The next plane starts 5 boxes to the right of this sheet.
-                            ptEdges = new Point3d(ptEdges.X + (5 * settings.WProfile_Box) + internalWidth, ptEdges.Y, 0);
+                            ptSheetBase = new Point3d(ptSheetBase.X + (5 * settings.WProfile_Box) + internalWidth, ptSheetBase.Y, 0);
                         }
                         // Cells whose value did not fit their FORMAT were recorded above: code "2" saves the report.
                         if (oleDB.IsError) throw new System.Exception("2");
