@@ -48,12 +48,12 @@ namespace Caldaria.Toolcaz.WATER
             System.Windows.Forms.Application.AddMessageFilter(mf);
             string query;
             string sheetName;
-            DataRowCollection rowsTable = null;
-            Dictionary<string, string> dcLayers;
-            Dictionary<string, bool> dcBlock = new Dictionary<string, bool>();
+            DataRowCollection topographyRows = null;
+            Dictionary<string, string> dcColumnTypes;
+            Dictionary<string, bool> dcProfileColumns = new Dictionary<string, bool>();
             // These usage counters are always sent in the finally block, even when the run fails
             // part way. They therefore hold whatever was counted up to that point.
-            Dictionary<string, double> dcWatger = new Dictionary<string, double>
+            Dictionary<string, double> dcMetrics = new Dictionary<string, double>
             {
                 { "WPBlockNum", 0 },
                 { "WPCrossNum", 0 },
@@ -130,8 +130,7 @@ namespace Caldaria.Toolcaz.WATER
                                         // FIELDS holds one name, or two names separated by ';'.
                                         // The VERTICAL orientation later reads Fields[1], so it
                                         // needs two names.
-                                        string[] iFields = row[profileTable[i].Row].ToString().Trim().Split(';');
-                                        profileTable[i].Fields = iFields;
+                                        profileTable[i].Fields = row[profileTable[i].Row].ToString().Trim().Split(';');
                                         break;
                                     case "FORMAT":
                                         profileTable[i].Format = row[profileTable[i].Row].ToString().Trim();
@@ -155,7 +154,7 @@ namespace Caldaria.Toolcaz.WATER
                 progressMeter.MeterProgress();
                 System.Windows.Forms.Application.DoEvents();
                 Thread.Sleep(mseg);
-                DataRowCollection settingsBlocksTable = null;
+                DataRowCollection sheetRows = null;
                 sheetName = "BLOCKS";
                 isExistValue = oleDB.ValidateExistSheet(sheetName);
                 if (isExistValue)
@@ -181,8 +180,8 @@ namespace Caldaria.Toolcaz.WATER
                                         WHERE BCK.ID IS NOT NULL AND BCK.ID <> '';";
 
                         oleDB.CreateDataSet(query);
-                        settingsBlocksTable = oleDB.MyDataSet.Tables[0].Rows;
-                        dcLayers = new Dictionary<string, string>
+                        sheetRows = oleDB.MyDataSet.Tables[0].Rows;
+                        dcColumnTypes = new Dictionary<string, string>
                         {
                             { "ID", "string" },
                             { "X_COORD",  "double" },
@@ -191,7 +190,7 @@ namespace Caldaria.Toolcaz.WATER
                         };
                         // A BLOCKS row is a node with plan coordinates and ground elevation.
                         // WPROFILE links join to it by ID_FROM and ID_TO.
-                        oleDB.ValidateDataSet(sheetName, settingsBlocksTable, dcLayers);
+                        oleDB.ValidateDataSet(sheetName, sheetRows, dcColumnTypes);
                     }
                 }
                 progressMeter.MeterProgress();
@@ -204,7 +203,7 @@ namespace Caldaria.Toolcaz.WATER
                 // the run at code "2" below.
                 if ((isExistValue) && (!oleDB.IsError))
                 {
-                    dcBlock = new Dictionary<string, bool>
+                    dcProfileColumns = new Dictionary<string, bool>
                     {
                         { "ALL_COLUMNS", true }
                     };
@@ -212,104 +211,104 @@ namespace Caldaria.Toolcaz.WATER
                     // these fields are added to the required set before the fixed columns.
                     for (int i = 1; i < settings.WProfileTable_NumRows + 1; i++)
                         for (int j = 0; j < profileTable[i].Fields.Length; j++)
-                            if (!dcBlock.ContainsKey(profileTable[i].Fields[j]))
+                            if (!dcProfileColumns.ContainsKey(profileTable[i].Fields[j]))
                             {
-                                dcBlock.Add(profileTable[i].Fields[j], false);
+                                dcProfileColumns.Add(profileTable[i].Fields[j], false);
                             }
                     // The fixed link columns are added only when absent. A table field with the
                     // same name is therefore not added twice.
-                    if (!dcBlock.ContainsKey("ID")) dcBlock.Add("ID", false);
-                    if (!dcBlock.ContainsKey("ID_FROM")) dcBlock.Add("ID_FROM", false);
-                    if (!dcBlock.ContainsKey("ID_TO")) dcBlock.Add("ID_TO", false);
-                    if (!dcBlock.ContainsKey("PLANE")) dcBlock.Add("PLANE", false);
-                    if (!dcBlock.ContainsKey("PROFILE")) dcBlock.Add("PROFILE", false);
-                    if (!dcBlock.ContainsKey("LAYER_TOPO")) dcBlock.Add("LAYER_TOPO", false);
-                    if (!dcBlock.ContainsKey("LAYER_PROFILE")) dcBlock.Add("LAYER_PROFILE", false);
-                    if (!dcBlock.ContainsKey("ELEV_FROM")) dcBlock.Add("ELEV_FROM", false);
-                    if (!dcBlock.ContainsKey("ELEV_TO")) dcBlock.Add("ELEV_TO", false);
-                    if (!dcBlock.ContainsKey("DEPTH_FROM")) dcBlock.Add("DEPTH_FROM", false);
-                    if (!dcBlock.ContainsKey("DEPTH_TO")) dcBlock.Add("DEPTH_TO", false);
-                    if (!dcBlock.ContainsKey("INVERT_FROM")) dcBlock.Add("INVERT_FROM", false);
-                    if (!dcBlock.ContainsKey("INVERT_TO")) dcBlock.Add("INVERT_TO", false);
-                    if (!dcBlock.ContainsKey("GRADIENT_FROM")) dcBlock.Add("GRADIENT_FROM", false);
-                    if (!dcBlock.ContainsKey("GRADIENT_TO")) dcBlock.Add("GRADIENT_TO", false);
-                    if (!dcBlock.ContainsKey("DIAMETER_MM")) dcBlock.Add("DIAMETER_MM", false);
-                    if (!dcBlock.ContainsKey("ATT_BCK_FROM")) dcBlock.Add("ATT_BCK_FROM", false);
-                    if (!dcBlock.ContainsKey("ATT_BCK_TO")) dcBlock.Add("ATT_BCK_TO", false);
-                    dcBlock = oleDB.ValidateColumns(sheetName, dcBlock);
-                    dcBlock.TryGetValue("ALL_COLUMNS", out allColumns);
+                    if (!dcProfileColumns.ContainsKey("ID")) dcProfileColumns.Add("ID", false);
+                    if (!dcProfileColumns.ContainsKey("ID_FROM")) dcProfileColumns.Add("ID_FROM", false);
+                    if (!dcProfileColumns.ContainsKey("ID_TO")) dcProfileColumns.Add("ID_TO", false);
+                    if (!dcProfileColumns.ContainsKey("PLANE")) dcProfileColumns.Add("PLANE", false);
+                    if (!dcProfileColumns.ContainsKey("PROFILE")) dcProfileColumns.Add("PROFILE", false);
+                    if (!dcProfileColumns.ContainsKey("LAYER_TOPO")) dcProfileColumns.Add("LAYER_TOPO", false);
+                    if (!dcProfileColumns.ContainsKey("LAYER_PROFILE")) dcProfileColumns.Add("LAYER_PROFILE", false);
+                    if (!dcProfileColumns.ContainsKey("ELEV_FROM")) dcProfileColumns.Add("ELEV_FROM", false);
+                    if (!dcProfileColumns.ContainsKey("ELEV_TO")) dcProfileColumns.Add("ELEV_TO", false);
+                    if (!dcProfileColumns.ContainsKey("DEPTH_FROM")) dcProfileColumns.Add("DEPTH_FROM", false);
+                    if (!dcProfileColumns.ContainsKey("DEPTH_TO")) dcProfileColumns.Add("DEPTH_TO", false);
+                    if (!dcProfileColumns.ContainsKey("INVERT_FROM")) dcProfileColumns.Add("INVERT_FROM", false);
+                    if (!dcProfileColumns.ContainsKey("INVERT_TO")) dcProfileColumns.Add("INVERT_TO", false);
+                    if (!dcProfileColumns.ContainsKey("GRADIENT_FROM")) dcProfileColumns.Add("GRADIENT_FROM", false);
+                    if (!dcProfileColumns.ContainsKey("GRADIENT_TO")) dcProfileColumns.Add("GRADIENT_TO", false);
+                    if (!dcProfileColumns.ContainsKey("DIAMETER_MM")) dcProfileColumns.Add("DIAMETER_MM", false);
+                    if (!dcProfileColumns.ContainsKey("ATT_BCK_FROM")) dcProfileColumns.Add("ATT_BCK_FROM", false);
+                    if (!dcProfileColumns.ContainsKey("ATT_BCK_TO")) dcProfileColumns.Add("ATT_BCK_TO", false);
+                    dcProfileColumns = oleDB.ValidateColumns(sheetName, dcProfileColumns);
+                    dcProfileColumns.TryGetValue("ALL_COLUMNS", out allColumns);
                     if (allColumns)
                     {
                         // ID is selected first and skipped inside the loop. The ALL_COLUMNS marker
                         // is not a real column and is skipped too.
                         query = @"SELECT WPROFILE.ID AS ID ";
-                        foreach (KeyValuePair<string, bool> column in dcBlock)
+                        foreach (KeyValuePair<string, bool> column in dcProfileColumns)
                         {
                             if (column.Key != "ID" && column.Key != "ALL_COLUMNS") query = query + $", WPROFILE.{column.Key} AS {column.Key}";
                         }
                         query += $" FROM [{sheetName}$] WPROFILE WHERE WPROFILE.ID IS NOT NULL AND WPROFILE.ID <> '';";
                         oleDB.CreateDataSet(query);
                         plansTable = oleDB.MyDataSet.Tables[0].Rows;
-                        dcLayers = new Dictionary<string, string>();
-                        foreach (KeyValuePair<string, bool> column in dcBlock)
+                        dcColumnTypes = new Dictionary<string, string>();
+                        foreach (KeyValuePair<string, bool> column in dcProfileColumns)
                         {
                             switch (column.Key)
                             {
                                 case "ID":
-                                    dcLayers.Add("ID", "string");
+                                    dcColumnTypes.Add("ID", "string");
                                     break;
                                 case "ID_FROM":
-                                    dcLayers.Add("ID_FROM", "string");
+                                    dcColumnTypes.Add("ID_FROM", "string");
                                     break;
                                 case "ID_TO":
-                                    dcLayers.Add("ID_TO", "string");
+                                    dcColumnTypes.Add("ID_TO", "string");
                                     break;
                                 case "PLANE":
-                                    dcLayers.Add("PLANE", "integer");
+                                    dcColumnTypes.Add("PLANE", "integer");
                                     break;
                                 case "PROFILE":
-                                    dcLayers.Add("PROFILE", "integer");
+                                    dcColumnTypes.Add("PROFILE", "integer");
                                     break;
                                 case "LAYER_TOPO":
-                                    dcLayers.Add("LAYER_TOPO", "string");
+                                    dcColumnTypes.Add("LAYER_TOPO", "string");
                                     break;
                                 case "LAYER_PROFILE":
-                                    dcLayers.Add("LAYER_PROFILE", "string");
+                                    dcColumnTypes.Add("LAYER_PROFILE", "string");
                                     break;
                                 case "ELEV_FROM":
-                                    dcLayers.Add("ELEV_FROM", "double");
+                                    dcColumnTypes.Add("ELEV_FROM", "double");
                                     break;
                                 case "ELEV_TO":
-                                    dcLayers.Add("ELEV_TO", "double");
+                                    dcColumnTypes.Add("ELEV_TO", "double");
                                     break;
                                 case "INVERT_FROM":
-                                    dcLayers.Add("INVERT_FROM", "double");
+                                    dcColumnTypes.Add("INVERT_FROM", "double");
                                     break;
                                 case "INVERT_TO":
-                                    dcLayers.Add("INVERT_TO", "double");
+                                    dcColumnTypes.Add("INVERT_TO", "double");
                                     break;
                                 case "DEPTH_FROM":
-                                    dcLayers.Add("DEPTH_FROM", "double");
+                                    dcColumnTypes.Add("DEPTH_FROM", "double");
                                     break;
                                 case "DEPTH_TO":
-                                    dcLayers.Add("DEPTH_TO", "double");
+                                    dcColumnTypes.Add("DEPTH_TO", "double");
                                     break;
                                 case "GRADIENT_FROM":
-                                    dcLayers.Add("GRADIENT_FROM", "double");
+                                    dcColumnTypes.Add("GRADIENT_FROM", "double");
                                     break;
                                 case "GRADIENT_TO":
-                                    dcLayers.Add("GRADIENT_TO", "double");
+                                    dcColumnTypes.Add("GRADIENT_TO", "double");
                                     break;
                                 case "DIAMETER_MM":
-                                    dcLayers.Add("DIAMETER_MM", "double");
+                                    dcColumnTypes.Add("DIAMETER_MM", "double");
                                     break;
                                 case "ATT_BCK_FROM":
                                     // The "-null" types accept empty cells. An empty attribute
                                     // list later splits into a single empty string.
-                                    dcLayers.Add("ATT_BCK_FROM", "string-null");
+                                    dcColumnTypes.Add("ATT_BCK_FROM", "string-null");
                                     break;
                                 case "ATT_BCK_TO":
-                                    dcLayers.Add("ATT_BCK_TO", "string-null");
+                                    dcColumnTypes.Add("ATT_BCK_TO", "string-null");
                                     break;
                             }
                         }
@@ -318,8 +317,8 @@ namespace Caldaria.Toolcaz.WATER
                         // also a table field.
                         for (int i = 1; i < settings.WProfileTable_NumRows + 1; i++)
                             for (int j = 0; j < profileTable[i].Fields.Length; j++)
-                                if (!dcLayers.ContainsKey(profileTable[i].Fields[j])) dcLayers.Add(profileTable[i].Fields[j], profileTable[i].Format);
-                        oleDB.ValidateDataSet(sheetName, plansTable, dcLayers);
+                                if (!dcColumnTypes.ContainsKey(profileTable[i].Fields[j])) dcColumnTypes.Add(profileTable[i].Fields[j], profileTable[i].Format);
+                        oleDB.ValidateDataSet(sheetName, plansTable, dcColumnTypes);
                         // Both layer columns are checked against the drawing. Every link is later
                         // drawn on LAYER_PROFILE and LAYER_TOPO.
                         oleDB.ValidateLayers(sheetName, "LAYER_TOPO");
@@ -329,7 +328,7 @@ namespace Caldaria.Toolcaz.WATER
                 progressMeter.MeterProgress();
                 System.Windows.Forms.Application.DoEvents();
                 Thread.Sleep(mseg);
-                // Terrain points are read only when interpolation is on. rowsTable stays null
+                // Terrain points are read only when interpolation is on. topographyRows stays null
                 // otherwise, and it is only used in the interpolation branch.
                 if (settings.WProfile_InterpolationDraw)
                 {
@@ -360,17 +359,17 @@ namespace Caldaria.Toolcaz.WATER
                                      FROM [{sheetName}$] TOPO
                                         WHERE TOPO.ID IS NOT NULL AND TOPO.ID <> '';";
                                 oleDB.CreateDataSet(query);
-                                rowsTable = oleDB.MyDataSet.Tables[0].Rows;
-                                dcLayers = new Dictionary<string, string>
+                                topographyRows = oleDB.MyDataSet.Tables[0].Rows;
+                                dcColumnTypes = new Dictionary<string, string>
                                 {
                                     { "ID", "string" },
                                     { "X_COORD",  "double" },
                                     { "Y_COORD", "double" },
                                     { "ELEVATION", "double" }
                                 };
-                                // rowsTable keeps these TOPOGRAPHY rows for the whole run. A
+                                // topographyRows keeps these TOPOGRAPHY rows for the whole run. A
                                 // triangulation is rebuilt from them for every link.
-                                oleDB.ValidateDataSet(sheetName, rowsTable, dcLayers);
+                                oleDB.ValidateDataSet(sheetName, topographyRows, dcColumnTypes);
                             }
                         }
                     }
@@ -420,8 +419,8 @@ namespace Caldaria.Toolcaz.WATER
                                         WHERE VERTICE.ID IS NOT NULL AND VERTICE.ID <> '';";
 
                         oleDB.CreateDataSet(query);
-                        settingsBlocksTable = oleDB.MyDataSet.Tables[0].Rows;
-                        dcLayers = new Dictionary<string, string>
+                        sheetRows = oleDB.MyDataSet.Tables[0].Rows;
+                        dcColumnTypes = new Dictionary<string, string>
                         {
                             { "ID", "string" },
                             { "INDEX_V", "integer" },
@@ -435,7 +434,7 @@ namespace Caldaria.Toolcaz.WATER
                             { "ACCESSORY_BCK_ATTS", "string-null" },
                             { "ACCESSORY_POSITION", "integer-null" }
                         };
-                        oleDB.ValidateDataSet(sheetName, settingsBlocksTable, dcLayers);
+                        oleDB.ValidateDataSet(sheetName, sheetRows, dcColumnTypes);
                         oleDB.ValidateBlocks(sheetName, "ACCESSORY_BCK_NAME");
                         oleDB.ValidateLayers(sheetName, "ACCESSORY_BCK_LAYER");
                     }
@@ -482,8 +481,8 @@ namespace Caldaria.Toolcaz.WATER
                                         WHERE CR.ID_CROSS IS NOT NULL AND CR.ID_CROSS <> '';";
 
                             oleDB.CreateDataSet(query);
-                            settingsBlocksTable = oleDB.MyDataSet.Tables[0].Rows;
-                            dcLayers = new Dictionary<string, string>
+                            sheetRows = oleDB.MyDataSet.Tables[0].Rows;
+                            dcColumnTypes = new Dictionary<string, string>
                             {
                                 { "ID_CROSS", "string" },
                                 { "ID_PROFILE", "string" },
@@ -495,7 +494,7 @@ namespace Caldaria.Toolcaz.WATER
                                 { "CROSS_DEPTH", "double" },
                                 { "BCK_CROSS_INFO_ATTS", "string" }
                             };
-                            oleDB.ValidateDataSet(sheetName, settingsBlocksTable, dcLayers);
+                            oleDB.ValidateDataSet(sheetName, sheetRows, dcColumnTypes);
                             oleDB.ValidateBlocks(sheetName, "CROSS_BCK_NAME");
                             oleDB.ValidateLayers(sheetName, "CROSS_BCK_LAYER");
                         }
@@ -514,7 +513,7 @@ namespace Caldaria.Toolcaz.WATER
                 progressMeter.SetLimit(settings.WProfile_DrawPlane.Count);
                 progressMeter.Start($"Construyendo perfiles");
                 List<Class_WPPlane> plansList = new List<Class_WPPlane>();
-                foreach (int pilaneNumber in settings.WProfile_DrawPlane)
+                foreach (int planeNumber in settings.WProfile_DrawPlane)
                 {
                     // This counts the links of this plane across all of its profiles. It later
                     // sets the number of table columns.
@@ -522,7 +521,7 @@ namespace Caldaria.Toolcaz.WATER
                     plansTable = oleDB.MyDataSet.Tables[0].Rows;
                     Class_WPPlane plane = new Class_WPPlane
                     {
-                        NumPlane = pilaneNumber
+                        NumPlane = planeNumber
                     };
                     // The vertical range decides the grid height. With a shared grid, gradient
                     // values must fit inside the same range as ground and invert. With an
@@ -537,7 +536,7 @@ namespace Caldaria.Toolcaz.WATER
                             SELECT ELEV_FROM AS Y FROM [WPROFILE$] WHERE PLANE = {0} 
                             UNION SELECT ELEV_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} 
                             UNION SELECT GRADIENT_FROM AS Y FROM[WPROFILE$] WHERE PLANE = {2} 
-                            UNION SELECT GRADIENT_TO AS Y FROM[WPROFILE$] WHERE PLANE = {3} ) Result;", pilaneNumber, pilaneNumber, pilaneNumber, pilaneNumber);
+                            UNION SELECT GRADIENT_TO AS Y FROM[WPROFILE$] WHERE PLANE = {3} ) Result;", planeNumber, planeNumber, planeNumber, planeNumber);
                             oleDB.CreateDataSet(query);
                             plansTable = oleDB.MyDataSet.Tables[0].Rows;
                             // MAX over no rows returns NULL, which means no WPROFILE row has this
@@ -545,9 +544,9 @@ namespace Caldaria.Toolcaz.WATER
                             // message.
                             if (Convert.DBNull.Equals(plansTable[0]["MaxY"]))
                             {
-                                MessageBox.Show("El plano " + pilaneNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
+                                MessageBox.Show("El plano " + planeNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", pilaneNumber);
+                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", planeNumber);
                                 throw new System.Exception("7");
                             }
                             plane.MaxY = Convert.ToDouble(plansTable[0]["MaxY"]);
@@ -555,14 +554,14 @@ namespace Caldaria.Toolcaz.WATER
                             // assumed to lie above it.
                             query = string.Format(@"SELECT MIN(Result.Y) AS MinY FROM (
                             SELECT INVERT_FROM AS Y FROM [WPROFILE$] WHERE PLANE = {0} 
-                            UNION SELECT INVERT_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", pilaneNumber, pilaneNumber);
+                            UNION SELECT INVERT_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", planeNumber, planeNumber);
                             oleDB.CreateDataSet(query);
                             plansTable = oleDB.MyDataSet.Tables[0].Rows;
                             if (Convert.DBNull.Equals(plansTable[0]["MinY"]))
                             {
-                                MessageBox.Show("El plano " + pilaneNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
+                                MessageBox.Show("El plano " + planeNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", pilaneNumber);
+                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", planeNumber);
                                 throw new System.Exception("7");
                             }
                             plane.MinY = Convert.ToDouble(plansTable[0]["MinY"]);
@@ -573,27 +572,27 @@ namespace Caldaria.Toolcaz.WATER
                             // upper bound of the main grid.
                             query = string.Format(@"SELECT MAX(Result.Y) AS MaxY FROM (
                             SELECT ELEV_FROM AS Y FROM [WPROFILE$] WHERE PLANE = {0} 
-                            UNION SELECT ELEV_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", pilaneNumber, pilaneNumber);
+                            UNION SELECT ELEV_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", planeNumber, planeNumber);
                             oleDB.CreateDataSet(query);
                             plansTable = oleDB.MyDataSet.Tables[0].Rows;
                             if (Convert.DBNull.Equals(plansTable[0]["MaxY"]))
                             {
-                                MessageBox.Show("El plano " + pilaneNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
+                                MessageBox.Show("El plano " + planeNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", pilaneNumber);
+                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", planeNumber);
                                 throw new System.Exception("7");
                             }
                             plane.MaxY = Convert.ToDouble(plansTable[0]["MaxY"]);
                             query = string.Format(@"SELECT MIN(Result.Y) AS MinY FROM (
                             SELECT INVERT_FROM AS Y FROM [WPROFILE$] WHERE PLANE = {0} 
-                            UNION SELECT INVERT_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", pilaneNumber, pilaneNumber);
+                            UNION SELECT INVERT_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", planeNumber, planeNumber);
                             oleDB.CreateDataSet(query);
                             plansTable = oleDB.MyDataSet.Tables[0].Rows;
                             if (Convert.DBNull.Equals(plansTable[0]["MinY"]))
                             {
-                                MessageBox.Show("El plano " + pilaneNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
+                                MessageBox.Show("El plano " + planeNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", pilaneNumber);
+                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", planeNumber);
                                 throw new System.Exception("7");
                             }
                             plane.MinY = Convert.ToDouble(plansTable[0]["MinY"]);
@@ -602,28 +601,28 @@ namespace Caldaria.Toolcaz.WATER
                             query = string.Format(@"SELECT MAX(Y) AS MaxGY FROM (
                             SELECT GRADIENT_FROM AS Y FROM [WPROFILE$] WHERE PLANE = {0} UNION
                             SELECT GRADIENT_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1}  UNION
-                            SELECT GRADIENT AS Y FROM [VERTICES$] WHERE ID IN ( SELECT ID FROM [WPROFILE$] WHERE PLANE = {2}));", pilaneNumber, pilaneNumber, pilaneNumber);
+                            SELECT GRADIENT AS Y FROM [VERTICES$] WHERE ID IN ( SELECT ID FROM [WPROFILE$] WHERE PLANE = {2}));", planeNumber, planeNumber, planeNumber);
                             oleDB.CreateDataSet(query);
                             plansTable = oleDB.MyDataSet.Tables[0].Rows;
                             if (Convert.DBNull.Equals(plansTable[0]["MaxGY"]))
                             {
-                                MessageBox.Show("El plano " + pilaneNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
+                                MessageBox.Show("El plano " + planeNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", pilaneNumber);
+                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", planeNumber);
                                 throw new System.Exception("7");
                             }
                             plane.MaxY_Gradient = Convert.ToDouble(plansTable[0]["MaxGY"]);
                             query = string.Format(@"SELECT MIN(Y) AS MinGY FROM (
                             SELECT GRADIENT_FROM AS Y FROM [WPROFILE$] WHERE PLANE = {0} UNION
                             SELECT GRADIENT_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1}  UNION
-                            SELECT GRADIENT AS Y FROM [VERTICES$] WHERE ID IN ( SELECT ID FROM [WPROFILE$] WHERE PLANE = {2}));", pilaneNumber, pilaneNumber, pilaneNumber);
+                            SELECT GRADIENT AS Y FROM [VERTICES$] WHERE ID IN ( SELECT ID FROM [WPROFILE$] WHERE PLANE = {2}));", planeNumber, planeNumber, planeNumber);
                             oleDB.CreateDataSet(query);
                             plansTable = oleDB.MyDataSet.Tables[0].Rows;
                             if (Convert.DBNull.Equals(plansTable[0]["MinGY"]))
                             {
-                                MessageBox.Show("El plano " + pilaneNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
+                                MessageBox.Show("El plano " + planeNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", pilaneNumber);
+                                ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", planeNumber);
                                 throw new System.Exception("7");
                             }
                             plane.MinY_Gradient = Convert.ToDouble(plansTable[0]["MinGY"]);
@@ -633,34 +632,34 @@ namespace Caldaria.Toolcaz.WATER
                     {
                         query = string.Format(@"SELECT MAX(Result.Y) AS MaxY FROM (
                             SELECT ELEV_FROM AS Y FROM [WPROFILE$] WHERE PLANE = {0} 
-                            UNION SELECT ELEV_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", pilaneNumber, pilaneNumber);
+                            UNION SELECT ELEV_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", planeNumber, planeNumber);
                         oleDB.CreateDataSet(query);
                         plansTable = oleDB.MyDataSet.Tables[0].Rows;
                         if (Convert.DBNull.Equals(plansTable[0]["MaxY"]))
                         {
-                            MessageBox.Show("El plano " + pilaneNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
+                            MessageBox.Show("El plano " + planeNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
                                         MessageBoxButtons.OK, MessageBoxIcon.Error);
-                            ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", pilaneNumber);
+                            ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", planeNumber);
                             throw new System.Exception("7");
                         }
                         plane.MaxY = Convert.ToDouble(plansTable[0]["MaxY"]);
                         query = string.Format(@"SELECT MIN(Result.Y) AS MinY FROM (
                             SELECT INVERT_FROM AS Y FROM [WPROFILE$] WHERE PLANE = {0} 
-                            UNION SELECT INVERT_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", pilaneNumber, pilaneNumber);
+                            UNION SELECT INVERT_TO AS Y FROM [WPROFILE$] WHERE PLANE = {1} ) Result;", planeNumber, planeNumber);
                         oleDB.CreateDataSet(query);
                         plansTable = oleDB.MyDataSet.Tables[0].Rows;
                         if (Convert.DBNull.Equals(plansTable[0]["MinY"]))
                         {
-                            MessageBox.Show("El plano " + pilaneNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
+                            MessageBox.Show("El plano " + planeNumber.ToString() + " no existe, revise la hoja [WPROFILE]", "Error",
                                         MessageBoxButtons.OK, MessageBoxIcon.Error);
-                            ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", pilaneNumber);
+                            ed.WriteMessage("\nEl plano {0} no existe, revise la hoja [WPROFILE]", planeNumber);
                             throw new System.Exception("7");
                         }
                         plane.MinY = Convert.ToDouble(plansTable[0]["MinY"]);
                     }
                     // Each distinct PROFILE value within the plane becomes a profile on the sheet.
                     // Profiles are separated by a padding column in the table and on the grid.
-                    query = string.Format(@"SELECT DISTINCT PROFILE AS Profile FROM [WPROFILE$] WHERE PLANE = {0}", pilaneNumber);
+                    query = string.Format(@"SELECT DISTINCT PROFILE AS Profile FROM [WPROFILE$] WHERE PLANE = {0}", planeNumber);
                     oleDB.CreateDataSet(query);
                     plansTable = oleDB.MyDataSet.Tables[0].Rows;
                     plane.NumProfiles = Convert.ToInt16(plansTable.Count);
@@ -674,7 +673,7 @@ namespace Caldaria.Toolcaz.WATER
                         //Consultar bloques:
                         sheetName = "BLOCKS - WPROFILE";
                         query = @"SELECT PROFILE.ID AS ID ";
-                        foreach (KeyValuePair<string, bool> column in dcBlock)
+                        foreach (KeyValuePair<string, bool> column in dcProfileColumns)
                         {
                             if (column.Key != "ID" && column.Key != "ALL_COLUMNS") query = query + $", PROFILE.{column.Key} AS {column.Key}";
                         }
@@ -688,11 +687,11 @@ namespace Caldaria.Toolcaz.WATER
                         // Such a link is neither drawn nor counted.
                         query = query + $@" FROM (([WPROFILE$] PROFILE 
                                                     INNER JOIN [BLOCKS$] NFROM ON PROFILE.ID_FROM = NFROM.ID) 
-                                                    INNER JOIN [BLOCKS$] NTO ON PROFILE.ID_TO = NTO.ID) WHERE (PROFILE.ID IS NOT NULL AND PROFILE.ID <> '') AND PROFILE.PLANE = {pilaneNumber} AND PROFILE.PROFILE = {rowPlane["Profile"].ToString().Trim()};";
+                                                    INNER JOIN [BLOCKS$] NTO ON PROFILE.ID_TO = NTO.ID) WHERE (PROFILE.ID IS NOT NULL AND PROFILE.ID <> '') AND PROFILE.PLANE = {planeNumber} AND PROFILE.PROFILE = {rowPlane["Profile"].ToString().Trim()};";
 
                         oleDB.CreateDataSet(query);
                         plansTable = oleDB.MyDataSet.Tables[0].Rows;
-                        dcLayers = new Dictionary<string, string>
+                        dcColumnTypes = new Dictionary<string, string>
                         {
                                                             { "X_COORD_FROM", "double" },
                                                             { "Y_COORD_FROM", "double" },
@@ -703,7 +702,7 @@ namespace Caldaria.Toolcaz.WATER
                         };
                         // The joined node coordinates are type-checked under the name "BLOCKS -
                         // WPROFILE". A failure here stops the run at code "3".
-                        oleDB.ValidateDataSet(sheetName, plansTable, dcLayers);
+                        oleDB.ValidateDataSet(sheetName, plansTable, dcColumnTypes);
                         if (oleDB.IsError)
                             throw new System.Exception("3");
                         foreach (DataRow row in plansTable)
@@ -765,8 +764,8 @@ namespace Caldaria.Toolcaz.WATER
                                     ELEVATION = Convert.ToDouble(vertexRow["ELEVATION"].ToString()),
                                     GRADIENT = Convert.ToDouble(vertexRow["GRADIENT"].ToString()),
                                     DEPTH_PIPE = Convert.ToDouble(vertexRow["DEPTH_PIPE"].ToString()),
-                                    ACCESSORY_BCK_NAME = Convert.ToString(vertexRow["ACCESSORY_BCK_NAME"].ToString()),
-                                    ACCESSORY_BCK_LAYER = Convert.ToString(vertexRow["ACCESSORY_BCK_LAYER"].ToString()),
+                                    ACCESSORY_BCK_NAME = vertexRow["ACCESSORY_BCK_NAME"].ToString(),
+                                    ACCESSORY_BCK_LAYER = vertexRow["ACCESSORY_BCK_LAYER"].ToString(),
                                     ACCESSORY_BCK_ATTS = vertexRow["ACCESSORY_BCK_ATTS"].ToString().Trim().Split(';'),
                                 };
                                 if (vertexRow["ACCESSORY_POSITION"].ToString() != "")
@@ -829,14 +828,14 @@ namespace Caldaria.Toolcaz.WATER
                                     Class_WCROSS cross = new Class_WCROSS()
                                     {
                                         IsDrawCross = false,
-                                        IdCross = Convert.ToString(crossRow["ID_CROSS"].ToString()),
+                                        IdCross = crossRow["ID_CROSS"].ToString(),
                                         Distance = Convert.ToDouble(crossRow["CROSS_DISTANCE"].ToString()),
-                                        BlockName = Convert.ToString(crossRow["CROSS_BCK_NAME"].ToString()),
-                                        BlockLayer = Convert.ToString(crossRow["CROSS_BCK_LAYER"].ToString()),
+                                        BlockName = crossRow["CROSS_BCK_NAME"].ToString(),
+                                        BlockLayer = crossRow["CROSS_BCK_LAYER"].ToString(),
                                         Diameter = Convert.ToDouble(crossRow["CROSS_DIAMETER_MM"].ToString()) / 1000,
                                         Elevation = Convert.ToDouble(crossRow["CROSS_ELEVATION"].ToString()),
                                         Depth = Convert.ToDouble(crossRow["CROSS_DEPTH"].ToString()),
-                                        AttsBlockInfoCross = Convert.ToString(crossRow["BCK_CROSS_INFO_ATTS"].ToString())
+                                        AttsBlockInfoCross = crossRow["BCK_CROSS_INFO_ATTS"].ToString()
                                     };
                                     link.AddCross(cross);
                                 }
@@ -856,11 +855,11 @@ namespace Caldaria.Toolcaz.WATER
                         // plus SpaceBetween extra boxes. With length 37, box 10 and SpaceBetween
                         // 2: (3 + 2) × 10 − 37 = 13. The pad is added to both lists as a separate
                         // gap column.
-                        double profileProAdd =
+                        double profilePad =
                             ((Math.Truncate(profileTableLength / settings.WProfile_Box) + settings.WProfile_SpaceBetween) * settings.WProfile_Box) -
                             profileTableLength;
-                        plane.AddLengthTable(profileProAdd);
-                        plane.AddLengthProfile(profileProAdd);
+                        plane.AddLengthTable(profilePad);
+                        plane.AddLengthProfile(profilePad);
                         plane.AddProfile(profile);
                     }
                     // Counted across every profile of the plane. The table column count uses this
@@ -877,7 +876,7 @@ namespace Caldaria.Toolcaz.WATER
                 PromptPointOptions ptOpts = new PromptPointOptions(string.Format("\nEspecificar coordenada perfiles de acueducto: "));
                 // The base point of the first sheet. Each later plane is shifted right from it.
                 PromptPointResult ppr = doc.Editor.GetPoint(ptOpts);
-                Point3d ptEdges = ppr.Value;
+                Point3d ptSheetBase = ppr.Value;
                 if (ppr.Status == PromptStatus.Cancel)
                     throw new System.Exception("7");
                 // Document locking is needed because the drawing is changed from a command that
@@ -957,39 +956,39 @@ namespace Caldaria.Toolcaz.WATER
                             // The title column is fixed at 4 boxes wide, whatever the settings
                             // held.
                             settings.WProfileTable_WidthTitle = 4;
-                            double totalWithCuadricula = settings.WProfileTable_WidthTitle * settings.WProfile_Box;
+                            double titleWidthCuadricula = settings.WProfileTable_WidthTitle * settings.WProfile_Box;
                             // The sheet width is the total drawn length, rounded to whole boxes,
                             // plus the title column.
-                            double totalHeightCuadricula = Math.Round(plane.TotalLenght() / settings.WProfile_Box) * settings.WProfile_Box;
-                            double internalWidth = totalWithCuadricula + totalHeightCuadricula;
+                            double profilesWidthCuadricula = Math.Round(plane.TotalLenght() / settings.WProfile_Box) * settings.WProfile_Box;
+                            double internalWidth = titleWidthCuadricula + profilesWidthCuadricula;
                             // Grid rows are whole metres of elevation with margins. Each metre is
                             // drawn as one WProfile_Box, so y = (elevation − yMin) × Box + base Y.
                             // Int16 conversion throws above 32767.
                             int yMin = Convert.ToInt16(Math.Truncate(plane.MinY) - settings.WProfileGrid_MarginBottom);
                             int yMax = Convert.ToInt16(Math.Truncate(plane.MaxY) + settings.WProfileGrid_MarginTop);
-                            double YEcualAdivide;
+                            double yFraction;
                             int yMinGradient = 0;
                             // The gradient grid bounds are chosen from the fractional part. For a
                             // minimum of 3.2, 4 − 2 gives 2; for 3.7, 4 − 1 gives 3. For a maximum
                             // of 5.2, round 5 + 1 gives 6; for 5.7, ceil 6 + 1 gives 7. C# % keeps
                             // the sign, so a negative value always takes the < 0.5 branch.
-                            YEcualAdivide = plane.MinY_Gradient % 1;
-                            if (YEcualAdivide < 0.5)
+                            yFraction = plane.MinY_Gradient % 1;
+                            if (yFraction < 0.5)
                                 yMinGradient = Convert.ToInt16(Math.Ceiling(plane.MinY_Gradient)) - 2;
                             else
-                            if (YEcualAdivide >= 0.5)
+                            if (yFraction >= 0.5)
                                 yMinGradient = Convert.ToInt16(Math.Ceiling(plane.MinY_Gradient)) - 1;
 
                             int yMaxGradient = 0;
-                            YEcualAdivide = plane.MaxY_Gradient % 1;
-                            if (YEcualAdivide < 0.5)
+                            yFraction = plane.MaxY_Gradient % 1;
+                            if (yFraction < 0.5)
                                 yMaxGradient = Convert.ToInt16(Math.Round(plane.MaxY_Gradient)) + 1;
-                            if (YEcualAdivide >= 0.5)
+                            if (yFraction >= 0.5)
                                 yMaxGradient = Convert.ToInt16(Math.Ceiling(plane.MaxY_Gradient)) + 1;
 
                             //Plano:
-                            double xInserPlanePoint = settings.WProfileTable_WidthTitle * settings.WProfile_Box + ptEdges.X;
-                            double yInserPlanePoint = ptEdges.Y;
+                            double xInserPlanePoint = settings.WProfileTable_WidthTitle * settings.WProfile_Box + ptSheetBase.X;
+                            double yInserPlanePoint = ptSheetBase.Y;
                             double xCurve = xInserPlanePoint;
                             //Punto de inserción de las columnas de la tabla
                             double xAxis = xInserPlanePoint;
@@ -997,14 +996,14 @@ namespace Caldaria.Toolcaz.WATER
                             if (!settings.WProfile_Gradiente || !settings.WProfile_GradienteIndependent)
                             {
                                 int iy;
-                                double yGrid = ptEdges.Y;
+                                double yGrid = ptSheetBase.Y;
                                 // One horizontal line for each whole elevation from yMin to yMax,
                                 // spaced one box apart.
                                 for (iy = yMin; iy <= yMax; iy++)
                                 {
                                     //Crear planta cuadricula
-                                    Point3d ptInsertionPoint = new Point3d(ptEdges.X, yGrid, 0);
-                                    Point3d ptInsertionPointNext = new Point3d(ptEdges.X + internalWidth, yGrid, 0);
+                                    Point3d ptInsertionPoint = new Point3d(ptSheetBase.X, yGrid, 0);
+                                    Point3d ptInsertionPointNext = new Point3d(ptSheetBase.X + internalWidth, yGrid, 0);
                                     Line linePlaneGrid = new Line(ptInsertionPoint, ptInsertionPointNext);
                                     linePlaneGrid.SetDatabaseDefaults();
                                     btr.AppendEntity(linePlaneGrid);
@@ -1047,11 +1046,11 @@ namespace Caldaria.Toolcaz.WATER
                                 // Vertical lines run every box across the full width, title column
                                 // included. The loop variable is a double, so the end point
                                 // depends on exact accumulation.
-                                for (double ix = ptEdges.X; ix <= internalWidth + ptEdges.X; ix += settings.WProfile_Box)
+                                for (double ix = ptSheetBase.X; ix <= internalWidth + ptSheetBase.X; ix += settings.WProfile_Box)
                                 {
                                     //Crear planta cuadricula
-                                    Point3d ptInsertionPoint = new Point3d(ix, ptEdges.Y, 0);
-                                    Point3d ptInsertionPointNext = new Point3d(ix, ptEdges.Y + ((yMax - yMin) * settings.WProfile_Box), 0);
+                                    Point3d ptInsertionPoint = new Point3d(ix, ptSheetBase.Y, 0);
+                                    Point3d ptInsertionPointNext = new Point3d(ix, ptSheetBase.Y + ((yMax - yMin) * settings.WProfile_Box), 0);
                                     Line linePlaneGrid = new Line(ptInsertionPoint, ptInsertionPointNext);
                                     linePlaneGrid.SetDatabaseDefaults();
                                     btr.AppendEntity(linePlaneGrid);
@@ -1062,7 +1061,7 @@ namespace Caldaria.Toolcaz.WATER
                                     ClassAutocad.SetXData(tr, lPlaneGrid, $"{iy}", rat);
                                     ClassAutocad.SetLayerProperties(lPlaneGrid, settings.WProfileGrid_Layer, settings.GralSetPropLayer);
                                     //Texto de la cuadricula:
-                                    double internalCalc = ix - ptEdges.X - (settings.WProfile_Box * settings.WProfileTable_WidthTitle);
+                                    double internalCalc = ix - ptSheetBase.X - (settings.WProfile_Box * settings.WProfileTable_WidthTitle);
                                     // Only exact multiples of IntervalX get a label, because the
                                     // test is floating-point equality with zero.
                                     if (internalCalc > 0 && internalCalc % settings.WProfileGrid_IntervalX == 0)
@@ -1096,12 +1095,12 @@ namespace Caldaria.Toolcaz.WATER
                             else
                             {
                                 int iy;
-                                double yGrid = ptEdges.Y;
+                                double yGrid = ptSheetBase.Y;
                                 for (iy = yMin; iy <= yMax; iy++)
                                 {
                                     //Crear planta cuadricula
-                                    Point3d ptInsertionPoint = new Point3d(ptEdges.X, yGrid, 0);
-                                    Point3d ptInsertionPointNext = new Point3d(ptEdges.X + internalWidth, yGrid, 0);
+                                    Point3d ptInsertionPoint = new Point3d(ptSheetBase.X, yGrid, 0);
+                                    Point3d ptInsertionPointNext = new Point3d(ptSheetBase.X + internalWidth, yGrid, 0);
                                     Line linePlaneGrid = new Line(ptInsertionPoint, ptInsertionPointNext);
                                     linePlaneGrid.SetDatabaseDefaults();
                                     btr.AppendEntity(linePlaneGrid);
@@ -1138,11 +1137,11 @@ namespace Caldaria.Toolcaz.WATER
                                 }
                                 if (oleDB.IsError)
                                     throw new System.Exception("Configuración cuadricula: Formato de elevación no válido");
-                                for (double ix = ptEdges.X; ix <= internalWidth + ptEdges.X; ix += settings.WProfile_Box)
+                                for (double ix = ptSheetBase.X; ix <= internalWidth + ptSheetBase.X; ix += settings.WProfile_Box)
                                 {
                                     //Crear planta cuadricula
-                                    Point3d ptInsertionPoint = new Point3d(ix, ptEdges.Y, 0);
-                                    Point3d ptInsertionPointNext = new Point3d(ix, ptEdges.Y + ((yMax - yMin) * settings.WProfile_Box), 0);
+                                    Point3d ptInsertionPoint = new Point3d(ix, ptSheetBase.Y, 0);
+                                    Point3d ptInsertionPointNext = new Point3d(ix, ptSheetBase.Y + ((yMax - yMin) * settings.WProfile_Box), 0);
                                     Line linePlaneGrid = new Line(ptInsertionPoint, ptInsertionPointNext);
                                     linePlaneGrid.SetDatabaseDefaults();
                                     btr.AppendEntity(linePlaneGrid);
@@ -1151,7 +1150,7 @@ namespace Caldaria.Toolcaz.WATER
                                     ClassAutocad.SetXData(tr, lPlaneGrid, $"{iy}", rat);
                                     ClassAutocad.SetLayerProperties(lPlaneGrid, settings.WProfileGrid_Layer, settings.GralSetPropLayer);
                                     //Texto de la cuadricula:
-                                    double internalCalc = ix - ptEdges.X - (settings.WProfile_Box * settings.WProfileTable_WidthTitle);
+                                    double internalCalc = ix - ptSheetBase.X - (settings.WProfile_Box * settings.WProfileTable_WidthTitle);
                                     if (internalCalc > 0 && internalCalc % settings.WProfileGrid_IntervalX == 0)
                                     {
                                         Point3d ptText = new Point3d(ptInsertionPointNext.X, ptInsertionPointNext.Y + (settings.WProfileGrid_HText / 3), 0);
@@ -1188,8 +1187,8 @@ namespace Caldaria.Toolcaz.WATER
                                 for (iy = yMinGradient; iy <= yMaxGradient; iy++)
                                 {
                                     //Crear planta cuadricula
-                                    Point3d ptInsertionPoint = new Point3d(ptEdges.X, yGrid, 0);
-                                    Point3d ptInsertionPointNext = new Point3d(ptEdges.X + internalWidth, yGrid, 0);
+                                    Point3d ptInsertionPoint = new Point3d(ptSheetBase.X, yGrid, 0);
+                                    Point3d ptInsertionPointNext = new Point3d(ptSheetBase.X + internalWidth, yGrid, 0);
                                     Line linePlaneGrid = new Line(ptInsertionPoint, ptInsertionPointNext);
                                     linePlaneGrid.SetDatabaseDefaults();
                                     btr.AppendEntity(linePlaneGrid);
@@ -1224,7 +1223,7 @@ namespace Caldaria.Toolcaz.WATER
                                     }
                                     yGrid += settings.WProfile_Box;
                                 }
-                                for (double ix = ptEdges.X; ix <= internalWidth + ptEdges.X; ix += settings.WProfile_Box)
+                                for (double ix = ptSheetBase.X; ix <= internalWidth + ptSheetBase.X; ix += settings.WProfile_Box)
                                 {
                                     //Crear planta cuadricula
                                     Point3d ptInsertionPoint = new Point3d(ix, yInserGradientPoint, 0);
@@ -1237,7 +1236,7 @@ namespace Caldaria.Toolcaz.WATER
                                     ClassAutocad.SetXData(tr, lPlaneGrid, $"{iy}", rat);
                                     ClassAutocad.SetLayerProperties(lPlaneGrid, settings.WProfileGrid_Layer, settings.GralSetPropLayer);
                                     //Texto de la cuadricula:
-                                    double internalCalc = ix - ptEdges.X - (settings.WProfile_Box * settings.WProfileTable_WidthTitle);
+                                    double internalCalc = ix - ptSheetBase.X - (settings.WProfile_Box * settings.WProfileTable_WidthTitle);
                                     if (internalCalc > 0 && internalCalc % settings.WProfileGrid_IntervalX == 0)
                                     {
                                         Point3d ptText = new Point3d(ptInsertionPointNext.X, ptInsertionPointNext.Y + (settings.WProfileGrid_HText / 3), 0);
@@ -1274,11 +1273,11 @@ namespace Caldaria.Toolcaz.WATER
                             {
                                 // The plane number sits one box above the highest grid, main or
                                 // gradient.
-                                planeNumberText = new Point3d(ptEdges.X, ptEdges.Y + ((yMax - yMin + 1) * settings.WProfile_Box), 0);
+                                planeNumberText = new Point3d(ptSheetBase.X, ptSheetBase.Y + ((yMax - yMin + 1) * settings.WProfile_Box), 0);
                             }
                             else
                             {
-                                planeNumberText = new Point3d(ptEdges.X, yInserGradientPoint + ((yMaxGradient - yMinGradient + 1) * settings.WProfile_Box), 0);
+                                planeNumberText = new Point3d(ptSheetBase.X, yInserGradientPoint + ((yMaxGradient - yMinGradient + 1) * settings.WProfile_Box), 0);
                             }
 
                             using (MText planeNumberMText = new MText())
@@ -1300,7 +1299,7 @@ namespace Caldaria.Toolcaz.WATER
                                 ClassAutocad.SetLayerProperties(lPlaneGridTextAbs, "0;2;Continuous;50", true);
                             }
                             //Dibujar tabla evaluacion:
-                            Table tablePlan = new Table { Position = ptEdges, TableStyle = tableStyleId };
+                            Table tablePlan = new Table { Position = ptSheetBase, TableStyle = tableStyleId };
                             // Rows are row 0 plus one per settings row. Columns are the title
                             // column, one per link, and one gap column per profile, which gives
                             // links + (profiles − 1) + 2.
@@ -1321,8 +1320,8 @@ namespace Caldaria.Toolcaz.WATER
                                 tablePlan.Rows[r].Height = profileTable[r].Row_height * settings.WProfileTable_HText;
                             }
                             //Insertion point fondos:
-                            Point3d points = new Point3d();
-                            Point3d pointf = new Point3d();
+                            Point3d endNodePoint = new Point3d();
+                            Point3d endAxisPoint = new Point3d();
                             string ID_FROM = null;
                             string[] ATT_BCK_FROM = null;
                             double elevation_BCK_FROM = 0;
@@ -1335,7 +1334,7 @@ namespace Caldaria.Toolcaz.WATER
                                 // The height of the leader's lower horizontal segment. It grows by
                                 // a third of a box at each node so neighbouring leaders do not
                                 // overlap, and goes back to nearly zero when a node has no room.
-                                double lineWithInt = 1E-07;
+                                double lowerLineHeight = 1E-07;
                                 //Tabla de datos
                                 foreach (Class_WLINK link in profile.Links)
                                 {
@@ -1399,7 +1398,7 @@ namespace Caldaria.Toolcaz.WATER
                                         BlockTableRecord btrInfo = blockTable[settings.WProfileBlockID_Name].GetObject(OpenMode.ForRead) as BlockTableRecord;
                                         using (BlockReference br = new BlockReference(blockInsertionPoint, btrInfo.ObjectId))
                                         {
-                                            br.ScaleFactors = new Scale3d(Convert.ToDouble(settings.WProfileBlockID_Scale));
+                                            br.ScaleFactors = new Scale3d(settings.WProfileBlockID_Scale);
                                             btr.AppendEntity(br);
                                             tr.AddNewlyCreatedDBObject(br, true);
 
@@ -1413,7 +1412,7 @@ namespace Caldaria.Toolcaz.WATER
                                                     using (AttributeReference attRef = new AttributeReference())
                                                     {
                                                         attRef.SetAttributeFromBlock(attDef, br.BlockTransform);
-                                                        attRef.WidthFactor = Convert.ToDouble(settings.WProfileBlockID_WidthFactor);
+                                                        attRef.WidthFactor = settings.WProfileBlockID_WidthFactor;
                                                         attRef.TextString = link.ID_FROM.ToString();
                                                         br.AttributeCollection.AppendAttribute(attRef);
                                                         tr.AddNewlyCreatedDBObject(attRef, true);
@@ -1427,7 +1426,7 @@ namespace Caldaria.Toolcaz.WATER
                                             ClassAutocad.SetXData(tr, lPlaneGridTextInfo, link.ID_FROM, rat);
                                             ClassAutocad.SetLayerProperties(lPlaneGridTextInfo, settings.WProfileBlockID_Layer, settings.GralSetPropLayer);
                                             idCol.Add(br.ObjectId);
-                                            dcWatger["WPBlockNum"]++;
+                                            dcMetrics["WPBlockNum"]++;
                                         }
 
                                     }
@@ -1439,7 +1438,7 @@ namespace Caldaria.Toolcaz.WATER
                                         BlockTableRecord btrInfo = blockTable[settings.WProfileBlockInfo_Name].GetObject(OpenMode.ForRead) as BlockTableRecord;
                                         using (BlockReference br = new BlockReference(blockInsertionPoint, btrInfo.ObjectId))
                                         {
-                                            br.ScaleFactors = new Scale3d(Convert.ToDouble(settings.WProfileBlockInfo_Scale));
+                                            br.ScaleFactors = new Scale3d(settings.WProfileBlockInfo_Scale);
                                             btr.AppendEntity(br);
                                             tr.AddNewlyCreatedDBObject(br, true);
 
@@ -1458,7 +1457,7 @@ namespace Caldaria.Toolcaz.WATER
                                                         if (i < link.ATT_BCK_FROM.Length)
                                                         {
                                                             attRef.SetAttributeFromBlock(attDef, br.BlockTransform);
-                                                            attRef.TextString = link.ATT_BCK_FROM[i].ToString();
+                                                            attRef.TextString = link.ATT_BCK_FROM[i];
                                                         }
                                                         else
                                                         {
@@ -1473,7 +1472,7 @@ namespace Caldaria.Toolcaz.WATER
                                                 }
                                             }
                                             Entity lPlaneGridTextInfo = tr.GetObject(br.ObjectId, OpenMode.ForWrite) as Entity;
-                                            ClassAutocad.SetXData(tr, lPlaneGridTextInfo, link.ID.ToString(), rat);
+                                            ClassAutocad.SetXData(tr, lPlaneGridTextInfo, link.ID, rat);
                                             ClassAutocad.SetLayerProperties(lPlaneGridTextInfo, settings.WProfileBlockInfo_Layer, settings.GralSetPropLayer);
                                             idCol.Add(br.ObjectId);
                                         }
@@ -1489,19 +1488,19 @@ namespace Caldaria.Toolcaz.WATER
                                             btr.AppendEntity(br);
                                             tr.AddNewlyCreatedDBObject(br, true);
                                             Entity lPlaneGridTextInfo = tr.GetObject(br.ObjectId, OpenMode.ForWrite) as Entity;
-                                            ClassAutocad.SetXData(tr, lPlaneGridTextInfo, link.ID.ToString(), rat);
+                                            ClassAutocad.SetXData(tr, lPlaneGridTextInfo, link.ID, rat);
                                             ClassAutocad.SetLayerProperties(lPlaneGridTextInfo, settings.WProfileAxis_Layer, settings.GralSetPropLayer);
                                             idCol.Add(br.ObjectId);
                                             // The leader restarts nearly flat when the next step
                                             // would reach the start node's invert, or when the
                                             // table column and the profile position coincide.
-                                            if ((link.InvertFrom - yMin) * settings.WProfile_Box - lineWithInt <= 0 || xAxis == xCurve)
+                                            if ((link.InvertFrom - yMin) * settings.WProfile_Box - lowerLineHeight <= 0 || xAxis == xCurve)
                                             {
-                                                lineWithInt = 1E-07;
+                                                lowerLineHeight = 1E-07;
                                             }
                                             else
                                             {
-                                                lineWithInt += (settings.WProfile_Box / 3);
+                                                lowerLineHeight += (settings.WProfile_Box / 3);
                                             }
                                             double topLine = 1;
 
@@ -1517,7 +1516,7 @@ namespace Caldaria.Toolcaz.WATER
                                                 }
                                                 else if (prop.PropertyName == "HLowerLine")
                                                 {
-                                                    prop.Value = lineWithInt;
+                                                    prop.Value = lowerLineHeight;
                                                 }
                                                 else if (prop.PropertyName == "HTopLine")
                                                 {
@@ -1530,22 +1529,22 @@ namespace Caldaria.Toolcaz.WATER
                                     }
                                     else
                                     {
-                                        if ((link.InvertFrom - yMin) * settings.WProfile_Box - lineWithInt <= 0 || xAxis == xCurve)
+                                        if ((link.InvertFrom - yMin) * settings.WProfile_Box - lowerLineHeight <= 0 || xAxis == xCurve)
                                         {
-                                            lineWithInt = 1E-07;
+                                            lowerLineHeight = 1E-07;
                                         }
                                         else
                                         {
-                                            lineWithInt += (settings.WProfile_Box / 3);
+                                            lowerLineHeight += (settings.WProfile_Box / 3);
                                         }
                                         Polyline polyline = new Polyline();
                                         Point2d points2D = new Point2d(xAxis, yInserPlanePoint);
                                         polyline.AddVertexAt(0, points2D, 0.0, 0.0, 0.0);
-                                        points2D = new Point2d(xAxis, yInserPlanePoint + lineWithInt);
+                                        points2D = new Point2d(xAxis, yInserPlanePoint + lowerLineHeight);
                                         polyline.AddVertexAt(1, points2D, 0.0, 0.0, 0.0);
                                         // xAxis − (xAxis − xCurve) is xCurve, so the leader ends
                                         // under the node on the profile.
-                                        points2D = new Point2d(xAxis - (xAxis - xCurve), yInserPlanePoint + lineWithInt);
+                                        points2D = new Point2d(xAxis - (xAxis - xCurve), yInserPlanePoint + lowerLineHeight);
                                         polyline.AddVertexAt(2, points2D, 0.0, 0.0, 0.0);
                                         points2D = new Point2d(xAxis - (xAxis - xCurve), yInserPlanePoint + (link.ElevationFrom - yMin) * settings.WProfile_Box);
                                         polyline.AddVertexAt(3, points2D, 0.0, 0.0, 0.0);
@@ -1553,7 +1552,7 @@ namespace Caldaria.Toolcaz.WATER
                                         btr.AppendEntity(polyline);
                                         tr.AddNewlyCreatedDBObject(polyline, true);
                                         Entity lPlaneGrid1Cur = tr.GetObject(polyline.ObjectId, OpenMode.ForWrite) as Entity;
-                                        ClassAutocad.SetXData(tr, lPlaneGrid1Cur, link.ID.ToString(), rat);
+                                        ClassAutocad.SetXData(tr, lPlaneGrid1Cur, link.ID, rat);
                                         ClassAutocad.SetLayerProperties(lPlaneGrid1Cur, settings.WProfileAxis_Layer, settings.GralSetPropLayer);
                                         idCol.Add(polyline.ObjectId);
                                     }
@@ -1564,8 +1563,8 @@ namespace Caldaria.Toolcaz.WATER
                                     xAxis += plane.ListLengthTable[cellNum - 1];
                                     xCurve += link.Length;
                                     //Punto de insercion fondos:
-                                    points = new Point3d(xCurve, (link.ElevationTo - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
-                                    pointf = new Point3d(xAxis, yInserPlanePoint, 0);
+                                    endNodePoint = new Point3d(xCurve, (link.ElevationTo - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
+                                    endAxisPoint = new Point3d(xAxis, yInserPlanePoint, 0);
                                     ID_FROM = link.ID_TO;
                                     ATT_BCK_FROM = link.ATT_BCK_TO;
                                     elevation_BCK_FROM = link.InvertTo;
@@ -1622,31 +1621,31 @@ namespace Caldaria.Toolcaz.WATER
                                         {
                                             // In the shared grid the gradient uses the same yMin
                                             // scale as ground and pipe.
-                                            Point2d point2TGFrom = new Point2d(XPointCurve, (link.GradienteFrom - yMin) * settings.WProfile_Box + yInserPlanePoint);
-                                            polylineGradiente.AddVertexAt(iPolylineVertex1, point2TGFrom, 0.0, 0.0, 0.0);
+                                            Point2d linePoint = new Point2d(XPointCurve, (link.GradienteFrom - yMin) * settings.WProfile_Box + yInserPlanePoint);
+                                            polylineGradiente.AddVertexAt(iPolylineVertex1, linePoint, 0.0, 0.0, 0.0);
                                             foreach (Class_WVERTICES vertex in link.Vertices)
                                             {
                                                 iPolylineVertex1++;
-                                                point2TGFrom = new Point2d(XPointCurve + vertex.LENGTH_VERTICE, (vertex.GRADIENT - yMin) * settings.WProfile_Box + yInserPlanePoint);
-                                                polylineGradiente.AddVertexAt(iPolylineVertex1, point2TGFrom, 0.0, 0.0, 0.0);
+                                                linePoint = new Point2d(XPointCurve + vertex.LENGTH_VERTICE, (vertex.GRADIENT - yMin) * settings.WProfile_Box + yInserPlanePoint);
+                                                polylineGradiente.AddVertexAt(iPolylineVertex1, linePoint, 0.0, 0.0, 0.0);
                                             }
                                             iPolylineVertex1++;
-                                            point2TGFrom = new Point2d(XPointCurve + link.Length, (link.GradienteTo - yMin) * settings.WProfile_Box + yInserPlanePoint);
-                                            polylineGradiente.AddVertexAt(iPolylineVertex1, point2TGFrom, 0.0, 0.0, 0.0);
+                                            linePoint = new Point2d(XPointCurve + link.Length, (link.GradienteTo - yMin) * settings.WProfile_Box + yInserPlanePoint);
+                                            polylineGradiente.AddVertexAt(iPolylineVertex1, linePoint, 0.0, 0.0, 0.0);
                                         }
                                         else
                                         {
-                                            Point2d point2TGFrom = new Point2d(XPointCurve, yInserGradientPoint + ((link.GradienteFrom - yMinGradient) * settings.WProfile_Box));
-                                            polylineGradiente.AddVertexAt(iPolylineVertex1, point2TGFrom, 0.0, 0.0, 0.0);
+                                            Point2d linePoint = new Point2d(XPointCurve, yInserGradientPoint + ((link.GradienteFrom - yMinGradient) * settings.WProfile_Box));
+                                            polylineGradiente.AddVertexAt(iPolylineVertex1, linePoint, 0.0, 0.0, 0.0);
                                             foreach (Class_WVERTICES vertex in link.Vertices)
                                             {
                                                 iPolylineVertex1++;
-                                                point2TGFrom = new Point2d(XPointCurve + vertex.LENGTH_VERTICE, yInserGradientPoint + ((vertex.GRADIENT - yMinGradient) * settings.WProfile_Box));
-                                                polylineGradiente.AddVertexAt(iPolylineVertex1, point2TGFrom, 0.0, 0.0, 0.0);
+                                                linePoint = new Point2d(XPointCurve + vertex.LENGTH_VERTICE, yInserGradientPoint + ((vertex.GRADIENT - yMinGradient) * settings.WProfile_Box));
+                                                polylineGradiente.AddVertexAt(iPolylineVertex1, linePoint, 0.0, 0.0, 0.0);
                                             }
                                             iPolylineVertex1++;
-                                            point2TGFrom = new Point2d(XPointCurve + link.Length, yInserGradientPoint + ((link.GradienteTo - yMinGradient) * settings.WProfile_Box));
-                                            polylineGradiente.AddVertexAt(iPolylineVertex1, point2TGFrom, 0.0, 0.0, 0.0);
+                                            linePoint = new Point2d(XPointCurve + link.Length, yInserGradientPoint + ((link.GradienteTo - yMinGradient) * settings.WProfile_Box));
+                                            polylineGradiente.AddVertexAt(iPolylineVertex1, linePoint, 0.0, 0.0, 0.0);
 
                                         }
                                         btr.AppendEntity(polylineGradiente);
@@ -1686,7 +1685,7 @@ namespace Caldaria.Toolcaz.WATER
                                             {
                                                 // Accessories use the node ID block's scale and
                                                 // width factor, not their own settings.
-                                                brVertex.ScaleFactors = new Scale3d(Convert.ToDouble(settings.WProfileBlockID_Scale));
+                                                brVertex.ScaleFactors = new Scale3d(settings.WProfileBlockID_Scale);
                                                 btr.AppendEntity(brVertex);
                                                 tr.AddNewlyCreatedDBObject(brVertex, true);
                                                 int i = 0;
@@ -1702,7 +1701,7 @@ namespace Caldaria.Toolcaz.WATER
                                                             attRef.SetAttributeFromBlock(attDef, brVertex.BlockTransform);
                                                             if (i < vertex.ACCESSORY_BCK_ATTS.Length)
                                                             {
-                                                                attRef.TextString = vertex.ACCESSORY_BCK_ATTS[i].ToString();
+                                                                attRef.TextString = vertex.ACCESSORY_BCK_ATTS[i];
                                                             }
                                                             else
                                                             {
@@ -1716,13 +1715,13 @@ namespace Caldaria.Toolcaz.WATER
                                                     }
                                                 }
                                                 Entity lPlaneGridTextInfo = tr.GetObject(brVertex.ObjectId, OpenMode.ForWrite) as Entity;
-                                                ClassAutocad.SetXData(tr, lPlaneGridTextInfo, link.ID.ToString(), rat);
+                                                ClassAutocad.SetXData(tr, lPlaneGridTextInfo, link.ID, rat);
                                                 ClassAutocad.SetLayerProperties(lPlaneGridTextInfo, vertex.ACCESSORY_BCK_LAYER, settings.GralSetPropLayer);
                                             }
                                         }
                                     }
-                                    dcWatger["WPPolylineNum"]++;
-                                    dcWatger["WPPolylineLength"] += link.Length;
+                                    dcMetrics["WPPolylineNum"]++;
+                                    dcMetrics["WPPolylineLength"] += link.Length;
 
 
                                     // Without interpolation, the terrain line joins the ground
@@ -1731,14 +1730,14 @@ namespace Caldaria.Toolcaz.WATER
                                     if (!settings.WProfile_InterpolationDraw)
                                     {
                                         int iPolylineVertex2 = 0;
-                                        Polyline polylineGradiente = new Polyline();
-                                        Point2d point2TGFrom = new Point2d(XPointCurve, (link.ElevationFrom - yMin) * settings.WProfile_Box + yInserPlanePoint);
-                                        polylineGradiente.AddVertexAt(iPolylineVertex2, point2TGFrom, 0.0, 0.0, 0.0);
+                                        Polyline polylineTerrain = new Polyline();
+                                        Point2d linePoint = new Point2d(XPointCurve, (link.ElevationFrom - yMin) * settings.WProfile_Box + yInserPlanePoint);
+                                        polylineTerrain.AddVertexAt(iPolylineVertex2, linePoint, 0.0, 0.0, 0.0);
                                         foreach (Class_WVERTICES vertex in link.Vertices)
                                         {
                                             iPolylineVertex2++;
-                                            point2TGFrom = new Point2d(XPointCurve + vertex.LENGTH_VERTICE, (vertex.ELEVATION - yMin) * settings.WProfile_Box + yInserPlanePoint);
-                                            polylineGradiente.AddVertexAt(iPolylineVertex2, point2TGFrom, 0.0, 0.0, 0.0);
+                                            linePoint = new Point2d(XPointCurve + vertex.LENGTH_VERTICE, (vertex.ELEVATION - yMin) * settings.WProfile_Box + yInserPlanePoint);
+                                            polylineTerrain.AddVertexAt(iPolylineVertex2, linePoint, 0.0, 0.0, 0.0);
                                             if (settings.WProfile_Cross)
                                             {
                                                 foreach (Class_WCROSS cross in link.Cross)
@@ -1750,10 +1749,10 @@ namespace Caldaria.Toolcaz.WATER
                                                     // inserted twice.
                                                     if (vertex.LENGTH_VERTICE > cross.Distance && !cross.IsDrawCross)
                                                     {
-                                                        polylineGradiente.RemoveVertexAt(iPolylineVertex2);
-                                                        polylineGradiente.AddVertexAt(iPolylineVertex2, new Point2d(XPointCurve + cross.Distance, (cross.Elevation - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
+                                                        polylineTerrain.RemoveVertexAt(iPolylineVertex2);
+                                                        polylineTerrain.AddVertexAt(iPolylineVertex2, new Point2d(XPointCurve + cross.Distance, (cross.Elevation - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
                                                         iPolylineVertex2++;
-                                                        polylineGradiente.AddVertexAt(iPolylineVertex2, point2TGFrom, 0.0, 0.0, 0.0);
+                                                        polylineTerrain.AddVertexAt(iPolylineVertex2, linePoint, 0.0, 0.0, 0.0);
                                                         cross.IsDrawCross = true;
                                                     }
                                                 }
@@ -1768,7 +1767,7 @@ namespace Caldaria.Toolcaz.WATER
                                                 if (!cross.IsDrawCross)
                                                 {
                                                     iPolylineVertex2++;
-                                                    polylineGradiente.AddVertexAt(iPolylineVertex2, new Point2d(XPointCurve + cross.Distance, (cross.Elevation - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
+                                                    polylineTerrain.AddVertexAt(iPolylineVertex2, new Point2d(XPointCurve + cross.Distance, (cross.Elevation - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
                                                     cross.IsDrawCross = true;
                                                 }
                                                 // The pipe invert at the crossing, linear between
@@ -1777,8 +1776,8 @@ namespace Caldaria.Toolcaz.WATER
                                                 double profileElevation = ((link.Length - cross.Distance) * (link.InvertFrom - link.InvertTo) / link.Length) + link.InvertTo;
                                                 // The crossing utility sits at its ground elevation
                                                 // minus its depth.
-                                                double crossEleva = cross.Elevation - cross.Depth;
-                                                Point3d crossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossEleva - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
+                                                double crossInvert = cross.Elevation - cross.Depth;
+                                                Point3d crossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossInvert - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
                                                 if (blockTable.Has(cross.BlockName))
                                                 {
                                                     BlockTableRecord btrCross = blockTable[cross.BlockName].GetObject(OpenMode.ForRead) as BlockTableRecord;
@@ -1790,16 +1789,16 @@ namespace Caldaria.Toolcaz.WATER
                                                         btr.AppendEntity(brCross);
                                                         tr.AddNewlyCreatedDBObject(brCross, true);
                                                         Entity lPlaneGridTextInfoCross = tr.GetObject(brCross.ObjectId, OpenMode.ForWrite) as Entity;
-                                                        ClassAutocad.SetXData(tr, lPlaneGridTextInfoCross, cross.IdCross.ToString(), rat);
+                                                        ClassAutocad.SetXData(tr, lPlaneGridTextInfoCross, cross.IdCross, rat);
                                                         ClassAutocad.SetLayerProperties(lPlaneGridTextInfoCross, cross.BlockLayer, settings.GralSetPropLayer);
-                                                        dcWatger["WPCrossNum"]++;
+                                                        dcMetrics["WPCrossNum"]++;
                                                     }
                                                 }
 
-                                                Point3d infoCrossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossEleva + cross.Diameter - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
+                                                Point3d infoCrossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossInvert + cross.Diameter - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
                                                 if (blockTable.Has(settings.WProfile_Cross_BckInfo))
                                                 {
-                                                    string[] attsBlockInfoInvert = cross.AttsBlockInfoCross.ToString().Trim().Split(';');
+                                                    string[] attsBlockInfoInvert = cross.AttsBlockInfoCross.Trim().Split(';');
                                                     int i = 0;
                                                     BlockTableRecord btrInfoCross = blockTable[settings.WProfile_Cross_BckInfo].GetObject(OpenMode.ForRead) as BlockTableRecord;
                                                     using (BlockReference brInfoCross = new BlockReference(infoCrossInsertionPoint, btrInfoCross.ObjectId))
@@ -1809,7 +1808,7 @@ namespace Caldaria.Toolcaz.WATER
                                                         btr.AppendEntity(brInfoCross);
                                                         tr.AddNewlyCreatedDBObject(brInfoCross, true);
                                                         Entity lPlaneGridTextInfoCrossBck = tr.GetObject(brInfoCross.ObjectId, OpenMode.ForWrite) as Entity;
-                                                        ClassAutocad.SetXData(tr, lPlaneGridTextInfoCrossBck, cross.IdCross.ToString(), rat);
+                                                        ClassAutocad.SetXData(tr, lPlaneGridTextInfoCrossBck, cross.IdCross, rat);
                                                         ClassAutocad.SetLayerProperties(lPlaneGridTextInfoCrossBck, settings.WProfile_Cross_BckInfoLayer, settings.GralSetPropLayer);
                                                         foreach (ObjectId id in btrInfoCross)
                                                         {
@@ -1824,11 +1823,11 @@ namespace Caldaria.Toolcaz.WATER
                                                                     {
                                                                         attRef.SetAttributeFromBlock(attDef, brInfoCross.BlockTransform);
                                                                         attRef.WidthFactor = settings.WProfile_Cross_BckInfoWFactor;
-                                                                        string textInfo = attsBlockInfoInvert[i].ToString();
+                                                                        string textInfo = attsBlockInfoInvert[i];
                                                                         // {CBCross} and {CBProfile} in the attribute text
                                                                         // become the utility and pipe elevations, rounded to
                                                                         // 2 decimals.
-                                                                        textInfo = textInfo.Replace("{CBCross}", Math.Round(crossEleva, 2).ToString());
+                                                                        textInfo = textInfo.Replace("{CBCross}", Math.Round(crossInvert, 2).ToString());
                                                                         textInfo = textInfo.Replace("{CBProfile}", Math.Round(profileElevation, 2).ToString());
                                                                         attRef.TextString = textInfo;
                                                                         if (numChars < textInfo.Length) numChars = textInfo.Length;
@@ -1860,11 +1859,11 @@ namespace Caldaria.Toolcaz.WATER
                                                             }
                                                             else if (prop.PropertyName == "SlopingLine")
                                                             {
-                                                                prop.Value = Convert.ToDouble(10);
+                                                                prop.Value = 10.0;
                                                             }
                                                             else if (prop.PropertyName == "AngleSlopingLine")
                                                             {
-                                                                prop.Value = Convert.ToDouble(90);
+                                                                prop.Value = 90.0;
                                                             }
                                                         }
                                                     }
@@ -1873,20 +1872,20 @@ namespace Caldaria.Toolcaz.WATER
                                             }
                                         }
                                         iPolylineVertex2++;
-                                        point2TGFrom = new Point2d(XPointCurve + link.Length, (link.ElevationTo - yMin) * settings.WProfile_Box + yInserPlanePoint);
-                                        polylineGradiente.AddVertexAt(iPolylineVertex2, point2TGFrom, 0.0, 0.0, 0.0);
-                                        btr.AppendEntity(polylineGradiente);
-                                        tr.AddNewlyCreatedDBObject(polylineGradiente, true);
-                                        Entity plineGradiente = tr.GetObject(polylineGradiente.ObjectId, OpenMode.ForWrite) as Entity;
-                                        ClassAutocad.SetXData(tr, plineGradiente, link.ID, rat);
-                                        ClassAutocad.SetLayerProperties(plineGradiente, link.LayerTopo, settings.GralSetPropLayer);
+                                        linePoint = new Point2d(XPointCurve + link.Length, (link.ElevationTo - yMin) * settings.WProfile_Box + yInserPlanePoint);
+                                        polylineTerrain.AddVertexAt(iPolylineVertex2, linePoint, 0.0, 0.0, 0.0);
+                                        btr.AppendEntity(polylineTerrain);
+                                        tr.AddNewlyCreatedDBObject(polylineTerrain, true);
+                                        Entity plineTerrain = tr.GetObject(polylineTerrain.ObjectId, OpenMode.ForWrite) as Entity;
+                                        ClassAutocad.SetXData(tr, plineTerrain, link.ID, rat);
+                                        ClassAutocad.SetLayerProperties(plineTerrain, link.LayerTopo, settings.GralSetPropLayer);
                                     }
                                     else
                                     {
                                         // The triangulation is rebuilt from the TOPOGRAPHY rows
                                         // for every link.
                                         ClassTopography topography = new ClassTopography();
-                                        (Delaunator delaunator, IPoint[] crossings, double[] values) = topography.CreateDelaunator(rowsTable);
+                                        (Delaunator delaunator, IPoint[] crossings, double[] values) = topography.CreateDelaunator(topographyRows);
                                         List<ClassSpatialAnalysis.Point> points3D = new List<ClassSpatialAnalysis.Point>();
                                         Polyline polyline = new Polyline();
                                         int indexU = 0;
@@ -1894,7 +1893,7 @@ namespace Caldaria.Toolcaz.WATER
                                         //Agregar punto del tramo de tubería:
                                         Point2d points2D = new Point2d(link.X_COORD_FROM, link.Y_COORD_FROM);
                                         polyline.AddVertexAt(indexU, points2D, 0.0, 0.0, 0.0);
-                                        oleDB.CreateDataSet(@"SELECT ID, INDEX_V, X_COORD, Y_COORD, ELEVATION FROM [VERTICES$] WHERE ID = '" + link.ID.ToString().Replace("'", "''") + "' ORDER BY INDEX_V ASC;");
+                                        oleDB.CreateDataSet(@"SELECT ID, INDEX_V, X_COORD, Y_COORD, ELEVATION FROM [VERTICES$] WHERE ID = '" + link.ID.Replace("'", "''") + "' ORDER BY INDEX_V ASC;");
                                         vertexsTable = oleDB.MyDataSet.Tables[0].Rows;
                                         foreach (DataRow rowVertex in vertexsTable)
                                         {
@@ -1912,9 +1911,9 @@ namespace Caldaria.Toolcaz.WATER
                                         double distanceInter = 0;
                                         // −9999 is the value CalculateZ returns for points where
                                         // no elevation is found. Those samples are skipped.
-                                        double distanceInterOld = -9999;
-                                        int o = 0;
-                                        double totalLength = ClassSpatialAnalysis.Geometry.Distancia(points3D[o], points3D[o + 1]);
+                                        double sampleElevation = -9999;
+                                        int segmentIndex = 0;
+                                        double totalLength = ClassSpatialAnalysis.Geometry.Distancia(points3D[segmentIndex], points3D[segmentIndex + 1]);
                                         int v = 0;
                                         polylineInterpol.AddVertexAt(v, new Point2d(XPointCurve, (link.ElevationFrom - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
                                         // Ground is sampled every InterpolationDistance along the
@@ -1928,9 +1927,9 @@ namespace Caldaria.Toolcaz.WATER
                                             if (distanceInter > totalLength)
                                             {
                                                 v++;
-                                                polylineInterpol.AddVertexAt(v, new Point2d(XPointCurve + totalLength, (points3D[o + 1].z - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
-                                                o++;
-                                                totalLength += ClassSpatialAnalysis.Geometry.Distancia(points3D[o], points3D[o + 1]);
+                                                polylineInterpol.AddVertexAt(v, new Point2d(XPointCurve + totalLength, (points3D[segmentIndex + 1].z - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
+                                                segmentIndex++;
+                                                totalLength += ClassSpatialAnalysis.Geometry.Distancia(points3D[segmentIndex], points3D[segmentIndex + 1]);
                                             }
                                             if (settings.WProfile_Cross)
                                             {
@@ -1940,9 +1939,9 @@ namespace Caldaria.Toolcaz.WATER
                                                     {
                                                         v++;
                                                         polylineInterpol.AddVertexAt(v, new Point2d(XPointCurve + cross.Distance, (cross.Elevation - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
-                                                        double crossEleva = cross.Elevation - cross.Depth;
+                                                        double crossInvert = cross.Elevation - cross.Depth;
                                                         double profileElevation = ((link.Length - cross.Distance) * (link.InvertFrom - link.InvertTo) / link.Length) + link.InvertTo;
-                                                        Point3d crossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossEleva - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
+                                                        Point3d crossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossInvert - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
                                                         if (blockTable.Has(cross.BlockName))
                                                         {
                                                             BlockTableRecord btrCross = blockTable[cross.BlockName].GetObject(OpenMode.ForRead) as BlockTableRecord;
@@ -1952,16 +1951,16 @@ namespace Caldaria.Toolcaz.WATER
                                                                 btr.AppendEntity(brCross);
                                                                 tr.AddNewlyCreatedDBObject(brCross, true);
                                                                 Entity lPlaneGridTextInfoCross = tr.GetObject(brCross.ObjectId, OpenMode.ForWrite) as Entity;
-                                                                ClassAutocad.SetXData(tr, lPlaneGridTextInfoCross, cross.IdCross.ToString(), rat);
+                                                                ClassAutocad.SetXData(tr, lPlaneGridTextInfoCross, cross.IdCross, rat);
                                                                 ClassAutocad.SetLayerProperties(lPlaneGridTextInfoCross, cross.BlockLayer, settings.GralSetPropLayer);
-                                                                dcWatger["WPCrossNum"]++;
+                                                                dcMetrics["WPCrossNum"]++;
                                                             }
                                                         }
 
-                                                        Point3d infoCrossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossEleva + cross.Diameter - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
+                                                        Point3d infoCrossInsertionPoint = new Point3d(XPointCrossing + cross.Distance, (crossInvert + cross.Diameter - yMin) * settings.WProfile_Box + yInserPlanePoint, 0);
                                                         if (blockTable.Has(settings.WProfile_Cross_BckInfo))
                                                         {
-                                                            string[] attsBlockInfoInvert = cross.AttsBlockInfoCross.ToString().Trim().Split(';');
+                                                            string[] attsBlockInfoInvert = cross.AttsBlockInfoCross.Trim().Split(';');
                                                             int i = 0;
                                                             BlockTableRecord btrInfoCross = blockTable[settings.WProfile_Cross_BckInfo].GetObject(OpenMode.ForRead) as BlockTableRecord;
                                                             using (BlockReference brInfoCross = new BlockReference(infoCrossInsertionPoint, btrInfoCross.ObjectId))
@@ -1971,7 +1970,7 @@ namespace Caldaria.Toolcaz.WATER
                                                                 btr.AppendEntity(brInfoCross);
                                                                 tr.AddNewlyCreatedDBObject(brInfoCross, true);
                                                                 Entity lPlaneGridTextInfoCrossBck = tr.GetObject(brInfoCross.ObjectId, OpenMode.ForWrite) as Entity;
-                                                                ClassAutocad.SetXData(tr, lPlaneGridTextInfoCrossBck, cross.IdCross.ToString(), rat);
+                                                                ClassAutocad.SetXData(tr, lPlaneGridTextInfoCrossBck, cross.IdCross, rat);
                                                                 ClassAutocad.SetLayerProperties(lPlaneGridTextInfoCrossBck, settings.WProfile_Cross_BckInfoLayer, settings.GralSetPropLayer);
                                                                 foreach (ObjectId id in btrInfoCross)
                                                                 {
@@ -1986,8 +1985,8 @@ namespace Caldaria.Toolcaz.WATER
                                                                             {
                                                                                 attRef.SetAttributeFromBlock(attDef, brInfoCross.BlockTransform);
                                                                                 attRef.WidthFactor = settings.WProfile_Cross_BckInfoWFactor;
-                                                                                string textInfo = attsBlockInfoInvert[i].ToString();
-                                                                                textInfo = textInfo.Replace("{CBCross}", Math.Round(crossEleva, 2).ToString());
+                                                                                string textInfo = attsBlockInfoInvert[i];
+                                                                                textInfo = textInfo.Replace("{CBCross}", Math.Round(crossInvert, 2).ToString());
                                                                                 textInfo = textInfo.Replace("{CBProfile}", Math.Round(profileElevation, 2).ToString());
                                                                                 attRef.TextString = textInfo;
                                                                                 if (numChars < textInfo.Length) numChars = textInfo.Length;
@@ -2016,11 +2015,11 @@ namespace Caldaria.Toolcaz.WATER
                                                                     }
                                                                     else if (prop.PropertyName == "SlopingLine")
                                                                     {
-                                                                        prop.Value = Convert.ToDouble(10);
+                                                                        prop.Value = 10.0;
                                                                     }
                                                                     else if (prop.PropertyName == "AngleSlopingLine")
                                                                     {
-                                                                        prop.Value = Convert.ToDouble(90);
+                                                                        prop.Value = 90.0;
                                                                     }
                                                                 }
                                                             }
@@ -2031,11 +2030,11 @@ namespace Caldaria.Toolcaz.WATER
                                             }
                                             Point3d p0 = polyline.GetPointAtDist(distanceInter);
                                             double[] PointValue = { p0.X, p0.Y, -9999 };
-                                            distanceInterOld = topography.CalculateZ(delaunator, crossings, values, PointValue);
-                                            if (distanceInterOld != -9999)
+                                            sampleElevation = topography.CalculateZ(delaunator, crossings, values, PointValue);
+                                            if (sampleElevation != -9999)
                                             {
                                                 v++;
-                                                polylineInterpol.AddVertexAt(v, new Point2d(XPointCurve + distanceInter, (distanceInterOld - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
+                                                polylineInterpol.AddVertexAt(v, new Point2d(XPointCurve + distanceInter, (sampleElevation - yMin) * settings.WProfile_Box + yInserPlanePoint), 0.0, 0.0, 0.0);
                                             }
                                             distanceInter += settings.WProfile_InterpolationDistance;
                                         }
@@ -2047,7 +2046,7 @@ namespace Caldaria.Toolcaz.WATER
                                         btr.AppendEntity(polylineInterpol);
                                         tr.AddNewlyCreatedDBObject(polylineInterpol, true);
                                         Entity pInterpol = tr.GetObject(polylineInterpol.ObjectId, OpenMode.ForWrite) as Entity;
-                                        ClassAutocad.SetXData(tr, pInterpol, link.ID.ToString(), rat);
+                                        ClassAutocad.SetXData(tr, pInterpol, link.ID, rat);
                                         ClassAutocad.SetLayerProperties(pInterpol, link.LayerTopo, settings.GralSetPropLayer);
                                     }
                                 }
@@ -2056,9 +2055,9 @@ namespace Caldaria.Toolcaz.WATER
                                 if (blockTable.Has(settings.WProfileBlockID_Name))
                                 {
                                     BlockTableRecord btrInfo = blockTable[settings.WProfileBlockID_Name].GetObject(OpenMode.ForRead) as BlockTableRecord;
-                                    using (BlockReference br = new BlockReference(points, btrInfo.ObjectId))
+                                    using (BlockReference br = new BlockReference(endNodePoint, btrInfo.ObjectId))
                                     {
-                                        br.ScaleFactors = new Scale3d(Convert.ToDouble(settings.WProfileBlockID_Scale));
+                                        br.ScaleFactors = new Scale3d(settings.WProfileBlockID_Scale);
                                         btr.AppendEntity(br);
                                         tr.AddNewlyCreatedDBObject(br, true);
 
@@ -2072,7 +2071,7 @@ namespace Caldaria.Toolcaz.WATER
                                                 using (AttributeReference attRef = new AttributeReference())
                                                 {
                                                     attRef.SetAttributeFromBlock(attDef, br.BlockTransform);
-                                                    attRef.WidthFactor = Convert.ToDouble(settings.WProfileBlockID_WidthFactor);
+                                                    attRef.WidthFactor = settings.WProfileBlockID_WidthFactor;
                                                     attRef.TextString = ID_FROM;
                                                     br.AttributeCollection.AppendAttribute(attRef);
                                                     tr.AddNewlyCreatedDBObject(attRef, true);
@@ -2084,7 +2083,7 @@ namespace Caldaria.Toolcaz.WATER
                                         ClassAutocad.SetXData(tr, lPlaneGridTextInfo, ID_FROM, rat);
                                         ClassAutocad.SetLayerProperties(lPlaneGridTextInfo, settings.WProfileBlockID_Layer, settings.GralSetPropLayer);
                                         idCol.Add(br.ObjectId);
-                                        dcWatger["WPBlockNum"]++;
+                                        dcMetrics["WPBlockNum"]++;
                                     }
 
                                 }
@@ -2093,9 +2092,9 @@ namespace Caldaria.Toolcaz.WATER
                                 {
                                     int i = 0;
                                     BlockTableRecord btrInfo = blockTable[settings.WProfileBlockInfo_Name].GetObject(OpenMode.ForRead) as BlockTableRecord;
-                                    using (BlockReference br = new BlockReference(points, btrInfo.ObjectId))
+                                    using (BlockReference br = new BlockReference(endNodePoint, btrInfo.ObjectId))
                                     {
-                                        br.ScaleFactors = new Scale3d(Convert.ToDouble(settings.WProfileBlockInfo_Scale));
+                                        br.ScaleFactors = new Scale3d(settings.WProfileBlockInfo_Scale);
                                         btr.AppendEntity(br);
                                         tr.AddNewlyCreatedDBObject(br, true);
 
@@ -2111,7 +2110,7 @@ namespace Caldaria.Toolcaz.WATER
                                                     if (i < ATT_BCK_FROM.Length)
                                                     {
                                                         attRef.SetAttributeFromBlock(attDef, br.BlockTransform);
-                                                        attRef.TextString = ATT_BCK_FROM[i].ToString();
+                                                        attRef.TextString = ATT_BCK_FROM[i];
                                                     }
                                                     else
                                                     {
@@ -2134,7 +2133,7 @@ namespace Caldaria.Toolcaz.WATER
                                 if (blockTable.Has(settings.WProfileAxis_BlockName))
                                 {
                                     BlockTableRecord btrInfo = blockTable[settings.WProfileAxis_BlockName].GetObject(OpenMode.ForRead) as BlockTableRecord;
-                                    using (BlockReference br = new BlockReference(pointf, btrInfo.ObjectId))
+                                    using (BlockReference br = new BlockReference(endAxisPoint, btrInfo.ObjectId))
                                     {
                                         br.ScaleFactors = new Scale3d(1);
                                         btr.AppendEntity(br);
@@ -2142,13 +2141,13 @@ namespace Caldaria.Toolcaz.WATER
                                         Entity lPlaneGridTextInfo = tr.GetObject(br.ObjectId, OpenMode.ForWrite) as Entity;
                                         ClassAutocad.SetXData(tr, lPlaneGridTextInfo, ID_FROM, rat);
                                         ClassAutocad.SetLayerProperties(lPlaneGridTextInfo, settings.WProfileAxis_Layer, settings.GralSetPropLayer);
-                                        if ((elevation_BCK_FROM - yMin) * settings.WProfile_Box - lineWithInt <= 0 || xAxis == xCurve)
+                                        if ((elevation_BCK_FROM - yMin) * settings.WProfile_Box - lowerLineHeight <= 0 || xAxis == xCurve)
                                         {
-                                            lineWithInt = 1E-07;
+                                            lowerLineHeight = 1E-07;
                                         }
                                         else
                                         {
-                                            lineWithInt += (settings.WProfile_Box / 3);
+                                            lowerLineHeight += (settings.WProfile_Box / 3);
                                         }
                                         double topLine = 1;
                                         DynamicBlockReferencePropertyCollection pc = br.DynamicBlockReferencePropertyCollection;
@@ -2160,7 +2159,7 @@ namespace Caldaria.Toolcaz.WATER
                                             }
                                             else if (prop.PropertyName == "HLowerLine")
                                             {
-                                                prop.Value = lineWithInt;
+                                                prop.Value = lowerLineHeight;
                                             }
                                             else if (prop.PropertyName == "HTopLine")
                                             {
@@ -2171,20 +2170,20 @@ namespace Caldaria.Toolcaz.WATER
                                 }
                                 else
                                 {
-                                    if ((elevation_BCK_FROM - yMin) * settings.WProfile_Box - lineWithInt <= 0 || xAxis == xCurve)
+                                    if ((elevation_BCK_FROM - yMin) * settings.WProfile_Box - lowerLineHeight <= 0 || xAxis == xCurve)
                                     {
-                                        lineWithInt = 1E-07;
+                                        lowerLineHeight = 1E-07;
                                     }
                                     else
                                     {
-                                        lineWithInt += (settings.WProfile_Box / 3);
+                                        lowerLineHeight += (settings.WProfile_Box / 3);
                                     }
                                     Polyline polyline = new Polyline();
                                     Point2d points2D = new Point2d(xAxis, yInserPlanePoint);
                                     polyline.AddVertexAt(0, points2D, 0.0, 0.0, 0.0);
-                                    points2D = new Point2d(xAxis, yInserPlanePoint + lineWithInt);
+                                    points2D = new Point2d(xAxis, yInserPlanePoint + lowerLineHeight);
                                     polyline.AddVertexAt(1, points2D, 0.0, 0.0, 0.0);
-                                    points2D = new Point2d(xAxis - (xAxis - xCurve), yInserPlanePoint + lineWithInt);
+                                    points2D = new Point2d(xAxis - (xAxis - xCurve), yInserPlanePoint + lowerLineHeight);
                                     polyline.AddVertexAt(2, points2D, 0.0, 0.0, 0.0);
                                     points2D = new Point2d(xAxis - (xAxis - xCurve), yInserPlanePoint + (elevation_BCK_TO - yMin) * settings.WProfile_Box);
                                     polyline.AddVertexAt(3, points2D, 0.0, 0.0, 0.0);
@@ -2216,7 +2215,7 @@ namespace Caldaria.Toolcaz.WATER
                             //Dibujador:
                             drawOrderTable.MoveToTop(idCol);
                             // The next plane starts 5 boxes to the right of this sheet.
-                            ptEdges = new Point3d(ptEdges.X + (5 * settings.WProfile_Box) + internalWidth, ptEdges.Y, 0);
+                            ptSheetBase = new Point3d(ptSheetBase.X + (5 * settings.WProfile_Box) + internalWidth, ptSheetBase.Y, 0);
                         }
                         // Cells whose value did not fit their FORMAT were recorded above: code "2" saves the report.
                         if (oleDB.IsError) throw new System.Exception("2");
@@ -2224,7 +2223,7 @@ namespace Caldaria.Toolcaz.WATER
                     }
                 }
                 // Counted once per run, not per link.
-                if (settings.WProfile_InterpolationDraw) dcWatger["WPInterpolationNum"]++;
+                if (settings.WProfile_InterpolationDraw) dcMetrics["WPInterpolationNum"]++;
             }
             catch (System.Exception exp)
             {
@@ -2262,7 +2261,7 @@ namespace Caldaria.Toolcaz.WATER
             {
                 // Always runs, after success or any error code. The connection closes before the
                 // copied file is deleted.
-                ClassLicenseToolcaz.ToolcazUpdateMetrics_WIN(dcWatger);
+                ClassLicenseToolcaz.ToolcazUpdateMetrics_WIN(dcMetrics);
                 progressMeter.Stop();
                 progressMeter.Dispose();
                 oleDB.CloseConnection();

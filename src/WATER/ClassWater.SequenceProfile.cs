@@ -265,7 +265,7 @@ namespace Caldaria.Toolcaz.WATER
                 int wait = 5;
                 // Reused for all three sheets and overwritten by each ValidateColumns call.
                 bool isAllColumns = false;
-                bool bCorrectFile = true;
+                bool hasSheet = true;
 
                 prg.Stop();
                 prg = new ProgressMeter();
@@ -275,10 +275,10 @@ namespace Caldaria.Toolcaz.WATER
                 string strSheetName = "SEQ_BLOCKS";
 
                 //Validando si existe la hoja.
-                bCorrectFile = objOleDB.ValidateExistSheet(strSheetName);
+                hasSheet = objOleDB.ValidateExistSheet(strSheetName);
 
 
-                if (bCorrectFile)
+                if (hasSheet)
                 {
 
                     //Validando si existe los nombre de los campos
@@ -330,9 +330,9 @@ namespace Caldaria.Toolcaz.WATER
                 strSheetName = "SEQ_POLYLINES";
 
                 //Validando si existe la hoja.
-                bCorrectFile = objOleDB.ValidateExistSheet(strSheetName);
+                hasSheet = objOleDB.ValidateExistSheet(strSheetName);
  
-                if (bCorrectFile)
+                if (hasSheet)
                 {
 
                     //Validando si existe los nombre de los campos
@@ -386,10 +386,10 @@ namespace Caldaria.Toolcaz.WATER
                 strSheetName = "SEQ_PATH";
 
                 //Validando si existe la hoja.
-                bCorrectFile = objOleDB.ValidateExistSheet(strSheetName);
+                hasSheet = objOleDB.ValidateExistSheet(strSheetName);
 
 
-                if (bCorrectFile)
+                if (hasSheet)
                 {
 
                     //Validando si existe los nombre de los campos
@@ -452,7 +452,7 @@ namespace Caldaria.Toolcaz.WATER
                 Graph grafo = new Graph(rBlocks.Count)
                 {
                     //Número máximo de rutas encontradas.
-                    numMaxPath = 10
+                    numMaxPath = numMaxPaths
                 };
 
                 // Vertices are numbered 0..Count-1 in row order, matching the size given to Graph.

@@ -30,11 +30,11 @@ namespace Caldaria.Toolcaz.WATER
 
             //Conexion con el archivo de Excel
             ClassOLEDB oOLEDB = new ClassOLEDB(FilePathExcelCopy, ClassOLEDB.ModeFile.fileRead);
-            int Speed = 5;
+            int delayTime = 5;
             int NumRegisters = 0;
 
             //Referencias de AutoCAD
-            Double dSZ;
+            Double blockZ;
             Autodesk.AutoCAD.ApplicationServices.Document MyDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Autodesk.AutoCAD.DatabaseServices.Database MyDb = MyDoc.Database;
             Autodesk.AutoCAD.EditorInput.Editor MyEd = MyDoc.Editor;
@@ -135,7 +135,7 @@ namespace Caldaria.Toolcaz.WATER
                     }
                     Progreso.MeterProgress();
                     System.Windows.Forms.Application.DoEvents();
-                    Thread.Sleep(Speed);
+                    Thread.Sleep(delayTime);
 
                     //Verifica si existe la hoja VERTICES
                     SheetName = "VERTICES";
@@ -181,7 +181,7 @@ namespace Caldaria.Toolcaz.WATER
                     }
                     Progreso.MeterProgress();
                     System.Windows.Forms.Application.DoEvents();
-                    Thread.Sleep(Speed);
+                    Thread.Sleep(delayTime);
 
                     //Verifica si existe la hoja POLYLINES
                     SheetName = "POLYLINES";
@@ -273,7 +273,7 @@ namespace Caldaria.Toolcaz.WATER
                     }
                     Progreso.MeterProgress();
                     System.Windows.Forms.Application.DoEvents();
-                    Thread.Sleep(Speed);
+                    Thread.Sleep(delayTime);
 
                     // Validation problems are collected in oOLEDB rather than thrown one at a
                     // time. This single check after all three sheets lets the report list every
@@ -478,13 +478,13 @@ namespace Caldaria.Toolcaz.WATER
                                         // PtColl[2]; with 2 points it is PtColl[0] to PtColl[1].
                                         // PtColl always holds at least the start and end points,
                                         // so AvgIndexCoords - 1 is never negative.
-                                        int AvgIndexCoords = Convert.ToInt32(PtColl.Count / 2);
+                                        int AvgIndexCoords = PtColl.Count / 2;
                                         Point2d Pt2dAvgStart = PtColl[AvgIndexCoords - 1];
                                         Point2d Pt2dAvgEnd = PtColl[AvgIndexCoords];
                                         // The mid block sits at the midpoint of that middle
                                         // segment, with Z fixed at 0 even when Gral3D is set,
                                         // because PtColl keeps only X and Y.
-                                        Point3d Pt3dInterpolate = new Point3d(Convert.ToDouble((Pt2dAvgStart.X + Pt2dAvgEnd.X) / 2), Convert.ToDouble((Pt2dAvgStart.Y + Pt2dAvgEnd.Y) / 2), 0);
+                                        Point3d Pt3dInterpolate = new Point3d((Pt2dAvgStart.X + Pt2dAvgEnd.X) / 2, (Pt2dAvgStart.Y + Pt2dAvgEnd.Y) / 2, 0);
                                         // The block is turned to the direction of the middle
                                         // segment, in radians from the X axis, as
                                         // BlockReference.Rotation expects.
@@ -514,26 +514,26 @@ namespace Caldaria.Toolcaz.WATER
                                                 AttributeDefinition SourceAttDef = DBObjLoop as AttributeDefinition;
                                                 if ((SourceAttDef != null) && (!SourceAttDef.Constant))
                                                 {
-                                                    using (AttributeReference AttDefNew = new AttributeReference())
+                                                    using (AttributeReference AttRefNew = new AttributeReference())
                                                     {
                                                         // An empty MID_BCK_ATTS cell still splits into one
                                                         // empty element, so the first attribute gets "" in
                                                         // that case too.
                                                         if (IdxMidBlockAtt < ArrMidBlockAtts.Length)
                                                         {
-                                                            AttDefNew.SetAttributeFromBlock(SourceAttDef, BrcMidBlock.BlockTransform);
-                                                            AttDefNew.WidthFactor = settings.WBlocksMid_WidthFactor;
-                                                            AttDefNew.TextString = ArrMidBlockAtts[IdxMidBlockAtt].ToString();
-                                                            BrcMidBlock.AttributeCollection.AppendAttribute(AttDefNew);
-                                                            Tr.AddNewlyCreatedDBObject(AttDefNew, true);
+                                                            AttRefNew.SetAttributeFromBlock(SourceAttDef, BrcMidBlock.BlockTransform);
+                                                            AttRefNew.WidthFactor = settings.WBlocksMid_WidthFactor;
+                                                            AttRefNew.TextString = ArrMidBlockAtts[IdxMidBlockAtt];
+                                                            BrcMidBlock.AttributeCollection.AppendAttribute(AttRefNew);
+                                                            Tr.AddNewlyCreatedDBObject(AttRefNew, true);
                                                         }
                                                         else
                                                         {
-                                                            AttDefNew.SetAttributeFromBlock(SourceAttDef, BrcMidBlock.BlockTransform);
-                                                            AttDefNew.WidthFactor = settings.WBlocksMid_WidthFactor;
-                                                            AttDefNew.TextString = "";
-                                                            BrcMidBlock.AttributeCollection.AppendAttribute(AttDefNew);
-                                                            Tr.AddNewlyCreatedDBObject(AttDefNew, true);
+                                                            AttRefNew.SetAttributeFromBlock(SourceAttDef, BrcMidBlock.BlockTransform);
+                                                            AttRefNew.WidthFactor = settings.WBlocksMid_WidthFactor;
+                                                            AttRefNew.TextString = "";
+                                                            BrcMidBlock.AttributeCollection.AppendAttribute(AttRefNew);
+                                                            Tr.AddNewlyCreatedDBObject(AttRefNew, true);
                                                         }
                                                         IdxMidBlockAtt++;
                                                     }
@@ -555,7 +555,7 @@ namespace Caldaria.Toolcaz.WATER
                                 Progreso.MeterProgress();
                                 System.Windows.Forms.Application.DoEvents();
                             }
-                            Thread.Sleep(Speed);
+                            Thread.Sleep(delayTime);
                         }
 
                         if (settings.WBlocks && DrcRowsBlocks != null)
@@ -577,12 +577,12 @@ namespace Caldaria.Toolcaz.WATER
                                     string[] ArrBlockAtts = DRwRowBlock["BCK_ATTS"].ToString().Trim().Split(';');
                                     int IdxBlockAtt = 0;
                                     BlockTableRecord BlkRecord = BlkTbl[BlockName].GetObject(OpenMode.ForRead) as BlockTableRecord;
-                                    dSZ = 0;
+                                    blockZ = 0;
                                     // The elevation is used only for 3D drawings. In 2D every
                                     // block is placed at Z = 0, matching the flat polylines.
-                                    if (settings.Gral3D) dSZ = Convert.ToDouble(DRwRowBlock["ELEVATION"]);
+                                    if (settings.Gral3D) blockZ = Convert.ToDouble(DRwRowBlock["ELEVATION"]);
 
-                                    Point3d Pt = new Point3d(Convert.ToDouble(DRwRowBlock["X_COORD"]), Convert.ToDouble(DRwRowBlock["Y_COORD"]), dSZ);
+                                    Point3d Pt = new Point3d(Convert.ToDouble(DRwRowBlock["X_COORD"]), Convert.ToDouble(DRwRowBlock["Y_COORD"]), blockZ);
                                     using (BlockReference BrcBlock = new BlockReference(Pt, BlkRecord.ObjectId))
                                     {
                                         //Asigno la escala
@@ -598,7 +598,7 @@ namespace Caldaria.Toolcaz.WATER
                                             AttributeDefinition SourceAttDef = DBObjLoop as AttributeDefinition;
                                             if ((SourceAttDef != null) && (!SourceAttDef.Constant))
                                             {
-                                                using (AttributeReference AttDefNew = new AttributeReference())
+                                                using (AttributeReference AttRefNew = new AttributeReference())
                                                 {
                                                     // The same mapping rule applies as for the mid
                                                     // blocks: values go in block-definition order,
@@ -606,19 +606,19 @@ namespace Caldaria.Toolcaz.WATER
                                                     // dropped.
                                                     if (IdxBlockAtt < ArrBlockAtts.Length)
                                                     {
-                                                        AttDefNew.SetAttributeFromBlock(SourceAttDef, BrcBlock.BlockTransform);
-                                                        AttDefNew.WidthFactor = settings.WBlocks_WidthFactor;
-                                                        AttDefNew.TextString = ArrBlockAtts[IdxBlockAtt].ToString();
-                                                        BrcBlock.AttributeCollection.AppendAttribute(AttDefNew);
-                                                        Tr.AddNewlyCreatedDBObject(AttDefNew, true);
+                                                        AttRefNew.SetAttributeFromBlock(SourceAttDef, BrcBlock.BlockTransform);
+                                                        AttRefNew.WidthFactor = settings.WBlocks_WidthFactor;
+                                                        AttRefNew.TextString = ArrBlockAtts[IdxBlockAtt];
+                                                        BrcBlock.AttributeCollection.AppendAttribute(AttRefNew);
+                                                        Tr.AddNewlyCreatedDBObject(AttRefNew, true);
                                                     }
                                                     else
                                                     {
-                                                        AttDefNew.SetAttributeFromBlock(SourceAttDef, BrcBlock.BlockTransform);
-                                                        AttDefNew.WidthFactor = settings.WBlocks_WidthFactor;
-                                                        AttDefNew.TextString = "";
-                                                        BrcBlock.AttributeCollection.AppendAttribute(AttDefNew);
-                                                        Tr.AddNewlyCreatedDBObject(AttDefNew, true);
+                                                        AttRefNew.SetAttributeFromBlock(SourceAttDef, BrcBlock.BlockTransform);
+                                                        AttRefNew.WidthFactor = settings.WBlocks_WidthFactor;
+                                                        AttRefNew.TextString = "";
+                                                        BrcBlock.AttributeCollection.AppendAttribute(AttRefNew);
+                                                        Tr.AddNewlyCreatedDBObject(AttRefNew, true);
                                                     }
                                                     IdxBlockAtt++;
                                                 }
@@ -637,7 +637,7 @@ namespace Caldaria.Toolcaz.WATER
                                 Progreso.MeterProgress();
                                 System.Windows.Forms.Application.DoEvents();
                             }
-                            Thread.Sleep(Speed);
+                            Thread.Sleep(delayTime);
                         }
                         // Commit happens only after both loops finish. A cancellation or error
                         // thrown earlier leaves the transaction uncommitted, so none of the
