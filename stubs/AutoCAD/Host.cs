@@ -153,6 +153,8 @@ namespace Autodesk.AutoCAD.Host
             }
             if (Field(form, "owner") is FileDialog fd)
             {
+                // Mono lists the folder on a thread that invokes the dialog when done, and ends the process if the dialog is gone by then
+                if (new[] { Field(fd, "vfs"), Field(Field(fd, "mwfFileView"), "vfs") }.Any(v => v != null && Field(v, "worker") is System.Threading.Thread t && t.IsAlive)) return;
                 Console.Write(Environment.NewLine + "[Archivo] " + fd.Title + " (ruta; vacío cancela): ");
                 string path = Console.ReadLine();
                 if (path != null) Console.WriteLine(path);
