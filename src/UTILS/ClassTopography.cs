@@ -1190,9 +1190,9 @@ namespace Caldaria.Toolcaz.UTILS
             newPuntoCoord[2] = -9999;
 
             //perform to find the triangle of the point sended to calculate Z
-            int indexExistPto = IsPointInsideTrianqle2D(mdtDelaunator, lpuntos, ptoInterpolate);
+            int indexExistPto = FindTriangleOfPoint2D(mdtDelaunator, lpuntos, ptoInterpolate);
 
-            // IsPointInsideTrianqle2D returns -9999 when nothing contains the point, so any
+            // FindTriangleOfPoint2D returns -9999 when nothing contains the point, so any
             // negative result is rejected here before it is used as an index.
             if (indexExistPto > mdtDelaunator.Triangles.Length || indexExistPto < 0) return -9999;
 
@@ -1240,7 +1240,7 @@ namespace Caldaria.Toolcaz.UTILS
         /// the XY point, or -9999 if none does. The cost is linear in the number of triangles for
         /// every point queried.
         /// </summary>
-        public int IsPointInsideTrianqle2D(Delaunator mdtDelaunator, IPoint[] lpuntos, double[] ptoInterpolate)
+        public int FindTriangleOfPoint2D(Delaunator mdtDelaunator, IPoint[] lpuntos, double[] ptoInterpolate)
         {
             int indexTriangle = 0;
 

@@ -912,7 +912,7 @@ namespace Caldaria.Toolcaz.UTILS
         /// works for either winding. Example: triangle (0,0),(1,0),(0,1) and p=(0.25,0.25) give
         /// d1=0.25, d2=0.5, d3=0.25.
         /// </summary>
-        public int IsPointInsideTrianqle2D(double[] Interpol)
+        public int FindTriangleOfPoint2D(double[] Interpol)
         {
             int namTri = -1;
             foreach (List<Point3d> _triangle in Triangles)
@@ -967,7 +967,7 @@ namespace Caldaria.Toolcaz.UTILS
             vertexInterpolation[1] = Interpol[1];
             vertexInterpolation[2] = -9999;
 
-            int _index = IsPointInsideTrianqle2D(Interpol);
+            int _index = FindTriangleOfPoint2D(Interpol);
             if (_index > Triangles.Count || _index < 0) return -9999;
 
             List<Point3d> _triangle = Triangles[_index];
@@ -1033,7 +1033,7 @@ namespace Caldaria.Toolcaz.UTILS
         /// and a+b ≤ 1, so points on edges count as inside. Example: triangle (0,0),(1,0),(0,1) and
         /// p=(0.25,0.5) give a=0.25 and b=0.5.
         /// </summary>
-        public int Deprecado_IsPointInsideTrianqle2D(double[] Interpol)
+        public int Deprecado_FindTriangleOfPoint2D(double[] Interpol)
         {
             int namTri = -1;
             foreach (List<Point3d> _triangle in Triangles)
