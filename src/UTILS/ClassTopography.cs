@@ -1227,12 +1227,12 @@ namespace Caldaria.Toolcaz.UTILS
             p0q[1] = newPuntoCoord[1] - p0[1];
 
             // Con esto se obtiene Z, "Ecuación del plano" ax + by + cz + d = 0
-            double p0tq0 = p0q[0] * normal[0];
-            double p0tq1 = p0q[1] * normal[1];
-            double p0tq2 = (-p0tq0 - p0tq1 + normal[2] * p0[2]) / normal[2];
-            newPuntoCoord[2] = p0tq2;
+            double termX = p0q[0] * normal[0];
+            double termY = p0q[1] * normal[1];
+            double elevation = (-termX - termY + normal[2] * p0[2]) / normal[2];
+            newPuntoCoord[2] = elevation;
 
-            return p0tq2;
+            return elevation;
         }
 
         /// <summary>
@@ -1260,21 +1260,21 @@ namespace Caldaria.Toolcaz.UTILS
                 double[] P = new double[2] { ptoInterpolate[0], ptoInterpolate[1] };
 
 
-                //swap the signs of (x, y)
-                var swapA = (P[0] - A[0]) * (A[1] - B[1]) + (P[1] - A[1]) * (B[0] - A[0]);
-                var swapB = (P[0] - B[0]) * (B[1] - C[1]) + (P[1] - B[1]) * (C[0] - B[0]);
-                var swapC = (P[0] - C[0]) * (C[1] - A[1]) + (P[1] - C[1]) * (A[0] - C[0]);
+                //which side of each edge P lies on (a cross product per edge)
+                var sideA = (P[0] - A[0]) * (A[1] - B[1]) + (P[1] - A[1]) * (B[0] - A[0]);
+                var sideB = (P[0] - B[0]) * (B[1] - C[1]) + (P[1] - B[1]) * (C[0] - B[0]);
+                var sideC = (P[0] - C[0]) * (C[1] - A[1]) + (P[1] - C[1]) * (A[0] - C[0]);
 
                 // compute if they are all negative or all positive
-                bool has_neg = (swapA > 0);
-                bool has_pos = (swapB > 0);
-                bool has_neG = (swapC > 0);
+                bool isPositiveA = (sideA > 0);
+                bool isPositiveB = (sideB > 0);
+                bool isPositiveC = (sideC > 0);
 
                 // P counts as inside when all three edge tests agree, either all strictly positive
                 // or all not positive. This accepts the point whichever winding the triangle has.
                 // A point lying exactly on an edge gives zero, which falls into the "not positive"
                 // group.
-                if (has_neg == has_pos && has_pos == has_neG)
+                if (isPositiveA == isPositiveB && isPositiveB == isPositiveC)
                 {
                     return indexTriangle;
                 }

@@ -1016,16 +1016,16 @@ namespace Caldaria.Toolcaz.UTILS
             vectorInterpol[1] = vertexInterpolation[1] - p0[1];
 
             // Calculando Z en base de los planos.
-            double dist_x = vectorInterpol[0] * normalVector[0];
-            double dist_y = vectorInterpol[1] * normalVector[1];
+            double termX = vectorInterpol[0] * normalVector[0];
+            double termY = vectorInterpol[1] * normalVector[1];
             // This solves n·(P-P0)=0 for z: z = z0 - (nx(x-x0) + ny(y-y0))/nz. Example: vertices
             // (0,0,0),(1,0,1),(0,1,2) give n=(-1,-2,1). At (0.25,0.25) that gives z = 0.25 + 0.5 =
             // 0.75.
-            double dist_z = (-dist_x - dist_y + normalVector[2] * p0[2]) / normalVector[2];
+            double elevation = (-termX - termY + normalVector[2] * p0[2]) / normalVector[2];
 
             //Asignar Z
-            vertexInterpolation[2] = dist_z;
-            return dist_z;
+            vertexInterpolation[2] = elevation;
+            return elevation;
 
         }
         /// <summary>
