@@ -186,14 +186,14 @@ namespace Caldaria.Toolcaz.UTILS
                     lsColsValidTool = xls.ValidateColumns(SheetName, lsColsValidTool);
 
                     //pasa la prueba de estructura???
-                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool colFaltantes);
+                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool allColumnsFound);
                     
-                    if (colFaltantes)
+                    if (allColumnsFound)
                     {
                         //find the variable inside dictionary
-                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out colFaltantes);
+                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out allColumnsFound);
 
-                        if (colFaltantes) //si hay estructura correcta, pasar
+                        if (allColumnsFound) //si hay estructura correcta, pasar
                         {
 
                             //sql query
@@ -255,14 +255,14 @@ namespace Caldaria.Toolcaz.UTILS
                     lsColsValidTool = xls.ValidateColumns(SheetName, lsColsValidTool);
 
                     //pasa la prueba de estructura???
-                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool colFaltantes);
+                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool allColumnsFound);
                     
-                    if (colFaltantes)
+                    if (allColumnsFound)
                     {
                         //find the variable inside dictionary
-                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out colFaltantes);
+                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out allColumnsFound);
 
-                        if (colFaltantes) //si hay estructura correcta, pasar
+                        if (allColumnsFound) //si hay estructura correcta, pasar
                         {
 
                             //sql query
@@ -490,14 +490,14 @@ namespace Caldaria.Toolcaz.UTILS
                     lsColsValidTool = xls.ValidateColumns(SheetName, lsColsValidTool);
 
                     //pasa la prueba de estructura???
-                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool colFaltantes);
+                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool allColumnsFound);
                     
-                    if (colFaltantes)
+                    if (allColumnsFound)
                     {
                         //find the variable inside dictionary
-                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out colFaltantes);
+                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out allColumnsFound);
 
-                        if (colFaltantes) //si hay estructura correcta, pasar
+                        if (allColumnsFound) //si hay estructura correcta, pasar
                         {
 
                             //sql query
@@ -742,14 +742,14 @@ namespace Caldaria.Toolcaz.UTILS
                     lsColsValidTool = xls.ValidateColumns(SheetName, lsColsValidTool);
 
                     //pasa la prueba de estructura???
-                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool colFaltantes);
+                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool allColumnsFound);
                     
-                    if (colFaltantes)
+                    if (allColumnsFound)
                     {
                         //find the variable inside dictionary
-                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out colFaltantes);
+                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out allColumnsFound);
 
-                        if (colFaltantes) //si hay estructura correcta, pasar
+                        if (allColumnsFound) //si hay estructura correcta, pasar
                         {
 
                             //sql query
@@ -984,14 +984,14 @@ namespace Caldaria.Toolcaz.UTILS
                     lsColsValidTool = xls.ValidateColumns(SheetName, lsColsValidTool);
 
                     //pasa la prueba de estructura???
-                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool colFaltantes);
+                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool allColumnsFound);
                     
-                    if (colFaltantes)
+                    if (allColumnsFound)
                     {
                         //find the variable inside dictionary
-                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out colFaltantes);
+                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out allColumnsFound);
 
-                        if (colFaltantes) //si hay estructura correcta, pasar
+                        if (allColumnsFound) //si hay estructura correcta, pasar
                         {
 
                             //sql query

@@ -196,12 +196,12 @@ namespace Caldaria.Toolcaz.UTILS
                         { "ALL_COLUMNS", true }
                     };
                     mFields = mOLEDB.ValidateColumns(dataSheetName, mFields);
-                    mFields.TryGetValue("ALL_COLUMNS", out bool getColumn);
+                    mFields.TryGetValue("ALL_COLUMNS", out bool allColumnsFound);
 
-                    if (getColumn)
+                    if (allColumnsFound)
                     {
-                        mFields.TryGetValue("ALL_COLUMNS", out  getColumn);
-                        if (getColumn)
+                        mFields.TryGetValue("ALL_COLUMNS", out  allColumnsFound);
+                        if (allColumnsFound)
                         {
                             // Extración de datos
                             string sqlSelect = @"SELECT
