@@ -322,7 +322,7 @@ namespace Caldaria.Toolcaz.UTILS
             ProgressMeter mProgress = new ProgressMeter();
             StringBuilder mStructure = new StringBuilder();
             StringBuilder mStructurePoly = new StringBuilder();
-            StreamWriter ServerFile = null;
+            StreamWriter outputFile = null;
             try
             {
                 using (DocumentLock mDocumentLock = mDocument.LockDocument())
@@ -336,13 +336,13 @@ namespace Caldaria.Toolcaz.UTILS
                         // Only MESH entities can be selected. Anything that does not open as a
                         // SubDMesh is skipped.
                         SelectionFilter mFilter = new SelectionFilter(mFilterType);
-                        PromptSelectionResult selTGN = mDocument.Editor.GetSelection(mFilter);
-                        if (selTGN.Status == PromptStatus.OK)
+                        PromptSelectionResult selMeshes = mDocument.Editor.GetSelection(mFilter);
+                        if (selMeshes.Status == PromptStatus.OK)
                         {
                             // Crear archivo SQL
-                            ServerFile = ClassOLEDB.CreateTextFile("TIN_SQL.sql", "SQL File | *.sql");
+                            outputFile = ClassOLEDB.CreateTextFile("TIN_SQL.sql", "SQL File | *.sql");
                             int numOfTIN = 0;
-                            SelectionSet curSel = selTGN.Value;
+                            SelectionSet curSel = selMeshes.Value;
                             foreach (SelectedObject selObject in curSel)
                             {
                                 if (selObject != null)
@@ -361,20 +361,20 @@ namespace Caldaria.Toolcaz.UTILS
                                         // count+1. Example: [3,0,1,2,3,2,1,3] holds faces starting
                                         // at 0 and 4.
                                         int[] mListTopology = mMesh.FaceArray.ToArray();
-                                        int mRelations = 0;
+                                        int faceVertexCount = 0;
                                         int mPolys = 0;
                                         double mZA = 0;
                                         double mZB = 0;
                                         double mZC = 0;
-                                        for (int i = 0; i < mListTopology.Length; i += mRelations + 1)
+                                        for (int i = 0; i < mListTopology.Length; i += faceVertexCount + 1)
                                         {
                                             mPolys++;
                                             mStructure.Append("INSERT INTO `topo_tin` (`TRIANGLE`,`ZA`,`ZB`,`ZC`) VALUES(GeomFromText('POLYGON((");
-                                            mRelations = mListTopology[i];
-                                            int _ascii = (int)'A';
-                                            for (int j = i + 1; j <= i + mRelations; j++)
+                                            faceVertexCount = mListTopology[i];
+                                            int vertexLetter = 'A';
+                                            for (int j = i + 1; j <= i + faceVertexCount; j++)
                                             {
-                                                switch (_ascii)
+                                                switch (vertexLetter)
                                                 {
                                                     case 'A':
                                                         mZA = mMesh.Vertices[mListTopology[j]].Z;
@@ -396,7 +396,7 @@ namespace Caldaria.Toolcaz.UTILS
 
                                                 mStructure.Append(mMesh.Vertices[mListTopology[j]].X.ToString(CultureInfo.InvariantCulture) + " " + 
                                                                      mMesh.Vertices[mListTopology[j]].Y.ToString(CultureInfo.InvariantCulture) + " ,");
-                                                _ascii++;
+                                                vertexLetter++;
                                             }
                                             // The second argument of GeomFromText is the SRID,
                                             // here 0.
@@ -418,7 +418,7 @@ namespace Caldaria.Toolcaz.UTILS
                                         }
                                         // One line is written per mesh, and the builder is cleared
                                         // so the next mesh starts empty.
-                                        ServerFile.WriteLine(mStructure);
+                                        outputFile.WriteLine(mStructure);
                                         mStructure.Clear();
                                     }
                                 }
@@ -439,9 +439,9 @@ namespace Caldaria.Toolcaz.UTILS
             {
                 mProgress.Stop();
                 mProgress.Dispose();
-                if (ServerFile != null)
+                if (outputFile != null)
                 {
-                    ServerFile.Close();
+                    outputFile.Close();
                     MessageBox.Show("Proceso terminado", "Estado",
                             MessageBoxButtons.OK, MessageBoxIcon.Information);
                     mDocument.Editor.WriteMessage("\n{0}", "Proceso terminado...");
@@ -465,7 +465,7 @@ namespace Caldaria.Toolcaz.UTILS
             Database mDatabase = mDocument.Database;
             ProgressMeter mProgress = new ProgressMeter();
             StringBuilder mStructure = new StringBuilder();
-            StreamWriter ServerFile = null;
+            StreamWriter outputFile = null;
             try
             {
                 using (DocumentLock mDocumentLock = mDocument.LockDocument())
@@ -475,14 +475,14 @@ namespace Caldaria.Toolcaz.UTILS
                         // Seleccionar todos los TIN en el plano
                         TypedValue[] mFilterType = new TypedValue[1] { new TypedValue((int)DxfCode.Start, "MESH") };
                         SelectionFilter mFilter = new SelectionFilter(mFilterType);
-                        PromptSelectionResult selTGN = mDocument.Editor.GetSelection(mFilter);
-                        if (selTGN.Status == PromptStatus.OK)
+                        PromptSelectionResult selMeshes = mDocument.Editor.GetSelection(mFilter);
+                        if (selMeshes.Status == PromptStatus.OK)
                         {
                             // Crear archivo JSON
-                            ServerFile = ClassOLEDB.CreateTextFile("TIN_JSON.json", "JSON File | *.json");
+                            outputFile = ClassOLEDB.CreateTextFile("TIN_JSON.json", "JSON File | *.json");
                             mStructure.Append("[");
                             int numOfTIN = 0;
-                            SelectionSet curSel = selTGN.Value;
+                            SelectionSet curSel = selMeshes.Value;
                             foreach (SelectedObject selObject in curSel)
                             {
                                 if (selObject != null)
@@ -497,17 +497,17 @@ namespace Caldaria.Toolcaz.UTILS
                                         mProgress.Start("Analizando TIN: " + numOfTIN);
 
                                         int[] mListTopology = mMesh.FaceArray.ToArray();
-                                        int mRelations = 0;
+                                        int faceVertexCount = 0;
                                         int mPolys = 0;
-                                        for (int i = 0; i < mListTopology.Length; i += mRelations + 1)
+                                        for (int i = 0; i < mListTopology.Length; i += faceVertexCount + 1)
                                         {
                                             mStructure.Append("{");
                                             mPolys++;
-                                            mRelations = mListTopology[i];
-                                            int _ascii = (int)'A';
-                                            for (int j = i + 1; j <= i + mRelations; j++)
+                                            faceVertexCount = mListTopology[i];
+                                            int vertexLetter = 'A';
+                                            for (int j = i + 1; j <= i + faceVertexCount; j++)
                                             {
-                                                switch (_ascii)
+                                                switch (vertexLetter)
                                                 {
                                                     case 'A':
                                                         mStructure.Append("\"a\":");
@@ -531,8 +531,8 @@ namespace Caldaria.Toolcaz.UTILS
                                                 mStructure.Append("}");
                                                 // A comma separates the vertex objects; none follows
                                                 // the third.
-                                                if (_ascii != 'C') mStructure.Append(",");
-                                                _ascii++;
+                                                if (vertexLetter != 'C') mStructure.Append(",");
+                                                vertexLetter++;
                                             }
                                             mStructure.Append("}");
                                             // A comma follows every face except the last face of
@@ -552,7 +552,7 @@ namespace Caldaria.Toolcaz.UTILS
                             mStructure.Append("]");
                             // The whole document is built in memory and written once, after the
                             // closing bracket.
-                            ServerFile.Write(mStructure);
+                            outputFile.Write(mStructure);
                         }
                     }
                 }
@@ -569,9 +569,9 @@ namespace Caldaria.Toolcaz.UTILS
             {
                 mProgress.Stop();
                 mProgress.Dispose();
-                if (ServerFile != null)
+                if (outputFile != null)
                 {
-                    ServerFile.Close();
+                    outputFile.Close();
                     MessageBox.Show("Proceso terminado", "Estado",
                             MessageBoxButtons.OK, MessageBoxIcon.Information);
                     mDocument.Editor.WriteMessage("\n{0}", "Proceso terminado...");
