@@ -150,7 +150,7 @@ namespace Caldaria.Toolcaz.UTILS
                 MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
-            bool _isProcessed = false;
+            bool _isFailed = false;
             // Contador de ticks de tiempo de carga
             int mThreadSleepTime = 5;
             Document mDocument = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
@@ -240,7 +240,7 @@ namespace Caldaria.Toolcaz.UTILS
                     mEditor.WriteMessage("\nArchivo reporte: {0}", mOLEDB.FilePathReport);
                     // The flag tells finally to report that nothing was drawn. The return below
                     // still runs finally.
-                    _isProcessed = true;
+                    _isFailed = true;
                     mProgress.Stop();
                     // Abortar proceso
                     return;
@@ -300,7 +300,7 @@ namespace Caldaria.Toolcaz.UTILS
                 Utilities.DeleteCopyFile(mTempFileExcel);
                 System.Windows.Forms.Application.RemoveMessageFilter(message_filter);
 
-                if (_isProcessed || mOLEDB.IsError)
+                if (_isFailed || mOLEDB.IsError)
                 {
                     mEditor.WriteMessage("\n{0}", "Error: Archivo no dibujado!!!");
                 }
@@ -655,9 +655,9 @@ namespace Caldaria.Toolcaz.UTILS
                 // kept. There is no tolerance: 10.0 and 10.0000001 stay as two points.
                 for (int i = 0; i < nv; i++)
                 {
-                    vc_x[i] = (double)mPoints[j].X;
-                    vc_y[i] = (double)mPoints[j].Y;
-                    vc_z[i] = (double)mPoints[j].Z;
+                    vc_x[i] = mPoints[j].X;
+                    vc_y[i] = mPoints[j].Y;
+                    vc_z[i] = mPoints[j].Z;
                     int k = 0;
                     while (k < i)
                     {
@@ -731,8 +731,8 @@ namespace Caldaria.Toolcaz.UTILS
                 // Calcula la triangulación
                 for (int i = 0; i < nv; i++) //go through Points from begining to end
                 {
-                    double xp = (double)vc_x[i];
-                    double yp = (double)vc_y[i];
+                    double xp = vc_x[i];
+                    double yp = vc_y[i];
                     edge_count = 0;//the edge buffer is cleared for use
                     for (j = 0; j < cur_dv; j++) //go through Delaunay Triangles checking coordinates
                     {
@@ -801,10 +801,10 @@ namespace Caldaria.Toolcaz.UTILS
                         v_b[cur_dv] = edge_delete_j[j];
                         v_c[cur_dv] = i;
 
-                        bool oldTriangle = circum(vc_x[v_a[cur_dv]], vc_y[v_a[cur_dv]], vc_x[v_b[cur_dv]], vc_y[v_b[cur_dv]], vc_x[v_c[cur_dv]], vc_y[v_c[cur_dv]],
+                        bool isWellShaped = circum(vc_x[v_a[cur_dv]], vc_y[v_a[cur_dv]], vc_x[v_b[cur_dv]], vc_y[v_b[cur_dv]], vc_x[v_c[cur_dv]], vc_y[v_c[cur_dv]],
                                                    ref v_xc[cur_dv], ref v_yc[cur_dv], ref v_r[cur_dv]);
                         //find the circumcenters of the new Triangles
-                        if (!oldTriangle)  // Cuenta los triángulos muy delgados
+                        if (!isWellShaped)  // Cuenta los triángulos muy delgados
                         {
                             // circum returns false for nearly collinear vertices. The triangle is
                             // still stored; it is only counted for the thin-triangle warning.
@@ -886,12 +886,12 @@ namespace Caldaria.Toolcaz.UTILS
 
                 // Almacenar triángulos
                 int[] mListFaces = mFaces.ToArray();
-                int mNumFaces = 0;
-                for (int i = 0; i < mListFaces.Length; i += mNumFaces + 1)
+                int faceVertexCount = 0;
+                for (int i = 0; i < mListFaces.Length; i += faceVertexCount + 1)
                 {
-                    mNumFaces = mListFaces[i];
+                    faceVertexCount = mListFaces[i];
                     List<Point3d> _triangle = new List<Point3d>();
-                    for (j = i + 1; j <= i + mNumFaces; j++)
+                    for (j = i + 1; j <= i + faceVertexCount; j++)
                     {
                         Point3d _point = new Point3d(mVertexs[mListFaces[j]].X,
                                                      mVertexs[mListFaces[j]].Y,
@@ -914,10 +914,10 @@ namespace Caldaria.Toolcaz.UTILS
         /// </summary>
         public int FindTriangleOfPoint2D(double[] Interpol)
         {
-            int namTri = -1;
+            int triangleIndex = -1;
             foreach (List<Point3d> _triangle in Triangles)
             {
-                namTri++;
+                triangleIndex++;
                 // Puntos del triángulo actual
                 double[] p0 = new double[2];
                 p0[0] = _triangle[0].X;
@@ -951,7 +951,7 @@ namespace Caldaria.Toolcaz.UTILS
                 b3 = d3 > 0;
                 // Validar si es el triángulo correspondiente
                 if (b1 == b2 && b2 == b3)
-                    return namTri;
+                    return triangleIndex;
                 
             }
             return -9999;
@@ -1035,10 +1035,10 @@ namespace Caldaria.Toolcaz.UTILS
         /// </summary>
         public int Deprecado_FindTriangleOfPoint2D(double[] Interpol)
         {
-            int namTri = -1;
+            int triangleIndex = -1;
             foreach (List<Point3d> _triangle in Triangles)
             {
-                namTri++;
+                triangleIndex++;
                 // Puntos del triángulo actual
                 double[] p0 = new double[2];
                 p0[0] = _triangle[0].X;
@@ -1078,7 +1078,7 @@ namespace Caldaria.Toolcaz.UTILS
                     // Validar si es el triángulo correspondiente
                     if (a >= 0 && b >= 0 && (a + b) <= 1)
                     {
-                        return namTri;
+                        return triangleIndex;
                     }
                 }
                 catch (DivideByZeroException)
