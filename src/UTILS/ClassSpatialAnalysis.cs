@@ -55,18 +55,16 @@ namespace Caldaria.Toolcaz.UTILS
                 double xCoordInter = 0.0, yCoordInter = 0.0;
 
 
-                double sqrtA = 0.0;
                 double senA = 0.0, cosA = 0.0;
 
                 double distance = Geometry.Distancia(from, to);
                 // Equals |from.y − to.y|.
-                double arcsenoA = Geometry.Distancia(0, from.y - to.y);
-                double arcsenoB = Geometry.Distancia(0, to.y - from.y);
+                double absDeltaY = Geometry.Distancia(0, from.y - to.y);
 
                 // p2Angle is the angle to the horizontal, in [0, π/2]. Coincident points give 0/0
                 // = NaN.
-                double p2Angle = Math.Asin(arcsenoA / distance);
-                p2Angle = Geometry.ArcSin(arcsenoA / distance);
+                double p2Angle = Math.Asin(absDeltaY / distance);
+                p2Angle = Geometry.ArcSin(absDeltaY / distance);
 
                 // Turns the reference angle into a full direction angle by quadrant. A point
                 // straight right or straight up keeps myAngle 0; straight left or down is taken as
@@ -80,15 +78,15 @@ namespace Caldaria.Toolcaz.UTILS
                 // reference angle. Coincident points (NaN) match no branch and leave the result at
                 // (0,0).
                 if (myAngle < (Math.PI / 2.0))  {
-                    sqrtA = delta * Math.Sin(p2Angle);
+                    senA  = delta * Math.Sin(p2Angle);
                     cosA  = delta * Math.Cos(p2Angle);
                     xCoordInter = from.x + cosA;
-                    yCoordInter = from.y + sqrtA;
+                    yCoordInter = from.y + senA;
                 } else if (myAngle > (Math.PI / 2.0) && myAngle < (Math.PI)) {
-                    sqrtA = delta * Math.Sin(p2Angle);
+                    senA  = delta * Math.Sin(p2Angle);
                     cosA  = delta * Math.Cos(p2Angle);
                     xCoordInter = from.x - cosA;
-                    yCoordInter = from.y + sqrtA;
+                    yCoordInter = from.y + senA;
                 } else if (myAngle > (Math.PI / 2.0) && myAngle <= (3 * (Math.PI / 2.0))) {
                     cosA  = delta * Math.Cos(p2Angle);
                     senA  = delta * Math.Sin(p2Angle);
