@@ -24,7 +24,7 @@ namespace Caldaria.Toolcaz.UTILS
             return listLayerInfo;
         }
 
-        public static void LayerSetEditAuthotization(Transaction trx, ObjectIdCollection layers, bool edit)
+        public static void LayerSetEditAuthorization(Transaction trx, ObjectIdCollection layers, bool edit)
         {
             // Iterate over the layers and set IsEditEnabled propertie
             foreach (ObjectId id in layers)
@@ -98,7 +98,7 @@ namespace Caldaria.Toolcaz.UTILS
         /// </summary>
         /// <param name="azimut"></param>
         /// <returns></returns>
-        public static double AzimutConersion(double azimut)
+        public static double AzimutConversion(double azimut)
         {
             double ang = (450 - azimut);
             if (ang < 0)
