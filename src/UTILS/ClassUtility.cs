@@ -625,17 +625,17 @@ namespace Caldaria.Toolcaz.UTILS
             /// Fills rutas with every simple route from s to d as lists of names; routes accumulate
             /// across calls and numPath is never reset.
             /// </summary>
-            public void PrintAllPaths(int s, int d)
+            public void FindAllPaths(int s, int d)
             {
                 bool[] isVisited = new bool[this.v];
                 List<int> localPathList = new List<int>();
                 localPathList.Add(s);
 
-                this.PrintAllPathsUtil(s, d, isVisited, localPathList);
+                this.FindPathsFrom(s, d, isVisited, localPathList);
 
             }
 
-            private void PrintAllPathsUtil(int u, int d, bool[] isVisited,
+            private void FindPathsFrom(int u, int d, bool[] isVisited,
                                     List<int> localPathList)
             {
 
@@ -677,7 +677,7 @@ namespace Caldaria.Toolcaz.UTILS
                         {
                             // store current node in path[]
                             localPathList.Add(i);
-                            this.PrintAllPathsUtil(i, d, isVisited, localPathList);
+                            this.FindPathsFrom(i, d, isVisited, localPathList);
 
                             // remove current node in path[]
                             localPathList.Remove(i);

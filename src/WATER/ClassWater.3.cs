@@ -578,7 +578,7 @@ namespace Caldaria.Toolcaz.WATER
 
                 // Searches with the vertex indices mapped from the start and end names. The routes
                 // are read afterwards from grafo.rutas.
-                grafo.PrintAllPaths(grafo.mapeo[STARTNODE], grafo.mapeo[ENDNODE]);
+                grafo.FindAllPaths(grafo.mapeo[STARTNODE], grafo.mapeo[ENDNODE]);
 
                 SaveFileDialog sfd = new SaveFileDialog()
                 {
@@ -708,7 +708,7 @@ namespace Caldaria.Toolcaz.WATER
 
             // Output goes to the debug listener, not to the editor.
             System.Diagnostics.Debug.Write("Following are all different paths from " + from.ToString() + " to " + to.ToString() + "\n");
-            g.PrintAllPaths(from, to);
+            g.FindAllPaths(from, to);
         }
 
 
