@@ -492,7 +492,7 @@ namespace Caldaria.Toolcaz.UTILS
 
             public static string GetPathFile(string title)
             {
-                OpenFileDialog gtePath = new OpenFileDialog
+                OpenFileDialog openFileDialog = new OpenFileDialog
                 {
                     Title = title,
                     Filter = "Excel 97 a Excel 2003 (*.xls)|*.xls|" +
@@ -500,9 +500,9 @@ namespace Caldaria.Toolcaz.UTILS
                                      "Libro de Excel habilitado para macros (*.xlsm)|*.xlsm",
                     FilterIndex = 2
                 };
-                if (gtePath.ShowDialog() == DialogResult.OK)
+                if (openFileDialog.ShowDialog() == DialogResult.OK)
                 {
-                    return gtePath.FileName;
+                    return openFileDialog.FileName;
                 }
                 else
                 {
@@ -557,15 +557,15 @@ namespace Caldaria.Toolcaz.UTILS
 
             public static string GetPathFileINP(string title)
             {
-                OpenFileDialog gtePath = new OpenFileDialog
+                OpenFileDialog openFileDialog = new OpenFileDialog
                 {
                     Title = "Archivo de datos (INP)",
                     Filter = "Achivo de datos (*.inp)|*.inp",
                     FilterIndex = 2
                 };
-                if (gtePath.ShowDialog() == DialogResult.OK)
+                if (openFileDialog.ShowDialog() == DialogResult.OK)
                 {
-                    return gtePath.FileName;
+                    return openFileDialog.FileName;
                 }
                 else
                 {
