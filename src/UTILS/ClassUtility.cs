@@ -414,7 +414,7 @@ namespace Caldaria.Toolcaz.UTILS
             /// </summary>
             public static (bool, string) ConvertToPersonalFormat(string myVal, string typeFormat)
             {
-                bool value = true;
+                bool isConverted = true;
                 string strVal;
                 switch (typeFormat.ToUpper())
                 {
@@ -427,7 +427,7 @@ namespace Caldaria.Toolcaz.UTILS
                         catch (System.Exception ex)
                         {
                             strVal = myVal;
-                            value = false;
+                            isConverted = false;
                             Debug.Write(ex.Message);
                         }
                         break;
@@ -440,7 +440,7 @@ namespace Caldaria.Toolcaz.UTILS
                         catch (System.Exception ex)
                         {
                             strVal = myVal;
-                            value = false;
+                            isConverted = false;
                             Debug.Write(ex.Message);
                         }
                         break;
@@ -453,7 +453,7 @@ namespace Caldaria.Toolcaz.UTILS
                         catch (System.Exception ex)
                         {
                             strVal = myVal;
-                            value = false;
+                            isConverted = false;
                             Debug.Write(ex.Message);
                         }
                         break;
@@ -468,13 +468,13 @@ namespace Caldaria.Toolcaz.UTILS
                         catch (System.Exception ex)
                         {
                             strVal = myVal;
-                            value = false;
+                            isConverted = false;
                             Debug.Write(ex.Message);
                         }
                         break;
                 }
 
-                return (value, strVal);
+                return (isConverted, strVal);
             }
             public static string DMS(double angle)
             {
