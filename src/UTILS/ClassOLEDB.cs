@@ -497,9 +497,8 @@ namespace Caldaria.Toolcaz.UTILS {
             // Creamos un File, abrimos un FileStream y lo aceptamos como parámetro en el StreamWriter
             FileInfo fileInfo = new FileInfo(saveFileDialog1.FileName);
             FileStream fileStream = fileInfo.Open(FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
-            StreamWriter sw = new StreamWriter(fileStream);
 
-            return sw;
+            return new StreamWriter(fileStream);
         }
 
         /// <summary>

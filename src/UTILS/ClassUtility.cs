@@ -480,14 +480,12 @@ namespace Caldaria.Toolcaz.UTILS
             {
                 //Create string variables to hold D M S each as its own string
                 string D, M, S;
-                string strAngle;
                 double sec = Math.Round(angle * 3600);
                 D = Math.Floor(sec / 3600).ToString("00");
                 M = Math.Floor(sec % 3600 / 60).ToString("00");
                 S = (sec % 60).ToString("00");
                 //Return the combination of D, M and S as a single string
-                strAngle = D + "°" + M + "'" + S + "\"";
-                return strAngle;
+                return D + "°" + M + "'" + S + "\"";
             }
 
             public static string GetPathFile(string title)
