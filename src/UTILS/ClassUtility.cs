@@ -583,22 +583,22 @@ namespace Caldaria.Toolcaz.UTILS
             public Dictionary<string, int> mapeo;
             public int numMaxPath = 0;
             private int numPath = 0;
-            int v;
+            int numVertices;
             List<int>[] adjList;
             public Graph(int vertices)
             {
 
                 this.mapeo = new Dictionary<string, int>();
                 rutas = new List<List<string>>();
-                this.v = vertices;
+                this.numVertices = vertices;
                 this.InitAdjList();
             }
 
             private void InitAdjList()
             {
-                this.adjList = new List<int>[this.v];
+                this.adjList = new List<int>[this.numVertices];
 
-                for (int i = 0; i < this.v; i++)
+                for (int i = 0; i < this.numVertices; i++)
                 {
                     this.adjList[i] = new List<int>();
                 }
@@ -625,7 +625,7 @@ namespace Caldaria.Toolcaz.UTILS
             /// </summary>
             public void FindAllPaths(int s, int d)
             {
-                bool[] isVisited = new bool[this.v];
+                bool[] isVisited = new bool[this.numVertices];
                 List<int> localPathList = new List<int>();
                 localPathList.Add(s);
 
