@@ -47,9 +47,9 @@ namespace Caldaria.Toolcaz.UTILS
             return list;
         }
 
-        public static string NameClass(ObjectId idMtxt)
+        public static string NameClass(ObjectId id)
         {
-            return idMtxt.ObjectClass.Name;
+            return id.ObjectClass.Name;
 
         }
 
