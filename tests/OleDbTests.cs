@@ -94,7 +94,7 @@ namespace Toolcaz.Tests
             var cols = ole.ValidateColumns("BLOCKS", new Dictionary<string, bool> { { "ID", false }, { "X_COORD", false }, { "DIAMETER", false }, { "ALL_COLUMNS", true } });
             Assert.True(cols["ID"] && cols["X_COORD"]);
             Assert.False(cols["ALL_COLUMNS"]);
-            Assert.Equal("\nHoja [BLOCKS]:\n *DIAMETER", ole.FailFiledsXLS);
+            Assert.Equal("\nHoja [BLOCKS]:\n *DIAMETER", ole.FailFieldsXLS);
 
             // SELECT DISTINCT col … WHERE col IS NOT NULL OR col <> '': the drawing has layer 0 and
             // linetype Continuous only

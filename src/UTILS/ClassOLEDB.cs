@@ -36,7 +36,7 @@ namespace Caldaria.Toolcaz.UTILS {
         public bool IsError = false;
         public string MsgException = String.Empty;
         public string FilePathReport = String.Empty;
-        public string FailFiledsXLS = String.Empty;
+        public string FailFieldsXLS = String.Empty;
         public string FailBlocks = String.Empty;
         public string FailLayers = String.Empty;
         public string FailLinetypes = String.Empty;
@@ -214,7 +214,7 @@ namespace Caldaria.Toolcaz.UTILS {
             }
 
             if (fail_columnsXLS != string.Empty) {
-                FailFiledsXLS = FailFiledsXLS + "\nHoja [" + mySheet + "]:" + fail_columnsXLS;
+                FailFieldsXLS = FailFieldsXLS + "\nHoja [" + mySheet + "]:" + fail_columnsXLS;
                 IsError = true;
                 // When any column is missing, the "ALL_COLUMNS" key is set to false so callers can
                 // test a single flag.
@@ -410,10 +410,10 @@ namespace Caldaria.Toolcaz.UTILS {
                 report += FailGeneral;
             }
             
-            if (FailFiledsXLS != string.Empty) {
+            if (FailFieldsXLS != string.Empty) {
                 report += "\n\n------------ --------------------------- ------------";
                 report += "\n------------ COLUMNAS FALTANTES EN EXCEL ------------";
-                report += FailFiledsXLS;
+                report += FailFieldsXLS;
             }
 
             if (FailBlocks != string.Empty) {
