@@ -312,8 +312,7 @@ namespace Caldaria.Toolcaz.UTILS
                 foreach (DataRow rowTOPO in RowsAllTOPO)
                 {
                     lElevationTOPO[indexTOPO] = Convert.ToDouble(rowTOPO["ELEVATION"].ToString().Trim());
-                    Point MyCoordenada = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
-                    lpTOPO[indexTOPO] = MyCoordenada;
+                    lpTOPO[indexTOPO] = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
                     indexTOPO++;
                 }
 
@@ -551,8 +550,7 @@ namespace Caldaria.Toolcaz.UTILS
                 foreach (DataRow rowTOPO in RowsAllTOPO)
                 {
                     lElevationTOPO[indexTOPO] = Convert.ToDouble(rowTOPO["ELEVATION"].ToString().Trim());
-                    Point MyCoordenada = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
-                    lpTOPO[indexTOPO] = MyCoordenada;
+                    lpTOPO[indexTOPO] = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
                     indexTOPO++;
                 }
 
@@ -803,8 +801,7 @@ namespace Caldaria.Toolcaz.UTILS
                 foreach (DataRow rowTOPO in RowsAllTOPO)
                 {
                     lElevationTOPO[indexTOPO] = Convert.ToDouble(rowTOPO["ELEVATION"].ToString().Trim());
-                    Point MyCoordenada = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
-                    lpTOPO[indexTOPO] = MyCoordenada;
+                    lpTOPO[indexTOPO] = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
                     indexTOPO++;
                 }
 
@@ -1043,8 +1040,7 @@ namespace Caldaria.Toolcaz.UTILS
                 foreach (DataRow rowTOPO in RowsAllTOPO)
                 {
                     lElevationTOPO[indexTOPO] = Convert.ToDouble(rowTOPO["ELEVATION"].ToString().Trim());
-                    Point MyCoordenada = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
-                    lpTOPO[indexTOPO] = MyCoordenada;
+                    lpTOPO[indexTOPO] = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
                     indexTOPO++;
                 }
 
@@ -1165,8 +1161,7 @@ namespace Caldaria.Toolcaz.UTILS
             foreach (DataRow rowTOPO in rowsTopo)
             {
                 lElevationTOPO[indexTOPO] = Convert.ToDouble(rowTOPO["ELEVATION"].ToString().Trim());
-                Point MyCoordenada = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
-                lpTOPO[indexTOPO] = MyCoordenada;
+                lpTOPO[indexTOPO] = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
                 indexTOPO++;
             }
 
