@@ -643,8 +643,8 @@ namespace Caldaria.Toolcaz.UTILS
 
                 int edge_count;
 
-                int[] edge_delete = new int[(maxpoints * 2 + 1)];
-                int[] edge_delete_j = new int[(maxpoints * 2 + 1)];
+                int[] edge_from = new int[(maxpoints * 2 + 1)];
+                int[] edge_to = new int[(maxpoints * 2 + 1)];
 
 
                 //COPIAR TOPOGRAFIA
@@ -744,14 +744,14 @@ namespace Caldaria.Toolcaz.UTILS
                         if (dist_x * dist_x + dist_y * dist_y - v_r[j] < 0) // add Point to forming list of ts not containing point
                         {
                             //3 new edges are added and the triangle is flagged for deletion
-                            edge_delete[edge_count] = v_a[j];
-                            edge_delete_j[edge_count] = v_b[j];
+                            edge_from[edge_count] = v_a[j];
+                            edge_to[edge_count] = v_b[j];
                             edge_count++; // Actualiza contador de lados
-                            edge_delete[edge_count] = v_b[j];
-                            edge_delete_j[edge_count] = v_c[j];
+                            edge_from[edge_count] = v_b[j];
+                            edge_to[edge_count] = v_c[j];
                             edge_count++;
-                            edge_delete[edge_count] = v_c[j];
-                            edge_delete_j[edge_count] = v_a[j];
+                            edge_from[edge_count] = v_c[j];
+                            edge_to[edge_count] = v_a[j];
                             edge_count++;
                             cur_dv--;//triangle no longer added as hasn't been cleared of Points yet
                             // The last triangle is swapped into slot j and the count shrinks. The
@@ -779,12 +779,12 @@ namespace Caldaria.Toolcaz.UTILS
                             // direction, so only a reversed pair counts as a match. Both copies
                             // are marked -1 and dropped, which leaves only the outline of the hole
                             // around point i.
-                            if (edge_delete[j] == edge_delete_j[k] && edge_delete_j[j] == edge_delete[k])
+                            if (edge_from[j] == edge_to[k] && edge_to[j] == edge_from[k])
                             {
-                                edge_delete[j] = -1;
-                                edge_delete_j[j] = -1;
-                                edge_delete[k] = -1;
-                                edge_delete_j[k] = -1;
+                                edge_from[j] = -1;
+                                edge_to[j] = -1;
+                                edge_from[k] = -1;
+                                edge_to[k] = -1;
                             }
                             k++;
                         }
@@ -792,13 +792,13 @@ namespace Caldaria.Toolcaz.UTILS
 
                     for (j = 0; j < edge_count; j++)// create the new Triangles
                     {
-                        if (edge_delete[j] < 0 || edge_delete_j[j] < 0) continue; // Se continua si los puntos fueron eliminados de edge o edge_idel
+                        if (edge_from[j] < 0 || edge_to[j] < 0) continue; // Se continua si los puntos fueron eliminados de edge_from o edge_to
 
                         // Each remaining outline edge is joined to point i. The edge keeps its
                         // direction, so the new triangle has the same winding as the triangle it
                         // came from.
-                        v_a[cur_dv] = edge_delete[j];
-                        v_b[cur_dv] = edge_delete_j[j];
+                        v_a[cur_dv] = edge_from[j];
+                        v_b[cur_dv] = edge_to[j];
                         v_c[cur_dv] = i;
 
                         bool isWellShaped = circum(vc_x[v_a[cur_dv]], vc_y[v_a[cur_dv]], vc_x[v_b[cur_dv]], vc_y[v_b[cur_dv]], vc_x[v_c[cur_dv]], vc_y[v_c[cur_dv]],
