@@ -66,7 +66,7 @@ namespace DelaunatorSharp
             else { hull.Add(ids[0]); hull.Add(c); for (int i = k - 1; i > 0; i--) hull.Add(ids[i]); }
 
             for (int j = k + 1; j < ids.Count; j++) AddOutside(ids[j], hull);
-            // built counter-clockwise, given clockwise: ClassTopography.IsPointInsideTrianqle2D takes a
+            // built counter-clockwise, given clockwise: ClassTopography.FindTriangleOfPoint2D takes a
             // point on an edge or vertex as inside only with the package's winding
             Triangles = new int[tri.Count];
             for (int t = 0; t < tri.Count; t += 3) { Triangles[t] = tri[t]; Triangles[t + 1] = tri[t + 2]; Triangles[t + 2] = tri[t + 1]; }
