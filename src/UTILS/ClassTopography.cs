@@ -141,7 +141,7 @@ namespace Caldaria.Toolcaz.UTILS
 
             DataRowCollection RowsAllTOPO = null;
             DataRowCollection RowsAllPoints = null;
-            System.IO.StreamWriter w = null;
+            System.IO.StreamWriter outputFile = null;
 
             try
             {
@@ -320,7 +320,7 @@ namespace Caldaria.Toolcaz.UTILS
                 Delaunator MyDelaunator = new Delaunator(lpTOPO);
 
                 //Creando un archivo y especificando un filtro
-                w = ClassOLEDB.CreateTextFile("INTERPOLATION.txt", "TXT File | *.txt");
+                outputFile = ClassOLEDB.CreateTextFile("INTERPOLATION.txt", "TXT File | *.txt");
                 StringBuilder buildText = new StringBuilder();
                 buildText.Append("ID;X_COORD;Y_COORD;ELEVATION" + "\n");
 
@@ -344,14 +344,14 @@ namespace Caldaria.Toolcaz.UTILS
                     buildText.Append("\n");
                 }
 
-                w.WriteLine(buildText);
+                outputFile.WriteLine(buildText);
 
             }
             catch (System.Exception ex)
             {
                 // A failure after the output file was made leaves it empty: it is removed, and
                 // finally then reports the failure instead of success.
-                if (w != null) ClassOLEDB.DeleteTextFile(ref w);
+                if (outputFile != null) ClassOLEDB.DeleteTextFile(ref outputFile);
 
                 // Errors are routed by the exception message. "1" means the connection failed and
                 // "3" means the data failed validation, and only "3" saves a report. Any other
@@ -397,9 +397,9 @@ namespace Caldaria.Toolcaz.UTILS
                 System.Windows.Forms.Application.RemoveMessageFilter(filter);
 
                 //show messages
-                if (w != null)
+                if (outputFile != null)
                 {
-                    w.Close();
+                    outputFile.Close();
                     MessageBox.Show("Proceso terminado", "Estado", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     ed.WriteMessage("\n" + "{0}", "Proceso terminado...");
                 }
@@ -446,7 +446,7 @@ namespace Caldaria.Toolcaz.UTILS
             System.Windows.Forms.Application.AddMessageFilter(filter);
 
             DataRowCollection RowsAllTOPO = null;
-            System.IO.StreamWriter w = null;
+            System.IO.StreamWriter outputFile = null;
 
             try
             {
@@ -558,7 +558,7 @@ namespace Caldaria.Toolcaz.UTILS
                 var TINs = new Delaunator(lpTOPO);
 
                 //Creando un archivo y especificando un filtro
-                w = ClassOLEDB.CreateTextFile("TIN_SQL.sql", "SQL File | *.sql");
+                outputFile = ClassOLEDB.CreateTextFile("TIN_SQL.sql", "SQL File | *.sql");
                 StringBuilder buildText = new StringBuilder();
                 // Triangles is a flat array of three vertex indices per triangle, so the loop
                 // steps by 3.
@@ -602,7 +602,7 @@ namespace Caldaria.Toolcaz.UTILS
                     buildText.Append(");\n");
                 }
 
-                w.WriteLine(buildText);
+                outputFile.WriteLine(buildText);
 
             }
             catch (System.Exception ex)
@@ -648,9 +648,9 @@ namespace Caldaria.Toolcaz.UTILS
                 System.Windows.Forms.Application.RemoveMessageFilter(filter);
 
                 //show messages
-                if (w != null)
+                if (outputFile != null)
                 {
-                    w.Close();
+                    outputFile.Close();
                     MessageBox.Show("Proceso terminado", "Estado", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     ed.WriteMessage("\n" + "{0}", "Proceso terminado...");
                 }
@@ -698,7 +698,7 @@ namespace Caldaria.Toolcaz.UTILS
             System.Windows.Forms.Application.AddMessageFilter(filter);
 
             DataRowCollection RowsAllTOPO = null;
-            System.IO.StreamWriter w = null;
+            System.IO.StreamWriter outputFile = null;
 
             try
             {
@@ -809,7 +809,7 @@ namespace Caldaria.Toolcaz.UTILS
                 var TINs = new Delaunator(lpTOPO);
 
                 //Creando un archivo y especificando un filtro
-                w = ClassOLEDB.CreateTextFile("TIN_JSON.json", "JSON File | *.json");
+                outputFile = ClassOLEDB.CreateTextFile("TIN_JSON.json", "JSON File | *.json");
                 StringBuilder buildText = new StringBuilder();
                 //inicio cadena json
                 buildText.Append("[");
@@ -841,7 +841,7 @@ namespace Caldaria.Toolcaz.UTILS
                 //fin cadena json
                 buildText.Append("]");
 
-                w.WriteLine(buildText);
+                outputFile.WriteLine(buildText);
 
             }
             catch (System.Exception ex)
@@ -887,9 +887,9 @@ namespace Caldaria.Toolcaz.UTILS
                 System.Windows.Forms.Application.RemoveMessageFilter(filter);
 
                 //show messages
-                if (w != null)
+                if (outputFile != null)
                 {
-                    w.Close();
+                    outputFile.Close();
                     MessageBox.Show("Proceso terminado", "Estado", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     ed.WriteMessage("\n" + "{0}", "Proceso terminado...");
                 }
