@@ -141,7 +141,7 @@ namespace Caldaria.Toolcaz.UTILS
 
             DataRowCollection RowsAllTOPO = null;
             DataRowCollection RowsAllPoints = null;
-            System.IO.StreamWriter w = null;
+            System.IO.StreamWriter outputFile = null;
 
             try
             {
@@ -186,14 +186,14 @@ namespace Caldaria.Toolcaz.UTILS
                     lsColsValidTool = xls.ValidateColumns(SheetName, lsColsValidTool);
 
                     //pasa la prueba de estructura???
-                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool colFaltantes);
+                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool allColumnsFound);
                     
-                    if (colFaltantes)
+                    if (allColumnsFound)
                     {
                         //find the variable inside dictionary
-                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out colFaltantes);
+                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out allColumnsFound);
 
-                        if (colFaltantes) //si hay estructura correcta, pasar
+                        if (allColumnsFound) //si hay estructura correcta, pasar
                         {
 
                             //sql query
@@ -255,14 +255,14 @@ namespace Caldaria.Toolcaz.UTILS
                     lsColsValidTool = xls.ValidateColumns(SheetName, lsColsValidTool);
 
                     //pasa la prueba de estructura???
-                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool colFaltantes);
+                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool allColumnsFound);
                     
-                    if (colFaltantes)
+                    if (allColumnsFound)
                     {
                         //find the variable inside dictionary
-                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out colFaltantes);
+                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out allColumnsFound);
 
-                        if (colFaltantes) //si hay estructura correcta, pasar
+                        if (allColumnsFound) //si hay estructura correcta, pasar
                         {
 
                             //sql query
@@ -312,8 +312,7 @@ namespace Caldaria.Toolcaz.UTILS
                 foreach (DataRow rowTOPO in RowsAllTOPO)
                 {
                     lElevationTOPO[indexTOPO] = Convert.ToDouble(rowTOPO["ELEVATION"].ToString().Trim());
-                    Point MyCoordenada = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
-                    lpTOPO[indexTOPO] = MyCoordenada;
+                    lpTOPO[indexTOPO] = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
                     indexTOPO++;
                 }
 
@@ -321,7 +320,7 @@ namespace Caldaria.Toolcaz.UTILS
                 Delaunator MyDelaunator = new Delaunator(lpTOPO);
 
                 //Creando un archivo y especificando un filtro
-                w = ClassOLEDB.CreateTextFile("INTERPOLATION.txt", "TXT File | *.txt");
+                outputFile = ClassOLEDB.CreateTextFile("INTERPOLATION.txt", "TXT File | *.txt");
                 StringBuilder buildText = new StringBuilder();
                 buildText.Append("ID;X_COORD;Y_COORD;ELEVATION" + "\n");
 
@@ -345,14 +344,14 @@ namespace Caldaria.Toolcaz.UTILS
                     buildText.Append("\n");
                 }
 
-                w.WriteLine(buildText);
+                outputFile.WriteLine(buildText);
 
             }
             catch (System.Exception ex)
             {
                 // A failure after the output file was made leaves it empty: it is removed, and
                 // finally then reports the failure instead of success.
-                if (w != null) ClassOLEDB.DeleteTextFile(ref w);
+                if (outputFile != null) ClassOLEDB.DeleteTextFile(ref outputFile);
 
                 // Errors are routed by the exception message. "1" means the connection failed and
                 // "3" means the data failed validation, and only "3" saves a report. Any other
@@ -398,9 +397,9 @@ namespace Caldaria.Toolcaz.UTILS
                 System.Windows.Forms.Application.RemoveMessageFilter(filter);
 
                 //show messages
-                if (w != null)
+                if (outputFile != null)
                 {
-                    w.Close();
+                    outputFile.Close();
                     MessageBox.Show("Proceso terminado", "Estado", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     ed.WriteMessage("\n" + "{0}", "Proceso terminado...");
                 }
@@ -447,7 +446,7 @@ namespace Caldaria.Toolcaz.UTILS
             System.Windows.Forms.Application.AddMessageFilter(filter);
 
             DataRowCollection RowsAllTOPO = null;
-            System.IO.StreamWriter w = null;
+            System.IO.StreamWriter outputFile = null;
 
             try
             {
@@ -490,14 +489,14 @@ namespace Caldaria.Toolcaz.UTILS
                     lsColsValidTool = xls.ValidateColumns(SheetName, lsColsValidTool);
 
                     //pasa la prueba de estructura???
-                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool colFaltantes);
+                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool allColumnsFound);
                     
-                    if (colFaltantes)
+                    if (allColumnsFound)
                     {
                         //find the variable inside dictionary
-                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out colFaltantes);
+                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out allColumnsFound);
 
-                        if (colFaltantes) //si hay estructura correcta, pasar
+                        if (allColumnsFound) //si hay estructura correcta, pasar
                         {
 
                             //sql query
@@ -551,8 +550,7 @@ namespace Caldaria.Toolcaz.UTILS
                 foreach (DataRow rowTOPO in RowsAllTOPO)
                 {
                     lElevationTOPO[indexTOPO] = Convert.ToDouble(rowTOPO["ELEVATION"].ToString().Trim());
-                    Point MyCoordenada = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
-                    lpTOPO[indexTOPO] = MyCoordenada;
+                    lpTOPO[indexTOPO] = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
                     indexTOPO++;
                 }
 
@@ -560,7 +558,7 @@ namespace Caldaria.Toolcaz.UTILS
                 var TINs = new Delaunator(lpTOPO);
 
                 //Creando un archivo y especificando un filtro
-                w = ClassOLEDB.CreateTextFile("TIN_SQL.sql", "SQL File | *.sql");
+                outputFile = ClassOLEDB.CreateTextFile("TIN_SQL.sql", "SQL File | *.sql");
                 StringBuilder buildText = new StringBuilder();
                 // Triangles is a flat array of three vertex indices per triangle, so the loop
                 // steps by 3.
@@ -604,7 +602,7 @@ namespace Caldaria.Toolcaz.UTILS
                     buildText.Append(");\n");
                 }
 
-                w.WriteLine(buildText);
+                outputFile.WriteLine(buildText);
 
             }
             catch (System.Exception ex)
@@ -650,9 +648,9 @@ namespace Caldaria.Toolcaz.UTILS
                 System.Windows.Forms.Application.RemoveMessageFilter(filter);
 
                 //show messages
-                if (w != null)
+                if (outputFile != null)
                 {
-                    w.Close();
+                    outputFile.Close();
                     MessageBox.Show("Proceso terminado", "Estado", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     ed.WriteMessage("\n" + "{0}", "Proceso terminado...");
                 }
@@ -700,7 +698,7 @@ namespace Caldaria.Toolcaz.UTILS
             System.Windows.Forms.Application.AddMessageFilter(filter);
 
             DataRowCollection RowsAllTOPO = null;
-            System.IO.StreamWriter w = null;
+            System.IO.StreamWriter outputFile = null;
 
             try
             {
@@ -742,14 +740,14 @@ namespace Caldaria.Toolcaz.UTILS
                     lsColsValidTool = xls.ValidateColumns(SheetName, lsColsValidTool);
 
                     //pasa la prueba de estructura???
-                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool colFaltantes);
+                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool allColumnsFound);
                     
-                    if (colFaltantes)
+                    if (allColumnsFound)
                     {
                         //find the variable inside dictionary
-                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out colFaltantes);
+                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out allColumnsFound);
 
-                        if (colFaltantes) //si hay estructura correcta, pasar
+                        if (allColumnsFound) //si hay estructura correcta, pasar
                         {
 
                             //sql query
@@ -803,8 +801,7 @@ namespace Caldaria.Toolcaz.UTILS
                 foreach (DataRow rowTOPO in RowsAllTOPO)
                 {
                     lElevationTOPO[indexTOPO] = Convert.ToDouble(rowTOPO["ELEVATION"].ToString().Trim());
-                    Point MyCoordenada = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
-                    lpTOPO[indexTOPO] = MyCoordenada;
+                    lpTOPO[indexTOPO] = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
                     indexTOPO++;
                 }
 
@@ -812,7 +809,7 @@ namespace Caldaria.Toolcaz.UTILS
                 var TINs = new Delaunator(lpTOPO);
 
                 //Creando un archivo y especificando un filtro
-                w = ClassOLEDB.CreateTextFile("TIN_JSON.json", "JSON File | *.json");
+                outputFile = ClassOLEDB.CreateTextFile("TIN_JSON.json", "JSON File | *.json");
                 StringBuilder buildText = new StringBuilder();
                 //inicio cadena json
                 buildText.Append("[");
@@ -844,7 +841,7 @@ namespace Caldaria.Toolcaz.UTILS
                 //fin cadena json
                 buildText.Append("]");
 
-                w.WriteLine(buildText);
+                outputFile.WriteLine(buildText);
 
             }
             catch (System.Exception ex)
@@ -890,9 +887,9 @@ namespace Caldaria.Toolcaz.UTILS
                 System.Windows.Forms.Application.RemoveMessageFilter(filter);
 
                 //show messages
-                if (w != null)
+                if (outputFile != null)
                 {
-                    w.Close();
+                    outputFile.Close();
                     MessageBox.Show("Proceso terminado", "Estado", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     ed.WriteMessage("\n" + "{0}", "Proceso terminado...");
                 }
@@ -984,14 +981,14 @@ namespace Caldaria.Toolcaz.UTILS
                     lsColsValidTool = xls.ValidateColumns(SheetName, lsColsValidTool);
 
                     //pasa la prueba de estructura???
-                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool colFaltantes);
+                    lsColsValidTool.TryGetValue("ALL_COLUMNS", out bool allColumnsFound);
                     
-                    if (colFaltantes)
+                    if (allColumnsFound)
                     {
                         //find the variable inside dictionary
-                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out colFaltantes);
+                        lsColsValidTool.TryGetValue("ALL_COLUMNS", out allColumnsFound);
 
-                        if (colFaltantes) //si hay estructura correcta, pasar
+                        if (allColumnsFound) //si hay estructura correcta, pasar
                         {
 
                             //sql query
@@ -1043,8 +1040,7 @@ namespace Caldaria.Toolcaz.UTILS
                 foreach (DataRow rowTOPO in RowsAllTOPO)
                 {
                     lElevationTOPO[indexTOPO] = Convert.ToDouble(rowTOPO["ELEVATION"].ToString().Trim());
-                    Point MyCoordenada = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
-                    lpTOPO[indexTOPO] = MyCoordenada;
+                    lpTOPO[indexTOPO] = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
                     indexTOPO++;
                 }
 
@@ -1165,8 +1161,7 @@ namespace Caldaria.Toolcaz.UTILS
             foreach (DataRow rowTOPO in rowsTopo)
             {
                 lElevationTOPO[indexTOPO] = Convert.ToDouble(rowTOPO["ELEVATION"].ToString().Trim());
-                Point MyCoordenada = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
-                lpTOPO[indexTOPO] = MyCoordenada;
+                lpTOPO[indexTOPO] = new Point(Convert.ToDouble(rowTOPO["X_COORD"].ToString().Trim()), Convert.ToDouble(rowTOPO["Y_COORD"].ToString().Trim()));
                 indexTOPO++;
             }
 
@@ -1190,9 +1185,9 @@ namespace Caldaria.Toolcaz.UTILS
             newPuntoCoord[2] = -9999;
 
             //perform to find the triangle of the point sended to calculate Z
-            int indexExistPto = IsPointInsideTrianqle2D(mdtDelaunator, lpuntos, ptoInterpolate);
+            int indexExistPto = FindTriangleOfPoint2D(mdtDelaunator, lpuntos, ptoInterpolate);
 
-            // IsPointInsideTrianqle2D returns -9999 when nothing contains the point, so any
+            // FindTriangleOfPoint2D returns -9999 when nothing contains the point, so any
             // negative result is rejected here before it is used as an index.
             if (indexExistPto > mdtDelaunator.Triangles.Length || indexExistPto < 0) return -9999;
 
@@ -1227,12 +1222,12 @@ namespace Caldaria.Toolcaz.UTILS
             p0q[1] = newPuntoCoord[1] - p0[1];
 
             // Con esto se obtiene Z, "Ecuación del plano" ax + by + cz + d = 0
-            double p0tq0 = p0q[0] * normal[0];
-            double p0tq1 = p0q[1] * normal[1];
-            double p0tq2 = (-p0tq0 - p0tq1 + normal[2] * p0[2]) / normal[2];
-            newPuntoCoord[2] = p0tq2;
+            double termX = p0q[0] * normal[0];
+            double termY = p0q[1] * normal[1];
+            double elevation = (-termX - termY + normal[2] * p0[2]) / normal[2];
+            newPuntoCoord[2] = elevation;
 
-            return p0tq2;
+            return elevation;
         }
 
         /// <summary>
@@ -1240,7 +1235,7 @@ namespace Caldaria.Toolcaz.UTILS
         /// the XY point, or -9999 if none does. The cost is linear in the number of triangles for
         /// every point queried.
         /// </summary>
-        public int IsPointInsideTrianqle2D(Delaunator mdtDelaunator, IPoint[] lpuntos, double[] ptoInterpolate)
+        public int FindTriangleOfPoint2D(Delaunator mdtDelaunator, IPoint[] lpuntos, double[] ptoInterpolate)
         {
             int indexTriangle = 0;
 
@@ -1260,21 +1255,21 @@ namespace Caldaria.Toolcaz.UTILS
                 double[] P = new double[2] { ptoInterpolate[0], ptoInterpolate[1] };
 
 
-                //swap the signs of (x, y)
-                var swapA = (P[0] - A[0]) * (A[1] - B[1]) + (P[1] - A[1]) * (B[0] - A[0]);
-                var swapB = (P[0] - B[0]) * (B[1] - C[1]) + (P[1] - B[1]) * (C[0] - B[0]);
-                var swapC = (P[0] - C[0]) * (C[1] - A[1]) + (P[1] - C[1]) * (A[0] - C[0]);
+                //which side of each edge P lies on (a cross product per edge)
+                var sideA = (P[0] - A[0]) * (A[1] - B[1]) + (P[1] - A[1]) * (B[0] - A[0]);
+                var sideB = (P[0] - B[0]) * (B[1] - C[1]) + (P[1] - B[1]) * (C[0] - B[0]);
+                var sideC = (P[0] - C[0]) * (C[1] - A[1]) + (P[1] - C[1]) * (A[0] - C[0]);
 
                 // compute if they are all negative or all positive
-                bool has_neg = (swapA > 0);
-                bool has_pos = (swapB > 0);
-                bool has_neG = (swapC > 0);
+                bool isPositiveA = (sideA > 0);
+                bool isPositiveB = (sideB > 0);
+                bool isPositiveC = (sideC > 0);
 
                 // P counts as inside when all three edge tests agree, either all strictly positive
                 // or all not positive. This accepts the point whichever winding the triangle has.
                 // A point lying exactly on an edge gives zero, which falls into the "not positive"
                 // group.
-                if (has_neg == has_pos && has_pos == has_neG)
+                if (isPositiveA == isPositiveB && isPositiveB == isPositiveC)
                 {
                     return indexTriangle;
                 }

@@ -150,7 +150,7 @@ namespace Caldaria.Toolcaz.UTILS
                 MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
-            bool _isProcessed = false;
+            bool _isFailed = false;
             // Contador de ticks de tiempo de carga
             int mThreadSleepTime = 5;
             Document mDocument = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
@@ -196,12 +196,12 @@ namespace Caldaria.Toolcaz.UTILS
                         { "ALL_COLUMNS", true }
                     };
                     mFields = mOLEDB.ValidateColumns(dataSheetName, mFields);
-                    mFields.TryGetValue("ALL_COLUMNS", out bool getColumn);
+                    mFields.TryGetValue("ALL_COLUMNS", out bool allColumnsFound);
 
-                    if (getColumn)
+                    if (allColumnsFound)
                     {
-                        mFields.TryGetValue("ALL_COLUMNS", out  getColumn);
-                        if (getColumn)
+                        mFields.TryGetValue("ALL_COLUMNS", out  allColumnsFound);
+                        if (allColumnsFound)
                         {
                             // Extración de datos
                             string sqlSelect = @"SELECT
@@ -240,7 +240,7 @@ namespace Caldaria.Toolcaz.UTILS
                     mEditor.WriteMessage("\nArchivo reporte: {0}", mOLEDB.FilePathReport);
                     // The flag tells finally to report that nothing was drawn. The return below
                     // still runs finally.
-                    _isProcessed = true;
+                    _isFailed = true;
                     mProgress.Stop();
                     // Abortar proceso
                     return;
@@ -300,7 +300,7 @@ namespace Caldaria.Toolcaz.UTILS
                 Utilities.DeleteCopyFile(mTempFileExcel);
                 System.Windows.Forms.Application.RemoveMessageFilter(message_filter);
 
-                if (_isProcessed || mOLEDB.IsError)
+                if (_isFailed || mOLEDB.IsError)
                 {
                     mEditor.WriteMessage("\n{0}", "Error: Archivo no dibujado!!!");
                 }
@@ -322,7 +322,7 @@ namespace Caldaria.Toolcaz.UTILS
             ProgressMeter mProgress = new ProgressMeter();
             StringBuilder mStructure = new StringBuilder();
             StringBuilder mStructurePoly = new StringBuilder();
-            StreamWriter ServerFile = null;
+            StreamWriter outputFile = null;
             try
             {
                 using (DocumentLock mDocumentLock = mDocument.LockDocument())
@@ -336,13 +336,13 @@ namespace Caldaria.Toolcaz.UTILS
                         // Only MESH entities can be selected. Anything that does not open as a
                         // SubDMesh is skipped.
                         SelectionFilter mFilter = new SelectionFilter(mFilterType);
-                        PromptSelectionResult selTGN = mDocument.Editor.GetSelection(mFilter);
-                        if (selTGN.Status == PromptStatus.OK)
+                        PromptSelectionResult selMeshes = mDocument.Editor.GetSelection(mFilter);
+                        if (selMeshes.Status == PromptStatus.OK)
                         {
                             // Crear archivo SQL
-                            ServerFile = ClassOLEDB.CreateTextFile("TIN_SQL.sql", "SQL File | *.sql");
+                            outputFile = ClassOLEDB.CreateTextFile("TIN_SQL.sql", "SQL File | *.sql");
                             int numOfTIN = 0;
-                            SelectionSet curSel = selTGN.Value;
+                            SelectionSet curSel = selMeshes.Value;
                             foreach (SelectedObject selObject in curSel)
                             {
                                 if (selObject != null)
@@ -361,20 +361,20 @@ namespace Caldaria.Toolcaz.UTILS
                                         // count+1. Example: [3,0,1,2,3,2,1,3] holds faces starting
                                         // at 0 and 4.
                                         int[] mListTopology = mMesh.FaceArray.ToArray();
-                                        int mRelations = 0;
+                                        int faceVertexCount = 0;
                                         int mPolys = 0;
                                         double mZA = 0;
                                         double mZB = 0;
                                         double mZC = 0;
-                                        for (int i = 0; i < mListTopology.Length; i += mRelations + 1)
+                                        for (int i = 0; i < mListTopology.Length; i += faceVertexCount + 1)
                                         {
                                             mPolys++;
                                             mStructure.Append("INSERT INTO `topo_tin` (`TRIANGLE`,`ZA`,`ZB`,`ZC`) VALUES(GeomFromText('POLYGON((");
-                                            mRelations = mListTopology[i];
-                                            int _ascii = (int)'A';
-                                            for (int j = i + 1; j <= i + mRelations; j++)
+                                            faceVertexCount = mListTopology[i];
+                                            int vertexLetter = 'A';
+                                            for (int j = i + 1; j <= i + faceVertexCount; j++)
                                             {
-                                                switch (_ascii)
+                                                switch (vertexLetter)
                                                 {
                                                     case 'A':
                                                         mZA = mMesh.Vertices[mListTopology[j]].Z;
@@ -396,7 +396,7 @@ namespace Caldaria.Toolcaz.UTILS
 
                                                 mStructure.Append(mMesh.Vertices[mListTopology[j]].X.ToString(CultureInfo.InvariantCulture) + " " + 
                                                                      mMesh.Vertices[mListTopology[j]].Y.ToString(CultureInfo.InvariantCulture) + " ,");
-                                                _ascii++;
+                                                vertexLetter++;
                                             }
                                             // The second argument of GeomFromText is the SRID,
                                             // here 0.
@@ -418,7 +418,7 @@ namespace Caldaria.Toolcaz.UTILS
                                         }
                                         // One line is written per mesh, and the builder is cleared
                                         // so the next mesh starts empty.
-                                        ServerFile.WriteLine(mStructure);
+                                        outputFile.WriteLine(mStructure);
                                         mStructure.Clear();
                                     }
                                 }
@@ -439,9 +439,9 @@ namespace Caldaria.Toolcaz.UTILS
             {
                 mProgress.Stop();
                 mProgress.Dispose();
-                if (ServerFile != null)
+                if (outputFile != null)
                 {
-                    ServerFile.Close();
+                    outputFile.Close();
                     MessageBox.Show("Proceso terminado", "Estado",
                             MessageBoxButtons.OK, MessageBoxIcon.Information);
                     mDocument.Editor.WriteMessage("\n{0}", "Proceso terminado...");
@@ -465,7 +465,7 @@ namespace Caldaria.Toolcaz.UTILS
             Database mDatabase = mDocument.Database;
             ProgressMeter mProgress = new ProgressMeter();
             StringBuilder mStructure = new StringBuilder();
-            StreamWriter ServerFile = null;
+            StreamWriter outputFile = null;
             try
             {
                 using (DocumentLock mDocumentLock = mDocument.LockDocument())
@@ -475,14 +475,14 @@ namespace Caldaria.Toolcaz.UTILS
                         // Seleccionar todos los TIN en el plano
                         TypedValue[] mFilterType = new TypedValue[1] { new TypedValue((int)DxfCode.Start, "MESH") };
                         SelectionFilter mFilter = new SelectionFilter(mFilterType);
-                        PromptSelectionResult selTGN = mDocument.Editor.GetSelection(mFilter);
-                        if (selTGN.Status == PromptStatus.OK)
+                        PromptSelectionResult selMeshes = mDocument.Editor.GetSelection(mFilter);
+                        if (selMeshes.Status == PromptStatus.OK)
                         {
                             // Crear archivo JSON
-                            ServerFile = ClassOLEDB.CreateTextFile("TIN_JSON.json", "JSON File | *.json");
+                            outputFile = ClassOLEDB.CreateTextFile("TIN_JSON.json", "JSON File | *.json");
                             mStructure.Append("[");
                             int numOfTIN = 0;
-                            SelectionSet curSel = selTGN.Value;
+                            SelectionSet curSel = selMeshes.Value;
                             foreach (SelectedObject selObject in curSel)
                             {
                                 if (selObject != null)
@@ -497,17 +497,17 @@ namespace Caldaria.Toolcaz.UTILS
                                         mProgress.Start("Analizando TIN: " + numOfTIN);
 
                                         int[] mListTopology = mMesh.FaceArray.ToArray();
-                                        int mRelations = 0;
+                                        int faceVertexCount = 0;
                                         int mPolys = 0;
-                                        for (int i = 0; i < mListTopology.Length; i += mRelations + 1)
+                                        for (int i = 0; i < mListTopology.Length; i += faceVertexCount + 1)
                                         {
                                             mStructure.Append("{");
                                             mPolys++;
-                                            mRelations = mListTopology[i];
-                                            int _ascii = (int)'A';
-                                            for (int j = i + 1; j <= i + mRelations; j++)
+                                            faceVertexCount = mListTopology[i];
+                                            int vertexLetter = 'A';
+                                            for (int j = i + 1; j <= i + faceVertexCount; j++)
                                             {
-                                                switch (_ascii)
+                                                switch (vertexLetter)
                                                 {
                                                     case 'A':
                                                         mStructure.Append("\"a\":");
@@ -531,8 +531,8 @@ namespace Caldaria.Toolcaz.UTILS
                                                 mStructure.Append("}");
                                                 // A comma separates the vertex objects; none follows
                                                 // the third.
-                                                if (_ascii != 'C') mStructure.Append(",");
-                                                _ascii++;
+                                                if (vertexLetter != 'C') mStructure.Append(",");
+                                                vertexLetter++;
                                             }
                                             mStructure.Append("}");
                                             // A comma follows every face except the last face of
@@ -552,7 +552,7 @@ namespace Caldaria.Toolcaz.UTILS
                             mStructure.Append("]");
                             // The whole document is built in memory and written once, after the
                             // closing bracket.
-                            ServerFile.Write(mStructure);
+                            outputFile.Write(mStructure);
                         }
                     }
                 }
@@ -569,9 +569,9 @@ namespace Caldaria.Toolcaz.UTILS
             {
                 mProgress.Stop();
                 mProgress.Dispose();
-                if (ServerFile != null)
+                if (outputFile != null)
                 {
-                    ServerFile.Close();
+                    outputFile.Close();
                     MessageBox.Show("Proceso terminado", "Estado",
                             MessageBoxButtons.OK, MessageBoxIcon.Information);
                     mDocument.Editor.WriteMessage("\n{0}", "Proceso terminado...");
@@ -643,8 +643,8 @@ namespace Caldaria.Toolcaz.UTILS
 
                 int edge_count;
 
-                int[] edge_delete = new int[(maxpoints * 2 + 1)];
-                int[] edge_delete_j = new int[(maxpoints * 2 + 1)];
+                int[] edge_from = new int[(maxpoints * 2 + 1)];
+                int[] edge_to = new int[(maxpoints * 2 + 1)];
 
 
                 //COPIAR TOPOGRAFIA
@@ -655,9 +655,9 @@ namespace Caldaria.Toolcaz.UTILS
                 // kept. There is no tolerance: 10.0 and 10.0000001 stay as two points.
                 for (int i = 0; i < nv; i++)
                 {
-                    vc_x[i] = (double)mPoints[j].X;
-                    vc_y[i] = (double)mPoints[j].Y;
-                    vc_z[i] = (double)mPoints[j].Z;
+                    vc_x[i] = mPoints[j].X;
+                    vc_y[i] = mPoints[j].Y;
+                    vc_z[i] = mPoints[j].Z;
                     int k = 0;
                     while (k < i)
                     {
@@ -731,8 +731,8 @@ namespace Caldaria.Toolcaz.UTILS
                 // Calcula la triangulación
                 for (int i = 0; i < nv; i++) //go through Points from begining to end
                 {
-                    double xp = (double)vc_x[i];
-                    double yp = (double)vc_y[i];
+                    double xp = vc_x[i];
+                    double yp = vc_y[i];
                     edge_count = 0;//the edge buffer is cleared for use
                     for (j = 0; j < cur_dv; j++) //go through Delaunay Triangles checking coordinates
                     {
@@ -744,14 +744,14 @@ namespace Caldaria.Toolcaz.UTILS
                         if (dist_x * dist_x + dist_y * dist_y - v_r[j] < 0) // add Point to forming list of ts not containing point
                         {
                             //3 new edges are added and the triangle is flagged for deletion
-                            edge_delete[edge_count] = v_a[j];
-                            edge_delete_j[edge_count] = v_b[j];
+                            edge_from[edge_count] = v_a[j];
+                            edge_to[edge_count] = v_b[j];
                             edge_count++; // Actualiza contador de lados
-                            edge_delete[edge_count] = v_b[j];
-                            edge_delete_j[edge_count] = v_c[j];
+                            edge_from[edge_count] = v_b[j];
+                            edge_to[edge_count] = v_c[j];
                             edge_count++;
-                            edge_delete[edge_count] = v_c[j];
-                            edge_delete_j[edge_count] = v_a[j];
+                            edge_from[edge_count] = v_c[j];
+                            edge_to[edge_count] = v_a[j];
                             edge_count++;
                             cur_dv--;//triangle no longer added as hasn't been cleared of Points yet
                             // The last triangle is swapped into slot j and the count shrinks. The
@@ -779,12 +779,12 @@ namespace Caldaria.Toolcaz.UTILS
                             // direction, so only a reversed pair counts as a match. Both copies
                             // are marked -1 and dropped, which leaves only the outline of the hole
                             // around point i.
-                            if (edge_delete[j] == edge_delete_j[k] && edge_delete_j[j] == edge_delete[k])
+                            if (edge_from[j] == edge_to[k] && edge_to[j] == edge_from[k])
                             {
-                                edge_delete[j] = -1;
-                                edge_delete_j[j] = -1;
-                                edge_delete[k] = -1;
-                                edge_delete_j[k] = -1;
+                                edge_from[j] = -1;
+                                edge_to[j] = -1;
+                                edge_from[k] = -1;
+                                edge_to[k] = -1;
                             }
                             k++;
                         }
@@ -792,19 +792,19 @@ namespace Caldaria.Toolcaz.UTILS
 
                     for (j = 0; j < edge_count; j++)// create the new Triangles
                     {
-                        if (edge_delete[j] < 0 || edge_delete_j[j] < 0) continue; // Se continua si los puntos fueron eliminados de edge o edge_idel
+                        if (edge_from[j] < 0 || edge_to[j] < 0) continue; // Se continua si los puntos fueron eliminados de edge_from o edge_to
 
                         // Each remaining outline edge is joined to point i. The edge keeps its
                         // direction, so the new triangle has the same winding as the triangle it
                         // came from.
-                        v_a[cur_dv] = edge_delete[j];
-                        v_b[cur_dv] = edge_delete_j[j];
+                        v_a[cur_dv] = edge_from[j];
+                        v_b[cur_dv] = edge_to[j];
                         v_c[cur_dv] = i;
 
-                        bool oldTriangle = circum(vc_x[v_a[cur_dv]], vc_y[v_a[cur_dv]], vc_x[v_b[cur_dv]], vc_y[v_b[cur_dv]], vc_x[v_c[cur_dv]], vc_y[v_c[cur_dv]],
+                        bool isWellShaped = circum(vc_x[v_a[cur_dv]], vc_y[v_a[cur_dv]], vc_x[v_b[cur_dv]], vc_y[v_b[cur_dv]], vc_x[v_c[cur_dv]], vc_y[v_c[cur_dv]],
                                                    ref v_xc[cur_dv], ref v_yc[cur_dv], ref v_r[cur_dv]);
                         //find the circumcenters of the new Triangles
-                        if (!oldTriangle)  // Cuenta los triángulos muy delgados
+                        if (!isWellShaped)  // Cuenta los triángulos muy delgados
                         {
                             // circum returns false for nearly collinear vertices. The triangle is
                             // still stored; it is only counted for the thin-triangle warning.
@@ -886,12 +886,12 @@ namespace Caldaria.Toolcaz.UTILS
 
                 // Almacenar triángulos
                 int[] mListFaces = mFaces.ToArray();
-                int mNumFaces = 0;
-                for (int i = 0; i < mListFaces.Length; i += mNumFaces + 1)
+                int faceVertexCount = 0;
+                for (int i = 0; i < mListFaces.Length; i += faceVertexCount + 1)
                 {
-                    mNumFaces = mListFaces[i];
+                    faceVertexCount = mListFaces[i];
                     List<Point3d> _triangle = new List<Point3d>();
-                    for (j = i + 1; j <= i + mNumFaces; j++)
+                    for (j = i + 1; j <= i + faceVertexCount; j++)
                     {
                         Point3d _point = new Point3d(mVertexs[mListFaces[j]].X,
                                                      mVertexs[mListFaces[j]].Y,
@@ -912,12 +912,12 @@ namespace Caldaria.Toolcaz.UTILS
         /// works for either winding. Example: triangle (0,0),(1,0),(0,1) and p=(0.25,0.25) give
         /// d1=0.25, d2=0.5, d3=0.25.
         /// </summary>
-        public int IsPointInsideTrianqle2D(double[] Interpol)
+        public int FindTriangleOfPoint2D(double[] Interpol)
         {
-            int namTri = -1;
+            int triangleIndex = -1;
             foreach (List<Point3d> _triangle in Triangles)
             {
-                namTri++;
+                triangleIndex++;
                 // Puntos del triángulo actual
                 double[] p0 = new double[2];
                 p0[0] = _triangle[0].X;
@@ -951,7 +951,7 @@ namespace Caldaria.Toolcaz.UTILS
                 b3 = d3 > 0;
                 // Validar si es el triángulo correspondiente
                 if (b1 == b2 && b2 == b3)
-                    return namTri;
+                    return triangleIndex;
                 
             }
             return -9999;
@@ -967,7 +967,7 @@ namespace Caldaria.Toolcaz.UTILS
             vertexInterpolation[1] = Interpol[1];
             vertexInterpolation[2] = -9999;
 
-            int _index = IsPointInsideTrianqle2D(Interpol);
+            int _index = FindTriangleOfPoint2D(Interpol);
             if (_index > Triangles.Count || _index < 0) return -9999;
 
             List<Point3d> _triangle = Triangles[_index];
@@ -1016,16 +1016,16 @@ namespace Caldaria.Toolcaz.UTILS
             vectorInterpol[1] = vertexInterpolation[1] - p0[1];
 
             // Calculando Z en base de los planos.
-            double dist_x = vectorInterpol[0] * normalVector[0];
-            double dist_y = vectorInterpol[1] * normalVector[1];
+            double termX = vectorInterpol[0] * normalVector[0];
+            double termY = vectorInterpol[1] * normalVector[1];
             // This solves n·(P-P0)=0 for z: z = z0 - (nx(x-x0) + ny(y-y0))/nz. Example: vertices
             // (0,0,0),(1,0,1),(0,1,2) give n=(-1,-2,1). At (0.25,0.25) that gives z = 0.25 + 0.5 =
             // 0.75.
-            double dist_z = (-dist_x - dist_y + normalVector[2] * p0[2]) / normalVector[2];
+            double elevation = (-termX - termY + normalVector[2] * p0[2]) / normalVector[2];
 
             //Asignar Z
-            vertexInterpolation[2] = dist_z;
-            return dist_z;
+            vertexInterpolation[2] = elevation;
+            return elevation;
 
         }
         /// <summary>
@@ -1033,12 +1033,12 @@ namespace Caldaria.Toolcaz.UTILS
         /// and a+b ≤ 1, so points on edges count as inside. Example: triangle (0,0),(1,0),(0,1) and
         /// p=(0.25,0.5) give a=0.25 and b=0.5.
         /// </summary>
-        public int Deprecado_IsPointInsideTrianqle2D(double[] Interpol)
+        public int Deprecado_FindTriangleOfPoint2D(double[] Interpol)
         {
-            int namTri = -1;
+            int triangleIndex = -1;
             foreach (List<Point3d> _triangle in Triangles)
             {
-                namTri++;
+                triangleIndex++;
                 // Puntos del triángulo actual
                 double[] p0 = new double[2];
                 p0[0] = _triangle[0].X;
@@ -1078,7 +1078,7 @@ namespace Caldaria.Toolcaz.UTILS
                     // Validar si es el triángulo correspondiente
                     if (a >= 0 && b >= 0 && (a + b) <= 1)
                     {
-                        return namTri;
+                        return triangleIndex;
                     }
                 }
                 catch (DivideByZeroException)

@@ -414,7 +414,7 @@ namespace Caldaria.Toolcaz.UTILS
             /// </summary>
             public static (bool, string) ConvertToPersonalFormat(string myVal, string typeFormat)
             {
-                bool value = true;
+                bool isConverted = true;
                 string strVal;
                 switch (typeFormat.ToUpper())
                 {
@@ -427,7 +427,7 @@ namespace Caldaria.Toolcaz.UTILS
                         catch (System.Exception ex)
                         {
                             strVal = myVal;
-                            value = false;
+                            isConverted = false;
                             Debug.Write(ex.Message);
                         }
                         break;
@@ -440,7 +440,7 @@ namespace Caldaria.Toolcaz.UTILS
                         catch (System.Exception ex)
                         {
                             strVal = myVal;
-                            value = false;
+                            isConverted = false;
                             Debug.Write(ex.Message);
                         }
                         break;
@@ -453,7 +453,7 @@ namespace Caldaria.Toolcaz.UTILS
                         catch (System.Exception ex)
                         {
                             strVal = myVal;
-                            value = false;
+                            isConverted = false;
                             Debug.Write(ex.Message);
                         }
                         break;
@@ -468,31 +468,29 @@ namespace Caldaria.Toolcaz.UTILS
                         catch (System.Exception ex)
                         {
                             strVal = myVal;
-                            value = false;
+                            isConverted = false;
                             Debug.Write(ex.Message);
                         }
                         break;
                 }
 
-                return (value, strVal);
+                return (isConverted, strVal);
             }
             public static string DMS(double angle)
             {
                 //Create string variables to hold D M S each as its own string
                 string D, M, S;
-                string strAngle;
                 double sec = Math.Round(angle * 3600);
                 D = Math.Floor(sec / 3600).ToString("00");
                 M = Math.Floor(sec % 3600 / 60).ToString("00");
                 S = (sec % 60).ToString("00");
                 //Return the combination of D, M and S as a single string
-                strAngle = D + "°" + M + "'" + S + "\"";
-                return strAngle;
+                return D + "°" + M + "'" + S + "\"";
             }
 
             public static string GetPathFile(string title)
             {
-                OpenFileDialog gtePath = new OpenFileDialog
+                OpenFileDialog openFileDialog = new OpenFileDialog
                 {
                     Title = title,
                     Filter = "Excel 97 a Excel 2003 (*.xls)|*.xls|" +
@@ -500,9 +498,9 @@ namespace Caldaria.Toolcaz.UTILS
                                      "Libro de Excel habilitado para macros (*.xlsm)|*.xlsm",
                     FilterIndex = 2
                 };
-                if (gtePath.ShowDialog() == DialogResult.OK)
+                if (openFileDialog.ShowDialog() == DialogResult.OK)
                 {
-                    return gtePath.FileName;
+                    return openFileDialog.FileName;
                 }
                 else
                 {
@@ -557,15 +555,15 @@ namespace Caldaria.Toolcaz.UTILS
 
             public static string GetPathFileINP(string title)
             {
-                OpenFileDialog gtePath = new OpenFileDialog
+                OpenFileDialog openFileDialog = new OpenFileDialog
                 {
                     Title = "Archivo de datos (INP)",
                     Filter = "Achivo de datos (*.inp)|*.inp",
                     FilterIndex = 2
                 };
-                if (gtePath.ShowDialog() == DialogResult.OK)
+                if (openFileDialog.ShowDialog() == DialogResult.OK)
                 {
-                    return gtePath.FileName;
+                    return openFileDialog.FileName;
                 }
                 else
                 {
@@ -585,22 +583,22 @@ namespace Caldaria.Toolcaz.UTILS
             public Dictionary<string, int> mapeo;
             public int numMaxPath = 0;
             private int numPath = 0;
-            int v;
+            int numVertices;
             List<int>[] adjList;
             public Graph(int vertices)
             {
 
                 this.mapeo = new Dictionary<string, int>();
                 rutas = new List<List<string>>();
-                this.v = vertices;
+                this.numVertices = vertices;
                 this.InitAdjList();
             }
 
             private void InitAdjList()
             {
-                this.adjList = new List<int>[this.v];
+                this.adjList = new List<int>[this.numVertices];
 
-                for (int i = 0; i < this.v; i++)
+                for (int i = 0; i < this.numVertices; i++)
                 {
                     this.adjList[i] = new List<int>();
                 }
@@ -625,17 +623,17 @@ namespace Caldaria.Toolcaz.UTILS
             /// Fills rutas with every simple route from s to d as lists of names; routes accumulate
             /// across calls and numPath is never reset.
             /// </summary>
-            public void PrintAllPaths(int s, int d)
+            public void FindAllPaths(int s, int d)
             {
-                bool[] isVisited = new bool[this.v];
+                bool[] isVisited = new bool[this.numVertices];
                 List<int> localPathList = new List<int>();
                 localPathList.Add(s);
 
-                this.PrintAllPathsUtil(s, d, isVisited, localPathList);
+                this.FindPathsFrom(s, d, isVisited, localPathList);
 
             }
 
-            private void PrintAllPathsUtil(int u, int d, bool[] isVisited,
+            private void FindPathsFrom(int u, int d, bool[] isVisited,
                                     List<int> localPathList)
             {
 
@@ -677,7 +675,7 @@ namespace Caldaria.Toolcaz.UTILS
                         {
                             // store current node in path[]
                             localPathList.Add(i);
-                            this.PrintAllPathsUtil(i, d, isVisited, localPathList);
+                            this.FindPathsFrom(i, d, isVisited, localPathList);
 
                             // remove current node in path[]
                             localPathList.Remove(i);
