@@ -166,7 +166,7 @@ namespace Caldaria.Toolcaz.SEWER
 
                         myOLEDB.CreateDataSet(mySQLString);
                         myColUm = myOLEDB.MyDataSet.Tables[0].Rows;
-                        foreach (DataRow popR in myColUm)
+                        foreach (DataRow settingsRow in myColUm)
                         {
                             // Every property row is spread across all ROW_i columns. Row i of the
                             // table therefore collects TITLE, ORIENTATION, FIELDS and the rest
@@ -174,29 +174,29 @@ namespace Caldaria.Toolcaz.SEWER
                             for (int i = 1; i < settings.SProfileTable_NumRows + 1; i++)
                             {
                                 mySProfileTable_ROW[i].Row = "ROW_" + i.ToString();
-                                switch (popR["ROW_PROPERTY"].ToString().Trim().ToUpper())
+                                switch (settingsRow["ROW_PROPERTY"].ToString().Trim().ToUpper())
                                 {
                                     case "TITLE":
-                                        mySProfileTable_ROW[i].Title = popR[mySProfileTable_ROW[i].Row].ToString().Trim();
+                                        mySProfileTable_ROW[i].Title = settingsRow[mySProfileTable_ROW[i].Row].ToString().Trim();
                                         break;
                                     case "ORIENTATION":
-                                        mySProfileTable_ROW[i].Orientation = popR[mySProfileTable_ROW[i].Row].ToString().Trim();
+                                        mySProfileTable_ROW[i].Orientation = settingsRow[mySProfileTable_ROW[i].Row].ToString().Trim();
                                         break;
                                     case "FIELDS":
                                         // FIELDS holds one name or two names separated by ';'. Two
                                         // names are needed by the VERTICAL orientation, which
                                         // reads Fields[1].
-                                        string[] fields = popR[mySProfileTable_ROW[i].Row].ToString().Trim().Split(';');
+                                        string[] fields = settingsRow[mySProfileTable_ROW[i].Row].ToString().Trim().Split(';');
                                         mySProfileTable_ROW[i].Fields = fields;
                                         break;
                                     case "FORMAT":
-                                        mySProfileTable_ROW[i].Format = popR[mySProfileTable_ROW[i].Row].ToString().Trim();
+                                        mySProfileTable_ROW[i].Format = settingsRow[mySProfileTable_ROW[i].Row].ToString().Trim();
                                         break;
                                     case "ROW_HEIGHT":
-                                        mySProfileTable_ROW[i].Row_height = Convert.ToDouble(popR[mySProfileTable_ROW[i].Row].ToString().Trim());
+                                        mySProfileTable_ROW[i].Row_height = Convert.ToDouble(settingsRow[mySProfileTable_ROW[i].Row].ToString().Trim());
                                         break;
                                     case "WIDTH_FACTOR":
-                                        mySProfileTable_ROW[i].Widt_factor = Convert.ToDouble(popR[mySProfileTable_ROW[i].Row].ToString().Trim());
+                                        mySProfileTable_ROW[i].Widt_factor = Convert.ToDouble(settingsRow[mySProfileTable_ROW[i].Row].ToString().Trim());
                                         break;
                                 }
                             }
@@ -334,20 +334,20 @@ namespace Caldaria.Toolcaz.SEWER
                     {
                         //Leemos la hoja Profile
                         mySQLString = @"SELECT PROFILE.ID AS ID ";
-                        foreach (KeyValuePair<string, bool> popO in colOption)
+                        foreach (KeyValuePair<string, bool> profileColumn in colOption)
                         {
                             // The SELECT is built from the same dictionary that was validated, so
                             // every selected column is known to exist.
-                            if (popO.Key != "ID" && popO.Key != "ALL_COLUMNS") mySQLString += ", PROFILE." + popO.Key + " AS " + popO.Key;
+                            if (profileColumn.Key != "ID" && profileColumn.Key != "ALL_COLUMNS") mySQLString += ", PROFILE." + profileColumn.Key + " AS " + profileColumn.Key;
                         }
                         mySQLString += " FROM [PROFILE$] PROFILE WHERE PROFILE.ID IS NOT NULL AND PROFILE.ID <> '';";
                         myOLEDB.CreateDataSet(mySQLString);
                         myColUm = myOLEDB.MyDataSet.Tables[0].Rows;
 
                         colOption_String = new Dictionary<string, string>();
-                        foreach (KeyValuePair<string, bool> popO in colOption)
+                        foreach (KeyValuePair<string, bool> profileColumn in colOption)
                         {
-                            switch (popO.Key)
+                            switch (profileColumn.Key)
                             {
                                 case "ID":
                                     colOption_String.Add("ID", "string");
@@ -649,7 +649,7 @@ namespace Caldaria.Toolcaz.SEWER
                     // Convert.ToInt16 caps the count at 32767 profiles per plane.
                     myPlane.NumProfiles = Convert.ToInt16(myColUm_SProfile.Count);
 
-                    foreach (DataRow popR in myColUm_SProfile)
+                    foreach (DataRow profileRow in myColUm_SProfile)
                     {
                         myProfile = new Class_SProfile();
 
@@ -657,9 +657,9 @@ namespace Caldaria.Toolcaz.SEWER
                         double accumulateTable = 0;
                         //Query SQL responsable de devolver los tramos a dibujar
                         mySQLString = @"SELECT PROFILE.ID AS ID ";
-                        foreach (KeyValuePair<string, bool> popO in colOption)
+                        foreach (KeyValuePair<string, bool> profileColumn in colOption)
                         {
-                            if (popO.Key != "ID" && popO.Key != "ALL_COLUMNS") mySQLString += ", PROFILE." + popO.Key + " AS " + popO.Key;
+                            if (profileColumn.Key != "ID" && profileColumn.Key != "ALL_COLUMNS") mySQLString += ", PROFILE." + profileColumn.Key + " AS " + profileColumn.Key;
                         }
                         // The two joins attach the FROM and TO manholes' block name, layer and
                         // diameter from BLOCKS. A link whose ID_FROM or ID_TO is not in BLOCKS is
@@ -680,7 +680,7 @@ namespace Caldaria.Toolcaz.SEWER
                         mySQLString += @" FROM (([PROFILE$] PROFILE 
                                                     INNER JOIN [BLOCKS$] NFROM ON PROFILE.ID_FROM = NFROM.ID) 
                                                     INNER JOIN [BLOCKS$] NTO ON PROFILE.ID_TO = NTO.ID)"
-                                          + $@" WHERE (PROFILE.ID IS NOT NULL AND PROFILE.ID <> '') AND PROFILE.PLANE = {nPlane} AND PROFILE.PROFILE = {popR["Profile"].ToString().Trim()};";
+                                          + $@" WHERE (PROFILE.ID IS NOT NULL AND PROFILE.ID <> '') AND PROFILE.PLANE = {nPlane} AND PROFILE.PROFILE = {profileRow["Profile"].ToString().Trim()};";
 
                         myOLEDB.CreateDataSet(mySQLString);
                         myColUm_SProfile = myOLEDB.MyDataSet.Tables[0].Rows;
@@ -712,7 +712,7 @@ namespace Caldaria.Toolcaz.SEWER
 
 
                         //Construyendo la lista de tramos a dibujar
-                        foreach (DataRow popRS in myColUm_SProfile)
+                        foreach (DataRow linkRow in myColUm_SProfile)
                         {
                             // Counts links, not manholes. The total sets the number of table
                             // columns in SetSize.
@@ -720,15 +720,15 @@ namespace Caldaria.Toolcaz.SEWER
 
                             Class_SLINK myLink = new Class_SLINK
                             {
-                                ID = popRS["ID"].ToString().Trim(),
-                                LayerTopo = popRS["LAYER_TOPO"].ToString().Trim(),
-                                LayerProfile = popRS["LAYER_PROFILE"].ToString().Trim(),
-                                ElevationFrom = Convert.ToDouble(popRS["ELEV_FROM"].ToString()),
-                                ElevationTo = Convert.ToDouble(popRS["ELEV_TO"].ToString()),
-                                InvertFrom = Convert.ToDouble(popRS["INVERT_FROM"].ToString()),
-                                InvertTo = Convert.ToDouble(popRS["INVERT_TO"].ToString()),
-                                Diameter = Convert.ToDouble(popRS["DIAMETER_MM"].ToString()) / 1000,
-                                Length = Convert.ToDouble(popRS["LENGTH"].ToString())
+                                ID = linkRow["ID"].ToString().Trim(),
+                                LayerTopo = linkRow["LAYER_TOPO"].ToString().Trim(),
+                                LayerProfile = linkRow["LAYER_PROFILE"].ToString().Trim(),
+                                ElevationFrom = Convert.ToDouble(linkRow["ELEV_FROM"].ToString()),
+                                ElevationTo = Convert.ToDouble(linkRow["ELEV_TO"].ToString()),
+                                InvertFrom = Convert.ToDouble(linkRow["INVERT_FROM"].ToString()),
+                                InvertTo = Convert.ToDouble(linkRow["INVERT_TO"].ToString()),
+                                Diameter = Convert.ToDouble(linkRow["DIAMETER_MM"].ToString()) / 1000,
+                                Length = Convert.ToDouble(linkRow["LENGTH"].ToString())
                             };
 
 
@@ -760,22 +760,22 @@ namespace Caldaria.Toolcaz.SEWER
                             myPlane.AddLengthProfile(myLink.Length);
 
                             Class_SMH dataProfileMH = new Class_SMH();
-                            dataProfileMH.ID = popRS["ID_FROM"].ToString().Trim();
-                            dataProfileMH.RIM_Elevation = Convert.ToDouble(popRS["RIM_ELEV_FROM"].ToString());
+                            dataProfileMH.ID = linkRow["ID_FROM"].ToString().Trim();
+                            dataProfileMH.RIM_Elevation = Convert.ToDouble(linkRow["RIM_ELEV_FROM"].ToString());
                             // The manhole diameter comes from BLOCKS and is used as the block
                             // scale and the half-width offset of the pipe ends. The query names it
                             // in metres.
-                            dataProfileMH.DiameterMH = Convert.ToDouble(popRS["PR_BKDIAM_M_FROM"].ToString());
-                            dataProfileMH.BlockProfile_Name = popRS["PR_BKNAME_FROM"].ToString().Trim();
-                            dataProfileMH.BlockProfile_Layer = popRS["PR_BKLAYER_FROM"].ToString().Trim();
+                            dataProfileMH.DiameterMH = Convert.ToDouble(linkRow["PR_BKDIAM_M_FROM"].ToString());
+                            dataProfileMH.BlockProfile_Name = linkRow["PR_BKNAME_FROM"].ToString().Trim();
+                            dataProfileMH.BlockProfile_Layer = linkRow["PR_BKLAYER_FROM"].ToString().Trim();
                             // Info attributes are split on ';' and later given in order to the
                             // block's non-constant attributes.
-                            dataProfileMH.BlockProfileInfo_Att = popRS["INFOP_BKATTS_FROM"].ToString().Trim().Split(';');
+                            dataProfileMH.BlockProfileInfo_Att = linkRow["INFOP_BKATTS_FROM"].ToString().Trim().Split(';');
 
                             if (settings.SProfile_InterpolationDraw)
                             {
-                                dataProfileMH.X = Convert.ToDouble(popRS["X_COORD_FROM"].ToString());
-                                dataProfileMH.Y = Convert.ToDouble(popRS["Y_COORD_FROM"].ToString());
+                                dataProfileMH.X = Convert.ToDouble(linkRow["X_COORD_FROM"].ToString());
+                                dataProfileMH.Y = Convert.ToDouble(linkRow["Y_COORD_FROM"].ToString());
                             }
 
                             //De otra consulta, se obtiene el valor minimo de la invert de tramo en elevación
@@ -793,19 +793,19 @@ namespace Caldaria.Toolcaz.SEWER
                             if (dataProfileMH.INVERT_Elevation < minInvert) minInvert = dataProfileMH.INVERT_Elevation;
 
                             dataProfileMH = new Class_SMH();
-                            dataProfileMH.ID = popRS["ID_TO"].ToString().Trim();
-                            dataProfileMH.RIM_Elevation = Convert.ToDouble(popRS["RIM_ELEV_TO"].ToString());
-                            dataProfileMH.DiameterMH = Convert.ToDouble(popRS["PR_BKDIAM_M_TO"].ToString());
-                            dataProfileMH.BlockProfile_Name = popRS["PR_BKNAME_TO"].ToString().Trim();
-                            dataProfileMH.BlockProfile_Layer = popRS["PR_BKLAYER_TO"].ToString().Trim();
-                            dataProfileMH.BlockProfileInfo_Att = popRS["INFOP_BKATTS_TO"].ToString().Trim().Split(';');
+                            dataProfileMH.ID = linkRow["ID_TO"].ToString().Trim();
+                            dataProfileMH.RIM_Elevation = Convert.ToDouble(linkRow["RIM_ELEV_TO"].ToString());
+                            dataProfileMH.DiameterMH = Convert.ToDouble(linkRow["PR_BKDIAM_M_TO"].ToString());
+                            dataProfileMH.BlockProfile_Name = linkRow["PR_BKNAME_TO"].ToString().Trim();
+                            dataProfileMH.BlockProfile_Layer = linkRow["PR_BKLAYER_TO"].ToString().Trim();
+                            dataProfileMH.BlockProfileInfo_Att = linkRow["INFOP_BKATTS_TO"].ToString().Trim().Split(';');
 
 
 
                             if (settings.SProfile_InterpolationDraw)
                             {
-                                dataProfileMH.X = Convert.ToDouble(popRS["X_COORD_TO"].ToString());
-                                dataProfileMH.Y = Convert.ToDouble(popRS["Y_COORD_TO"].ToString());
+                                dataProfileMH.X = Convert.ToDouble(linkRow["X_COORD_TO"].ToString());
+                                dataProfileMH.Y = Convert.ToDouble(linkRow["Y_COORD_TO"].ToString());
                             }
 
 
@@ -845,21 +845,21 @@ namespace Caldaria.Toolcaz.SEWER
                                 myOLEDB.CreateDataSet(mySQLString);
                                 myColUm_CROSS = myOLEDB.MyDataSet.Tables[0].Rows;
 
-                                foreach (DataRow popRCROSS in myColUm_CROSS)
+                                foreach (DataRow crossRow in myColUm_CROSS)
                                 {
                                     Class_SCROSS myCross = new Class_SCROSS
                                     {
-                                        IdCross = Convert.ToString(popRCROSS["ID_CROSS"].ToString()),
-                                        Distance = Convert.ToDouble(popRCROSS["CROSS_DISTANCE"].ToString()),
-                                        BlockName = Convert.ToString(popRCROSS["CROSS_BCK_NAME"].ToString()),
-                                        BlockLayer = Convert.ToString(popRCROSS["CROSS_BCK_LAYER"].ToString()),
-                                        Diameter = Convert.ToDouble(popRCROSS["CROSS_DIAMETER_MM"].ToString()) / 1000,
-                                        X = Convert.ToDouble(popRCROSS["CROSS_X"].ToString()),
-                                        Y = Convert.ToDouble(popRCROSS["CROSS_Y"].ToString()),
-                                        Elevation = Convert.ToDouble(popRCROSS["CROSS_ELEVATION"].ToString()),
-                                        InvertPipeProfile = Convert.ToDouble(popRCROSS["INVERT_CROSS_PROFILE"].ToString()),
-                                        Depth = Convert.ToDouble(popRCROSS["CROSS_DEPTH"].ToString()),
-                                        AttsBlockInfoCross = Convert.ToString(popRCROSS["BCK_CROSS_INFO_ATTS"].ToString()),
+                                        IdCross = Convert.ToString(crossRow["ID_CROSS"].ToString()),
+                                        Distance = Convert.ToDouble(crossRow["CROSS_DISTANCE"].ToString()),
+                                        BlockName = Convert.ToString(crossRow["CROSS_BCK_NAME"].ToString()),
+                                        BlockLayer = Convert.ToString(crossRow["CROSS_BCK_LAYER"].ToString()),
+                                        Diameter = Convert.ToDouble(crossRow["CROSS_DIAMETER_MM"].ToString()) / 1000,
+                                        X = Convert.ToDouble(crossRow["CROSS_X"].ToString()),
+                                        Y = Convert.ToDouble(crossRow["CROSS_Y"].ToString()),
+                                        Elevation = Convert.ToDouble(crossRow["CROSS_ELEVATION"].ToString()),
+                                        InvertPipeProfile = Convert.ToDouble(crossRow["INVERT_CROSS_PROFILE"].ToString()),
+                                        Depth = Convert.ToDouble(crossRow["CROSS_DEPTH"].ToString()),
+                                        AttsBlockInfoCross = Convert.ToString(crossRow["BCK_CROSS_INFO_ATTS"].ToString()),
                                     };
                                     myLink.AddCross(myCross);
                                 }
@@ -868,8 +868,8 @@ namespace Caldaria.Toolcaz.SEWER
                             //Se agregan los encabezados que se dibujaran encima del tramo
                             for (int i = 1; i < mySProfileTable_ROW.Length; i++)
                             {
-                                myLink.AddPropLink(settings.SetProfileTable[i].Fields[0], popRS[settings.SetProfileTable[i].Fields[0]].ToString().Trim());
-                                if (settings.SetProfileTable[i].Fields.Length == 2) myLink.AddPropLink(settings.SetProfileTable[i].Fields[1], popRS[settings.SetProfileTable[i].Fields[1]].ToString().Trim());
+                                myLink.AddPropLink(settings.SetProfileTable[i].Fields[0], linkRow[settings.SetProfileTable[i].Fields[0]].ToString().Trim());
+                                if (settings.SetProfileTable[i].Fields.Length == 2) myLink.AddPropLink(settings.SetProfileTable[i].Fields[1], linkRow[settings.SetProfileTable[i].Fields[1]].ToString().Trim());
                             }
 
                             myProfile.AddLink(myLink);
@@ -1020,7 +1020,7 @@ namespace Caldaria.Toolcaz.SEWER
                                 throw new System.Exception("4");
 
                             DrawOrderTable dOrder = myTrans.GetObject(myBlockTableRecord.DrawOrderTableId, OpenMode.ForWrite) as DrawOrderTable;
-                            ObjectIdCollection plNotPalnt = new ObjectIdCollection();
+                            ObjectIdCollection blocksOnTop = new ObjectIdCollection();
 
                             // The first BoxTitle*Box units hold the row titles of the table. The
                             // grid and the profile begin after them.
@@ -1314,8 +1314,8 @@ namespace Caldaria.Toolcaz.SEWER
                                         Point3d ptBlockFrom = new Point3d(xA, (popLink.MH_FROM.INVERT_Elevation - factY) * settings.SProfile_Box + yT, 0);
 
                                         //Entramos al bloque tabla y obtenemos el registro
-                                        BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[popLink.MH_FROM.BlockProfile_Name], OpenMode.ForRead) as BlockTableRecord;
-                                        using (BlockReference acBlkRef = new BlockReference(ptBlockFrom, bkRegTabla.ObjectId))
+                                        BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[popLink.MH_FROM.BlockProfile_Name], OpenMode.ForRead) as BlockTableRecord;
+                                        using (BlockReference acBlkRef = new BlockReference(ptBlockFrom, blockDefinition.ObjectId))
                                         {
                                             //Se ajusta la rotación del bloque con cero radianes
                                             acBlkRef.Rotation = 0;
@@ -1334,7 +1334,7 @@ namespace Caldaria.Toolcaz.SEWER
 
                                             //**********
                                             //recorriendo las propiedades dinámicas
-                                            plNotPalnt.Add(acBlkRef.ObjectId);
+                                            blocksOnTop.Add(acBlkRef.ObjectId);
 
                                             DynamicBlockReferencePropertyCollection pc = acBlkRef.DynamicBlockReferencePropertyCollection;
                                             foreach (DynamicBlockReferenceProperty prop in pc)
@@ -1373,8 +1373,8 @@ namespace Caldaria.Toolcaz.SEWER
                                         Point3d ptBlockFromID = new Point3d(xB, yT - settings.SProfile_ProfileTableSpace / 2, 0);
 
                                         //Entramos al bloque tabla y obtenemos el registro
-                                        BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[settings.SProfileBlockID_Name], OpenMode.ForRead) as BlockTableRecord;
-                                        using (BlockReference acBlkRef = new BlockReference(ptBlockFromID, bkRegTabla.ObjectId))
+                                        BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[settings.SProfileBlockID_Name], OpenMode.ForRead) as BlockTableRecord;
+                                        using (BlockReference acBlkRef = new BlockReference(ptBlockFromID, blockDefinition.ObjectId))
                                         {
                                             //Se ajusta la escala del bloque
                                             acBlkRef.ScaleFactors = new Scale3d(Convert.ToDouble(settings.SProfileBlockID_Scale));
@@ -1385,9 +1385,9 @@ namespace Caldaria.Toolcaz.SEWER
 
                                             // Only the first non-constant attribute receives the
                                             // manhole ID.
-                                            foreach (ObjectId rApa in bkRegTabla)
+                                            foreach (ObjectId entityId in blockDefinition)
                                             {
-                                                DBObject objeto = rApa.GetObject(OpenMode.ForRead);
+                                                DBObject objeto = entityId.GetObject(OpenMode.ForRead);
                                                 AttributeDefinition attDef = objeto as AttributeDefinition;
 
                                                 if (attDef != null && !attDef.Constant)
@@ -1418,8 +1418,8 @@ namespace Caldaria.Toolcaz.SEWER
 
                                         int attNum = 0;
                                         //Entramos al bloque tabla y obtenemos el registro
-                                        BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[settings.SProfileBlockInfo_Name], OpenMode.ForRead) as BlockTableRecord;
-                                        using (BlockReference acBlkRef = new BlockReference(ptBlockFromInfo, bkRegTabla.ObjectId))
+                                        BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[settings.SProfileBlockInfo_Name], OpenMode.ForRead) as BlockTableRecord;
+                                        using (BlockReference acBlkRef = new BlockReference(ptBlockFromInfo, blockDefinition.ObjectId))
                                         {
                                             //Se ajusta la escala del bloque
                                             acBlkRef.ScaleFactors = new Scale3d(Convert.ToDouble(settings.SProfileBlockInfo_Scale));
@@ -1429,9 +1429,9 @@ namespace Caldaria.Toolcaz.SEWER
                                             myTrans.AddNewlyCreatedDBObject(acBlkRef, true);
                                             //**********
                                             //recorriendo las propiedades dinámicas de los atributos
-                                            foreach (ObjectId rApa in bkRegTabla)
+                                            foreach (ObjectId entityId in blockDefinition)
                                             {
-                                                DBObject objeto = rApa.GetObject(OpenMode.ForRead);
+                                                DBObject objeto = entityId.GetObject(OpenMode.ForRead);
                                                 AttributeDefinition attDef = objeto as AttributeDefinition;
 
                                                 if (attDef != null && !attDef.Constant)
@@ -1475,8 +1475,8 @@ namespace Caldaria.Toolcaz.SEWER
                                         Point3d ptBlockFromAxis = new Point3d(xB, yT, 0);
 
                                         //Entramos al bloque tabla y obtenemos el registro
-                                        BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[settings.SProfileAxis_BlockName], OpenMode.ForRead) as BlockTableRecord;
-                                        using (BlockReference acBlkRef = new BlockReference(ptBlockFromAxis, bkRegTabla.ObjectId))
+                                        BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[settings.SProfileAxis_BlockName], OpenMode.ForRead) as BlockTableRecord;
+                                        using (BlockReference acBlkRef = new BlockReference(ptBlockFromAxis, blockDefinition.ObjectId))
                                         {
                                             //Se ajusta la escala del bloque
                                             acBlkRef.ScaleFactors = new Scale3d(Convert.ToDouble(1));
@@ -1494,8 +1494,8 @@ namespace Caldaria.Toolcaz.SEWER
                                             // The lower leg is reset when the leader would reach
                                             // above the invert, or when the table and profile line
                                             // up (xB == xA). Otherwise it steps up by Box/3.
-                                            double factorA = (popLink.MH_FROM.INVERT_Elevation - factY) * settings.SProfile_Box - prevPosition;
-                                            if (!(factorA > 0) || xB == xA)
+                                            double roomBelowInvert = (popLink.MH_FROM.INVERT_Elevation - factY) * settings.SProfile_Box - prevPosition;
+                                            if (!(roomBelowInvert > 0) || xB == xA)
                                             {
                                                 prevPosition = 1e-7;
                                             }
@@ -1534,8 +1534,8 @@ namespace Caldaria.Toolcaz.SEWER
                                         // Without the axis block, the same leader is drawn as a
                                         // four-vertex polyline: up from the table column, across
                                         // to the profile station, then up to the invert.
-                                        double factorA = (popLink.MH_FROM.INVERT_Elevation - factY) * settings.SProfile_Box - prevPosition;
-                                        if (!(factorA > 0) || xB == xA)
+                                        double roomBelowInvert = (popLink.MH_FROM.INVERT_Elevation - factY) * settings.SProfile_Box - prevPosition;
+                                        if (!(roomBelowInvert > 0) || xB == xA)
                                         {
                                             prevPosition = 1e-7;
                                         }
@@ -1644,8 +1644,8 @@ namespace Caldaria.Toolcaz.SEWER
                                                 if (myBlockTable.Has(popCross.BlockName))
                                                 {
                                                     //Entramos al bloque tabla y obtenemos el registro
-                                                    BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[popCross.BlockName], OpenMode.ForRead) as BlockTableRecord;
-                                                    using (BlockReference acBlkRef = new BlockReference(ptCro, bkRegTabla.ObjectId))
+                                                    BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[popCross.BlockName], OpenMode.ForRead) as BlockTableRecord;
+                                                    using (BlockReference acBlkRef = new BlockReference(ptCro, blockDefinition.ObjectId))
                                                     {
                                                         //Se ajusta la escala del bloque por la propiedad Diameter
                                                         acBlkRef.ScaleFactors = new Scale3d(popCross.Diameter, popCross.Diameter * settings.SProfile_Box, popCross.Diameter);
@@ -1672,8 +1672,8 @@ namespace Caldaria.Toolcaz.SEWER
 
                                                     int posAtt = 0;
                                                     //Entramos al bloque tabla y obtenemos el registro
-                                                    BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[settings.SProfile_Cross_BckInfo], OpenMode.ForRead) as BlockTableRecord;
-                                                    using (BlockReference acBlkRef = new BlockReference(ptCroBckInfo, bkRegTabla.ObjectId))
+                                                    BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[settings.SProfile_Cross_BckInfo], OpenMode.ForRead) as BlockTableRecord;
+                                                    using (BlockReference acBlkRef = new BlockReference(ptCroBckInfo, blockDefinition.ObjectId))
                                                     {
                                                         int tTextAtts = 0;
                                                         //Se ajusta la escala del bloque
@@ -1689,9 +1689,9 @@ namespace Caldaria.Toolcaz.SEWER
 
                                                         //**********
                                                         //recorriendo y acomodando el textstring de los atributos
-                                                        foreach (ObjectId rApa in bkRegTabla)
+                                                        foreach (ObjectId entityId in blockDefinition)
                                                         {
-                                                            DBObject objeto_Cross_BckInfo = rApa.GetObject(OpenMode.ForRead);
+                                                            DBObject objeto_Cross_BckInfo = entityId.GetObject(OpenMode.ForRead);
                                                             AttributeDefinition attDef_Cross_BckInfo = objeto_Cross_BckInfo as AttributeDefinition;
 
                                                             if (attDef_Cross_BckInfo != null && !attDef_Cross_BckInfo.Constant)
@@ -1830,9 +1830,9 @@ namespace Caldaria.Toolcaz.SEWER
                                                         if (myBlockTable.Has(popCross.BlockName))
                                                         {
                                                             //Entramos al bloque tabla y obtenemos el registro
-                                                            BlockTableRecord bkRegTabla =
+                                                            BlockTableRecord blockDefinition =
                                                                 myTrans.GetObject(myBlockTable[popCross.BlockName], OpenMode.ForRead) as BlockTableRecord;
-                                                            using (BlockReference acBlkRef = new BlockReference(ptCro, bkRegTabla.ObjectId))
+                                                            using (BlockReference acBlkRef = new BlockReference(ptCro, blockDefinition.ObjectId))
                                                             {
                                                                 //Se ajusta la escala del bloque por la propiedad Diameter
                                                                 acBlkRef.ScaleFactors = new Scale3d(popCross.Diameter, popCross.Diameter * settings.SProfile_Box, popCross.Diameter);
@@ -1859,8 +1859,8 @@ namespace Caldaria.Toolcaz.SEWER
 
                                                             int posAtt = 0;
                                                             //Entramos al bloque tabla y obtenemos el registro
-                                                            BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[settings.SProfile_Cross_BckInfo], OpenMode.ForRead) as BlockTableRecord;
-                                                            using (BlockReference acBlkRef = new BlockReference(ptCroBckInfo, bkRegTabla.ObjectId))
+                                                            BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[settings.SProfile_Cross_BckInfo], OpenMode.ForRead) as BlockTableRecord;
+                                                            using (BlockReference acBlkRef = new BlockReference(ptCroBckInfo, blockDefinition.ObjectId))
                                                             {
                                                                 int tTextAtts = 0;
                                                                 //Se ajusta la escala del bloque
@@ -1876,9 +1876,9 @@ namespace Caldaria.Toolcaz.SEWER
 
                                                                 //**********
                                                                 //recorriendo y acomodando el textstring de los atributos
-                                                                foreach (ObjectId rApa in bkRegTabla)
+                                                                foreach (ObjectId entityId in blockDefinition)
                                                                 {
-                                                                    DBObject objeto_Cross_BckInfo = rApa.GetObject(OpenMode.ForRead);
+                                                                    DBObject objeto_Cross_BckInfo = entityId.GetObject(OpenMode.ForRead);
                                                                     AttributeDefinition attDef_Cross_BckInfo = objeto_Cross_BckInfo as AttributeDefinition;
 
                                                                     if (attDef_Cross_BckInfo != null && !attDef_Cross_BckInfo.Constant)
@@ -1998,8 +1998,8 @@ namespace Caldaria.Toolcaz.SEWER
                                 if (myBlockTable.Has(dataProfileMH.BlockProfile_Name))
                                 {
                                     //Entramos al bloque tabla y obtenemos el registro
-                                    BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[dataProfileMH.BlockProfile_Name], OpenMode.ForRead) as BlockTableRecord;
-                                    using (BlockReference acBlkRef = new BlockReference(ptBlockTo, bkRegTabla.ObjectId))
+                                    BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[dataProfileMH.BlockProfile_Name], OpenMode.ForRead) as BlockTableRecord;
+                                    using (BlockReference acBlkRef = new BlockReference(ptBlockTo, blockDefinition.ObjectId))
                                     {
                                         //Se ajusta la rotación del bloque con cero radianes
                                         acBlkRef.Rotation = 0;
@@ -2017,7 +2017,7 @@ namespace Caldaria.Toolcaz.SEWER
                                         updateMetricsDic_SP["SPBlockNum"] = updateMetricsDic_SP["SPBlockNum"] + 1;
 
                                         //recorriendo las propiedades dinámicas
-                                        plNotPalnt.Add(acBlkRef.ObjectId);
+                                        blocksOnTop.Add(acBlkRef.ObjectId);
 
                                         DynamicBlockReferencePropertyCollection pc = acBlkRef.DynamicBlockReferencePropertyCollection;
                                         foreach (DynamicBlockReferenceProperty prop in pc)
@@ -2047,8 +2047,8 @@ namespace Caldaria.Toolcaz.SEWER
                                 if (myBlockTable.Has(settings.SProfileBlockID_Name))
                                 {
                                     //Entramos al bloque tabla y obtenemos el registro
-                                    BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[settings.SProfileBlockID_Name], OpenMode.ForRead) as BlockTableRecord;
-                                    using (BlockReference acBlkRef = new BlockReference(ptBlockToID, bkRegTabla.ObjectId))
+                                    BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[settings.SProfileBlockID_Name], OpenMode.ForRead) as BlockTableRecord;
+                                    using (BlockReference acBlkRef = new BlockReference(ptBlockToID, blockDefinition.ObjectId))
                                     {
                                         //Se ajusta la escala del bloque
                                         acBlkRef.ScaleFactors = new Scale3d(Convert.ToDouble(settings.SProfileBlockID_Scale));
@@ -2057,12 +2057,12 @@ namespace Caldaria.Toolcaz.SEWER
                                         myBlockTableRecord.AppendEntity(acBlkRef);
                                         myTrans.AddNewlyCreatedDBObject(acBlkRef, true);
 
-                                        plNotPalnt.Add(acBlkRef.ObjectId);
+                                        blocksOnTop.Add(acBlkRef.ObjectId);
                                         //**********
                                         //recorriendo los atributos
-                                        foreach (ObjectId rApa in bkRegTabla)
+                                        foreach (ObjectId entityId in blockDefinition)
                                         {
-                                            DBObject objeto = rApa.GetObject(OpenMode.ForRead);
+                                            DBObject objeto = entityId.GetObject(OpenMode.ForRead);
                                             AttributeDefinition attDef = objeto as AttributeDefinition;
 
                                             if (attDef != null && !attDef.Constant)
@@ -2092,8 +2092,8 @@ namespace Caldaria.Toolcaz.SEWER
                                 {
                                     int attNum = 0;
                                     //Entramos al bloque tabla y obtenemos el registro
-                                    BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[settings.SProfileBlockInfo_Name], OpenMode.ForRead) as BlockTableRecord;
-                                    using (BlockReference acBlkRef = new BlockReference(ptBlockToInfo, bkRegTabla.ObjectId))
+                                    BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[settings.SProfileBlockInfo_Name], OpenMode.ForRead) as BlockTableRecord;
+                                    using (BlockReference acBlkRef = new BlockReference(ptBlockToInfo, blockDefinition.ObjectId))
                                     {
                                         //Se ajusta la escala del bloque
                                         acBlkRef.ScaleFactors = new Scale3d(Convert.ToDouble(settings.SProfileBlockInfo_Scale));
@@ -2103,9 +2103,9 @@ namespace Caldaria.Toolcaz.SEWER
                                         myTrans.AddNewlyCreatedDBObject(acBlkRef, true);
                                         //**********
                                         //recorriendo las propiedades dinámicas de los atributos
-                                        foreach (ObjectId rApa in bkRegTabla)
+                                        foreach (ObjectId entityId in blockDefinition)
                                         {
-                                            DBObject objeto = rApa.GetObject(OpenMode.ForRead);
+                                            DBObject objeto = entityId.GetObject(OpenMode.ForRead);
                                             AttributeDefinition attDef = objeto as AttributeDefinition;
 
                                             if (attDef != null && !attDef.Constant)
@@ -2142,8 +2142,8 @@ namespace Caldaria.Toolcaz.SEWER
                                 if (myBlockTable.Has(settings.SProfileAxis_BlockName))
                                 {
                                     //Entramos al bloque tabla y obtenemos el registro
-                                    BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[settings.SProfileAxis_BlockName], OpenMode.ForRead) as BlockTableRecord;
-                                    using (BlockReference acBlkRef = new BlockReference(ptBlockToCoordenates, bkRegTabla.ObjectId))
+                                    BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[settings.SProfileAxis_BlockName], OpenMode.ForRead) as BlockTableRecord;
+                                    using (BlockReference acBlkRef = new BlockReference(ptBlockToCoordenates, blockDefinition.ObjectId))
                                     {
                                         //Se ajusta la escala del bloque
                                         acBlkRef.ScaleFactors = new Scale3d(Convert.ToDouble(1));
@@ -2156,8 +2156,8 @@ namespace Caldaria.Toolcaz.SEWER
                                         ClassAutocad.SetXData(myTrans, myEntity, bubbleID, myRegAppTable);//Actualiza el dato del xdata
                                         ClassAutocad.SetLayerProperties(myEntity, settings.SProfileAxis_Layer, settings.GralSetPropLayer);//Actualiza la capa del objeto
 
-                                        double factorA = (dataProfileMH.INVERT_Elevation - factY) * settings.SProfile_Box - prevPosition;
-                                        if (!(factorA > 0) || xB == xA)
+                                        double roomBelowInvert = (dataProfileMH.INVERT_Elevation - factY) * settings.SProfile_Box - prevPosition;
+                                        if (!(roomBelowInvert > 0) || xB == xA)
                                         {
                                             prevPosition = 1e-7;
                                         }
@@ -2191,8 +2191,8 @@ namespace Caldaria.Toolcaz.SEWER
                                 }
                                 else
                                 {
-                                    double factorA = (dataProfileMH.INVERT_Elevation - factY) * settings.SProfile_Box - prevPosition;
-                                    if (!(factorA > 0) || xB == xA)
+                                    double roomBelowInvert = (dataProfileMH.INVERT_Elevation - factY) * settings.SProfile_Box - prevPosition;
+                                    if (!(roomBelowInvert > 0) || xB == xA)
                                     {
                                         prevPosition = 1e-7;
                                     }
@@ -2253,7 +2253,7 @@ namespace Caldaria.Toolcaz.SEWER
 
                             // Brings the manhole and ID blocks in front of the grid and lines
                             // drawn with them.
-                            dOrder.MoveToTop(plNotPalnt);
+                            dOrder.MoveToTop(blocksOnTop);
 
                             //El siguiente plano se dibuja a la derecha del actual
                             inPutPoint = new Point3d(inPutPoint.X + 5 * settings.SProfile_Box + xFinal, inPutPoint.Y, 0);
