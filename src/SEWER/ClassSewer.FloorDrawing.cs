@@ -34,11 +34,11 @@ namespace Caldaria.Toolcaz.SEWER
         public void SewerFloor(ClassSettingsSewer settings)
         {
             // OBTIENE Y CREA COPIA DE ARCHIVO /////
-            string relatePath = Utilities.GetPathFile("Archivo Excel para dibujar ALCANTARILLADO en planta");
-            if (relatePath == null) { return; }
+            string chosenFile = Utilities.GetPathFile("Archivo Excel para dibujar ALCANTARILLADO en planta");
+            if (chosenFile == null) { return; }
             // The reader opens this copy, not the chosen file, and the finally block deletes the
             // copy on every exit path.
-            string filePath = Utilities.CreateCopyFile(relatePath);
+            string filePath = Utilities.CreateCopyFile(chosenFile);
             if (filePath == null) { return; }
 
             // Construction errors are not thrown here; they are surfaced through IsError and
@@ -77,7 +77,7 @@ namespace Caldaria.Toolcaz.SEWER
             DataRowCollection drseEI = null;
             DataRowCollection drseCross = null;
 
-            bool bBlockExist;
+            bool allColumnsExist;
             Dictionary<string, bool> dColsExist;
             Dictionary<string, string> dNameDataTypes;
 
@@ -103,7 +103,7 @@ namespace Caldaria.Toolcaz.SEWER
                 if (excReader.IsError) { throw new System.Exception("1"); }
 
                 // VALIDA HOJAS /////
-                bool bValDat = true;
+                bool sheetExists = true;
 
                 pm.Stop();
                 pm.Dispose();
@@ -114,8 +114,8 @@ namespace Caldaria.Toolcaz.SEWER
                 pm.Start("Validando Excel:");
 
                 sheetExcel = "BLOCKS";
-                bValDat = excReader.ValidateExistSheet(sheetExcel);
-                if (bValDat)
+                sheetExists = excReader.ValidateExistSheet(sheetExcel);
+                if (sheetExists)
                 {
                     // ALL_COLUMNS starts true; ValidateColumns returns the map and the code reads
                     // only that key to decide whether the sheet is loaded.
@@ -133,12 +133,12 @@ namespace Caldaria.Toolcaz.SEWER
 
                     // VALIDA COLUMNAS
                     dColsExist = excReader.ValidateColumns(sheetExcel, dColsExist);
-                    // If the key is absent, TryGetValue sets bBlockExist to false and the sheet is
+                    // If the key is absent, TryGetValue sets allColumnsExist to false and the sheet is
                     // skipped.
-                    dColsExist.TryGetValue("ALL_COLUMNS", out bBlockExist);
+                    dColsExist.TryGetValue("ALL_COLUMNS", out allColumnsExist);
 
                     // TODAS LAS COLUMNAS EXISTEN
-                    if (bBlockExist)
+                    if (allColumnsExist)
                     {
                         // VALIDA BLOQUES Y CAPAS
                         excReader.ValidateBlocks(sheetExcel, "BCK_NAME");
@@ -189,9 +189,9 @@ namespace Caldaria.Toolcaz.SEWER
                 sheetExcel = "VERTICES";
                 // Vertices are optional; without them each link is a single straight segment from
                 // ID_FROM to ID_TO.
-                bValDat = excReader.ValidateExistSheet(sheetExcel);
+                sheetExists = excReader.ValidateExistSheet(sheetExcel);
 
-                if (bValDat)
+                if (sheetExists)
                 {
                     dColsExist = new Dictionary<string, bool>()
                     {
@@ -205,10 +205,10 @@ namespace Caldaria.Toolcaz.SEWER
 
                     // VALIDA COLUMNAS
                     dColsExist = excReader.ValidateColumns(sheetExcel, dColsExist);
-                    dColsExist.TryGetValue("ALL_COLUMNS", out bBlockExist);
+                    dColsExist.TryGetValue("ALL_COLUMNS", out allColumnsExist);
 
                     // TODAS LAS COLUMNAS EXISTEN
-                    if (bBlockExist)
+                    if (allColumnsExist)
                     {
                         // DATOS HOJA
                         sqlString = @"SELECT
@@ -244,11 +244,11 @@ namespace Caldaria.Toolcaz.SEWER
 
                 ////ENLACES///
                 sheetExcel = "POLYLINES";
-                bValDat = excReader.ValidateExistSheet(sheetExcel);
+                sheetExists = excReader.ValidateExistSheet(sheetExcel);
 
                 // Skipped when an earlier sheet already reported an error, because drawing is
                 // refused anyway at the IsError check.
-                if (bValDat && !excReader.IsError)
+                if (sheetExists && !excReader.IsError)
                 {
                     dColsExist = new Dictionary<string, bool>()
                     {
@@ -279,10 +279,10 @@ namespace Caldaria.Toolcaz.SEWER
 
                     // VALIDA COLUMNAS
                     dColsExist = excReader.ValidateColumns(sheetExcel, dColsExist);
-                    dColsExist.TryGetValue("ALL_COLUMNS", out bBlockExist);
+                    dColsExist.TryGetValue("ALL_COLUMNS", out allColumnsExist);
 
                     // TODAS LAS COLUMNAS EXISTEN
-                    if (bBlockExist)
+                    if (allColumnsExist)
                     {
                         // VALIDA BLOQUES Y CAPAS
                         excReader.ValidateLayers(sheetExcel, "LAYER_PLAN");
@@ -392,11 +392,11 @@ namespace Caldaria.Toolcaz.SEWER
 
                 ////INVERT ELEVATION///
                 sheetExcel = "ELEV_INVERT";
-                bValDat = excReader.ValidateExistSheet(sheetExcel);
+                sheetExists = excReader.ValidateExistSheet(sheetExcel);
 
                 // Invert labels reuse the BLOCKS coordinates through the same two joins as the
                 // links, so unmatched endpoint IDs also drop the row here.
-                if (bValDat && !excReader.IsError)
+                if (sheetExists && !excReader.IsError)
                 {
                     dColsExist = new Dictionary<string, bool>()
                     {
@@ -411,10 +411,10 @@ namespace Caldaria.Toolcaz.SEWER
 
                     // VALIDA COLUMNAS
                     dColsExist = excReader.ValidateColumns(sheetExcel, dColsExist);
-                    dColsExist.TryGetValue("ALL_COLUMNS", out bBlockExist);
+                    dColsExist.TryGetValue("ALL_COLUMNS", out allColumnsExist);
 
                     // TODAS LAS COLUMNAS EXISTEN
-                    if (bBlockExist)
+                    if (allColumnsExist)
                     {
                         //DATOS HOJAS
                         sqlString = @"SELECT
@@ -461,9 +461,9 @@ namespace Caldaria.Toolcaz.SEWER
                 if (settings.SBlockCross)
                 {
                     sheetExcel = "CROSSINGS";
-                    bValDat = excReader.ValidateExistSheet(sheetExcel);
+                    sheetExists = excReader.ValidateExistSheet(sheetExcel);
 
-                    if (bValDat && !excReader.IsError)
+                    if (sheetExists && !excReader.IsError)
                     {
                         dColsExist = new Dictionary<string, bool>()
                         {
@@ -477,10 +477,10 @@ namespace Caldaria.Toolcaz.SEWER
 
                         // VALIDA COLUMNAS
                         dColsExist = excReader.ValidateColumns(sheetExcel, dColsExist);
-                        dColsExist.TryGetValue("ALL_COLUMNS", out bBlockExist);
+                        dColsExist.TryGetValue("ALL_COLUMNS", out allColumnsExist);
 
                         // TODAS LAS COLUMNAS EXISTEN
-                        if (bBlockExist)
+                        if (allColumnsExist)
                         {
                             //DATOS HOJAS
                             sqlString = @"SELECT
