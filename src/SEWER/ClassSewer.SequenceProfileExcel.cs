@@ -369,7 +369,7 @@ namespace Caldaria.Toolcaz.SEWER
                 foreach (var _dic in _listLinks)
                 {
                     // Every manhole named by a pipe must be listed in SEQ_BLOCKS, or the matrix
-                    // lookups at 354 would throw. Missing ones are collected once each and written
+                    // lookups below would throw. Missing ones are collected once each and written
                     // to a text file.
                     if (!_listBlocks.TryGetValue(_dic.Value.ID_FROM, out int _index)) if (!_missingDic.ContainsKey(_dic.Value.ID_FROM)) _missingDic.Add(_dic.Value.ID_FROM, _dic.Value.ID_FROM);
                     if (!_listBlocks.TryGetValue(_dic.Value.ID_TO, out int _index2)) if (!_missingDic.ContainsKey(_dic.Value.ID_TO)) _missingDic.Add(_dic.Value.ID_TO, _dic.Value.ID_TO);
@@ -389,7 +389,7 @@ namespace Caldaria.Toolcaz.SEWER
                 Thread.Sleep(_sleepTime);
 
                 //***** Armado de diagrama 2D de conectividad Pipe_Link-Blocks *****
-                var _invert = new string[_rowsBLOCKS.Count, _rowsBLOCKS.Count];
+                var _connectivity = new string[_rowsBLOCKS.Count, _rowsBLOCKS.Count];
                 foreach (var _link in _listLinks)
                 {
                     var _keyFrom = _listBlocks[_link.Value.ID_FROM];
@@ -397,7 +397,7 @@ namespace Caldaria.Toolcaz.SEWER
                     // Start pipes are left out of the matrix, so a walk from one start never runs
                     // into another sequence's start pipe. When two pipes join the same pair of
                     // manholes, the last one written wins the cell.
-                    if (!_link.Value.START_LINK) _invert[_keyFrom, _keyTo] = _link.Key;
+                    if (!_link.Value.START_LINK) _connectivity[_keyFrom, _keyTo] = _link.Key;
                 }
                 _meter.MeterProgress();
                 System.Windows.Forms.Application.DoEvents();
@@ -428,19 +428,19 @@ namespace Caldaria.Toolcaz.SEWER
                         // GetLength(1) are equal.
                         do
                         {
-                            for (_i = 0; _i < _invert.GetLength(0); _i++)
+                            for (_i = 0; _i < _connectivity.GetLength(0); _i++)
                             {
-                                if (_invert[_keyFrom, _i] != null && !_tempList.Contains(_invert[_keyFrom, _i]))
+                                if (_connectivity[_keyFrom, _i] != null && !_tempList.Contains(_connectivity[_keyFrom, _i]))
                                 {
-                                    _tempList.Add(_invert[_keyFrom, _i]);
-                                    _lengthSum += _listLinks[_invert[_keyFrom, _i]].Length;
+                                    _tempList.Add(_connectivity[_keyFrom, _i]);
+                                    _lengthSum += _listLinks[_connectivity[_keyFrom, _i]].Length;
                                     _keyFrom = _i;
                                     break;
                                 }
                             }
-                        } while (_i < _invert.GetLength(1));
+                        } while (_i < _connectivity.GetLength(1));
 
-                        // The key equals the track's index in _tracks, which the ordering at 418
+                        // The key equals the track's index in _tracks, which the ordering below
                         // relies on.
                         _tempLengths.Add(_index3, _lengthSum);
                         _index3++;
@@ -540,19 +540,19 @@ namespace Caldaria.Toolcaz.SEWER
                     }
 
                     _myOleDb2.ExecuteCommand("create table PROFILE_FULL (ID varchar, PROFILE number)");
-                    foreach (var _dicLink in _listFull)
+                    foreach (var _profile in _listFull)
                     {
-                        foreach (var _dicBck in _dicLink.Value) { 
-                            _myOleDb2.ExecuteCommand("insert into PROFILE_FULL values('" + _dicBck.Replace("'", "''") + "', + " + _dicLink.Key + ")");
+                        foreach (var _linkId in _profile.Value) { 
+                            _myOleDb2.ExecuteCommand("insert into PROFILE_FULL values('" + _linkId.Replace("'", "''") + "', + " + _profile.Key + ")");
                         }
                     }
 
                     _myOleDb2.ExecuteCommand("create table PROFILE_OPTIMIZED (ID varchar, PROFILE number)");
-                    foreach (var _dicLink in _listFullOptimized)
+                    foreach (var _profile in _listFullOptimized)
                     {
-                        foreach (var _dicBck in _dicLink.Value)
+                        foreach (var _linkId in _profile.Value)
                         {
-                            _myOleDb2.ExecuteCommand("insert into PROFILE_OPTIMIZED values('" + _dicBck.Replace("'", "''") + "', + " + _dicLink.Key + ")");
+                            _myOleDb2.ExecuteCommand("insert into PROFILE_OPTIMIZED values('" + _linkId.Replace("'", "''") + "', + " + _profile.Key + ")");
                         }
                     }
                     _myOleDb2.CloseConnection();
