@@ -401,10 +401,7 @@ namespace Caldaria.Toolcaz.SEWER
         /// </summary>
         public Class_SMH GetMH_By_ID(string idMH)
         {
-            Class_SMH mhtemp = ListMHs.FirstOrDefault(d => d.ID == idMH);
-            if (mhtemp != null) return mhtemp;
-            else
-                return null;
+            return ListMHs.FirstOrDefault(d => d.ID == idMH);
         }
     }
 
@@ -484,8 +481,8 @@ namespace Caldaria.Toolcaz.SEWER
         /// </summary>
         public void Add_Link(Class_SLINK newLink)
         {
-            int mhIndex = ListLINKS.FindIndex((item) => item.ID == newLink.ID);
-            if (mhIndex < 0)
+            int linkIndex = ListLINKS.FindIndex((item) => item.ID == newLink.ID);
+            if (linkIndex < 0)
                 ListLINKS.Add(newLink);
         }
         /// <summary>
@@ -493,10 +490,7 @@ namespace Caldaria.Toolcaz.SEWER
         /// </summary>
         public Class_SLINK GetLINK_By_ID(string idLink)
         {
-            Class_SLINK mhtemp = ListLINKS.FirstOrDefault(d => d.ID == idLink);
-            if (mhtemp != null) return mhtemp;
-            else
-                return null;
+            return ListLINKS.FirstOrDefault(d => d.ID == idLink);
         }
     }
 
@@ -561,10 +555,7 @@ namespace Caldaria.Toolcaz.SEWER
         }
         public Class_SMH GetMH_By_ID(string idMH)
         {
-            Class_SMH mhtemp = listMH.FirstOrDefault(d => d.ID == idMH);
-            if (mhtemp != null) return mhtemp;
-            else
-                return null;
+            return listMH.FirstOrDefault(d => d.ID == idMH);
         }
     }
 
@@ -580,8 +571,8 @@ namespace Caldaria.Toolcaz.SEWER
         /// </summary>
         public void Add_FlowStartLink(Class_SWMM_Flow_StartLink flowStartLink)
         {
-            int mhIndex = ListFlowStartLink.FindIndex((item) => item.ID == flowStartLink.ID);
-            if (mhIndex < 0)
+            int flowIndex = ListFlowStartLink.FindIndex((item) => item.ID == flowStartLink.ID);
+            if (flowIndex < 0)
                 ListFlowStartLink.Add(flowStartLink);
         }
         /// <summary>
@@ -589,14 +580,7 @@ namespace Caldaria.Toolcaz.SEWER
         /// </summary>
         public Class_SWMM_Flow_StartLink Get_FlowStartLink(string idLink)
         {
-           
-            Class_SWMM_Flow_StartLink mhtemp = ListFlowStartLink.FirstOrDefault(d => d.ID == idLink);
-            if (mhtemp != null)
-            {
-                return mhtemp;
-            }
-            else
-                return null;
+            return ListFlowStartLink.FirstOrDefault(d => d.ID == idLink);
         }
     }
 
