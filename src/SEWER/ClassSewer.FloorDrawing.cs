@@ -1134,7 +1134,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                 // The line length grows with the longest text. For
                                                 // example width factor 0.8, 11 characters and scale
                                                 // 1 give (0.8 - 0.05) * 10 * 1 = 7.5.
-                                                prop.Value = (double)((settings.SBlockCross_WidthFactor - 0.05) * (iTextString - 1) * settings.SBlockCross_Scale);
+                                                prop.Value = (settings.SBlockCross_WidthFactor - 0.05) * (iTextString - 1) * settings.SBlockCross_Scale;
                                             }
                                             else if (prop.PropertyName == "SlopingLine")
                                             {

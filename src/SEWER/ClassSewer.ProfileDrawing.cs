@@ -849,17 +849,17 @@ namespace Caldaria.Toolcaz.SEWER
                                 {
                                     Class_SCROSS myCross = new Class_SCROSS
                                     {
-                                        IdCross = Convert.ToString(crossRow["ID_CROSS"].ToString()),
+                                        IdCross = crossRow["ID_CROSS"].ToString(),
                                         Distance = Convert.ToDouble(crossRow["CROSS_DISTANCE"].ToString()),
-                                        BlockName = Convert.ToString(crossRow["CROSS_BCK_NAME"].ToString()),
-                                        BlockLayer = Convert.ToString(crossRow["CROSS_BCK_LAYER"].ToString()),
+                                        BlockName = crossRow["CROSS_BCK_NAME"].ToString(),
+                                        BlockLayer = crossRow["CROSS_BCK_LAYER"].ToString(),
                                         Diameter = Convert.ToDouble(crossRow["CROSS_DIAMETER_MM"].ToString()) / 1000,
                                         X = Convert.ToDouble(crossRow["CROSS_X"].ToString()),
                                         Y = Convert.ToDouble(crossRow["CROSS_Y"].ToString()),
                                         Elevation = Convert.ToDouble(crossRow["CROSS_ELEVATION"].ToString()),
                                         InvertPipeProfile = Convert.ToDouble(crossRow["INVERT_CROSS_PROFILE"].ToString()),
                                         Depth = Convert.ToDouble(crossRow["CROSS_DEPTH"].ToString()),
-                                        AttsBlockInfoCross = Convert.ToString(crossRow["BCK_CROSS_INFO_ATTS"].ToString()),
+                                        AttsBlockInfoCross = crossRow["BCK_CROSS_INFO_ATTS"].ToString(),
                                     };
                                     myLink.AddCross(myCross);
                                 }
@@ -1377,7 +1377,7 @@ namespace Caldaria.Toolcaz.SEWER
                                         using (BlockReference acBlkRef = new BlockReference(ptBlockFromID, blockDefinition.ObjectId))
                                         {
                                             //Se ajusta la escala del bloque
-                                            acBlkRef.ScaleFactors = new Scale3d(Convert.ToDouble(settings.SProfileBlockID_Scale));
+                                            acBlkRef.ScaleFactors = new Scale3d(settings.SProfileBlockID_Scale);
 
                                             //guarda los datos del objecto
                                             myBlockTableRecord.AppendEntity(acBlkRef);
@@ -1395,7 +1395,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                     using (AttributeReference acAttRef = new AttributeReference())
                                                     {
                                                         acAttRef.SetAttributeFromBlock(attDef, acBlkRef.BlockTransform);
-                                                        acAttRef.WidthFactor = Convert.ToDouble(settings.SProfileBlockID_WidthFactor);
+                                                        acAttRef.WidthFactor = settings.SProfileBlockID_WidthFactor;
                                                         acAttRef.TextString = popLink.MH_FROM.ID;
                                                         acBlkRef.AttributeCollection.AppendAttribute(acAttRef);
                                                         myTrans.AddNewlyCreatedDBObject(acAttRef, true);
@@ -1422,7 +1422,7 @@ namespace Caldaria.Toolcaz.SEWER
                                         using (BlockReference acBlkRef = new BlockReference(ptBlockFromInfo, blockDefinition.ObjectId))
                                         {
                                             //Se ajusta la escala del bloque
-                                            acBlkRef.ScaleFactors = new Scale3d(Convert.ToDouble(settings.SProfileBlockInfo_Scale));
+                                            acBlkRef.ScaleFactors = new Scale3d(settings.SProfileBlockInfo_Scale);
 
                                             //guarda los datos del objecto
                                             myBlockTableRecord.AppendEntity(acBlkRef);
@@ -2051,7 +2051,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     using (BlockReference acBlkRef = new BlockReference(ptBlockToID, blockDefinition.ObjectId))
                                     {
                                         //Se ajusta la escala del bloque
-                                        acBlkRef.ScaleFactors = new Scale3d(Convert.ToDouble(settings.SProfileBlockID_Scale));
+                                        acBlkRef.ScaleFactors = new Scale3d(settings.SProfileBlockID_Scale);
 
                                         //guarda los datos del objecto
                                         myBlockTableRecord.AppendEntity(acBlkRef);
@@ -2070,7 +2070,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                 using (AttributeReference acAttRef = new AttributeReference())
                                                 {
                                                     acAttRef.SetAttributeFromBlock(attDef, acBlkRef.BlockTransform);
-                                                    acAttRef.WidthFactor = Convert.ToDouble(settings.SProfileBlockID_WidthFactor);
+                                                    acAttRef.WidthFactor = settings.SProfileBlockID_WidthFactor;
                                                     acAttRef.TextString = dataProfileMH.ID;
                                                     acBlkRef.AttributeCollection.AppendAttribute(acAttRef);
                                                     myTrans.AddNewlyCreatedDBObject(acAttRef, true);
@@ -2096,7 +2096,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     using (BlockReference acBlkRef = new BlockReference(ptBlockToInfo, blockDefinition.ObjectId))
                                     {
                                         //Se ajusta la escala del bloque
-                                        acBlkRef.ScaleFactors = new Scale3d(Convert.ToDouble(settings.SProfileBlockInfo_Scale));
+                                        acBlkRef.ScaleFactors = new Scale3d(settings.SProfileBlockInfo_Scale);
 
                                         //guarda los datos del objecto
                                         myBlockTableRecord.AppendEntity(acBlkRef);

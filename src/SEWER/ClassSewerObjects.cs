@@ -113,9 +113,9 @@ namespace Caldaria.Toolcaz.SEWER
                         string[] planes = config.Value.ToString().Split(';');
                         foreach (string plane in planes)
                         {
-                            string[] parts = plane.ToString().Split('-');
+                            string[] parts = plane.Split('-');
 
-                            if (parts.Length == 1 && parts[0] != "") SProfile_DrawPlane.Add((int)Convert.ToInt16(parts[0]));
+                            if (parts.Length == 1 && parts[0] != "") SProfile_DrawPlane.Add(Convert.ToInt16(parts[0]));
 
                             if (parts.Length == 2 && parts[0] != "" && parts[1] != "")
                             {
