@@ -1220,11 +1220,11 @@ namespace Caldaria.Toolcaz.SEWER
                             Point3d ptBlockToInfo = new Point3d();
                             Point3d ptBlockToCoordenates = new Point3d();
 
-                            string bubbleID = null;
+                            string lastManholeID = null;
                             // Horizontal length of the leader for the final manhole of a profile,
                             // kept from the last link drawn. The tiny value avoids a zero-length
                             // dynamic parameter.
-                            double maxInvert_before = 1e-7;
+                            double lastLeaderWidth = 1e-7;
 
                             //Guarda el último MH
                             Class_SMH dataProfileMH = new Class_SMH();
@@ -1576,11 +1576,11 @@ namespace Caldaria.Toolcaz.SEWER
                                     xA += popLink.Length;
                                     // Kept for the closing leader of the profile, which has no
                                     // next link to measure from.
-                                    maxInvert_before = (xB - xA) + 0.0000001;
+                                    lastLeaderWidth = (xB - xA) + 0.0000001;
 
 
                                     //**************Se dibujan las líneas del ducto para tramos/****************
-                                    double ptyBef = xA - popLink.MH_TO.DiameterMH / 2;
+                                    double ptX_bkTo_Dia = xA - popLink.MH_TO.DiameterMH / 2;
 
                                     //En varibales globales guarda el último MH
                                     dataProfileMH = popLink.MH_TO;
@@ -1591,24 +1591,24 @@ namespace Caldaria.Toolcaz.SEWER
                                     ptBlockToCoordenates = new Point3d(xB, yT, 0);
 
 
-                                    bubbleID = popLink.MH_TO.ID;
+                                    lastManholeID = popLink.MH_TO.ID;
 
                                     // Crown line: the link invert plus the diameter in metres, on
                                     // the same grid scale.
-                                    Autodesk.AutoCAD.DatabaseServices.Line lineDWG = new Autodesk.AutoCAD.DatabaseServices.Line(new Point3d(ptX_bkFrom_Dia, (popLink.InvertFrom - factY + popLink.Diameter) * settings.SProfile_Box + yT, 0), new Point3d(ptyBef, (popLink.InvertTo - factY + popLink.Diameter) * settings.SProfile_Box + yT, 0));
-                                    myBlockTableRecord.AppendEntity(lineDWG);
-                                    myTrans.AddNewlyCreatedDBObject(lineDWG, true);
+                                    Autodesk.AutoCAD.DatabaseServices.Line crownLine = new Autodesk.AutoCAD.DatabaseServices.Line(new Point3d(ptX_bkFrom_Dia, (popLink.InvertFrom - factY + popLink.Diameter) * settings.SProfile_Box + yT, 0), new Point3d(ptX_bkTo_Dia, (popLink.InvertTo - factY + popLink.Diameter) * settings.SProfile_Box + yT, 0));
+                                    myBlockTableRecord.AppendEntity(crownLine);
+                                    myTrans.AddNewlyCreatedDBObject(crownLine, true);
 
-                                    myEntity = myTrans.GetObject(lineDWG.ObjectId, OpenMode.ForWrite) as Entity;
+                                    myEntity = myTrans.GetObject(crownLine.ObjectId, OpenMode.ForWrite) as Entity;
                                     ClassAutocad.SetXData(myTrans, myEntity, popLink.ID, myRegAppTable);//Actualiza el dato del xdata
                                     ClassAutocad.SetLayerProperties(myEntity, popLink.LayerProfile, settings.GralSetPropLayer);//Actualiza la capa del objeto
 
                                     // Invert line of the pipe.
-                                    Autodesk.AutoCAD.DatabaseServices.Line lineTopo = new Autodesk.AutoCAD.DatabaseServices.Line(new Point3d(ptX_bkFrom_Dia, (popLink.InvertFrom - factY) * settings.SProfile_Box + yT, 0), new Point3d(ptyBef, (popLink.InvertTo - factY) * settings.SProfile_Box + yT, 0));
-                                    myBlockTableRecord.AppendEntity(lineTopo);
-                                    myTrans.AddNewlyCreatedDBObject(lineTopo, true);
+                                    Autodesk.AutoCAD.DatabaseServices.Line invertLine = new Autodesk.AutoCAD.DatabaseServices.Line(new Point3d(ptX_bkFrom_Dia, (popLink.InvertFrom - factY) * settings.SProfile_Box + yT, 0), new Point3d(ptX_bkTo_Dia, (popLink.InvertTo - factY) * settings.SProfile_Box + yT, 0));
+                                    myBlockTableRecord.AppendEntity(invertLine);
+                                    myTrans.AddNewlyCreatedDBObject(invertLine, true);
 
-                                    myEntity = myTrans.GetObject(lineTopo.ObjectId, OpenMode.ForWrite) as Entity;
+                                    myEntity = myTrans.GetObject(invertLine.ObjectId, OpenMode.ForWrite) as Entity;
                                     ClassAutocad.SetXData(myTrans, myEntity, popLink.ID, myRegAppTable);//Actualiza el dato del xdata
                                     ClassAutocad.SetLayerProperties(myEntity, popLink.LayerProfile, settings.GralSetPropLayer);//Actualiza la capa del objeto
 
@@ -2079,9 +2079,9 @@ namespace Caldaria.Toolcaz.SEWER
                                             }
                                         }
                                         myEntity = myTrans.GetObject(acBlkRef.ObjectId, OpenMode.ForWrite) as Entity;
-                                        // bubbleID and dataProfileMH.ID hold the same last TO
+                                        // lastManholeID and dataProfileMH.ID hold the same last TO
                                         // manhole ID.
-                                        ClassAutocad.SetXData(myTrans, myEntity, bubbleID, myRegAppTable);//Actualiza el dato del xdata
+                                        ClassAutocad.SetXData(myTrans, myEntity, lastManholeID, myRegAppTable);//Actualiza el dato del xdata
                                         ClassAutocad.SetLayerProperties(myEntity, settings.SProfileBlockID_Layer, settings.GralSetPropLayer);//Actualiza la capa del objeto
                                     }
                                 }//fin del if de bloque de ID
@@ -2153,7 +2153,7 @@ namespace Caldaria.Toolcaz.SEWER
                                         myTrans.AddNewlyCreatedDBObject(acBlkRef, true);
 
                                         myEntity = myTrans.GetObject(acBlkRef.ObjectId, OpenMode.ForWrite) as Entity;
-                                        ClassAutocad.SetXData(myTrans, myEntity, bubbleID, myRegAppTable);//Actualiza el dato del xdata
+                                        ClassAutocad.SetXData(myTrans, myEntity, lastManholeID, myRegAppTable);//Actualiza el dato del xdata
                                         ClassAutocad.SetLayerProperties(myEntity, settings.SProfileAxis_Layer, settings.GralSetPropLayer);//Actualiza la capa del objeto
 
                                         double roomBelowInvert = (dataProfileMH.INVERT_Elevation - factY) * settings.SProfile_Box - prevPosition;
@@ -2176,7 +2176,7 @@ namespace Caldaria.Toolcaz.SEWER
                                             {
                                                 // Uses the station gap kept from the last link,
                                                 // because there is no following link here.
-                                                dynProp.Value = maxInvert_before;
+                                                dynProp.Value = lastLeaderWidth;
                                             }
                                             else if (dynProp.PropertyName == "HLowerLine")
                                             {
@@ -2210,11 +2210,11 @@ namespace Caldaria.Toolcaz.SEWER
                                     ptPl2d = new Point2d(xB, yT + prevPosition);
                                     myPolyline.AddVertexAt(1, ptPl2d, 0, 0, 0);
 
-                                    ptPl2d = new Point2d(xB - maxInvert_before, yT + prevPosition);
+                                    ptPl2d = new Point2d(xB - lastLeaderWidth, yT + prevPosition);
                                     myPolyline.AddVertexAt(2, ptPl2d, 0, 0, 0);
 
                                     //termina en el bloque del eje de referencia
-                                    ptPl2d = new Point2d(xB - maxInvert_before, yT + ((dataProfileMH.INVERT_Elevation - factY) * settings.SProfile_Box));
+                                    ptPl2d = new Point2d(xB - lastLeaderWidth, yT + ((dataProfileMH.INVERT_Elevation - factY) * settings.SProfile_Box));
                                     myPolyline.AddVertexAt(3, ptPl2d, 0, 0, 0);
 
                                     myPolyline.SetDatabaseDefaults();
