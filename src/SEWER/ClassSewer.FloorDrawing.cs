@@ -1140,7 +1140,7 @@ namespace Caldaria.Toolcaz.SEWER
                                             {
                                                 // The sloping line always has the same fixed length
                                                 // of 10 for every crossing.
-                                                prop.Value = Convert.ToDouble(10);
+                                                prop.Value = 10.0;
                                             }
                                             else if (prop.PropertyName == "AngleSlopingLine")
                                             {

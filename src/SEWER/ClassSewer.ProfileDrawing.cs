@@ -1479,7 +1479,7 @@ namespace Caldaria.Toolcaz.SEWER
                                         using (BlockReference acBlkRef = new BlockReference(ptBlockFromAxis, blockDefinition.ObjectId))
                                         {
                                             //Se ajusta la escala del bloque
-                                            acBlkRef.ScaleFactors = new Scale3d(Convert.ToDouble(1));
+                                            acBlkRef.ScaleFactors = new Scale3d(1.0);
 
                                             //guarda los datos del objecto
                                             myBlockTableRecord.AppendEntity(acBlkRef);
@@ -1655,7 +1655,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                         myTrans.AddNewlyCreatedDBObject(acBlkRef, true);
 
                                                         myEntity = myTrans.GetObject(acBlkRef.ObjectId, OpenMode.ForWrite) as Entity;
-                                                        ClassAutocad.SetXData(myTrans, myEntity, popCross.IdCross.ToString(), myRegAppTable);//Actualiza el dato del xdata
+                                                        ClassAutocad.SetXData(myTrans, myEntity, popCross.IdCross, myRegAppTable);//Actualiza el dato del xdata
                                                         ClassAutocad.SetLayerProperties(myEntity, popCross.BlockLayer, settings.GralSetPropLayer);//Actualiza la capa del objeto
 
                                                         updateMetricsDic_SP["SPCrossNum"] = updateMetricsDic_SP["SPCrossNum"] + 1;
@@ -1668,7 +1668,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                 if (myBlockTable.Has(settings.SProfile_Cross_BckInfo))
                                                 {
                                                     //atributos del bloque
-                                                    string[] values_Atts_Bck = popCross.AttsBlockInfoCross.ToString().Trim().Split(';');
+                                                    string[] values_Atts_Bck = popCross.AttsBlockInfoCross.Trim().Split(';');
 
                                                     int posAtt = 0;
                                                     //Entramos al bloque tabla y obtenemos el registro
@@ -1684,7 +1684,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                         myTrans.AddNewlyCreatedDBObject(acBlkRef, true);
 
                                                         myEntity = myTrans.GetObject(acBlkRef.ObjectId, OpenMode.ForWrite) as Entity;
-                                                        ClassAutocad.SetXData(myTrans, myEntity, popCross.IdCross.ToString(), myRegAppTable);//Actualiza el dato del xdata
+                                                        ClassAutocad.SetXData(myTrans, myEntity, popCross.IdCross, myRegAppTable);//Actualiza el dato del xdata
                                                         ClassAutocad.SetLayerProperties(myEntity, settings.SProfile_Cross_BckInfoLayer, settings.GralSetPropLayer);//Actualiza la capa del objeto
 
                                                         //**********
@@ -1702,7 +1702,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                                     {
                                                                         acAttRef.SetAttributeFromBlock(attDef_Cross_BckInfo, acBlkRef.BlockTransform);
                                                                         acAttRef.WidthFactor = settings.SProfile_Cross_BckInfoWFactor;
-                                                                        acAttRef.TextString = values_Atts_Bck[posAtt].ToString();
+                                                                        acAttRef.TextString = values_Atts_Bck[posAtt];
                                                                         if (tTextAtts < acAttRef.TextString.Length) tTextAtts = acAttRef.TextString.Length;
                                                                         acBlkRef.AttributeCollection.AppendAttribute(acAttRef);
                                                                         myTrans.AddNewlyCreatedDBObject(acAttRef, true);
@@ -1734,11 +1734,11 @@ namespace Caldaria.Toolcaz.SEWER
                                                             }
                                                             else if (prop.PropertyName == "SlopingLine")
                                                             {
-                                                                prop.Value = Convert.ToDouble(10);
+                                                                prop.Value = 10.0;
                                                             }
                                                             else if (prop.PropertyName == "AngleSlopingLine")
                                                             {
-                                                                prop.Value = Convert.ToDouble(90);
+                                                                prop.Value = 90.0;
                                                             }
                                                         }
                                                     }
@@ -1842,7 +1842,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                                 myTrans.AddNewlyCreatedDBObject(acBlkRef, true);
 
                                                                 myEntity = myTrans.GetObject(acBlkRef.ObjectId, OpenMode.ForWrite) as Entity;
-                                                                ClassAutocad.SetXData(myTrans, myEntity, popCross.IdCross.ToString(), myRegAppTable);//Actualiza el dato del xdata
+                                                                ClassAutocad.SetXData(myTrans, myEntity, popCross.IdCross, myRegAppTable);//Actualiza el dato del xdata
                                                                 ClassAutocad.SetLayerProperties(myEntity, popCross.BlockLayer, settings.GralSetPropLayer);//Actualiza la capa del objeto
 
                                                                 updateMetricsDic_SP["SPCrossNum"] = updateMetricsDic_SP["SPCrossNum"] + 1;
@@ -1855,7 +1855,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                         if (myBlockTable.Has(settings.SProfile_Cross_BckInfo))
                                                         {
                                                             //atributos del bloque
-                                                            string[] values_Atts_Bck = popCross.AttsBlockInfoCross.ToString().Trim().Split(';');
+                                                            string[] values_Atts_Bck = popCross.AttsBlockInfoCross.Trim().Split(';');
 
                                                             int posAtt = 0;
                                                             //Entramos al bloque tabla y obtenemos el registro
@@ -1871,7 +1871,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                                 myTrans.AddNewlyCreatedDBObject(acBlkRef, true);
 
                                                                 myEntity = myTrans.GetObject(acBlkRef.ObjectId, OpenMode.ForWrite) as Entity;
-                                                                ClassAutocad.SetXData(myTrans, myEntity, popCross.IdCross.ToString(), myRegAppTable);//Actualiza el dato del xdata
+                                                                ClassAutocad.SetXData(myTrans, myEntity, popCross.IdCross, myRegAppTable);//Actualiza el dato del xdata
                                                                 ClassAutocad.SetLayerProperties(myEntity, settings.SProfile_Cross_BckInfoLayer, settings.GralSetPropLayer);//Actualiza la capa del objeto
 
                                                                 //**********
@@ -1889,7 +1889,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                                             {
                                                                                 acAttRef.SetAttributeFromBlock(attDef_Cross_BckInfo, acBlkRef.BlockTransform);
                                                                                 acAttRef.WidthFactor = settings.SProfile_Cross_BckInfoWFactor;
-                                                                                acAttRef.TextString = values_Atts_Bck[posAtt].ToString();
+                                                                                acAttRef.TextString = values_Atts_Bck[posAtt];
                                                                                 if (tTextAtts < acAttRef.TextString.Length) tTextAtts = acAttRef.TextString.Length;
                                                                                 acBlkRef.AttributeCollection.AppendAttribute(acAttRef);
                                                                                 myTrans.AddNewlyCreatedDBObject(acAttRef, true);
@@ -1918,11 +1918,11 @@ namespace Caldaria.Toolcaz.SEWER
                                                                     }
                                                                     else if (prop.PropertyName == "SlopingLine")
                                                                     {
-                                                                        prop.Value = Convert.ToDouble(10);
+                                                                        prop.Value = 10.0;
                                                                     }
                                                                     else if (prop.PropertyName == "AngleSlopingLine")
                                                                     {
-                                                                        prop.Value = Convert.ToDouble(90);
+                                                                        prop.Value = 90.0;
                                                                     }
                                                                 }
                                                             }
@@ -1983,7 +1983,7 @@ namespace Caldaria.Toolcaz.SEWER
                                         myTrans.AddNewlyCreatedDBObject(myPolylineTopo2, true);
 
                                         myEntity = myTrans.GetObject(myPolylineTopo2.ObjectId, OpenMode.ForWrite) as Entity;
-                                        ClassAutocad.SetXData(myTrans, myEntity, popLink.ID.ToString(), myRegAppTable);//Actualiza el dato del xdata
+                                        ClassAutocad.SetXData(myTrans, myEntity, popLink.ID, myRegAppTable);//Actualiza el dato del xdata
                                         ClassAutocad.SetLayerProperties(myEntity, popLink.LayerTopo, settings.GralSetPropLayer);//Actualiza la capa del objeto
                                     }
                                 }//fin del foreach de popLink
@@ -2146,7 +2146,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     using (BlockReference acBlkRef = new BlockReference(ptBlockToCoordenates, blockDefinition.ObjectId))
                                     {
                                         //Se ajusta la escala del bloque
-                                        acBlkRef.ScaleFactors = new Scale3d(Convert.ToDouble(1));
+                                        acBlkRef.ScaleFactors = new Scale3d(1.0);
 
                                         //guarda los datos del objecto
                                         myBlockTableRecord.AppendEntity(acBlkRef);
