@@ -1768,20 +1768,20 @@ namespace Caldaria.Toolcaz.SEWER
                                         // sample points on the terrain.
                                         List<ClassSpatialAnalysis.Point> pQuery = new List<ClassSpatialAnalysis.Point>();
 
-                                        Polyline myPolylineTopo = new Polyline();
-                                        Point2d ptPl2dTopo;
+                                        Polyline planPolyline = new Polyline();
+                                        Point2d planVertex;
                                         int z = 0;
                                         pQuery.Add(new ClassSpatialAnalysis.Point(popLink.MH_FROM.X, popLink.MH_FROM.Y, popLink.ElevationFrom));
-                                        ptPl2dTopo = new Point2d(popLink.MH_FROM.X, popLink.MH_FROM.Y);
-                                        myPolylineTopo.AddVertexAt(z, ptPl2dTopo, 0, 0, 0);
+                                        planVertex = new Point2d(popLink.MH_FROM.X, popLink.MH_FROM.Y);
+                                        planPolyline.AddVertexAt(z, planVertex, 0, 0, 0);
 
                                         pQuery.Add(new ClassSpatialAnalysis.Point(popLink.MH_TO.X, popLink.MH_TO.Y, popLink.ElevationTo));
                                         z++;
-                                        ptPl2dTopo = new Point2d(popLink.MH_TO.X, popLink.MH_TO.Y);
-                                        myPolylineTopo.AddVertexAt(z, ptPl2dTopo, 0, 0, 0);
+                                        planVertex = new Point2d(popLink.MH_TO.X, popLink.MH_TO.Y);
+                                        planPolyline.AddVertexAt(z, planVertex, 0, 0, 0);
 
                                         //Creando la polylínea con referencia en superficie
-                                        Polyline myPolylineTopo2 = new Polyline();
+                                        Polyline groundPolyline = new Polyline();
 
                                         double distancia = settings.SProfile_InterpolationDistance;
                                         // -9999 is the value CalculateZ returns when it finds no
@@ -1791,11 +1791,11 @@ namespace Caldaria.Toolcaz.SEWER
 
                                         int ptz_pl2 = 0;
                                         Point2d ptPl2d2 = new Point2d(ptX_bkFrom, (popLink.ElevationFrom - factY) * settings.SProfile_Box + yT);
-                                        myPolylineTopo2.AddVertexAt(ptz_pl2, ptPl2d2, 0, 0, 0);
+                                        groundPolyline.AddVertexAt(ptz_pl2, ptPl2d2, 0, 0, 0);
 
                                         //*****************************************************
                                         //Inicia la interpolación.
-                                        while (distancia <= (myPolylineTopo.Length))
+                                        while (distancia <= (planPolyline.Length))
                                         {
                                             //Ponemos los distritos puntos de cruce en elevación
                                             if (settings.SProfile_Cross)
@@ -1821,7 +1821,7 @@ namespace Caldaria.Toolcaz.SEWER
 
                                                         ptz_pl2++;                                                    
                                                         ptPl2d2 = new Point2d(ptX_bkFrom + popCross.Distance, (popCross.Elevation - factY) * settings.SProfile_Box + yT);                                                    
-                                                        myPolylineTopo2.AddVertexAt(ptz_pl2, ptPl2d2, 0, 0, 0);
+                                                        groundPolyline.AddVertexAt(ptz_pl2, ptPl2d2, 0, 0, 0);
 
                                                         //Configurando el punto de referencia del cruzamiento
                                                         double z0 = popCross.Elevation - popCross.Depth;
@@ -1934,7 +1934,7 @@ namespace Caldaria.Toolcaz.SEWER
                                             }
 
                                             Point3d ptEnd = new Point3d();
-                                            ptEnd = myPolylineTopo.GetPointAtDist(distancia);
+                                            ptEnd = planPolyline.GetPointAtDist(distancia);
                                             pointTopo = new Double[3];
                                             pointTopo[0] = ptEnd.X;
                                             pointTopo[1] = ptEnd.Y;
@@ -1949,7 +1949,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                 // Samples with no terrain value are skipped, so
                                                 // there is no vertex where the surface has no data.
                                                 ptPl2d2 = new Point2d(ptX_bkFrom + distancia, (zValue - factY) * settings.SProfile_Box + yT);
-                                                myPolylineTopo2.AddVertexAt(ptz_pl2, ptPl2d2, 0, 0, 0);
+                                                groundPolyline.AddVertexAt(ptz_pl2, ptPl2d2, 0, 0, 0);
                                             }
 
                                             System.Diagnostics.Debug.WriteLine(distancia.ToString() + ";" + ptEnd.X.ToString() + ";" + ptEnd.Y.ToString() + ";" + zValue.ToString());
@@ -1958,7 +1958,7 @@ namespace Caldaria.Toolcaz.SEWER
                                             // the end. Example: length 23, step 5: 5, 10, 15, then
                                             // 18 (remaining 3), then 23. After that the distance
                                             // passes the length and the loop ends.
-                                            double sobra = myPolylineTopo.Length - (distancia + settings.SProfile_InterpolationDistance);
+                                            double sobra = planPolyline.Length - (distancia + settings.SProfile_InterpolationDistance);
                                             if (sobra > 0 && sobra < settings.SProfile_InterpolationDistance)
                                                 distancia = distancia + sobra;
                                             else
@@ -1966,23 +1966,23 @@ namespace Caldaria.Toolcaz.SEWER
                                         }
 
                                         //Se remueve el último punto si es la muestra del final, para que quede respetado el final del polyline de punto a punto.
-                                        if (ptz_pl2 > 0 && myPolylineTopo2.GetPoint2dAt(ptz_pl2).X == ptX_bkFrom + myPolylineTopo.Length)
-                                            myPolylineTopo2.RemoveVertexAt(ptz_pl2);
+                                        if (ptz_pl2 > 0 && groundPolyline.GetPoint2dAt(ptz_pl2).X == ptX_bkFrom + planPolyline.Length)
+                                            groundPolyline.RemoveVertexAt(ptz_pl2);
                                         else
                                             ptz_pl2++;
 
                                         //Se actualiza a la posición final en el MH dwg
-                                        myPolylineTopo2.AddVertexAt(ptz_pl2, new Point2d(ptBlockTo.X, (popLink.ElevationTo - factY) * settings.SProfile_Box + yT), 0, 0, 0);
+                                        groundPolyline.AddVertexAt(ptz_pl2, new Point2d(ptBlockTo.X, (popLink.ElevationTo - factY) * settings.SProfile_Box + yT), 0, 0, 0);
 
 
 
 
              
-                                        myPolylineTopo2.SetDatabaseDefaults();
-                                        myBlockTableRecord.AppendEntity(myPolylineTopo2);
-                                        myTrans.AddNewlyCreatedDBObject(myPolylineTopo2, true);
+                                        groundPolyline.SetDatabaseDefaults();
+                                        myBlockTableRecord.AppendEntity(groundPolyline);
+                                        myTrans.AddNewlyCreatedDBObject(groundPolyline, true);
 
-                                        myEntity = myTrans.GetObject(myPolylineTopo2.ObjectId, OpenMode.ForWrite) as Entity;
+                                        myEntity = myTrans.GetObject(groundPolyline.ObjectId, OpenMode.ForWrite) as Entity;
                                         ClassAutocad.SetXData(myTrans, myEntity, popLink.ID, myRegAppTable);//Actualiza el dato del xdata
                                         ClassAutocad.SetLayerProperties(myEntity, popLink.LayerTopo, settings.GralSetPropLayer);//Actualiza la capa del objeto
                                     }
