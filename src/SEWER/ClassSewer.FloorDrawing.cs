@@ -716,7 +716,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                         {
                                                             attRef.SetAttributeFromBlock(attDef, blockReference.BlockTransform);
                                                             attRef.WidthFactor = settings.SBlocksMid_WidthFactor;
-                                                            attRef.TextString = arrayAtts[iAtt].ToString();
+                                                            attRef.TextString = arrayAtts[iAtt];
                                                             blockReference.AttributeCollection.AppendAttribute(attRef);
                                                             trans.AddNewlyCreatedDBObject(attRef, true);
                                                         }
@@ -869,7 +869,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                     {
                                                         attRef.SetAttributeFromBlock(attDef, blockReference.BlockTransform);
                                                         attRef.WidthFactor = settings.SBlocks_WidthFactor;
-                                                        attRef.TextString = arrayAtts[iAtt].ToString();
+                                                        attRef.TextString = arrayAtts[iAtt];
                                                         blockReference.AttributeCollection.AppendAttribute(attRef);
                                                         trans.AddNewlyCreatedDBObject(attRef, true);
                                                     }
@@ -973,7 +973,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                 {
                                                     attRef.SetAttributeFromBlock(attDef, blockReference.BlockTransform);
                                                     attRef.WidthFactor = settings.SElevInvert_WidthFactor;
-                                                    attRef.TextString = arrayAtts[iAtt].ToString();
+                                                    attRef.TextString = arrayAtts[iAtt];
                                                     blockReference.AttributeCollection.AppendAttribute(attRef);
                                                     trans.AddNewlyCreatedDBObject(attRef, true);
                                                 }
@@ -1035,7 +1035,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                 {
                                                     attRef.SetAttributeFromBlock(attDef, blockReference.BlockTransform);
                                                     attRef.WidthFactor = settings.SElevInvert_WidthFactor;
-                                                    attRef.TextString = arrayAtts[iAtt].ToString();
+                                                    attRef.TextString = arrayAtts[iAtt];
                                                     blockReference.AttributeCollection.AppendAttribute(attRef);
                                                     trans.AddNewlyCreatedDBObject(attRef, true);
                                                 }
@@ -1107,7 +1107,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                     {
                                                         attRef.SetAttributeFromBlock(attDef, blockReference.BlockTransform);
                                                         attRef.WidthFactor = settings.SBlockCross_WidthFactor;
-                                                        attRef.TextString = arrayAtts[iAtt].ToString();
+                                                        attRef.TextString = arrayAtts[iAtt];
                                                         if (iTextString < attRef.TextString.Length) iTextString = attRef.TextString.Length;
                                                         blockReference.AttributeCollection.AppendAttribute(attRef);
                                                         trans.AddNewlyCreatedDBObject(attRef, true);

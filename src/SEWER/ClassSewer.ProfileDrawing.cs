@@ -1766,16 +1766,12 @@ namespace Caldaria.Toolcaz.SEWER
                                         // never added to the drawing. It measures distances along
                                         // the link between the manhole coordinates and gives
                                         // sample points on the terrain.
-                                        List<ClassSpatialAnalysis.Point> pQuery = new List<ClassSpatialAnalysis.Point>();
-
                                         Polyline planPolyline = new Polyline();
                                         Point2d planVertex;
                                         int z = 0;
-                                        pQuery.Add(new ClassSpatialAnalysis.Point(popLink.MH_FROM.X, popLink.MH_FROM.Y, popLink.ElevationFrom));
                                         planVertex = new Point2d(popLink.MH_FROM.X, popLink.MH_FROM.Y);
                                         planPolyline.AddVertexAt(z, planVertex, 0, 0, 0);
 
-                                        pQuery.Add(new ClassSpatialAnalysis.Point(popLink.MH_TO.X, popLink.MH_TO.Y, popLink.ElevationTo));
                                         z++;
                                         planVertex = new Point2d(popLink.MH_TO.X, popLink.MH_TO.Y);
                                         planPolyline.AddVertexAt(z, planVertex, 0, 0, 0);
@@ -1933,8 +1929,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                 
                                             }
 
-                                            Point3d ptEnd = new Point3d();
-                                            ptEnd = planPolyline.GetPointAtDist(distancia);
+                                            Point3d ptEnd = planPolyline.GetPointAtDist(distancia);
                                             pointTopo = new Double[3];
                                             pointTopo[0] = ptEnd.X;
                                             pointTopo[1] = ptEnd.Y;
