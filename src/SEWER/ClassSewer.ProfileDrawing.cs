@@ -66,10 +66,10 @@ namespace Caldaria.Toolcaz.SEWER
 
 
             //Variables auxiliares
-            DataRowCollection myColUm = null;
-            DataRowCollection myColUm_BLOCKS = null;
-            DataRowCollection myColUm_TOPOGRAPHY = null;
-            DataRowCollection myColUm_CROSS = null;
+            DataRowCollection sheetRows = null;
+            DataRowCollection blockRows = null;
+            DataRowCollection topographyRows = null;
+            DataRowCollection crossRows = null;
             string mySQLString;
             string mySheet;
             Dictionary<string, bool> colOption = new Dictionary<string, bool>();
@@ -165,8 +165,8 @@ namespace Caldaria.Toolcaz.SEWER
                                              WHERE HCAZ_TABLE.ROW_PROPERTY IS NOT NULL AND HCAZ_TABLE.ROW_PROPERTY <> '';";
 
                         myOLEDB.CreateDataSet(mySQLString);
-                        myColUm = myOLEDB.MyDataSet.Tables[0].Rows;
-                        foreach (DataRow settingsRow in myColUm)
+                        sheetRows = myOLEDB.MyDataSet.Tables[0].Rows;
+                        foreach (DataRow settingsRow in sheetRows)
                         {
                             // Every property row is spread across all ROW_i columns. Row i of the
                             // table therefore collects TITLE, ORIENTATION, FIELDS and the rest
@@ -253,7 +253,7 @@ namespace Caldaria.Toolcaz.SEWER
 
 
                         myOLEDB.CreateDataSet(mySQLString);
-                        myColUm_BLOCKS = myOLEDB.MyDataSet.Tables[0].Rows;
+                        blockRows = myOLEDB.MyDataSet.Tables[0].Rows;
 
                         colOption_String = new Dictionary<string, string>
                         {
@@ -267,7 +267,7 @@ namespace Caldaria.Toolcaz.SEWER
                         };
                         // ValidateDataSet records type errors in the report instead of throwing.
                         // They are collected in IsError and checked once at the end of reading.
-                        myOLEDB.ValidateDataSet(mySheet, myColUm_BLOCKS, colOption_String);
+                        myOLEDB.ValidateDataSet(mySheet, blockRows, colOption_String);
 
                         //Valida bloques
                         myOLEDB.ValidateBlocks(mySheet, "PROFILE_BKNAME");
@@ -342,7 +342,7 @@ namespace Caldaria.Toolcaz.SEWER
                         }
                         mySQLString += " FROM [PROFILE$] PROFILE WHERE PROFILE.ID IS NOT NULL AND PROFILE.ID <> '';";
                         myOLEDB.CreateDataSet(mySQLString);
-                        myColUm = myOLEDB.MyDataSet.Tables[0].Rows;
+                        sheetRows = myOLEDB.MyDataSet.Tables[0].Rows;
 
                         colOption_String = new Dictionary<string, string>();
                         foreach (KeyValuePair<string, bool> profileColumn in colOption)
@@ -418,7 +418,7 @@ namespace Caldaria.Toolcaz.SEWER
                             }
                         }
 
-                        myOLEDB.ValidateDataSet(mySheet, myColUm, colOption_String);
+                        myOLEDB.ValidateDataSet(mySheet, sheetRows, colOption_String);
 
                         //valida layers
                         myOLEDB.ValidateLayers(mySheet, "LAYER_TOPO");
@@ -433,7 +433,7 @@ namespace Caldaria.Toolcaz.SEWER
 
                 #region LEER HOJA TOPOGRAPHY
                 // A terrain surface is needed for interpolated ground lines and for crossings.
-                // Without either option the sheet is not read, and myColUm_TOPOGRAPHY stays null.
+                // Without either option the sheet is not read, and topographyRows stays null.
                 if (settings.SProfile_InterpolationDraw || settings.SProfile_Cross)
                 {
                     mySheet = "TOPOGRAPHY";
@@ -467,7 +467,7 @@ namespace Caldaria.Toolcaz.SEWER
                                         WHERE TOPO.ID IS NOT NULL AND TOPO.ID <> '';";
 
                                 myOLEDB.CreateDataSet(mySQLString);
-                                myColUm_TOPOGRAPHY = myOLEDB.MyDataSet.Tables[0].Rows;
+                                topographyRows = myOLEDB.MyDataSet.Tables[0].Rows;
 
                                 colOption_String = new Dictionary<string, string>
                                 {
@@ -476,7 +476,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     { "Y_COORD", "double" },
                                     { "ELEVATION", "double" },
                                 };
-                                myOLEDB.ValidateDataSet(mySheet, myColUm_TOPOGRAPHY, colOption_String);
+                                myOLEDB.ValidateDataSet(mySheet, topographyRows, colOption_String);
                             }
                         }
                     }
@@ -532,10 +532,10 @@ namespace Caldaria.Toolcaz.SEWER
                                         WHERE CR.ID_CROSS IS NOT NULL AND CR.ID_CROSS <> '';";
 
                             myOLEDB.CreateDataSet(mySQLString);
-                            // myColUm_BLOCKS is reused here for the crossing rows. The BLOCKS rows
+                            // blockRows is reused here for the crossing rows. The BLOCKS rows
                             // are not read again through this variable, because later code queries
                             // the sheet directly.
-                            myColUm_BLOCKS = myOLEDB.MyDataSet.Tables[0].Rows;
+                            blockRows = myOLEDB.MyDataSet.Tables[0].Rows;
 
                             colOption_String = new Dictionary<string, string>
                             {
@@ -552,7 +552,7 @@ namespace Caldaria.Toolcaz.SEWER
                                 { "INVERT_CROSS_PROFILE", "double" },
                                 { "BCK_CROSS_INFO_ATTS", "string" },
                             };
-                            myOLEDB.ValidateDataSet(mySheet, myColUm_BLOCKS, colOption_String);
+                            myOLEDB.ValidateDataSet(mySheet, blockRows, colOption_String);
 
                             //Valida bloques
                             myOLEDB.ValidateBlocks(mySheet, "CROSS_BCK_NAME");
@@ -584,7 +584,7 @@ namespace Caldaria.Toolcaz.SEWER
                 // ground elevations.
                 if (settings.SProfile_InterpolationDraw || settings.SProfile_Cross)
                 {
-                    (delaunator, points, values) = topography.CreateDelaunator(myColUm_TOPOGRAPHY);
+                    (delaunator, points, values) = topography.CreateDelaunator(topographyRows);
                 }
 
                 pm.Dispose();
@@ -600,7 +600,7 @@ namespace Caldaria.Toolcaz.SEWER
                 //Iniciando la construccion de los perfiles
                 double minInvert;
                 int numMH;
-                DataRowCollection myColUm_SProfile;
+                DataRowCollection queryRows;
                 Class_SPPlane myPlane;
                 Class_SProfile myProfile;
 
@@ -610,7 +610,7 @@ namespace Caldaria.Toolcaz.SEWER
                     // where the grid starts.
                     minInvert = double.MaxValue;
                     numMH = 0;
-                    myColUm_SProfile = myOLEDB.MyDataSet.Tables[0].Rows;
+                    queryRows = myOLEDB.MyDataSet.Tables[0].Rows;
                     myPlane = new Class_SPPlane
                     {
                         NumPlane = nPlane
@@ -624,10 +624,10 @@ namespace Caldaria.Toolcaz.SEWER
                             SELECT RIM_ELEV_TO AS Y FROM [PROFILE$] WHERE PLANE = {nPlane}
                             ) Result;";
                     myOLEDB.CreateDataSet(mySQLString);
-                    myColUm_SProfile = myOLEDB.MyDataSet.Tables[0].Rows;
+                    queryRows = myOLEDB.MyDataSet.Tables[0].Rows;
 
                     //Es posible que el plano no exista
-                    if (DBNull.Value.Equals(myColUm_SProfile[0]["MaxY"]))
+                    if (DBNull.Value.Equals(queryRows[0]["MaxY"]))
                     {
                         System.Windows.Forms.MessageBox.Show("El plano " + nPlane + " no existe, revise la hoja [PROFILE]", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         autoEditor.WriteMessage("\nEl plano {0} no existe, revise la hoja [PROFILE]", nPlane);
@@ -635,7 +635,7 @@ namespace Caldaria.Toolcaz.SEWER
                         // already been told.
                         throw new System.Exception("7");
                     }
-                    myPlane.MaxY = Convert.ToDouble(myColUm_SProfile[0]["MaxY"]);
+                    myPlane.MaxY = Convert.ToDouble(queryRows[0]["MaxY"]);
 
 
 
@@ -645,11 +645,11 @@ namespace Caldaria.Toolcaz.SEWER
                     mySQLString = $@"SELECT DISTINCT PROFILE AS Profile FROM [PROFILE$] WHERE PLANE = {nPlane}";
 
                     myOLEDB.CreateDataSet(mySQLString);
-                    myColUm_SProfile = myOLEDB.MyDataSet.Tables[0].Rows;
+                    queryRows = myOLEDB.MyDataSet.Tables[0].Rows;
                     // Convert.ToInt16 caps the count at 32767 profiles per plane.
-                    myPlane.NumProfiles = Convert.ToInt16(myColUm_SProfile.Count);
+                    myPlane.NumProfiles = Convert.ToInt16(queryRows.Count);
 
-                    foreach (DataRow profileRow in myColUm_SProfile)
+                    foreach (DataRow profileRow in queryRows)
                     {
                         myProfile = new Class_SProfile();
 
@@ -683,7 +683,7 @@ namespace Caldaria.Toolcaz.SEWER
                                           + $@" WHERE (PROFILE.ID IS NOT NULL AND PROFILE.ID <> '') AND PROFILE.PLANE = {nPlane} AND PROFILE.PROFILE = {profileRow["Profile"].ToString().Trim()};";
 
                         myOLEDB.CreateDataSet(mySQLString);
-                        myColUm_SProfile = myOLEDB.MyDataSet.Tables[0].Rows;
+                        queryRows = myOLEDB.MyDataSet.Tables[0].Rows;
 
                         colOption_String = new Dictionary<string, string>
                         {
@@ -705,14 +705,14 @@ namespace Caldaria.Toolcaz.SEWER
 
                         // Checks the joined block columns. Bad values here stop this plane with
                         // code "3".
-                        myOLEDB.ValidateDataSet(mySheet, myColUm_SProfile, colOption_String);
+                        myOLEDB.ValidateDataSet(mySheet, queryRows, colOption_String);
 
                         if (myOLEDB.IsError)
                             throw new System.Exception("3");
 
 
                         //Construyendo la lista de tramos a dibujar
-                        foreach (DataRow linkRow in myColUm_SProfile)
+                        foreach (DataRow linkRow in queryRows)
                         {
                             // Counts links, not manholes. The total sets the number of table
                             // columns in SetSize.
@@ -781,12 +781,12 @@ namespace Caldaria.Toolcaz.SEWER
                             //De otra consulta, se obtiene el valor minimo de la invert de tramo en elevación
                             mySQLString = @"SELECT INV_ELEVAT AS MinInvert FROM [BLOCKS$] WHERE ID = '" + dataProfileMH.ID.Replace("'", "''") + @"';";
                             myOLEDB.CreateDataSet(mySQLString);
-                            myColUm_SProfile = myOLEDB.MyDataSet.Tables[0].Rows;
+                            queryRows = myOLEDB.MyDataSet.Tables[0].Rows;
 
                             // INV_ELEVAT from BLOCKS is the manhole invert. It sets where the
                             // manhole block sits, and it is separate from the link's own
                             // INVERT_FROM/INVERT_TO.
-                            dataProfileMH.INVERT_Elevation = Convert.ToDouble(myColUm_SProfile[0]["MinInvert"]);
+                            dataProfileMH.INVERT_Elevation = Convert.ToDouble(queryRows[0]["MinInvert"]);
 
                             myLink.MH_FROM = dataProfileMH;
                             //Se actualiza el valor minimo de la invert
@@ -812,9 +812,9 @@ namespace Caldaria.Toolcaz.SEWER
                             //De otra consulta, se obtiene el valor minimo de la invert de tramo en elevación
                             mySQLString = @"SELECT INV_ELEVAT AS MinInvert FROM [BLOCKS$] WHERE ID = '" + dataProfileMH.ID.Replace("'", "''") + @"';";
                             myOLEDB.CreateDataSet(mySQLString);
-                            myColUm_SProfile = myOLEDB.MyDataSet.Tables[0].Rows;
+                            queryRows = myOLEDB.MyDataSet.Tables[0].Rows;
 
-                            dataProfileMH.INVERT_Elevation = Convert.ToDouble(myColUm_SProfile[0]["MinInvert"]);
+                            dataProfileMH.INVERT_Elevation = Convert.ToDouble(queryRows[0]["MinInvert"]);
 
                             myLink.MH_TO = dataProfileMH;
                             //Se actualiza el valor minimo de la invert
@@ -843,9 +843,9 @@ namespace Caldaria.Toolcaz.SEWER
                                      FROM [CROSSINGS$] CR 
                                         WHERE CR.ID_PROFILE = '" + myLink.ID.Replace("'", "''") + @"' ORDER BY CR.CROSS_DISTANCE;";
                                 myOLEDB.CreateDataSet(mySQLString);
-                                myColUm_CROSS = myOLEDB.MyDataSet.Tables[0].Rows;
+                                crossRows = myOLEDB.MyDataSet.Tables[0].Rows;
 
-                                foreach (DataRow crossRow in myColUm_CROSS)
+                                foreach (DataRow crossRow in crossRows)
                                 {
                                     Class_SCROSS myCross = new Class_SCROSS
                                     {
