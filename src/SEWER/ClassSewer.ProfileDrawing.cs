@@ -66,10 +66,10 @@ namespace Caldaria.Toolcaz.SEWER
 
 
             //Variables auxiliares
-            DataRowCollection myColUm = null;
-            DataRowCollection myColUm_BLOCKS = null;
-            DataRowCollection myColUm_TOPOGRAPHY = null;
-            DataRowCollection myColUm_CROSS = null;
+            DataRowCollection sheetRows = null;
+            DataRowCollection blockRows = null;
+            DataRowCollection topographyRows = null;
+            DataRowCollection crossRows = null;
             string mySQLString;
             string mySheet;
             Dictionary<string, bool> colOption = new Dictionary<string, bool>();
@@ -165,8 +165,8 @@ namespace Caldaria.Toolcaz.SEWER
                                              WHERE HCAZ_TABLE.ROW_PROPERTY IS NOT NULL AND HCAZ_TABLE.ROW_PROPERTY <> '';";
 
                         myOLEDB.CreateDataSet(mySQLString);
-                        myColUm = myOLEDB.MyDataSet.Tables[0].Rows;
-                        foreach (DataRow popR in myColUm)
+                        sheetRows = myOLEDB.MyDataSet.Tables[0].Rows;
+                        foreach (DataRow settingsRow in sheetRows)
                         {
                             // Every property row is spread across all ROW_i columns. Row i of the
                             // table therefore collects TITLE, ORIENTATION, FIELDS and the rest
@@ -174,29 +174,29 @@ namespace Caldaria.Toolcaz.SEWER
                             for (int i = 1; i < settings.SProfileTable_NumRows + 1; i++)
                             {
                                 mySProfileTable_ROW[i].Row = "ROW_" + i.ToString();
-                                switch (popR["ROW_PROPERTY"].ToString().Trim().ToUpper())
+                                switch (settingsRow["ROW_PROPERTY"].ToString().Trim().ToUpper())
                                 {
                                     case "TITLE":
-                                        mySProfileTable_ROW[i].Title = popR[mySProfileTable_ROW[i].Row].ToString().Trim();
+                                        mySProfileTable_ROW[i].Title = settingsRow[mySProfileTable_ROW[i].Row].ToString().Trim();
                                         break;
                                     case "ORIENTATION":
-                                        mySProfileTable_ROW[i].Orientation = popR[mySProfileTable_ROW[i].Row].ToString().Trim();
+                                        mySProfileTable_ROW[i].Orientation = settingsRow[mySProfileTable_ROW[i].Row].ToString().Trim();
                                         break;
                                     case "FIELDS":
                                         // FIELDS holds one name or two names separated by ';'. Two
                                         // names are needed by the VERTICAL orientation, which
                                         // reads Fields[1].
-                                        string[] fields = popR[mySProfileTable_ROW[i].Row].ToString().Trim().Split(';');
+                                        string[] fields = settingsRow[mySProfileTable_ROW[i].Row].ToString().Trim().Split(';');
                                         mySProfileTable_ROW[i].Fields = fields;
                                         break;
                                     case "FORMAT":
-                                        mySProfileTable_ROW[i].Format = popR[mySProfileTable_ROW[i].Row].ToString().Trim();
+                                        mySProfileTable_ROW[i].Format = settingsRow[mySProfileTable_ROW[i].Row].ToString().Trim();
                                         break;
                                     case "ROW_HEIGHT":
-                                        mySProfileTable_ROW[i].Row_height = Convert.ToDouble(popR[mySProfileTable_ROW[i].Row].ToString().Trim());
+                                        mySProfileTable_ROW[i].Row_height = Convert.ToDouble(settingsRow[mySProfileTable_ROW[i].Row].ToString().Trim());
                                         break;
                                     case "WIDTH_FACTOR":
-                                        mySProfileTable_ROW[i].Widt_factor = Convert.ToDouble(popR[mySProfileTable_ROW[i].Row].ToString().Trim());
+                                        mySProfileTable_ROW[i].Widt_factor = Convert.ToDouble(settingsRow[mySProfileTable_ROW[i].Row].ToString().Trim());
                                         break;
                                 }
                             }
@@ -253,7 +253,7 @@ namespace Caldaria.Toolcaz.SEWER
 
 
                         myOLEDB.CreateDataSet(mySQLString);
-                        myColUm_BLOCKS = myOLEDB.MyDataSet.Tables[0].Rows;
+                        blockRows = myOLEDB.MyDataSet.Tables[0].Rows;
 
                         colOption_String = new Dictionary<string, string>
                         {
@@ -267,7 +267,7 @@ namespace Caldaria.Toolcaz.SEWER
                         };
                         // ValidateDataSet records type errors in the report instead of throwing.
                         // They are collected in IsError and checked once at the end of reading.
-                        myOLEDB.ValidateDataSet(mySheet, myColUm_BLOCKS, colOption_String);
+                        myOLEDB.ValidateDataSet(mySheet, blockRows, colOption_String);
 
                         //Valida bloques
                         myOLEDB.ValidateBlocks(mySheet, "PROFILE_BKNAME");
@@ -334,20 +334,20 @@ namespace Caldaria.Toolcaz.SEWER
                     {
                         //Leemos la hoja Profile
                         mySQLString = @"SELECT PROFILE.ID AS ID ";
-                        foreach (KeyValuePair<string, bool> popO in colOption)
+                        foreach (KeyValuePair<string, bool> profileColumn in colOption)
                         {
                             // The SELECT is built from the same dictionary that was validated, so
                             // every selected column is known to exist.
-                            if (popO.Key != "ID" && popO.Key != "ALL_COLUMNS") mySQLString += ", PROFILE." + popO.Key + " AS " + popO.Key;
+                            if (profileColumn.Key != "ID" && profileColumn.Key != "ALL_COLUMNS") mySQLString += ", PROFILE." + profileColumn.Key + " AS " + profileColumn.Key;
                         }
                         mySQLString += " FROM [PROFILE$] PROFILE WHERE PROFILE.ID IS NOT NULL AND PROFILE.ID <> '';";
                         myOLEDB.CreateDataSet(mySQLString);
-                        myColUm = myOLEDB.MyDataSet.Tables[0].Rows;
+                        sheetRows = myOLEDB.MyDataSet.Tables[0].Rows;
 
                         colOption_String = new Dictionary<string, string>();
-                        foreach (KeyValuePair<string, bool> popO in colOption)
+                        foreach (KeyValuePair<string, bool> profileColumn in colOption)
                         {
-                            switch (popO.Key)
+                            switch (profileColumn.Key)
                             {
                                 case "ID":
                                     colOption_String.Add("ID", "string");
@@ -418,7 +418,7 @@ namespace Caldaria.Toolcaz.SEWER
                             }
                         }
 
-                        myOLEDB.ValidateDataSet(mySheet, myColUm, colOption_String);
+                        myOLEDB.ValidateDataSet(mySheet, sheetRows, colOption_String);
 
                         //valida layers
                         myOLEDB.ValidateLayers(mySheet, "LAYER_TOPO");
@@ -433,7 +433,7 @@ namespace Caldaria.Toolcaz.SEWER
 
                 #region LEER HOJA TOPOGRAPHY
                 // A terrain surface is needed for interpolated ground lines and for crossings.
-                // Without either option the sheet is not read, and myColUm_TOPOGRAPHY stays null.
+                // Without either option the sheet is not read, and topographyRows stays null.
                 if (settings.SProfile_InterpolationDraw || settings.SProfile_Cross)
                 {
                     mySheet = "TOPOGRAPHY";
@@ -467,7 +467,7 @@ namespace Caldaria.Toolcaz.SEWER
                                         WHERE TOPO.ID IS NOT NULL AND TOPO.ID <> '';";
 
                                 myOLEDB.CreateDataSet(mySQLString);
-                                myColUm_TOPOGRAPHY = myOLEDB.MyDataSet.Tables[0].Rows;
+                                topographyRows = myOLEDB.MyDataSet.Tables[0].Rows;
 
                                 colOption_String = new Dictionary<string, string>
                                 {
@@ -476,7 +476,7 @@ namespace Caldaria.Toolcaz.SEWER
                                     { "Y_COORD", "double" },
                                     { "ELEVATION", "double" },
                                 };
-                                myOLEDB.ValidateDataSet(mySheet, myColUm_TOPOGRAPHY, colOption_String);
+                                myOLEDB.ValidateDataSet(mySheet, topographyRows, colOption_String);
                             }
                         }
                     }
@@ -532,10 +532,10 @@ namespace Caldaria.Toolcaz.SEWER
                                         WHERE CR.ID_CROSS IS NOT NULL AND CR.ID_CROSS <> '';";
 
                             myOLEDB.CreateDataSet(mySQLString);
-                            // myColUm_BLOCKS is reused here for the crossing rows. The BLOCKS rows
+                            // blockRows is reused here for the crossing rows. The BLOCKS rows
                             // are not read again through this variable, because later code queries
                             // the sheet directly.
-                            myColUm_BLOCKS = myOLEDB.MyDataSet.Tables[0].Rows;
+                            blockRows = myOLEDB.MyDataSet.Tables[0].Rows;
 
                             colOption_String = new Dictionary<string, string>
                             {
@@ -552,7 +552,7 @@ namespace Caldaria.Toolcaz.SEWER
                                 { "INVERT_CROSS_PROFILE", "double" },
                                 { "BCK_CROSS_INFO_ATTS", "string" },
                             };
-                            myOLEDB.ValidateDataSet(mySheet, myColUm_BLOCKS, colOption_String);
+                            myOLEDB.ValidateDataSet(mySheet, blockRows, colOption_String);
 
                             //Valida bloques
                             myOLEDB.ValidateBlocks(mySheet, "CROSS_BCK_NAME");
@@ -584,7 +584,7 @@ namespace Caldaria.Toolcaz.SEWER
                 // ground elevations.
                 if (settings.SProfile_InterpolationDraw || settings.SProfile_Cross)
                 {
-                    (delaunator, points, values) = topography.CreateDelaunator(myColUm_TOPOGRAPHY);
+                    (delaunator, points, values) = topography.CreateDelaunator(topographyRows);
                 }
 
                 pm.Dispose();
@@ -600,7 +600,7 @@ namespace Caldaria.Toolcaz.SEWER
                 //Iniciando la construccion de los perfiles
                 double minInvert;
                 int numMH;
-                DataRowCollection myColUm_SProfile;
+                DataRowCollection queryRows;
                 Class_SPPlane myPlane;
                 Class_SProfile myProfile;
 
@@ -610,7 +610,7 @@ namespace Caldaria.Toolcaz.SEWER
                     // where the grid starts.
                     minInvert = double.MaxValue;
                     numMH = 0;
-                    myColUm_SProfile = myOLEDB.MyDataSet.Tables[0].Rows;
+                    queryRows = myOLEDB.MyDataSet.Tables[0].Rows;
                     myPlane = new Class_SPPlane
                     {
                         NumPlane = nPlane
@@ -624,10 +624,10 @@ namespace Caldaria.Toolcaz.SEWER
                             SELECT RIM_ELEV_TO AS Y FROM [PROFILE$] WHERE PLANE = {nPlane}
                             ) Result;";
                     myOLEDB.CreateDataSet(mySQLString);
-                    myColUm_SProfile = myOLEDB.MyDataSet.Tables[0].Rows;
+                    queryRows = myOLEDB.MyDataSet.Tables[0].Rows;
 
                     //Es posible que el plano no exista
-                    if (DBNull.Value.Equals(myColUm_SProfile[0]["MaxY"]))
+                    if (DBNull.Value.Equals(queryRows[0]["MaxY"]))
                     {
                         System.Windows.Forms.MessageBox.Show("El plano " + nPlane + " no existe, revise la hoja [PROFILE]", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         autoEditor.WriteMessage("\nEl plano {0} no existe, revise la hoja [PROFILE]", nPlane);
@@ -635,7 +635,7 @@ namespace Caldaria.Toolcaz.SEWER
                         // already been told.
                         throw new System.Exception("7");
                     }
-                    myPlane.MaxY = Convert.ToDouble(myColUm_SProfile[0]["MaxY"]);
+                    myPlane.MaxY = Convert.ToDouble(queryRows[0]["MaxY"]);
 
 
 
@@ -645,11 +645,11 @@ namespace Caldaria.Toolcaz.SEWER
                     mySQLString = $@"SELECT DISTINCT PROFILE AS Profile FROM [PROFILE$] WHERE PLANE = {nPlane}";
 
                     myOLEDB.CreateDataSet(mySQLString);
-                    myColUm_SProfile = myOLEDB.MyDataSet.Tables[0].Rows;
+                    queryRows = myOLEDB.MyDataSet.Tables[0].Rows;
                     // Convert.ToInt16 caps the count at 32767 profiles per plane.
-                    myPlane.NumProfiles = Convert.ToInt16(myColUm_SProfile.Count);
+                    myPlane.NumProfiles = Convert.ToInt16(queryRows.Count);
 
-                    foreach (DataRow popR in myColUm_SProfile)
+                    foreach (DataRow profileRow in queryRows)
                     {
                         myProfile = new Class_SProfile();
 
@@ -657,9 +657,9 @@ namespace Caldaria.Toolcaz.SEWER
                         double accumulateTable = 0;
                         //Query SQL responsable de devolver los tramos a dibujar
                         mySQLString = @"SELECT PROFILE.ID AS ID ";
-                        foreach (KeyValuePair<string, bool> popO in colOption)
+                        foreach (KeyValuePair<string, bool> profileColumn in colOption)
                         {
-                            if (popO.Key != "ID" && popO.Key != "ALL_COLUMNS") mySQLString += ", PROFILE." + popO.Key + " AS " + popO.Key;
+                            if (profileColumn.Key != "ID" && profileColumn.Key != "ALL_COLUMNS") mySQLString += ", PROFILE." + profileColumn.Key + " AS " + profileColumn.Key;
                         }
                         // The two joins attach the FROM and TO manholes' block name, layer and
                         // diameter from BLOCKS. A link whose ID_FROM or ID_TO is not in BLOCKS is
@@ -680,10 +680,10 @@ namespace Caldaria.Toolcaz.SEWER
                         mySQLString += @" FROM (([PROFILE$] PROFILE 
                                                     INNER JOIN [BLOCKS$] NFROM ON PROFILE.ID_FROM = NFROM.ID) 
                                                     INNER JOIN [BLOCKS$] NTO ON PROFILE.ID_TO = NTO.ID)"
-                                          + $@" WHERE (PROFILE.ID IS NOT NULL AND PROFILE.ID <> '') AND PROFILE.PLANE = {nPlane} AND PROFILE.PROFILE = {popR["Profile"].ToString().Trim()};";
+                                          + $@" WHERE (PROFILE.ID IS NOT NULL AND PROFILE.ID <> '') AND PROFILE.PLANE = {nPlane} AND PROFILE.PROFILE = {profileRow["Profile"].ToString().Trim()};";
 
                         myOLEDB.CreateDataSet(mySQLString);
-                        myColUm_SProfile = myOLEDB.MyDataSet.Tables[0].Rows;
+                        queryRows = myOLEDB.MyDataSet.Tables[0].Rows;
 
                         colOption_String = new Dictionary<string, string>
                         {
@@ -705,14 +705,14 @@ namespace Caldaria.Toolcaz.SEWER
 
                         // Checks the joined block columns. Bad values here stop this plane with
                         // code "3".
-                        myOLEDB.ValidateDataSet(mySheet, myColUm_SProfile, colOption_String);
+                        myOLEDB.ValidateDataSet(mySheet, queryRows, colOption_String);
 
                         if (myOLEDB.IsError)
                             throw new System.Exception("3");
 
 
                         //Construyendo la lista de tramos a dibujar
-                        foreach (DataRow popRS in myColUm_SProfile)
+                        foreach (DataRow linkRow in queryRows)
                         {
                             // Counts links, not manholes. The total sets the number of table
                             // columns in SetSize.
@@ -720,15 +720,15 @@ namespace Caldaria.Toolcaz.SEWER
 
                             Class_SLINK myLink = new Class_SLINK
                             {
-                                ID = popRS["ID"].ToString().Trim(),
-                                LayerTopo = popRS["LAYER_TOPO"].ToString().Trim(),
-                                LayerProfile = popRS["LAYER_PROFILE"].ToString().Trim(),
-                                ElevationFrom = Convert.ToDouble(popRS["ELEV_FROM"].ToString()),
-                                ElevationTo = Convert.ToDouble(popRS["ELEV_TO"].ToString()),
-                                InvertFrom = Convert.ToDouble(popRS["INVERT_FROM"].ToString()),
-                                InvertTo = Convert.ToDouble(popRS["INVERT_TO"].ToString()),
-                                Diameter = Convert.ToDouble(popRS["DIAMETER_MM"].ToString()) / 1000,
-                                Length = Convert.ToDouble(popRS["LENGTH"].ToString())
+                                ID = linkRow["ID"].ToString().Trim(),
+                                LayerTopo = linkRow["LAYER_TOPO"].ToString().Trim(),
+                                LayerProfile = linkRow["LAYER_PROFILE"].ToString().Trim(),
+                                ElevationFrom = Convert.ToDouble(linkRow["ELEV_FROM"].ToString()),
+                                ElevationTo = Convert.ToDouble(linkRow["ELEV_TO"].ToString()),
+                                InvertFrom = Convert.ToDouble(linkRow["INVERT_FROM"].ToString()),
+                                InvertTo = Convert.ToDouble(linkRow["INVERT_TO"].ToString()),
+                                Diameter = Convert.ToDouble(linkRow["DIAMETER_MM"].ToString()) / 1000,
+                                Length = Convert.ToDouble(linkRow["LENGTH"].ToString())
                             };
 
 
@@ -760,61 +760,61 @@ namespace Caldaria.Toolcaz.SEWER
                             myPlane.AddLengthProfile(myLink.Length);
 
                             Class_SMH dataProfileMH = new Class_SMH();
-                            dataProfileMH.ID = popRS["ID_FROM"].ToString().Trim();
-                            dataProfileMH.RIM_Elevation = Convert.ToDouble(popRS["RIM_ELEV_FROM"].ToString());
+                            dataProfileMH.ID = linkRow["ID_FROM"].ToString().Trim();
+                            dataProfileMH.RIM_Elevation = Convert.ToDouble(linkRow["RIM_ELEV_FROM"].ToString());
                             // The manhole diameter comes from BLOCKS and is used as the block
                             // scale and the half-width offset of the pipe ends. The query names it
                             // in metres.
-                            dataProfileMH.DiameterMH = Convert.ToDouble(popRS["PR_BKDIAM_M_FROM"].ToString());
-                            dataProfileMH.BlockProfile_Name = popRS["PR_BKNAME_FROM"].ToString().Trim();
-                            dataProfileMH.BlockProfile_Layer = popRS["PR_BKLAYER_FROM"].ToString().Trim();
+                            dataProfileMH.DiameterMH = Convert.ToDouble(linkRow["PR_BKDIAM_M_FROM"].ToString());
+                            dataProfileMH.BlockProfile_Name = linkRow["PR_BKNAME_FROM"].ToString().Trim();
+                            dataProfileMH.BlockProfile_Layer = linkRow["PR_BKLAYER_FROM"].ToString().Trim();
                             // Info attributes are split on ';' and later given in order to the
                             // block's non-constant attributes.
-                            dataProfileMH.BlockProfileInfo_Att = popRS["INFOP_BKATTS_FROM"].ToString().Trim().Split(';');
+                            dataProfileMH.BlockProfileInfo_Att = linkRow["INFOP_BKATTS_FROM"].ToString().Trim().Split(';');
 
                             if (settings.SProfile_InterpolationDraw)
                             {
-                                dataProfileMH.X = Convert.ToDouble(popRS["X_COORD_FROM"].ToString());
-                                dataProfileMH.Y = Convert.ToDouble(popRS["Y_COORD_FROM"].ToString());
+                                dataProfileMH.X = Convert.ToDouble(linkRow["X_COORD_FROM"].ToString());
+                                dataProfileMH.Y = Convert.ToDouble(linkRow["Y_COORD_FROM"].ToString());
                             }
 
                             //De otra consulta, se obtiene el valor minimo de la invert de tramo en elevación
                             mySQLString = @"SELECT INV_ELEVAT AS MinInvert FROM [BLOCKS$] WHERE ID = '" + dataProfileMH.ID.Replace("'", "''") + @"';";
                             myOLEDB.CreateDataSet(mySQLString);
-                            myColUm_SProfile = myOLEDB.MyDataSet.Tables[0].Rows;
+                            queryRows = myOLEDB.MyDataSet.Tables[0].Rows;
 
                             // INV_ELEVAT from BLOCKS is the manhole invert. It sets where the
                             // manhole block sits, and it is separate from the link's own
                             // INVERT_FROM/INVERT_TO.
-                            dataProfileMH.INVERT_Elevation = Convert.ToDouble(myColUm_SProfile[0]["MinInvert"]);
+                            dataProfileMH.INVERT_Elevation = Convert.ToDouble(queryRows[0]["MinInvert"]);
 
                             myLink.MH_FROM = dataProfileMH;
                             //Se actualiza el valor minimo de la invert
                             if (dataProfileMH.INVERT_Elevation < minInvert) minInvert = dataProfileMH.INVERT_Elevation;
 
                             dataProfileMH = new Class_SMH();
-                            dataProfileMH.ID = popRS["ID_TO"].ToString().Trim();
-                            dataProfileMH.RIM_Elevation = Convert.ToDouble(popRS["RIM_ELEV_TO"].ToString());
-                            dataProfileMH.DiameterMH = Convert.ToDouble(popRS["PR_BKDIAM_M_TO"].ToString());
-                            dataProfileMH.BlockProfile_Name = popRS["PR_BKNAME_TO"].ToString().Trim();
-                            dataProfileMH.BlockProfile_Layer = popRS["PR_BKLAYER_TO"].ToString().Trim();
-                            dataProfileMH.BlockProfileInfo_Att = popRS["INFOP_BKATTS_TO"].ToString().Trim().Split(';');
+                            dataProfileMH.ID = linkRow["ID_TO"].ToString().Trim();
+                            dataProfileMH.RIM_Elevation = Convert.ToDouble(linkRow["RIM_ELEV_TO"].ToString());
+                            dataProfileMH.DiameterMH = Convert.ToDouble(linkRow["PR_BKDIAM_M_TO"].ToString());
+                            dataProfileMH.BlockProfile_Name = linkRow["PR_BKNAME_TO"].ToString().Trim();
+                            dataProfileMH.BlockProfile_Layer = linkRow["PR_BKLAYER_TO"].ToString().Trim();
+                            dataProfileMH.BlockProfileInfo_Att = linkRow["INFOP_BKATTS_TO"].ToString().Trim().Split(';');
 
 
 
                             if (settings.SProfile_InterpolationDraw)
                             {
-                                dataProfileMH.X = Convert.ToDouble(popRS["X_COORD_TO"].ToString());
-                                dataProfileMH.Y = Convert.ToDouble(popRS["Y_COORD_TO"].ToString());
+                                dataProfileMH.X = Convert.ToDouble(linkRow["X_COORD_TO"].ToString());
+                                dataProfileMH.Y = Convert.ToDouble(linkRow["Y_COORD_TO"].ToString());
                             }
 
 
                             //De otra consulta, se obtiene el valor minimo de la invert de tramo en elevación
                             mySQLString = @"SELECT INV_ELEVAT AS MinInvert FROM [BLOCKS$] WHERE ID = '" + dataProfileMH.ID.Replace("'", "''") + @"';";
                             myOLEDB.CreateDataSet(mySQLString);
-                            myColUm_SProfile = myOLEDB.MyDataSet.Tables[0].Rows;
+                            queryRows = myOLEDB.MyDataSet.Tables[0].Rows;
 
-                            dataProfileMH.INVERT_Elevation = Convert.ToDouble(myColUm_SProfile[0]["MinInvert"]);
+                            dataProfileMH.INVERT_Elevation = Convert.ToDouble(queryRows[0]["MinInvert"]);
 
                             myLink.MH_TO = dataProfileMH;
                             //Se actualiza el valor minimo de la invert
@@ -843,23 +843,23 @@ namespace Caldaria.Toolcaz.SEWER
                                      FROM [CROSSINGS$] CR 
                                         WHERE CR.ID_PROFILE = '" + myLink.ID.Replace("'", "''") + @"' ORDER BY CR.CROSS_DISTANCE;";
                                 myOLEDB.CreateDataSet(mySQLString);
-                                myColUm_CROSS = myOLEDB.MyDataSet.Tables[0].Rows;
+                                crossRows = myOLEDB.MyDataSet.Tables[0].Rows;
 
-                                foreach (DataRow popRCROSS in myColUm_CROSS)
+                                foreach (DataRow crossRow in crossRows)
                                 {
                                     Class_SCROSS myCross = new Class_SCROSS
                                     {
-                                        IdCross = Convert.ToString(popRCROSS["ID_CROSS"].ToString()),
-                                        Distance = Convert.ToDouble(popRCROSS["CROSS_DISTANCE"].ToString()),
-                                        BlockName = Convert.ToString(popRCROSS["CROSS_BCK_NAME"].ToString()),
-                                        BlockLayer = Convert.ToString(popRCROSS["CROSS_BCK_LAYER"].ToString()),
-                                        Diameter = Convert.ToDouble(popRCROSS["CROSS_DIAMETER_MM"].ToString()) / 1000,
-                                        X = Convert.ToDouble(popRCROSS["CROSS_X"].ToString()),
-                                        Y = Convert.ToDouble(popRCROSS["CROSS_Y"].ToString()),
-                                        Elevation = Convert.ToDouble(popRCROSS["CROSS_ELEVATION"].ToString()),
-                                        InvertPipeProfile = Convert.ToDouble(popRCROSS["INVERT_CROSS_PROFILE"].ToString()),
-                                        Depth = Convert.ToDouble(popRCROSS["CROSS_DEPTH"].ToString()),
-                                        AttsBlockInfoCross = Convert.ToString(popRCROSS["BCK_CROSS_INFO_ATTS"].ToString()),
+                                        IdCross = crossRow["ID_CROSS"].ToString(),
+                                        Distance = Convert.ToDouble(crossRow["CROSS_DISTANCE"].ToString()),
+                                        BlockName = crossRow["CROSS_BCK_NAME"].ToString(),
+                                        BlockLayer = crossRow["CROSS_BCK_LAYER"].ToString(),
+                                        Diameter = Convert.ToDouble(crossRow["CROSS_DIAMETER_MM"].ToString()) / 1000,
+                                        X = Convert.ToDouble(crossRow["CROSS_X"].ToString()),
+                                        Y = Convert.ToDouble(crossRow["CROSS_Y"].ToString()),
+                                        Elevation = Convert.ToDouble(crossRow["CROSS_ELEVATION"].ToString()),
+                                        InvertPipeProfile = Convert.ToDouble(crossRow["INVERT_CROSS_PROFILE"].ToString()),
+                                        Depth = Convert.ToDouble(crossRow["CROSS_DEPTH"].ToString()),
+                                        AttsBlockInfoCross = crossRow["BCK_CROSS_INFO_ATTS"].ToString(),
                                     };
                                     myLink.AddCross(myCross);
                                 }
@@ -868,8 +868,8 @@ namespace Caldaria.Toolcaz.SEWER
                             //Se agregan los encabezados que se dibujaran encima del tramo
                             for (int i = 1; i < mySProfileTable_ROW.Length; i++)
                             {
-                                myLink.AddPropLink(settings.SetProfileTable[i].Fields[0], popRS[settings.SetProfileTable[i].Fields[0]].ToString().Trim());
-                                if (settings.SetProfileTable[i].Fields.Length == 2) myLink.AddPropLink(settings.SetProfileTable[i].Fields[1], popRS[settings.SetProfileTable[i].Fields[1]].ToString().Trim());
+                                myLink.AddPropLink(settings.SetProfileTable[i].Fields[0], linkRow[settings.SetProfileTable[i].Fields[0]].ToString().Trim());
+                                if (settings.SetProfileTable[i].Fields.Length == 2) myLink.AddPropLink(settings.SetProfileTable[i].Fields[1], linkRow[settings.SetProfileTable[i].Fields[1]].ToString().Trim());
                             }
 
                             myProfile.AddLink(myLink);
@@ -1020,7 +1020,7 @@ namespace Caldaria.Toolcaz.SEWER
                                 throw new System.Exception("4");
 
                             DrawOrderTable dOrder = myTrans.GetObject(myBlockTableRecord.DrawOrderTableId, OpenMode.ForWrite) as DrawOrderTable;
-                            ObjectIdCollection plNotPalnt = new ObjectIdCollection();
+                            ObjectIdCollection blocksOnTop = new ObjectIdCollection();
 
                             // The first BoxTitle*Box units hold the row titles of the table. The
                             // grid and the profile begin after them.
@@ -1220,11 +1220,11 @@ namespace Caldaria.Toolcaz.SEWER
                             Point3d ptBlockToInfo = new Point3d();
                             Point3d ptBlockToCoordenates = new Point3d();
 
-                            string bubbleID = null;
+                            string lastManholeID = null;
                             // Horizontal length of the leader for the final manhole of a profile,
                             // kept from the last link drawn. The tiny value avoids a zero-length
                             // dynamic parameter.
-                            double maxInvert_before = 1e-7;
+                            double lastLeaderWidth = 1e-7;
 
                             //Guarda el último MH
                             Class_SMH dataProfileMH = new Class_SMH();
@@ -1314,8 +1314,8 @@ namespace Caldaria.Toolcaz.SEWER
                                         Point3d ptBlockFrom = new Point3d(xA, (popLink.MH_FROM.INVERT_Elevation - factY) * settings.SProfile_Box + yT, 0);
 
                                         //Entramos al bloque tabla y obtenemos el registro
-                                        BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[popLink.MH_FROM.BlockProfile_Name], OpenMode.ForRead) as BlockTableRecord;
-                                        using (BlockReference acBlkRef = new BlockReference(ptBlockFrom, bkRegTabla.ObjectId))
+                                        BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[popLink.MH_FROM.BlockProfile_Name], OpenMode.ForRead) as BlockTableRecord;
+                                        using (BlockReference acBlkRef = new BlockReference(ptBlockFrom, blockDefinition.ObjectId))
                                         {
                                             //Se ajusta la rotación del bloque con cero radianes
                                             acBlkRef.Rotation = 0;
@@ -1334,7 +1334,7 @@ namespace Caldaria.Toolcaz.SEWER
 
                                             //**********
                                             //recorriendo las propiedades dinámicas
-                                            plNotPalnt.Add(acBlkRef.ObjectId);
+                                            blocksOnTop.Add(acBlkRef.ObjectId);
 
                                             DynamicBlockReferencePropertyCollection pc = acBlkRef.DynamicBlockReferencePropertyCollection;
                                             foreach (DynamicBlockReferenceProperty prop in pc)
@@ -1373,11 +1373,11 @@ namespace Caldaria.Toolcaz.SEWER
                                         Point3d ptBlockFromID = new Point3d(xB, yT - settings.SProfile_ProfileTableSpace / 2, 0);
 
                                         //Entramos al bloque tabla y obtenemos el registro
-                                        BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[settings.SProfileBlockID_Name], OpenMode.ForRead) as BlockTableRecord;
-                                        using (BlockReference acBlkRef = new BlockReference(ptBlockFromID, bkRegTabla.ObjectId))
+                                        BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[settings.SProfileBlockID_Name], OpenMode.ForRead) as BlockTableRecord;
+                                        using (BlockReference acBlkRef = new BlockReference(ptBlockFromID, blockDefinition.ObjectId))
                                         {
                                             //Se ajusta la escala del bloque
-                                            acBlkRef.ScaleFactors = new Scale3d(Convert.ToDouble(settings.SProfileBlockID_Scale));
+                                            acBlkRef.ScaleFactors = new Scale3d(settings.SProfileBlockID_Scale);
 
                                             //guarda los datos del objecto
                                             myBlockTableRecord.AppendEntity(acBlkRef);
@@ -1385,9 +1385,9 @@ namespace Caldaria.Toolcaz.SEWER
 
                                             // Only the first non-constant attribute receives the
                                             // manhole ID.
-                                            foreach (ObjectId rApa in bkRegTabla)
+                                            foreach (ObjectId entityId in blockDefinition)
                                             {
-                                                DBObject objeto = rApa.GetObject(OpenMode.ForRead);
+                                                DBObject objeto = entityId.GetObject(OpenMode.ForRead);
                                                 AttributeDefinition attDef = objeto as AttributeDefinition;
 
                                                 if (attDef != null && !attDef.Constant)
@@ -1395,7 +1395,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                     using (AttributeReference acAttRef = new AttributeReference())
                                                     {
                                                         acAttRef.SetAttributeFromBlock(attDef, acBlkRef.BlockTransform);
-                                                        acAttRef.WidthFactor = Convert.ToDouble(settings.SProfileBlockID_WidthFactor);
+                                                        acAttRef.WidthFactor = settings.SProfileBlockID_WidthFactor;
                                                         acAttRef.TextString = popLink.MH_FROM.ID;
                                                         acBlkRef.AttributeCollection.AppendAttribute(acAttRef);
                                                         myTrans.AddNewlyCreatedDBObject(acAttRef, true);
@@ -1418,20 +1418,20 @@ namespace Caldaria.Toolcaz.SEWER
 
                                         int attNum = 0;
                                         //Entramos al bloque tabla y obtenemos el registro
-                                        BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[settings.SProfileBlockInfo_Name], OpenMode.ForRead) as BlockTableRecord;
-                                        using (BlockReference acBlkRef = new BlockReference(ptBlockFromInfo, bkRegTabla.ObjectId))
+                                        BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[settings.SProfileBlockInfo_Name], OpenMode.ForRead) as BlockTableRecord;
+                                        using (BlockReference acBlkRef = new BlockReference(ptBlockFromInfo, blockDefinition.ObjectId))
                                         {
                                             //Se ajusta la escala del bloque
-                                            acBlkRef.ScaleFactors = new Scale3d(Convert.ToDouble(settings.SProfileBlockInfo_Scale));
+                                            acBlkRef.ScaleFactors = new Scale3d(settings.SProfileBlockInfo_Scale);
 
                                             //guarda los datos del objecto
                                             myBlockTableRecord.AppendEntity(acBlkRef);
                                             myTrans.AddNewlyCreatedDBObject(acBlkRef, true);
                                             //**********
                                             //recorriendo las propiedades dinámicas de los atributos
-                                            foreach (ObjectId rApa in bkRegTabla)
+                                            foreach (ObjectId entityId in blockDefinition)
                                             {
-                                                DBObject objeto = rApa.GetObject(OpenMode.ForRead);
+                                                DBObject objeto = entityId.GetObject(OpenMode.ForRead);
                                                 AttributeDefinition attDef = objeto as AttributeDefinition;
 
                                                 if (attDef != null && !attDef.Constant)
@@ -1475,11 +1475,11 @@ namespace Caldaria.Toolcaz.SEWER
                                         Point3d ptBlockFromAxis = new Point3d(xB, yT, 0);
 
                                         //Entramos al bloque tabla y obtenemos el registro
-                                        BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[settings.SProfileAxis_BlockName], OpenMode.ForRead) as BlockTableRecord;
-                                        using (BlockReference acBlkRef = new BlockReference(ptBlockFromAxis, bkRegTabla.ObjectId))
+                                        BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[settings.SProfileAxis_BlockName], OpenMode.ForRead) as BlockTableRecord;
+                                        using (BlockReference acBlkRef = new BlockReference(ptBlockFromAxis, blockDefinition.ObjectId))
                                         {
                                             //Se ajusta la escala del bloque
-                                            acBlkRef.ScaleFactors = new Scale3d(Convert.ToDouble(1));
+                                            acBlkRef.ScaleFactors = new Scale3d(1.0);
 
                                             //guarda los datos del objecto
                                             myBlockTableRecord.AppendEntity(acBlkRef);
@@ -1494,8 +1494,8 @@ namespace Caldaria.Toolcaz.SEWER
                                             // The lower leg is reset when the leader would reach
                                             // above the invert, or when the table and profile line
                                             // up (xB == xA). Otherwise it steps up by Box/3.
-                                            double factorA = (popLink.MH_FROM.INVERT_Elevation - factY) * settings.SProfile_Box - prevPosition;
-                                            if (!(factorA > 0) || xB == xA)
+                                            double roomBelowInvert = (popLink.MH_FROM.INVERT_Elevation - factY) * settings.SProfile_Box - prevPosition;
+                                            if (!(roomBelowInvert > 0) || xB == xA)
                                             {
                                                 prevPosition = 1e-7;
                                             }
@@ -1534,8 +1534,8 @@ namespace Caldaria.Toolcaz.SEWER
                                         // Without the axis block, the same leader is drawn as a
                                         // four-vertex polyline: up from the table column, across
                                         // to the profile station, then up to the invert.
-                                        double factorA = (popLink.MH_FROM.INVERT_Elevation - factY) * settings.SProfile_Box - prevPosition;
-                                        if (!(factorA > 0) || xB == xA)
+                                        double roomBelowInvert = (popLink.MH_FROM.INVERT_Elevation - factY) * settings.SProfile_Box - prevPosition;
+                                        if (!(roomBelowInvert > 0) || xB == xA)
                                         {
                                             prevPosition = 1e-7;
                                         }
@@ -1576,11 +1576,11 @@ namespace Caldaria.Toolcaz.SEWER
                                     xA += popLink.Length;
                                     // Kept for the closing leader of the profile, which has no
                                     // next link to measure from.
-                                    maxInvert_before = (xB - xA) + 0.0000001;
+                                    lastLeaderWidth = (xB - xA) + 0.0000001;
 
 
                                     //**************Se dibujan las líneas del ducto para tramos/****************
-                                    double ptyBef = xA - popLink.MH_TO.DiameterMH / 2;
+                                    double ptX_bkTo_Dia = xA - popLink.MH_TO.DiameterMH / 2;
 
                                     //En varibales globales guarda el último MH
                                     dataProfileMH = popLink.MH_TO;
@@ -1591,24 +1591,24 @@ namespace Caldaria.Toolcaz.SEWER
                                     ptBlockToCoordenates = new Point3d(xB, yT, 0);
 
 
-                                    bubbleID = popLink.MH_TO.ID;
+                                    lastManholeID = popLink.MH_TO.ID;
 
                                     // Crown line: the link invert plus the diameter in metres, on
                                     // the same grid scale.
-                                    Autodesk.AutoCAD.DatabaseServices.Line lineDWG = new Autodesk.AutoCAD.DatabaseServices.Line(new Point3d(ptX_bkFrom_Dia, (popLink.InvertFrom - factY + popLink.Diameter) * settings.SProfile_Box + yT, 0), new Point3d(ptyBef, (popLink.InvertTo - factY + popLink.Diameter) * settings.SProfile_Box + yT, 0));
-                                    myBlockTableRecord.AppendEntity(lineDWG);
-                                    myTrans.AddNewlyCreatedDBObject(lineDWG, true);
+                                    Autodesk.AutoCAD.DatabaseServices.Line crownLine = new Autodesk.AutoCAD.DatabaseServices.Line(new Point3d(ptX_bkFrom_Dia, (popLink.InvertFrom - factY + popLink.Diameter) * settings.SProfile_Box + yT, 0), new Point3d(ptX_bkTo_Dia, (popLink.InvertTo - factY + popLink.Diameter) * settings.SProfile_Box + yT, 0));
+                                    myBlockTableRecord.AppendEntity(crownLine);
+                                    myTrans.AddNewlyCreatedDBObject(crownLine, true);
 
-                                    myEntity = myTrans.GetObject(lineDWG.ObjectId, OpenMode.ForWrite) as Entity;
+                                    myEntity = myTrans.GetObject(crownLine.ObjectId, OpenMode.ForWrite) as Entity;
                                     ClassAutocad.SetXData(myTrans, myEntity, popLink.ID, myRegAppTable);//Actualiza el dato del xdata
                                     ClassAutocad.SetLayerProperties(myEntity, popLink.LayerProfile, settings.GralSetPropLayer);//Actualiza la capa del objeto
 
                                     // Invert line of the pipe.
-                                    Autodesk.AutoCAD.DatabaseServices.Line lineTopo = new Autodesk.AutoCAD.DatabaseServices.Line(new Point3d(ptX_bkFrom_Dia, (popLink.InvertFrom - factY) * settings.SProfile_Box + yT, 0), new Point3d(ptyBef, (popLink.InvertTo - factY) * settings.SProfile_Box + yT, 0));
-                                    myBlockTableRecord.AppendEntity(lineTopo);
-                                    myTrans.AddNewlyCreatedDBObject(lineTopo, true);
+                                    Autodesk.AutoCAD.DatabaseServices.Line invertLine = new Autodesk.AutoCAD.DatabaseServices.Line(new Point3d(ptX_bkFrom_Dia, (popLink.InvertFrom - factY) * settings.SProfile_Box + yT, 0), new Point3d(ptX_bkTo_Dia, (popLink.InvertTo - factY) * settings.SProfile_Box + yT, 0));
+                                    myBlockTableRecord.AppendEntity(invertLine);
+                                    myTrans.AddNewlyCreatedDBObject(invertLine, true);
 
-                                    myEntity = myTrans.GetObject(lineTopo.ObjectId, OpenMode.ForWrite) as Entity;
+                                    myEntity = myTrans.GetObject(invertLine.ObjectId, OpenMode.ForWrite) as Entity;
                                     ClassAutocad.SetXData(myTrans, myEntity, popLink.ID, myRegAppTable);//Actualiza el dato del xdata
                                     ClassAutocad.SetLayerProperties(myEntity, popLink.LayerProfile, settings.GralSetPropLayer);//Actualiza la capa del objeto
 
@@ -1644,8 +1644,8 @@ namespace Caldaria.Toolcaz.SEWER
                                                 if (myBlockTable.Has(popCross.BlockName))
                                                 {
                                                     //Entramos al bloque tabla y obtenemos el registro
-                                                    BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[popCross.BlockName], OpenMode.ForRead) as BlockTableRecord;
-                                                    using (BlockReference acBlkRef = new BlockReference(ptCro, bkRegTabla.ObjectId))
+                                                    BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[popCross.BlockName], OpenMode.ForRead) as BlockTableRecord;
+                                                    using (BlockReference acBlkRef = new BlockReference(ptCro, blockDefinition.ObjectId))
                                                     {
                                                         //Se ajusta la escala del bloque por la propiedad Diameter
                                                         acBlkRef.ScaleFactors = new Scale3d(popCross.Diameter, popCross.Diameter * settings.SProfile_Box, popCross.Diameter);
@@ -1655,7 +1655,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                         myTrans.AddNewlyCreatedDBObject(acBlkRef, true);
 
                                                         myEntity = myTrans.GetObject(acBlkRef.ObjectId, OpenMode.ForWrite) as Entity;
-                                                        ClassAutocad.SetXData(myTrans, myEntity, popCross.IdCross.ToString(), myRegAppTable);//Actualiza el dato del xdata
+                                                        ClassAutocad.SetXData(myTrans, myEntity, popCross.IdCross, myRegAppTable);//Actualiza el dato del xdata
                                                         ClassAutocad.SetLayerProperties(myEntity, popCross.BlockLayer, settings.GralSetPropLayer);//Actualiza la capa del objeto
 
                                                         updateMetricsDic_SP["SPCrossNum"] = updateMetricsDic_SP["SPCrossNum"] + 1;
@@ -1668,12 +1668,12 @@ namespace Caldaria.Toolcaz.SEWER
                                                 if (myBlockTable.Has(settings.SProfile_Cross_BckInfo))
                                                 {
                                                     //atributos del bloque
-                                                    string[] values_Atts_Bck = popCross.AttsBlockInfoCross.ToString().Trim().Split(';');
+                                                    string[] values_Atts_Bck = popCross.AttsBlockInfoCross.Trim().Split(';');
 
                                                     int posAtt = 0;
                                                     //Entramos al bloque tabla y obtenemos el registro
-                                                    BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[settings.SProfile_Cross_BckInfo], OpenMode.ForRead) as BlockTableRecord;
-                                                    using (BlockReference acBlkRef = new BlockReference(ptCroBckInfo, bkRegTabla.ObjectId))
+                                                    BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[settings.SProfile_Cross_BckInfo], OpenMode.ForRead) as BlockTableRecord;
+                                                    using (BlockReference acBlkRef = new BlockReference(ptCroBckInfo, blockDefinition.ObjectId))
                                                     {
                                                         int tTextAtts = 0;
                                                         //Se ajusta la escala del bloque
@@ -1684,14 +1684,14 @@ namespace Caldaria.Toolcaz.SEWER
                                                         myTrans.AddNewlyCreatedDBObject(acBlkRef, true);
 
                                                         myEntity = myTrans.GetObject(acBlkRef.ObjectId, OpenMode.ForWrite) as Entity;
-                                                        ClassAutocad.SetXData(myTrans, myEntity, popCross.IdCross.ToString(), myRegAppTable);//Actualiza el dato del xdata
+                                                        ClassAutocad.SetXData(myTrans, myEntity, popCross.IdCross, myRegAppTable);//Actualiza el dato del xdata
                                                         ClassAutocad.SetLayerProperties(myEntity, settings.SProfile_Cross_BckInfoLayer, settings.GralSetPropLayer);//Actualiza la capa del objeto
 
                                                         //**********
                                                         //recorriendo y acomodando el textstring de los atributos
-                                                        foreach (ObjectId rApa in bkRegTabla)
+                                                        foreach (ObjectId entityId in blockDefinition)
                                                         {
-                                                            DBObject objeto_Cross_BckInfo = rApa.GetObject(OpenMode.ForRead);
+                                                            DBObject objeto_Cross_BckInfo = entityId.GetObject(OpenMode.ForRead);
                                                             AttributeDefinition attDef_Cross_BckInfo = objeto_Cross_BckInfo as AttributeDefinition;
 
                                                             if (attDef_Cross_BckInfo != null && !attDef_Cross_BckInfo.Constant)
@@ -1702,7 +1702,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                                     {
                                                                         acAttRef.SetAttributeFromBlock(attDef_Cross_BckInfo, acBlkRef.BlockTransform);
                                                                         acAttRef.WidthFactor = settings.SProfile_Cross_BckInfoWFactor;
-                                                                        acAttRef.TextString = values_Atts_Bck[posAtt].ToString();
+                                                                        acAttRef.TextString = values_Atts_Bck[posAtt];
                                                                         if (tTextAtts < acAttRef.TextString.Length) tTextAtts = acAttRef.TextString.Length;
                                                                         acBlkRef.AttributeCollection.AppendAttribute(acAttRef);
                                                                         myTrans.AddNewlyCreatedDBObject(acAttRef, true);
@@ -1734,11 +1734,11 @@ namespace Caldaria.Toolcaz.SEWER
                                                             }
                                                             else if (prop.PropertyName == "SlopingLine")
                                                             {
-                                                                prop.Value = Convert.ToDouble(10);
+                                                                prop.Value = 10.0;
                                                             }
                                                             else if (prop.PropertyName == "AngleSlopingLine")
                                                             {
-                                                                prop.Value = Convert.ToDouble(90);
+                                                                prop.Value = 90.0;
                                                             }
                                                         }
                                                     }
@@ -1766,22 +1766,18 @@ namespace Caldaria.Toolcaz.SEWER
                                         // never added to the drawing. It measures distances along
                                         // the link between the manhole coordinates and gives
                                         // sample points on the terrain.
-                                        List<ClassSpatialAnalysis.Point> pQuery = new List<ClassSpatialAnalysis.Point>();
-
-                                        Polyline myPolylineTopo = new Polyline();
-                                        Point2d ptPl2dTopo;
+                                        Polyline planPolyline = new Polyline();
+                                        Point2d planVertex;
                                         int z = 0;
-                                        pQuery.Add(new ClassSpatialAnalysis.Point(popLink.MH_FROM.X, popLink.MH_FROM.Y, popLink.ElevationFrom));
-                                        ptPl2dTopo = new Point2d(popLink.MH_FROM.X, popLink.MH_FROM.Y);
-                                        myPolylineTopo.AddVertexAt(z, ptPl2dTopo, 0, 0, 0);
+                                        planVertex = new Point2d(popLink.MH_FROM.X, popLink.MH_FROM.Y);
+                                        planPolyline.AddVertexAt(z, planVertex, 0, 0, 0);
 
-                                        pQuery.Add(new ClassSpatialAnalysis.Point(popLink.MH_TO.X, popLink.MH_TO.Y, popLink.ElevationTo));
                                         z++;
-                                        ptPl2dTopo = new Point2d(popLink.MH_TO.X, popLink.MH_TO.Y);
-                                        myPolylineTopo.AddVertexAt(z, ptPl2dTopo, 0, 0, 0);
+                                        planVertex = new Point2d(popLink.MH_TO.X, popLink.MH_TO.Y);
+                                        planPolyline.AddVertexAt(z, planVertex, 0, 0, 0);
 
                                         //Creando la polylínea con referencia en superficie
-                                        Polyline myPolylineTopo2 = new Polyline();
+                                        Polyline groundPolyline = new Polyline();
 
                                         double distancia = settings.SProfile_InterpolationDistance;
                                         // -9999 is the value CalculateZ returns when it finds no
@@ -1791,11 +1787,11 @@ namespace Caldaria.Toolcaz.SEWER
 
                                         int ptz_pl2 = 0;
                                         Point2d ptPl2d2 = new Point2d(ptX_bkFrom, (popLink.ElevationFrom - factY) * settings.SProfile_Box + yT);
-                                        myPolylineTopo2.AddVertexAt(ptz_pl2, ptPl2d2, 0, 0, 0);
+                                        groundPolyline.AddVertexAt(ptz_pl2, ptPl2d2, 0, 0, 0);
 
                                         //*****************************************************
                                         //Inicia la interpolación.
-                                        while (distancia <= (myPolylineTopo.Length))
+                                        while (distancia <= (planPolyline.Length))
                                         {
                                             //Ponemos los distritos puntos de cruce en elevación
                                             if (settings.SProfile_Cross)
@@ -1821,7 +1817,7 @@ namespace Caldaria.Toolcaz.SEWER
 
                                                         ptz_pl2++;                                                    
                                                         ptPl2d2 = new Point2d(ptX_bkFrom + popCross.Distance, (popCross.Elevation - factY) * settings.SProfile_Box + yT);                                                    
-                                                        myPolylineTopo2.AddVertexAt(ptz_pl2, ptPl2d2, 0, 0, 0);
+                                                        groundPolyline.AddVertexAt(ptz_pl2, ptPl2d2, 0, 0, 0);
 
                                                         //Configurando el punto de referencia del cruzamiento
                                                         double z0 = popCross.Elevation - popCross.Depth;
@@ -1830,9 +1826,9 @@ namespace Caldaria.Toolcaz.SEWER
                                                         if (myBlockTable.Has(popCross.BlockName))
                                                         {
                                                             //Entramos al bloque tabla y obtenemos el registro
-                                                            BlockTableRecord bkRegTabla =
+                                                            BlockTableRecord blockDefinition =
                                                                 myTrans.GetObject(myBlockTable[popCross.BlockName], OpenMode.ForRead) as BlockTableRecord;
-                                                            using (BlockReference acBlkRef = new BlockReference(ptCro, bkRegTabla.ObjectId))
+                                                            using (BlockReference acBlkRef = new BlockReference(ptCro, blockDefinition.ObjectId))
                                                             {
                                                                 //Se ajusta la escala del bloque por la propiedad Diameter
                                                                 acBlkRef.ScaleFactors = new Scale3d(popCross.Diameter, popCross.Diameter * settings.SProfile_Box, popCross.Diameter);
@@ -1842,7 +1838,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                                 myTrans.AddNewlyCreatedDBObject(acBlkRef, true);
 
                                                                 myEntity = myTrans.GetObject(acBlkRef.ObjectId, OpenMode.ForWrite) as Entity;
-                                                                ClassAutocad.SetXData(myTrans, myEntity, popCross.IdCross.ToString(), myRegAppTable);//Actualiza el dato del xdata
+                                                                ClassAutocad.SetXData(myTrans, myEntity, popCross.IdCross, myRegAppTable);//Actualiza el dato del xdata
                                                                 ClassAutocad.SetLayerProperties(myEntity, popCross.BlockLayer, settings.GralSetPropLayer);//Actualiza la capa del objeto
 
                                                                 updateMetricsDic_SP["SPCrossNum"] = updateMetricsDic_SP["SPCrossNum"] + 1;
@@ -1855,12 +1851,12 @@ namespace Caldaria.Toolcaz.SEWER
                                                         if (myBlockTable.Has(settings.SProfile_Cross_BckInfo))
                                                         {
                                                             //atributos del bloque
-                                                            string[] values_Atts_Bck = popCross.AttsBlockInfoCross.ToString().Trim().Split(';');
+                                                            string[] values_Atts_Bck = popCross.AttsBlockInfoCross.Trim().Split(';');
 
                                                             int posAtt = 0;
                                                             //Entramos al bloque tabla y obtenemos el registro
-                                                            BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[settings.SProfile_Cross_BckInfo], OpenMode.ForRead) as BlockTableRecord;
-                                                            using (BlockReference acBlkRef = new BlockReference(ptCroBckInfo, bkRegTabla.ObjectId))
+                                                            BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[settings.SProfile_Cross_BckInfo], OpenMode.ForRead) as BlockTableRecord;
+                                                            using (BlockReference acBlkRef = new BlockReference(ptCroBckInfo, blockDefinition.ObjectId))
                                                             {
                                                                 int tTextAtts = 0;
                                                                 //Se ajusta la escala del bloque
@@ -1871,14 +1867,14 @@ namespace Caldaria.Toolcaz.SEWER
                                                                 myTrans.AddNewlyCreatedDBObject(acBlkRef, true);
 
                                                                 myEntity = myTrans.GetObject(acBlkRef.ObjectId, OpenMode.ForWrite) as Entity;
-                                                                ClassAutocad.SetXData(myTrans, myEntity, popCross.IdCross.ToString(), myRegAppTable);//Actualiza el dato del xdata
+                                                                ClassAutocad.SetXData(myTrans, myEntity, popCross.IdCross, myRegAppTable);//Actualiza el dato del xdata
                                                                 ClassAutocad.SetLayerProperties(myEntity, settings.SProfile_Cross_BckInfoLayer, settings.GralSetPropLayer);//Actualiza la capa del objeto
 
                                                                 //**********
                                                                 //recorriendo y acomodando el textstring de los atributos
-                                                                foreach (ObjectId rApa in bkRegTabla)
+                                                                foreach (ObjectId entityId in blockDefinition)
                                                                 {
-                                                                    DBObject objeto_Cross_BckInfo = rApa.GetObject(OpenMode.ForRead);
+                                                                    DBObject objeto_Cross_BckInfo = entityId.GetObject(OpenMode.ForRead);
                                                                     AttributeDefinition attDef_Cross_BckInfo = objeto_Cross_BckInfo as AttributeDefinition;
 
                                                                     if (attDef_Cross_BckInfo != null && !attDef_Cross_BckInfo.Constant)
@@ -1889,7 +1885,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                                             {
                                                                                 acAttRef.SetAttributeFromBlock(attDef_Cross_BckInfo, acBlkRef.BlockTransform);
                                                                                 acAttRef.WidthFactor = settings.SProfile_Cross_BckInfoWFactor;
-                                                                                acAttRef.TextString = values_Atts_Bck[posAtt].ToString();
+                                                                                acAttRef.TextString = values_Atts_Bck[posAtt];
                                                                                 if (tTextAtts < acAttRef.TextString.Length) tTextAtts = acAttRef.TextString.Length;
                                                                                 acBlkRef.AttributeCollection.AppendAttribute(acAttRef);
                                                                                 myTrans.AddNewlyCreatedDBObject(acAttRef, true);
@@ -1918,11 +1914,11 @@ namespace Caldaria.Toolcaz.SEWER
                                                                     }
                                                                     else if (prop.PropertyName == "SlopingLine")
                                                                     {
-                                                                        prop.Value = Convert.ToDouble(10);
+                                                                        prop.Value = 10.0;
                                                                     }
                                                                     else if (prop.PropertyName == "AngleSlopingLine")
                                                                     {
-                                                                        prop.Value = Convert.ToDouble(90);
+                                                                        prop.Value = 90.0;
                                                                     }
                                                                 }
                                                             }
@@ -1933,8 +1929,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                 
                                             }
 
-                                            Point3d ptEnd = new Point3d();
-                                            ptEnd = myPolylineTopo.GetPointAtDist(distancia);
+                                            Point3d ptEnd = planPolyline.GetPointAtDist(distancia);
                                             pointTopo = new Double[3];
                                             pointTopo[0] = ptEnd.X;
                                             pointTopo[1] = ptEnd.Y;
@@ -1949,7 +1944,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                 // Samples with no terrain value are skipped, so
                                                 // there is no vertex where the surface has no data.
                                                 ptPl2d2 = new Point2d(ptX_bkFrom + distancia, (zValue - factY) * settings.SProfile_Box + yT);
-                                                myPolylineTopo2.AddVertexAt(ptz_pl2, ptPl2d2, 0, 0, 0);
+                                                groundPolyline.AddVertexAt(ptz_pl2, ptPl2d2, 0, 0, 0);
                                             }
 
                                             System.Diagnostics.Debug.WriteLine(distancia.ToString() + ";" + ptEnd.X.ToString() + ";" + ptEnd.Y.ToString() + ";" + zValue.ToString());
@@ -1958,7 +1953,7 @@ namespace Caldaria.Toolcaz.SEWER
                                             // the end. Example: length 23, step 5: 5, 10, 15, then
                                             // 18 (remaining 3), then 23. After that the distance
                                             // passes the length and the loop ends.
-                                            double sobra = myPolylineTopo.Length - (distancia + settings.SProfile_InterpolationDistance);
+                                            double sobra = planPolyline.Length - (distancia + settings.SProfile_InterpolationDistance);
                                             if (sobra > 0 && sobra < settings.SProfile_InterpolationDistance)
                                                 distancia = distancia + sobra;
                                             else
@@ -1966,24 +1961,24 @@ namespace Caldaria.Toolcaz.SEWER
                                         }
 
                                         //Se remueve el último punto si es la muestra del final, para que quede respetado el final del polyline de punto a punto.
-                                        if (ptz_pl2 > 0 && myPolylineTopo2.GetPoint2dAt(ptz_pl2).X == ptX_bkFrom + myPolylineTopo.Length)
-                                            myPolylineTopo2.RemoveVertexAt(ptz_pl2);
+                                        if (ptz_pl2 > 0 && groundPolyline.GetPoint2dAt(ptz_pl2).X == ptX_bkFrom + planPolyline.Length)
+                                            groundPolyline.RemoveVertexAt(ptz_pl2);
                                         else
                                             ptz_pl2++;
 
                                         //Se actualiza a la posición final en el MH dwg
-                                        myPolylineTopo2.AddVertexAt(ptz_pl2, new Point2d(ptBlockTo.X, (popLink.ElevationTo - factY) * settings.SProfile_Box + yT), 0, 0, 0);
+                                        groundPolyline.AddVertexAt(ptz_pl2, new Point2d(ptBlockTo.X, (popLink.ElevationTo - factY) * settings.SProfile_Box + yT), 0, 0, 0);
 
 
 
 
              
-                                        myPolylineTopo2.SetDatabaseDefaults();
-                                        myBlockTableRecord.AppendEntity(myPolylineTopo2);
-                                        myTrans.AddNewlyCreatedDBObject(myPolylineTopo2, true);
+                                        groundPolyline.SetDatabaseDefaults();
+                                        myBlockTableRecord.AppendEntity(groundPolyline);
+                                        myTrans.AddNewlyCreatedDBObject(groundPolyline, true);
 
-                                        myEntity = myTrans.GetObject(myPolylineTopo2.ObjectId, OpenMode.ForWrite) as Entity;
-                                        ClassAutocad.SetXData(myTrans, myEntity, popLink.ID.ToString(), myRegAppTable);//Actualiza el dato del xdata
+                                        myEntity = myTrans.GetObject(groundPolyline.ObjectId, OpenMode.ForWrite) as Entity;
+                                        ClassAutocad.SetXData(myTrans, myEntity, popLink.ID, myRegAppTable);//Actualiza el dato del xdata
                                         ClassAutocad.SetLayerProperties(myEntity, popLink.LayerTopo, settings.GralSetPropLayer);//Actualiza la capa del objeto
                                     }
                                 }//fin del foreach de popLink
@@ -1998,8 +1993,8 @@ namespace Caldaria.Toolcaz.SEWER
                                 if (myBlockTable.Has(dataProfileMH.BlockProfile_Name))
                                 {
                                     //Entramos al bloque tabla y obtenemos el registro
-                                    BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[dataProfileMH.BlockProfile_Name], OpenMode.ForRead) as BlockTableRecord;
-                                    using (BlockReference acBlkRef = new BlockReference(ptBlockTo, bkRegTabla.ObjectId))
+                                    BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[dataProfileMH.BlockProfile_Name], OpenMode.ForRead) as BlockTableRecord;
+                                    using (BlockReference acBlkRef = new BlockReference(ptBlockTo, blockDefinition.ObjectId))
                                     {
                                         //Se ajusta la rotación del bloque con cero radianes
                                         acBlkRef.Rotation = 0;
@@ -2017,7 +2012,7 @@ namespace Caldaria.Toolcaz.SEWER
                                         updateMetricsDic_SP["SPBlockNum"] = updateMetricsDic_SP["SPBlockNum"] + 1;
 
                                         //recorriendo las propiedades dinámicas
-                                        plNotPalnt.Add(acBlkRef.ObjectId);
+                                        blocksOnTop.Add(acBlkRef.ObjectId);
 
                                         DynamicBlockReferencePropertyCollection pc = acBlkRef.DynamicBlockReferencePropertyCollection;
                                         foreach (DynamicBlockReferenceProperty prop in pc)
@@ -2047,22 +2042,22 @@ namespace Caldaria.Toolcaz.SEWER
                                 if (myBlockTable.Has(settings.SProfileBlockID_Name))
                                 {
                                     //Entramos al bloque tabla y obtenemos el registro
-                                    BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[settings.SProfileBlockID_Name], OpenMode.ForRead) as BlockTableRecord;
-                                    using (BlockReference acBlkRef = new BlockReference(ptBlockToID, bkRegTabla.ObjectId))
+                                    BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[settings.SProfileBlockID_Name], OpenMode.ForRead) as BlockTableRecord;
+                                    using (BlockReference acBlkRef = new BlockReference(ptBlockToID, blockDefinition.ObjectId))
                                     {
                                         //Se ajusta la escala del bloque
-                                        acBlkRef.ScaleFactors = new Scale3d(Convert.ToDouble(settings.SProfileBlockID_Scale));
+                                        acBlkRef.ScaleFactors = new Scale3d(settings.SProfileBlockID_Scale);
 
                                         //guarda los datos del objecto
                                         myBlockTableRecord.AppendEntity(acBlkRef);
                                         myTrans.AddNewlyCreatedDBObject(acBlkRef, true);
 
-                                        plNotPalnt.Add(acBlkRef.ObjectId);
+                                        blocksOnTop.Add(acBlkRef.ObjectId);
                                         //**********
                                         //recorriendo los atributos
-                                        foreach (ObjectId rApa in bkRegTabla)
+                                        foreach (ObjectId entityId in blockDefinition)
                                         {
-                                            DBObject objeto = rApa.GetObject(OpenMode.ForRead);
+                                            DBObject objeto = entityId.GetObject(OpenMode.ForRead);
                                             AttributeDefinition attDef = objeto as AttributeDefinition;
 
                                             if (attDef != null && !attDef.Constant)
@@ -2070,7 +2065,7 @@ namespace Caldaria.Toolcaz.SEWER
                                                 using (AttributeReference acAttRef = new AttributeReference())
                                                 {
                                                     acAttRef.SetAttributeFromBlock(attDef, acBlkRef.BlockTransform);
-                                                    acAttRef.WidthFactor = Convert.ToDouble(settings.SProfileBlockID_WidthFactor);
+                                                    acAttRef.WidthFactor = settings.SProfileBlockID_WidthFactor;
                                                     acAttRef.TextString = dataProfileMH.ID;
                                                     acBlkRef.AttributeCollection.AppendAttribute(acAttRef);
                                                     myTrans.AddNewlyCreatedDBObject(acAttRef, true);
@@ -2079,9 +2074,9 @@ namespace Caldaria.Toolcaz.SEWER
                                             }
                                         }
                                         myEntity = myTrans.GetObject(acBlkRef.ObjectId, OpenMode.ForWrite) as Entity;
-                                        // bubbleID and dataProfileMH.ID hold the same last TO
+                                        // lastManholeID and dataProfileMH.ID hold the same last TO
                                         // manhole ID.
-                                        ClassAutocad.SetXData(myTrans, myEntity, bubbleID, myRegAppTable);//Actualiza el dato del xdata
+                                        ClassAutocad.SetXData(myTrans, myEntity, lastManholeID, myRegAppTable);//Actualiza el dato del xdata
                                         ClassAutocad.SetLayerProperties(myEntity, settings.SProfileBlockID_Layer, settings.GralSetPropLayer);//Actualiza la capa del objeto
                                     }
                                 }//fin del if de bloque de ID
@@ -2092,20 +2087,20 @@ namespace Caldaria.Toolcaz.SEWER
                                 {
                                     int attNum = 0;
                                     //Entramos al bloque tabla y obtenemos el registro
-                                    BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[settings.SProfileBlockInfo_Name], OpenMode.ForRead) as BlockTableRecord;
-                                    using (BlockReference acBlkRef = new BlockReference(ptBlockToInfo, bkRegTabla.ObjectId))
+                                    BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[settings.SProfileBlockInfo_Name], OpenMode.ForRead) as BlockTableRecord;
+                                    using (BlockReference acBlkRef = new BlockReference(ptBlockToInfo, blockDefinition.ObjectId))
                                     {
                                         //Se ajusta la escala del bloque
-                                        acBlkRef.ScaleFactors = new Scale3d(Convert.ToDouble(settings.SProfileBlockInfo_Scale));
+                                        acBlkRef.ScaleFactors = new Scale3d(settings.SProfileBlockInfo_Scale);
 
                                         //guarda los datos del objecto
                                         myBlockTableRecord.AppendEntity(acBlkRef);
                                         myTrans.AddNewlyCreatedDBObject(acBlkRef, true);
                                         //**********
                                         //recorriendo las propiedades dinámicas de los atributos
-                                        foreach (ObjectId rApa in bkRegTabla)
+                                        foreach (ObjectId entityId in blockDefinition)
                                         {
-                                            DBObject objeto = rApa.GetObject(OpenMode.ForRead);
+                                            DBObject objeto = entityId.GetObject(OpenMode.ForRead);
                                             AttributeDefinition attDef = objeto as AttributeDefinition;
 
                                             if (attDef != null && !attDef.Constant)
@@ -2142,22 +2137,22 @@ namespace Caldaria.Toolcaz.SEWER
                                 if (myBlockTable.Has(settings.SProfileAxis_BlockName))
                                 {
                                     //Entramos al bloque tabla y obtenemos el registro
-                                    BlockTableRecord bkRegTabla = myTrans.GetObject(myBlockTable[settings.SProfileAxis_BlockName], OpenMode.ForRead) as BlockTableRecord;
-                                    using (BlockReference acBlkRef = new BlockReference(ptBlockToCoordenates, bkRegTabla.ObjectId))
+                                    BlockTableRecord blockDefinition = myTrans.GetObject(myBlockTable[settings.SProfileAxis_BlockName], OpenMode.ForRead) as BlockTableRecord;
+                                    using (BlockReference acBlkRef = new BlockReference(ptBlockToCoordenates, blockDefinition.ObjectId))
                                     {
                                         //Se ajusta la escala del bloque
-                                        acBlkRef.ScaleFactors = new Scale3d(Convert.ToDouble(1));
+                                        acBlkRef.ScaleFactors = new Scale3d(1.0);
 
                                         //guarda los datos del objecto
                                         myBlockTableRecord.AppendEntity(acBlkRef);
                                         myTrans.AddNewlyCreatedDBObject(acBlkRef, true);
 
                                         myEntity = myTrans.GetObject(acBlkRef.ObjectId, OpenMode.ForWrite) as Entity;
-                                        ClassAutocad.SetXData(myTrans, myEntity, bubbleID, myRegAppTable);//Actualiza el dato del xdata
+                                        ClassAutocad.SetXData(myTrans, myEntity, lastManholeID, myRegAppTable);//Actualiza el dato del xdata
                                         ClassAutocad.SetLayerProperties(myEntity, settings.SProfileAxis_Layer, settings.GralSetPropLayer);//Actualiza la capa del objeto
 
-                                        double factorA = (dataProfileMH.INVERT_Elevation - factY) * settings.SProfile_Box - prevPosition;
-                                        if (!(factorA > 0) || xB == xA)
+                                        double roomBelowInvert = (dataProfileMH.INVERT_Elevation - factY) * settings.SProfile_Box - prevPosition;
+                                        if (!(roomBelowInvert > 0) || xB == xA)
                                         {
                                             prevPosition = 1e-7;
                                         }
@@ -2176,7 +2171,7 @@ namespace Caldaria.Toolcaz.SEWER
                                             {
                                                 // Uses the station gap kept from the last link,
                                                 // because there is no following link here.
-                                                dynProp.Value = maxInvert_before;
+                                                dynProp.Value = lastLeaderWidth;
                                             }
                                             else if (dynProp.PropertyName == "HLowerLine")
                                             {
@@ -2191,8 +2186,8 @@ namespace Caldaria.Toolcaz.SEWER
                                 }
                                 else
                                 {
-                                    double factorA = (dataProfileMH.INVERT_Elevation - factY) * settings.SProfile_Box - prevPosition;
-                                    if (!(factorA > 0) || xB == xA)
+                                    double roomBelowInvert = (dataProfileMH.INVERT_Elevation - factY) * settings.SProfile_Box - prevPosition;
+                                    if (!(roomBelowInvert > 0) || xB == xA)
                                     {
                                         prevPosition = 1e-7;
                                     }
@@ -2210,11 +2205,11 @@ namespace Caldaria.Toolcaz.SEWER
                                     ptPl2d = new Point2d(xB, yT + prevPosition);
                                     myPolyline.AddVertexAt(1, ptPl2d, 0, 0, 0);
 
-                                    ptPl2d = new Point2d(xB - maxInvert_before, yT + prevPosition);
+                                    ptPl2d = new Point2d(xB - lastLeaderWidth, yT + prevPosition);
                                     myPolyline.AddVertexAt(2, ptPl2d, 0, 0, 0);
 
                                     //termina en el bloque del eje de referencia
-                                    ptPl2d = new Point2d(xB - maxInvert_before, yT + ((dataProfileMH.INVERT_Elevation - factY) * settings.SProfile_Box));
+                                    ptPl2d = new Point2d(xB - lastLeaderWidth, yT + ((dataProfileMH.INVERT_Elevation - factY) * settings.SProfile_Box));
                                     myPolyline.AddVertexAt(3, ptPl2d, 0, 0, 0);
 
                                     myPolyline.SetDatabaseDefaults();
@@ -2253,7 +2248,7 @@ namespace Caldaria.Toolcaz.SEWER
 
                             // Brings the manhole and ID blocks in front of the grid and lines
                             // drawn with them.
-                            dOrder.MoveToTop(plNotPalnt);
+                            dOrder.MoveToTop(blocksOnTop);
 
                             //El siguiente plano se dibuja a la derecha del actual
                             inPutPoint = new Point3d(inPutPoint.X + 5 * settings.SProfile_Box + xFinal, inPutPoint.Y, 0);
